@@ -1,0 +1,6 @@
+/// <summary>
+/// Holds a bool value with no change event of its own.
+/// </summary>
+public class BoolGameplayStat : GameplayStat<bool>
+{
+}

@@ -1,0 +1,13 @@
+using MegaPotatoCG.Customizer;
+using UnityEngine;
+
+namespace CharacterCreation
+{
+    public interface ICharacterModuleDisplay
+    {
+        /// <summary>
+        /// Binds the material to the given module prefab.
+        /// </summary>
+        void BindMaterial(Material material, CharacterModule characterModulePrefab);
+    }
+}

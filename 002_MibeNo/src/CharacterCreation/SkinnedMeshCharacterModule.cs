@@ -1,0 +1,85 @@
+using UnityEngine;
+
+namespace CharacterCreation
+{
+    /// <summary>
+    /// A character part rendered through a SkinnedMeshRenderer, so it can be bound to the
+    /// character's rig.
+    /// </summary>
+    public class SkinnedMeshCharacterModule : CharacterModule
+    {
+        private SkinnedMeshRenderer skinnedMeshRenderer;
+
+        private void Awake()
+        {
+            // Prefabs may be authored with a plain MeshRenderer; in that case it is swapped for a
+            // SkinnedMeshRenderer that keeps the materials.
+            var meshRenderer = GetComponent<MeshRenderer>();
+            var meshFilter = GetComponent<MeshFilter>();
+
+            if (meshRenderer != null)
+            {
+                // Materials are read before Destroy, because the renderer cannot be used after it
+                // is removed.
+                var materials = meshRenderer.materials;
+                Destroy(meshRenderer);
+                Destroy(meshFilter);
+
+                skinnedMeshRenderer = gameObject.AddComponent<SkinnedMeshRenderer>();
+                skinnedMeshRenderer.materials = materials;
+            }
+            else
+            {
+                skinnedMeshRenderer = gameObject.GetComponent<SkinnedMeshRenderer>();
+            }
+        }
+
+        public override void BindToUI(ICharacterModuleDisplay characterModuleDisplay, CharacterModule characterModulePrefab)
+        {
+            foreach (Material skinnedMeshMaterial in skinnedMeshRenderer.materials)
+            {
+                characterModuleDisplay.BindMaterial(skinnedMeshMaterial, characterModulePrefab);
+            }
+        }
+
+        public override bool IsSame(CharacterModule otherModule)
+        {
+            // Checks the MeshFilter first, because Destroy is deferred and a converted instance
+            // can still carry it during its first frame; prefabs keep it permanently.
+            Mesh GetMeshFromModule(CharacterModule module)
+            {
+                var meshFilter = module.GetComponent<MeshFilter>();
+                if (meshFilter != null)
+                {
+                    return meshFilter.sharedMesh;
+                }
+
+                var skinnedMeshRenderer = module.GetComponent<SkinnedMeshRenderer>();
+                if (skinnedMeshRenderer != null)
+                {
+                    return skinnedMeshRenderer.sharedMesh;
+                }
+
+                return null;
+            }
+
+            // Only skinned modules compare equal; the same mesh is treated as the same module.
+            if (otherModule is SkinnedMeshCharacterModule otherSkinnedMeshModule)
+            {
+                return GetMeshFromModule(this) == GetMeshFromModule(otherModule);
+            }
+
+            return false;
+        }
+
+        public override void ApplyToModel(ICharacterModelEditor characterModelEditor)
+        {
+            characterModelEditor.AddSkinnedMeshRenderer(skinnedMeshRenderer);
+        }
+
+        public override CharacterModule InstantiatePrefabBasedOnInstance(CharacterModule sourceInstance)
+        {
+            return null;
+        }
+    }
+}

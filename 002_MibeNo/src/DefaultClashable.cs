@@ -1,0 +1,6 @@
+/// <summary>
+/// Uses the ClashableBase behaviour unchanged.
+/// </summary>
+public class DefaultClashable : ClashableBase
+{
+}

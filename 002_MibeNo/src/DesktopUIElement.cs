@@ -1,0 +1,50 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+/// <summary>
+/// Shows its content only while no gamepad is active, and fires onShow each time it is shown.
+/// </summary>
+public class DesktopUIElement : MonoBehaviour
+{
+    [SerializeField]
+    private GameObject content;
+
+    [SerializeField]
+    private UnityEvent onShow;
+
+    private void Start()
+    {
+        UpdateVisibility(Singleton<InputManager>.GetInstance().ActiveGamepad == GamepadType.None);
+
+        var inputManager = Singleton<InputManager>.GetInstance();
+        inputManager.OnSchemeChanged += OnSchemeChanged;
+    }
+
+    private void OnDestroy()
+    {
+        var inputManager = Singleton<InputManager>.GetInstance();
+        inputManager.OnSchemeChanged -= OnSchemeChanged;
+    }
+
+    private void OnSchemeChanged(InputManager.SchemeChangeData schemeChangeData)
+    {
+        UpdateVisibility(schemeChangeData.Gamepad == GamepadType.None);
+    }
+
+    /// <summary>
+    /// The parameter is true when no gamepad is active, despite its name; content shows exactly
+    /// when it is true.
+    /// </summary>
+    private void UpdateVisibility(bool gamepadActive)
+    {
+        var active = gamepadActive;
+
+        content.gameObject.SetActive(active);
+        if (active)
+        {
+            // Fires on every show, including the first one in Start and repeated scheme changes
+            // that stay on keyboard.
+            onShow?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+	public class DestructibleObjectConfig : MonoBehaviour {
+		/// <summary>
+		/// Prefabs spawned when the object is destroyed.
+		/// </summary>
+		[SerializeField] private Throwable[] droppedThrowablesOnDestroyed;
+
+		public Throwable[] DroppedThrowables => droppedThrowablesOnDestroyed;
+	}

@@ -1,0 +1,10 @@
+namespace EnemyAISystems
+{
+	/// <summary>
+	/// Serializable wrapper that lets Unity store an IGroupBrain reference.
+	/// </summary>
+	[System.Serializable]
+	public class IGroupBrainCtr : IUnifiedContainer<IGroupBrain>
+	{
+	}
+}

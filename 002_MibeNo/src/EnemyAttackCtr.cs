@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Serializable wrapper holding one IEnemyAttack for the inspector.
+/// </summary>
+[System.Serializable]
+public class EnemyAttackCtr : IUnifiedContainer<IEnemyAttack>
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Binds generic button navigation to FloatingButton.
+/// </summary>
+public class FloatingButtonsNavigation : ButtonsNavigation<FloatingButton>
+{
+}

@@ -1,0 +1,7 @@
+public interface IBackable
+{
+    /// <summary>
+    /// The bool result goes back to the caller.
+    /// </summary>
+    bool Back();
+}

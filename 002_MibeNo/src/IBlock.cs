@@ -1,0 +1,4 @@
+public interface IBlock
+{
+    void Perform(BlockType blockType);
+}

@@ -1,0 +1,7 @@
+public interface ICreditsRebuildable
+{
+    /// <summary>
+    /// Lets a credits screen regenerate its displayed content on request.
+    /// </summary>
+    void Rebuild();
+}

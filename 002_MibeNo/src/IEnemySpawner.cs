@@ -1,0 +1,7 @@
+public interface IEnemySpawner
+{
+    /// <summary>
+    /// Takes a prefab and returns the created instance, not the prefab.
+    /// </summary>
+    EnemyController Spawn(EnemyController enemyPrefab);
+}

@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Serializable holder for an IEnemySpawner reference.
+/// </summary>
+[Serializable]
+public class IEnemySpawnerCtr : IUnifiedContainer<IEnemySpawner>
+{
+}

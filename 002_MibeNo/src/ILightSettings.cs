@@ -1,0 +1,7 @@
+public interface ILightSettings
+{
+    /// <summary>
+    /// The settings push themselves into the controller rather than the controller reading them.
+    /// </summary>
+    void Apply(LightController lightController);
+}

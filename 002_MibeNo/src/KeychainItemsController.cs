@@ -1,0 +1,6 @@
+/// <summary>
+/// Button controller typed for keychain tiles.
+/// </summary>
+public class KeychainItemsController : BaseButtonsController<KeychainItem>
+{
+}

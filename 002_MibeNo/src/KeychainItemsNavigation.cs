@@ -1,0 +1,6 @@
+/// <summary>
+/// Navigation typed for keychain tiles.
+/// </summary>
+public class KeychainItemsNavigation : ButtonsNavigation<KeychainItem>
+{
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace MibeNo.CharacterActionsSystem
+{
+    /// <summary>
+    /// Serializable container for attack actions, typed by IAttackAction.
+    /// </summary>
+    [Serializable]
+    public class AttackActionCtr : IUnifiedContainer<IAttackAction>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace MibeNo.CharacterActionsSystem
+{
+    /// <summary>
+    /// Serializable container for directional actions, typed by IDirectionalAction.
+    /// </summary>
+    [Serializable]
+    public class DirectionalActionCtr : IUnifiedContainer<IDirectionalAction>
+    {
+    }
+}

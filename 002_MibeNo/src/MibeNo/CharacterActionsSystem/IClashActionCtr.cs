@@ -1,0 +1,12 @@
+using System;
+
+namespace MibeNo.CharacterActionsSystem
+{
+    /// <summary>
+    /// Serializable container for clash actions, typed by IClashAction.
+    /// </summary>
+    [Serializable]
+    public class IClashActionCtr : IUnifiedContainer<IClashAction>
+    {
+    }
+}

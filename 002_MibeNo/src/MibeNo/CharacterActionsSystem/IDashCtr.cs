@@ -1,0 +1,12 @@
+using System;
+
+namespace MibeNo.CharacterActionsSystem
+{
+    /// <summary>
+    /// Serializable container for dash actions, typed by IDash.
+    /// </summary>
+    [Serializable]
+    public class IDashCtr : IUnifiedContainer<IDash>
+    {
+    }
+}

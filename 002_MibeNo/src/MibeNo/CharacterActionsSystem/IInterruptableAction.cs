@@ -1,0 +1,7 @@
+namespace MibeNo.CharacterActionsSystem
+{
+    public interface IInterruptableAction : ITimedAction
+    {
+        public void Interrupt(object interruptionSource);
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace MibeNo.CharacterActionsSystem
+{
+    /// <summary>
+    /// Serializable container for movement actions, typed by IMovementAction.
+    /// </summary>
+    [Serializable]
+    public class IMovementActionCtr : IUnifiedContainer<IMovementAction>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace MibeNo.CharacterActionsSystem
+{
+    /// <summary>
+    /// Serializable container for stagger actions, typed by IStaggerAction.
+    /// </summary>
+    [Serializable]
+    public class IStaggerActionCtr : IUnifiedContainer<IStaggerAction>
+    {
+    }
+}

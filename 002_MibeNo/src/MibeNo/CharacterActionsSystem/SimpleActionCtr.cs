@@ -1,0 +1,12 @@
+using System;
+
+namespace MibeNo.CharacterActionsSystem
+{
+    /// <summary>
+    /// Serializable container for simple actions, typed by ISimpleAction.
+    /// </summary>
+    [Serializable]
+    public class SimpleActionCtr : IUnifiedContainer<ISimpleAction>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace MibeNo.MovementSystems
+{
+    /// <summary>
+    /// Empty component.
+    /// </summary>
+    public class PlayerEvents : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace MibeNo.Serialization
+{
+    public enum SerializationMethod
+    {
+        /// <summary>
+        /// Chooses whether data is stored in prefs or in a file.
+        /// </summary>
+        Prefs,
+        File
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace MibeNo.UI.ScreensManagement
+{
+    /// <summary>
+    /// Serializable wrapper so a behaviour can be set in the inspector.
+    /// </summary>
+    [Serializable]
+    public class IScreenCtr : IUnifiedContainer<IScreenStackBehaviour>
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using ValvaZa.CustomSongs;
+
+public class PlayerProfile {
+	public PlaythroughData PlaythroughData { get; }
+	public bool BeatenGame { get; private set; }
+
+	public Song CustomSong { get; private set; }
+
+	public PlayerProfile(PlaythroughData playthroughData, bool beatenGame, Song customSong) {
+		PlaythroughData = playthroughData;
+		BeatenGame = beatenGame;
+		CustomSong = customSong;
+	}
+
+	public void MarkGameBeaten() {
+		BeatenGame = true;
+	}
+
+	/// <summary>
+	/// Returns the song it was given, so the call can be used as a value.
+	/// </summary>
+	public Song SetCustomSong(Song customSong) {
+		return CustomSong = customSong;
+	}
+}

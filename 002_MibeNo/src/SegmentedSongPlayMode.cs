@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum SegmentedSongPlayMode
+{
+    /// <summary>
+    /// Names a playback order for song segments.
+    /// </summary>
+    Default,
+    ForceOrdered,
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Button navigation for the settings screens.
+/// </summary>
+public class SettingsNavigation : ButtonsNavigation<IButton> {}

@@ -1,0 +1,10 @@
+using MibeNo.Utility.Containters;
+using UnityEngine;
+
+[System.Serializable]
+public class SongTimeProviderCtr : IUnifiedContainer<ISongTimeProvider> { }
+
+public interface ISongTimeProvider
+{
+    float GetTime();
+}

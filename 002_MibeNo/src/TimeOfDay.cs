@@ -1,0 +1,9 @@
+public enum TimeOfDay
+{
+    /// <summary>
+    /// Three lighting states across the day.
+    /// </summary>
+    Day,
+    DawnDusk,
+    Night
+}

@@ -1,0 +1,10 @@
+namespace Utility.Pooling
+{
+    public interface IResetable
+    {
+        /// <summary>
+        /// Returns the object to its starting state.
+        /// </summary>
+        void ResetState();
+    }
+}

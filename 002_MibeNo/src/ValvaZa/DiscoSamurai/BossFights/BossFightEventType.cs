@@ -1,0 +1,12 @@
+namespace ValvaZa.DiscoSamurai.BossFights
+{
+    public enum BossFightEventType
+    {
+        /// <summary>
+        /// None means no event.
+        /// </summary>
+        None,
+        SummonEnemies,
+        SpawnGrenades
+    }
+}
