@@ -1,0 +1,198 @@
+// Stand-in for UnityEngine.Component and UnityEngine.Behaviour (Unity engine): a component's link
+// to its game object, the component queries, and the enabled state with OnEnable/OnDisable.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        private GameObject owner;
+        internal bool awoken;
+
+        internal static Component Create(Type type, GameObject owner)
+        {
+            if (type.IsAbstract)
+            {
+                throw new ArgumentException($"Can't add component '{type.Name}' because it is abstract.");
+            }
+            var component = (Component)Activator.CreateInstance(type, true);
+            component.owner = owner;
+            SerializedFields.Initialize(component);
+            return component;
+        }
+
+        public GameObject gameObject => owner;
+
+        public Transform transform => owner?.transform;
+
+        public override string name
+        {
+            get => owner.name;
+            set => owner.name = value;
+        }
+
+        public string tag
+        {
+            get => owner.tag;
+            set => owner.tag = value;
+        }
+
+        public bool CompareTag(string tag) => owner.CompareTag(tag);
+
+        public T GetComponent<T>() => owner.GetComponent<T>();
+
+        public Component GetComponent(Type type) => owner.GetComponent(type);
+
+        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
+
+        public T[] GetComponents<T>() => owner.GetComponents<T>();
+
+        public void GetComponents<T>(List<T> results) => owner.GetComponents(results);
+
+        public Component[] GetComponents(Type type) => owner.GetComponents(type);
+
+        public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
+
+        public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
+
+        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
+
+        public void GetComponentsInChildren<T>(List<T> results) => owner.GetComponentsInChildren(results);
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => owner.GetComponentsInChildren(includeInactive, results);
+
+        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
+
+        public T GetComponentInParent<T>(bool includeInactive) => owner.GetComponentInParent<T>(includeInactive);
+
+        public T[] GetComponentsInParent<T>() => owner.GetComponentsInParent<T>();
+
+        public T[] GetComponentsInParent<T>(bool includeInactive) => owner.GetComponentsInParent<T>(includeInactive);
+
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            owner.SendMessage(methodName, value, options);
+        }
+
+        public void SendMessage(string methodName, SendMessageOptions options) => owner.SendMessage(methodName, null, options);
+
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            owner.BroadcastMessage(methodName, parameter, options);
+        }
+
+        internal void SetOwner(GameObject gameObject)
+        {
+            owner = gameObject;
+        }
+
+        internal virtual void OnHierarchyActivated()
+        {
+        }
+
+        internal virtual void OnHierarchyDeactivated()
+        {
+        }
+
+        internal virtual void DestroyComponent(bool wasActive)
+        {
+            base.DestroyNow();
+        }
+
+        internal override void DestroyNow()
+        {
+            if (isDestroyed)
+            {
+                return;
+            }
+            if (this is Transform)
+            {
+                Debug.LogError("Destroying the transform component is not permitted. Destroy the game object instead.");
+                return;
+            }
+            DestroyComponent(owner.activeInHierarchy);
+            owner.components.Remove(this);
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        private bool enabledValue = true;
+
+        public bool enabled
+        {
+            get => enabledValue;
+            set
+            {
+                if (enabledValue == value)
+                {
+                    return;
+                }
+                enabledValue = value;
+                if (gameObject != null && gameObject.activeInHierarchy && awoken)
+                {
+                    if (value)
+                    {
+                        OnBecameEnabled();
+                    }
+                    else
+                    {
+                        OnBecameDisabled();
+                    }
+                }
+            }
+        }
+
+        internal void SetEnabledSilently(bool value)
+        {
+            enabledValue = value;
+        }
+
+        public bool isActiveAndEnabled => enabledValue && gameObject != null && gameObject.activeInHierarchy && !isDestroyed;
+
+        internal override void OnHierarchyActivated()
+        {
+            if (!awoken)
+            {
+                awoken = true;
+                OnAwake();
+            }
+            if (enabledValue && !isDestroyed && gameObject.activeInHierarchy)
+            {
+                OnBecameEnabled();
+            }
+        }
+
+        internal override void OnHierarchyDeactivated()
+        {
+            if (enabledValue && awoken)
+            {
+                OnBecameDisabled();
+            }
+        }
+
+        internal virtual void OnAwake()
+        {
+        }
+
+        internal virtual void OnBecameEnabled()
+        {
+        }
+
+        internal virtual void OnBecameDisabled()
+        {
+        }
+
+        internal override void DestroyComponent(bool wasActive)
+        {
+            if (wasActive && enabledValue && awoken)
+            {
+                OnBecameDisabled();
+            }
+            base.DestroyComponent(wasActive);
+        }
+    }
+}
