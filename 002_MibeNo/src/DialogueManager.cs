@@ -22,6 +22,11 @@ public class DialogueManager : MonoBehaviour
 
     private IDialogueUI DialogueUI { get; set; }
 
+    private void Awake()
+    {
+        dialogueTriggerEvent.OnEventRaised += OnDialogueTriggered;
+    }
+
     private void OnDestroy()
     {
         dialogueTriggerEvent.OnEventRaised -= OnDialogueTriggered;

@@ -284,7 +284,7 @@ public class EnemiesGroupsSpawner : MonoBehaviour
             (oneGroup || nextGroup && oneEnemy) ||
             playerAlmostDead;
 
-        GameManager.Instance.RhythmContext.MusicController.SetMusicMode(dangerousMusicMode ? MusicMode.Dangerous : MusicMode.Normal);
+        GameManager.Instance.RhythmContext.MusicController.SetMusicMode(dangerousMusicMode ? MusicMode.IntensiveCombat : MusicMode.LightCombat);
     }
 
     bool CurrentGroupAlive()

@@ -133,7 +133,7 @@ public class EnemyConfigLoader : MonoBehaviour
     {
         switch (deathType)
         {
-            case EnemyDeathType.Normal:
+            case EnemyDeathType.Regular:
                 entityBehaviour.SetCustomDeathAction(null);
                 break;
             case EnemyDeathType.Hologram:

@@ -608,12 +608,12 @@ public class GameManager : MonoBehaviour
             builtSongsToPreload.ToList(), clean);
     }
 
-    public GameSaveData GetProfileSaveData(int profileIndex)
+    public NewSaveSystem.GameSaveData GetProfileSaveData(int profileIndex)
     {
         return gameSaveSystem.Load(profileIndex, false);
     }
 
-    public GameSaveData[] GetProfilesSaveDatas()
+    public NewSaveSystem.GameSaveData[] GetProfilesSaveDatas()
     {
         // Exactly four profile slots are read, with indices 0 to 3.
         return Enumerable.Range(0, 4).Select(x => gameSaveSystem.Load(x, false)).ToArray();

@@ -28,7 +28,7 @@ public static class PlayerProfileManager {
 	/// with a null profile.
 	/// </summary>
 	public static void SaveProfile(GameSaveSystem gameSaveSystem, Chapter[] mainChapters, GameConfig gameConfig) {
-		var profileData = GameSaveData.Create(mainChapters, gameConfig, CurrentPlayerProfile);
+		var profileData = NewSaveSystem.GameSaveData.Create(mainChapters, gameConfig, CurrentPlayerProfile);
 		gameSaveSystem.Save(CurrentProfileIndex, profileData);
 	}
 }

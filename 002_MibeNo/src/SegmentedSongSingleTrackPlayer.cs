@@ -415,7 +415,7 @@ public class SegmentedSongSingleTrackPlayer : MonoBehaviour
         var byIntensity = song.Segments.GroupBy(x => x.Intensity).OrderBy(x => x.Key);
         SegmentedSong.Segment nextSegment = null;
 
-        if (this.musicMode == MusicMode.ExplorationCombat)
+        if (this.musicMode == MusicMode.Idle)
         {
             nextSegment = PickRandomSongSegmentFromList(previousSegment, song.Segments.Where(x => x.Intensity == MusicIntensity.Low).ToArray());
         }

@@ -80,7 +80,7 @@ public class Sparring : MonoBehaviour
 
     private void OnWindowClosed(TimeWindowManager.WindowResult result)
     {
-        if (SparringPhase == SparringPhase.Lightattacks)
+        if (SparringPhase == SparringPhase.Attacks)
         {
             // A window that closes without the light attack resets the streak to the full count.
             if (LightAttacksLeft > 0 && (result.Action == null || result.Action != lightAttackActionCtr.Result))

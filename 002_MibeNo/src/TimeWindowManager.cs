@@ -270,7 +270,7 @@ public class TimeWindowManager : MonoBehaviour
     /// The response builder runs when the beat triggers. The attack itself runs later, inside
     /// OnWindowClose, through PerformAttack.
     /// </summary>
-    public void ScheduleCloseWindowWithShootAttack(string actionID, Vector2 direction, ShootPowerAttackAction attack, Action onBeforeExecute)
+    public void ScheduleCloseWindowWithShootAttack(string actionID, Vector2 direction, ShootPowerAttackAction attack, Action onBeforeExecute = null)
     {
         ScheduleIfOnBeat(actionID, windowContext =>
         {
@@ -305,7 +305,7 @@ public class TimeWindowManager : MonoBehaviour
         }, null);
     }
 
-    public void ScheduleCloseWindowWithThrowAttack(string actionID, Vector2 direction, ThrowAction attack, Action onBeforeExecute)
+    public void ScheduleCloseWindowWithThrowAttack(string actionID, Vector2 direction, ThrowAction attack, Action onBeforeExecute = null)
     {
         ScheduleIfOnBeat(actionID, windowContext =>
         {
@@ -367,7 +367,7 @@ public class TimeWindowManager : MonoBehaviour
         }, null);
     }
 
-    public void ScheduleCloseWindowWithHeavyAttackRelease(string actionID, Vector2 direction, Action onBeforeExecute)
+    public void ScheduleCloseWindowWithHeavyAttackRelease(string actionID, Vector2 direction, Action onBeforeExecute = null)
     {
         ScheduleIfOnBeat(actionID, windowContext =>
         {

@@ -60,6 +60,7 @@ namespace UnityEngine
                 }
                 ForEachStarted(b => b.CallUpdate());
                 Coroutines.ResumeAfterUpdate();
+                EngineUpdate?.Invoke();
                 ForEachStarted(b => b.CallLateUpdate());
                 Coroutines.ResumeAtEndOfFrame();
             }
@@ -87,6 +88,9 @@ namespace UnityEngine
             Time.Reset();
             AudioSettings.Reset();
         }
+
+        // The engine's own per-frame work after Update (particle playback, constraints) hooks in here.
+        internal static event Action EngineUpdate;
 
         internal static bool InFrame => inFrame;
 
