@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Bson;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 /// <summary>

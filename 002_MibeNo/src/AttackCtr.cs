@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Assets.IUnified;
 
 /// <summary>
 /// Serializable wrappers that let the inspector hold an interface reference of each attack kind.

@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Utility;
+using Assets.IUnified;
 
 [System.Serializable]
 public class IAttackShapeCtr : IUnifiedContainer<IAttackShape> { }

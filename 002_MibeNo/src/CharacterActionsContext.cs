@@ -5,6 +5,7 @@ using System.Linq;
 using MibeNo.CharacterActionsSystem;
 using UnityEngine;
 using Utility;
+using Assets.IUnified;
 
 /// <summary>
 /// Decides which actions count as low priority, lets attack preparation interrupt running actions,

@@ -4,7 +4,6 @@ using System.Linq;
 using Cinemachine.Utility;
 using MibeNo.Animations;
 using UnityEngine;
-using UnityEngine.Assertions;
 using Utility;
 
 public class CharacterAnimations : MonoBehaviour {

@@ -4,6 +4,7 @@ using System.Linq;
 using MibeNo.Animations;
 using MibeNo.CharacterActionsSystem;
 using UnityEngine;
+using Assets.IUnified;
 
 /// <summary>
 /// Tells the clash starter how the clash ended: on the beat, or cut short by an interruption.

@@ -4,6 +4,7 @@ using MibeNo.Animations;
 using MibeNo.CharacterActionsSystem;
 using MibeNo.MovementSystems;
 using UnityEngine;
+using Assets.IUnified;
 
 /// <summary>
 /// Stagger after losing a clash. It lasts until the next timed rhythm event.

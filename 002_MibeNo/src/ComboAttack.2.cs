@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using MibeNo.CharacterActionsSystem;
 using UnityEngine;
+using Assets.IUnified;
 
 /// <summary>
 /// Cycles through a list of attacks, one per time window; the combo drops back to the start when a

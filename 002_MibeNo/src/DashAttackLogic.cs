@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MibeNo.MovementSystems;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Dash attack: moves the user up to the best reachable target, or a short fixed distance in the

@@ -5,7 +5,6 @@ using MibeNo.Audio;
 using MibeNo.CharacterActionsSystem;
 using MibeNo.Utility;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Enemy death that either knocks the body back, with an optional wall impact and blood drip, or

@@ -4,7 +4,6 @@ using NaughtyAttributes;
 using MibeNo.Audio;
 using MibeNo.Utility;
 using UnityEngine;
-using UnityEngine.Assertions;
 using Utility;
 using Random = UnityEngine.Random;
 

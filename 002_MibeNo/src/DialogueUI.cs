@@ -2,6 +2,7 @@ using System;
 using MibeNo.Audio;
 using MibeNo.Dialogues;
 using UnityEngine;
+using Assets.IUnified;
 
 public class DialogueUI : MonoBehaviour
 {

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Assets.IUnified;
 
 /// <summary>
 /// Wraps an attack for enemy use, tracking a prepared state and forwarding beat events to enemy

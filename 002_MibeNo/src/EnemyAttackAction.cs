@@ -1,6 +1,7 @@
 using System;
 using MibeNo.CharacterActionsSystem;
 using UnityEngine;
+using Assets.IUnified;
 
 /// <summary>
 /// Default attack action whose Perform is forwarded directly to the configured attack.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.IUnified;
 
 /// <summary>
 /// Serializable wrapper holding one IEnemyAttack for the inspector.

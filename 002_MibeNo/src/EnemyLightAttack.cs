@@ -1,4 +1,3 @@
-using Chronos;
 using EnemySequencesSystem;
 using System;
 using System.Collections.Generic;

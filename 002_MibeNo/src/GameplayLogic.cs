@@ -1,7 +1,6 @@
 using System;
 using Cinemachine;
 using DG.Tweening;
-using Drawing;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Localization;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cinemachine;
 using DG.Tweening;
-using Drawing;
 using LevelFlow;
 using UnityEngine;
 using UnityEngine.Localization;

@@ -1,5 +1,5 @@
 using System;
-using MibeNo.Utility.Containters;
+using Assets.IUnified;
 
 [System.Serializable]
 public class IBeatEventCtr : IUnifiedContainer<IBeatEvent> { }

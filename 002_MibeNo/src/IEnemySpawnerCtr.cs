@@ -1,4 +1,5 @@
 using System;
+using Assets.IUnified;
 
 /// <summary>
 /// Serializable holder for an IEnemySpawner reference.

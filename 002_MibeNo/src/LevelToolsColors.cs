@@ -1,4 +1,3 @@
-using ChartEditor;
 using UnityEngine;
 
 public static class LevelToolsColors

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using MibeNo.CharacterActionsSystem;
+using Assets.IUnified;
 
 /// <summary>
 /// Base for attack actions: gated by high-priority actions, interrupts all others, and runs

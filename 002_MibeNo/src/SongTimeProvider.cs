@@ -1,4 +1,4 @@
-using MibeNo.Utility.Containters;
+using Assets.IUnified;
 using UnityEngine;
 
 [System.Serializable]

@@ -1,4 +1,5 @@
 using System;
+using Assets.IUnified;
 
 /// <summary>
 /// Serializable wrappers so providers of an interface type can be assigned in the inspector.

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using MibeNo.Utility;
 using Unity.AI.Navigation;
+using Assets.IUnified;
 
 /// <summary>
 /// A lane where a vehicle crosses once every beatsCooldown beats, shifted by beatsOffset. Warnings,

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using Unity.Mathematics;
 using UnityEngine;
 
 namespace BeatAnalysis

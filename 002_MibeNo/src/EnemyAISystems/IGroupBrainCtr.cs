@@ -1,3 +1,4 @@
+using Assets.IUnified;
 namespace EnemyAISystems
 {
 	/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Assets.IUnified;
 
 namespace MibeNo.CharacterActionsSystem
 {
