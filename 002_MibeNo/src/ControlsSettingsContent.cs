@@ -52,7 +52,7 @@ public class ControlsSettingsContent : MonoBehaviour
         InputManager inputManager = Singleton<InputManager>.GetInstance();
 
         bool gamepadConnected = inputManager.ActiveMode == InputSystemType.UnitySteamHybrid
-            && inputManager.ActiveGamepad != Gamepad.None;
+            && inputManager.ActiveGamepad != GamepadType.None;
 
         DisplayMode displayMode = SteamManager.Initialized && gamepadConnected
             ? DisplayMode.SteamInputSystem : DisplayMode.UnityInputSystem;

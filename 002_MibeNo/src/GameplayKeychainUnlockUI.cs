@@ -1,6 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using SteamworksManagement;
 using MibeNo;
 using MibeNo.Audio;
 using MibeNo.UI;

@@ -1,0 +1,28 @@
+// Stand-in for Steamworks.NET's InputHandle_t (Steam Input): the handle of a connected controller. With Steam
+// absent every handle the game gets is the empty one (0); handles compare by value.
+using System;
+
+namespace Steamworks
+{
+    public readonly struct InputHandle_t : IEquatable<InputHandle_t>
+    {
+        private readonly ulong value;
+
+        public InputHandle_t(ulong value)
+        {
+            this.value = value;
+        }
+
+        public bool Equals(InputHandle_t other) => value == other.value;
+
+        public override bool Equals(object obj) => obj is InputHandle_t other && Equals(other);
+
+        public override int GetHashCode() => value.GetHashCode();
+
+        public override string ToString() => value.ToString();
+
+        public static bool operator ==(InputHandle_t a, InputHandle_t b) => a.value == b.value;
+
+        public static bool operator !=(InputHandle_t a, InputHandle_t b) => a.value != b.value;
+    }
+}
