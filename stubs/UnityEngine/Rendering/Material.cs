@@ -93,6 +93,8 @@ namespace UnityEngine
 
         public Texture GetTexture(int nameID) => GetTexture(Shader.NameOf(nameID));
 
+        public void SetBuffer(string name, GraphicsBuffer value) => properties[name] = value;
+
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
 
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);

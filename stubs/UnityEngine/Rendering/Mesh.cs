@@ -20,6 +20,8 @@ namespace UnityEngine
 
         public int[] triangles { get; set; } = new int[0];
 
+        public Vector2[] uv { get; set; } = new Vector2[0];
+
         public int vertexCount => verticesValue.Length;
 
         public Bounds bounds { get; set; }
@@ -44,6 +46,7 @@ namespace UnityEngine
             var copy = (Mesh)base.CloneAsset();
             copy.verticesValue = (Vector3[])verticesValue.Clone();
             copy.triangles = (int[])triangles.Clone();
+            copy.uv = (Vector2[])uv.Clone();
             return copy;
         }
     }

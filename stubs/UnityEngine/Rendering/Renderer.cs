@@ -2,17 +2,36 @@
 // SkinnedMeshRenderer, SpriteRenderer and MeshFilter hold their materials, meshes and sprites.
 // Nothing is drawn; bounds come from the mesh or sprite and the transform.
 using System.Linq;
+using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
     public class Renderer : Component
     {
-        private Material[] sharedMaterialsValue = new Material[0];
+        [SerializeField] private Material[] sharedMaterialsValue = new Material[0];
+        [SerializeField] private bool enabledValue = true;
+        [SerializeField] private uint renderingLayerMaskValue = 1;
+        [SerializeField] private ShadowCastingMode shadowCastingModeValue = ShadowCastingMode.On;
+        [SerializeField] private Bounds localBoundsValue;
         private bool instanced;
 
-        public bool enabled { get; set; } = true;
+        public bool enabled
+        {
+            get => enabledValue;
+            set => enabledValue = value;
+        }
 
-        public uint renderingLayerMask { get; set; } = 1;
+        public uint renderingLayerMask
+        {
+            get => renderingLayerMaskValue;
+            set => renderingLayerMaskValue = value;
+        }
+
+        public ShadowCastingMode shadowCastingMode
+        {
+            get => shadowCastingModeValue;
+            set => shadowCastingModeValue = value;
+        }
 
         public Material sharedMaterial
         {
@@ -51,7 +70,11 @@ namespace UnityEngine
             set => sharedMaterials = value;
         }
 
-        public virtual Bounds localBounds { get; set; }
+        public virtual Bounds localBounds
+        {
+            get => localBoundsValue;
+            set => localBoundsValue = value;
+        }
 
         public Bounds bounds
         {
@@ -81,14 +104,31 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; set; }
+        [SerializeField] private Mesh sharedMeshValue;
+
+        public Mesh sharedMesh
+        {
+            get => sharedMeshValue;
+            set => sharedMeshValue = value;
+        }
     }
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
+        [SerializeField] private Sprite spriteValue;
+        [SerializeField] private Color colorValue = Color.white;
 
-        public Color color { get; set; } = Color.white;
+        public Sprite sprite
+        {
+            get => spriteValue;
+            set => spriteValue = value;
+        }
+
+        public Color color
+        {
+            get => colorValue;
+            set => colorValue = value;
+        }
 
         public override Bounds localBounds
         {
@@ -99,9 +139,14 @@ namespace UnityEngine
 
     public sealed class MeshFilter : Component
     {
+        [SerializeField] private Mesh sharedMeshValue;
         private Mesh meshValue;
 
-        public Mesh sharedMesh { get; set; }
+        public Mesh sharedMesh
+        {
+            get => sharedMeshValue;
+            set => sharedMeshValue = value;
+        }
 
         // Reading the mesh gives this filter its own copy, as in the engine.
         public Mesh mesh

@@ -1,5 +1,4 @@
 using System;
-using Dreamteck.Splines;
 using MibeNo.Audio;
 using MibeNo.Utility;
 using UnityEngine;

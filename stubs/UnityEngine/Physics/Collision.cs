@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.Collision (Unity engine): what OnCollisionEnter/Stay hand over. With no
+// physics simulated the engine never raises these, so it only carries the colliding object.
+namespace UnityEngine
+{
+    public class Collision
+    {
+        public Collider collider { get; internal set; }
+
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+
+        public Transform transform => collider != null ? collider.transform : null;
+
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+    }
+}
