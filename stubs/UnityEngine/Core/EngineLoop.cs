@@ -44,6 +44,7 @@ namespace UnityEngine
             inFrame = true;
             try
             {
+                FrameStarted?.Invoke();
                 foreach (var behaviour in Snapshot())
                 {
                     if (!behaviour.started && behaviour.isActiveAndEnabled)
@@ -62,6 +63,7 @@ namespace UnityEngine
                 Coroutines.ResumeAfterUpdate();
                 EngineUpdate?.Invoke();
                 ForEachStarted(b => b.CallLateUpdate());
+                FrameRendering?.Invoke();
                 Coroutines.ResumeAtEndOfFrame();
             }
             finally
@@ -87,10 +89,20 @@ namespace UnityEngine
             Coroutines.Clear();
             Time.Reset();
             AudioSettings.Reset();
+            WorldReset?.Invoke();
         }
 
         // The engine's own per-frame work after Update (particle playback, constraints) hooks in here.
         internal static event Action EngineUpdate;
+
+        // The render pipeline's per-frame callbacks (after LateUpdate, before the end of the frame) hook in here.
+        internal static event Action FrameRendering;
+
+        // Work the engine does at the start of a frame, before any script (input timeouts), hooks in here.
+        internal static event Action FrameStarted;
+
+        // Engine systems that keep state outside the objects (the input devices) empty it here on Reset.
+        internal static event Action WorldReset;
 
         internal static bool InFrame => inFrame;
 
