@@ -1,0 +1,81 @@
+// Stand-in for DG.Tweening.TweenExtensions (DOTween): controlling and asking a tween. They take a
+// null or killed tween quietly (IsActive answers false), and leave a tween inside a sequence to
+// its sequence.
+namespace DG.Tweening
+{
+    public static class TweenExtensions
+    {
+        // Kills the tween, sending it to its end first when complete is true. OnKill is called.
+        public static void Kill(this Tween t, bool complete = false)
+        {
+            if (t == null || !t.active || t.sequenceParent != null)
+            {
+                return;
+            }
+            if (complete)
+            {
+                t.DoComplete(true);
+            }
+            t.DoKill();
+        }
+
+        // Sends the tween to its end (calling OnComplete); sequence callbacks on the way are skipped.
+        public static void Complete(this Tween t) => t?.DoComplete(false);
+
+        // Sends the tween to its end; withCallbacks also calls the sequence callbacks on the way.
+        public static void Complete(this Tween t, bool withCallbacks) => t?.DoComplete(withCallbacks);
+
+        public static T Pause<T>(this T t) where T : Tween
+        {
+            if (t != null && t.active && t.sequenceParent == null)
+            {
+                t.isPlaying = false;
+            }
+            return t;
+        }
+
+        public static T Play<T>(this T t) where T : Tween
+        {
+            if (t != null && t.active && t.sequenceParent == null && !t.isComplete)
+            {
+                t.isPlaying = true;
+            }
+            return t;
+        }
+
+        public static void Restart(this Tween t, bool includeDelay = true) => t?.DoRestart(includeDelay);
+
+        public static bool IsActive(this Tween t) => t != null && t.active;
+
+        public static bool IsPlaying(this Tween t) => t != null && t.active && t.isPlaying && !t.isComplete;
+
+        // The length of one cycle, or of all of them (infinite for endless loops); delay excluded.
+        public static float Duration(this Tween t, bool includeLoops = true)
+        {
+            if (t == null)
+            {
+                return 0f;
+            }
+            return includeLoops ? t.FullDuration : t.CycleDuration;
+        }
+
+        // The time run so far (delay excluded), in all cycles or in the current one.
+        public static float Elapsed(this Tween t, bool includeLoops = true)
+        {
+            if (t == null)
+            {
+                return 0f;
+            }
+            if (includeLoops || t.CycleDuration <= 0f)
+            {
+                return t.fullPosition;
+            }
+            var cycles = (int)(t.fullPosition / t.CycleDuration);
+            if (!t.HasInfiniteLoops && cycles >= t.loops)
+            {
+                cycles = t.loops - 1;
+            }
+            return t.fullPosition - cycles * t.CycleDuration;
+        }
+    }
+}
