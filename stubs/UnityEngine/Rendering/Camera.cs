@@ -32,6 +32,11 @@ namespace UnityEngine
 
         public void ResetAspect() => aspectValue = null;
 
+        // Nothing is drawn here: rendering leaves the target as it was.
+        public void Render()
+        {
+        }
+
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
 
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;

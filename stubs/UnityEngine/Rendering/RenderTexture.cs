@@ -14,6 +14,9 @@ namespace UnityEngine
 
         public int depth { get; set; }
 
+        // The render target that ReadPixels reads from; null means the screen.
+        public static RenderTexture active { get; set; }
+
         public bool Create()
         {
             created = true;
