@@ -99,7 +99,7 @@ public class ChapterSlideUI : MonoBehaviour
                 // beats of leeway, then finish on beat 7 or later.
                 if (timedEvent.Beat == 5)
                 {
-                    ScreenTransitionsManager.GetInstance().TransitionOut(transitionAllowTimeLeeway: rhythmContext.BeatSystem.SecondsPerBeat * 2f);
+                    ScreenTransitionsManager.GetInstance().TransitionOut(duration: rhythmContext.BeatSystem.SecondsPerBeat * 2f);
                 }
                 else if (timedEvent.Beat >= 7)
                 {

@@ -69,11 +69,11 @@ public class DemoFinishedPopupCreator : MonoBehaviour
 
         buttonActions: new PopupCreator.ButtonAction[]
         {
-            new PopupCreator.ButtonAction(okLString.GetLocalizedString(), onClose: () => onClose?.Invoke()),
-            new PopupCreator.ButtonAction(wishlistBtnLString.GetLocalizedString(), onClose: SteamLinks.OpenWishlistPage,
-            type: PopupCreator.ButtonAction.Type.Tertiary),
-            new PopupCreator.ButtonAction(feedbackBtnLString.GetLocalizedString(), onClose: SteamLinks.OpenSurveyPage,
-            type: PopupCreator.ButtonAction.Type.Quarternary),
+            new PopupCreator.ButtonAction(okLString.GetLocalizedString(), action: () => onClose?.Invoke()),
+            new PopupCreator.ButtonAction(wishlistBtnLString.GetLocalizedString(), action: SteamLinks.OpenWishlistPage,
+            actionType: PopupCreator.ButtonAction.Type.Tertiary),
+            new PopupCreator.ButtonAction(feedbackBtnLString.GetLocalizedString(), action: SteamLinks.OpenSurveyPage,
+            actionType: PopupCreator.ButtonAction.Type.Quarternary),
         },
         
         inputsDispatcher: Singleton<GameplayManager>.GetInstance().InputsDispatcher)
@@ -89,8 +89,8 @@ public class DemoFinishedPopupCreator : MonoBehaviour
             }
         });
 
-        (popup.Buttons[1] as FloatingButton).SetTheme(btnAccentSprite, btnHoverAccentSprite);
-        (popup.Buttons[2] as FloatingButton).SetTheme(btnAccentSprite, btnHoverAccentSprite);
+        (popup.Buttons[1] as FloatingButton).SetTheme(btnAccentSprite, btnHoverAccentSprite, 2f);
+        (popup.Buttons[2] as FloatingButton).SetTheme(btnAccentSprite, btnHoverAccentSprite, 2f);
 
         // Return the result popup.
         return popup;

@@ -73,7 +73,7 @@ public class DifficultySelectScreen : MonoBehaviour, IScreen
     {
         // Create popups.
         newGameWarningPopup = popupsCreator.CreateYesNoPopup(popupManager.transform, newGameWarningPopupTitleLString, newGameWarningPopupMessageLString,
-            onAccept: () =>
+            yesAction: () =>
             {
                 // Unpause navigation.
                 itemsNavigation.Unpause();
@@ -83,7 +83,7 @@ public class DifficultySelectScreen : MonoBehaviour, IScreen
                 popupManager.Hide();
                 ConfirmDifficultyLevel();
             },
-            onReject: () =>
+            noAction: () =>
             {
                 // Unpause navigation.
                 itemsNavigation.Unpause();

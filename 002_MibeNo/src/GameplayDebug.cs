@@ -1,14 +1,14 @@
-using DebugUIManager;
 using MibeNo.Utility;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Developer screen that lists the levels of the current chapter as buttons; clicking one unloads
 /// the running level and loads the picked one.
 /// </summary>
-public class GameplayDebug : MonoBehaviour, IScreen
+public class GameplayDebug : MonoBehaviour, DebugUIManager.IScreen
 {
     [SerializeField]
     private GameObject content;
@@ -46,12 +46,12 @@ public class GameplayDebug : MonoBehaviour, IScreen
     private void Start()
     {
         Hide();
-        Singleton<DebugUIManager.DebugUIManager>.GetInstance()?.RegisterScreen(this);
+        Singleton<DebugUIManager>.GetInstance()?.RegisterScreen(this);
     }
     
     private void OnDestroy()
     { 
-        Singleton<DebugUIManager.DebugUIManager>.GetInstance()?.UnregisterScreen(this);
+        Singleton<DebugUIManager>.GetInstance()?.UnregisterScreen(this);
     }
     
     private void Update()

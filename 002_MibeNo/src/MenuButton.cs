@@ -4,6 +4,7 @@ using MibeNo.Audio;
 using MibeNo.UI.Animations;
 using UnityEngine;
 using UnityEngine.UI;
+using MibeNo;
 
 /// <summary>
 /// Main menu button that slides sideways on hover, dims when not focused and runs exit animations.
@@ -70,7 +71,7 @@ public class MenuButton : MonoBehaviour, IButton
     {
         // Each state sets dimming, slide and sprite, so the result does not depend on the previous
         // state.
-        if (state == IButton.State.Initial)
+        if (state == IButton.State.Regular)
         {
             SetDimmed(false);
             SlideBack();

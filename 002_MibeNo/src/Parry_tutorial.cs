@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Toasts;
 using UnityEngine;
 using UnityEngine.Localization;
 

@@ -144,7 +144,7 @@ public class PauseScreen : MonoBehaviour, IScreen
 
         buttonsController.Restart();
         navigation.Restart();
-        entryAnimation.Show(onComplete: navigation.Enable);
+        entryAnimation.Show(onFinished: navigation.Enable);
         gameplayKeychainsUI.UpdateDisplay();
 
         DefaultLevel currentLevel = levelsPlayer.CurrentLevel as DefaultLevel;
@@ -158,7 +158,7 @@ public class PauseScreen : MonoBehaviour, IScreen
             challengeUI.Hide();
         }
 
-        KeychainsData allKeychainsData = GameManager.Instance.GameConfig.Keychains;
+        Keychain[] allKeychainsData = GameManager.Instance.GameConfig.Keychains;
         bool keychainsMechanicAvailable = GameManager.Instance.IsKeychainsMechanicAvailable();
 
         changeKeychainsBtnSlot.gameObject.SetActive(keychainsMechanicAvailable);

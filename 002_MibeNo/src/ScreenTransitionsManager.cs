@@ -26,7 +26,7 @@ public class ScreenTransitionsManager : Singleton<ScreenTransitionsManager>
 
     public void TransitionOut(float duration)
     {
-        background.Show(duration);
+        background.Show(duration, null);
     }
 
     [Button(enabledMode: EButtonEnableMode.Playmode)]

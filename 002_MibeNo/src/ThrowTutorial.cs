@@ -1,4 +1,3 @@
-using Toasts;
 using UnityEngine;
 using UnityEngine.Localization;
 

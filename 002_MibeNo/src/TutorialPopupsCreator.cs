@@ -32,7 +32,7 @@ public class TutorialPopupsCreator : ScriptableObject
                 {
                     content.Deactivate();
                     onClosed?.Invoke();
-                })
+                }, ButtonAction.Type.Primary)
             }, contentData.Title, inputsDispatcher);
 
         // The popup ignores input for its first 0.3 s, so a held confirm key cannot dismiss it at

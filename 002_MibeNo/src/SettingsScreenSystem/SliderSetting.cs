@@ -129,7 +129,7 @@ namespace SettingsScreenSystem
         }
 
         public void Initialize(float minSliderValue, float maxSliderValue, float displayDataScale,
-            string rangeStringFormat, string handleStringFormat, float sliderChangePerClick, Func<float> getDataValue, Action<float> setDataValue, float? defaultData)
+            string nValueFormat, string nValueScaledFormat, float sliderChangePerClick, Func<float> getDataValue, Action<float> setDataValue, float? defaultData = null)
         {
             this.minSliderValue = minSliderValue;
             this.maxSliderValue = maxSliderValue;
@@ -147,13 +147,13 @@ namespace SettingsScreenSystem
             slider.maxValue = maxSliderValue;
 
             if (sliderLabel != null)
-                sliderLabel.SetStringFormat(handleStringFormat);
+                sliderLabel.SetStringFormat(nValueScaledFormat);
 
             if (minLabel != null)
-                minLabel.text = minSliderValue.ToString(rangeStringFormat);
+                minLabel.text = minSliderValue.ToString(nValueFormat);
 
             if (maxLabel != null)
-                maxLabel.text = maxSliderValue.ToString(rangeStringFormat);
+                maxLabel.text = maxSliderValue.ToString(nValueFormat);
 
             slider.onValueChanged.AddListener((newValue) =>
             {

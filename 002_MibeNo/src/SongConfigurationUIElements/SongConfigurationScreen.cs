@@ -248,7 +248,7 @@ namespace SongConfigurationUIElements
             helpPopup = popupCreator.SetupTemplate(helpPopupTemplate, popupManager.transform,
                 new PopupCreator.PopupConfig(new PopupCreator.ButtonAction[]
                 {
-                    new(okLString, popupManager.Hide, PopupCreator.ButtonAction.Type.Primary, singleFrame: true)
+                    new(okLString, popupManager.Hide, PopupCreator.ButtonAction.Type.Primary)
                 }, inputsDispatcher)
                 { LocalizedTitle = helpPopupTitleLString });
 
@@ -474,7 +474,7 @@ namespace SongConfigurationUIElements
                         audioBeatTime -= secondsPerBeat;
 
                     scheduledTickBeat = beat;
-                    metronomeTickPlayData = metronomeTickSound.Play(1f, 1f, mixerGroup: metronomeMixerGroup, timeDsp: audioBeatTime);
+                    metronomeTickPlayData = metronomeTickSound.Play(1f, 1f, 128, audioMixerGroup: metronomeMixerGroup, scheduledTime: audioBeatTime);
                 }
             }
             else

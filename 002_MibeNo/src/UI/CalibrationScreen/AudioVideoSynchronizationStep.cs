@@ -5,11 +5,11 @@ using InputActionsSystem;
 using MibeNo.Audio;
 using MibeNo.Utility;
 using TMPro;
-using UI.HintsPanel;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Localization;
 using UnityEngine.UI;
+using MibeNo;
 
 namespace UI.CalibrationScreen
 {

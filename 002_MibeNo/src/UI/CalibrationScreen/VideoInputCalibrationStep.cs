@@ -2,10 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using InputActionsSystem;
 using TMPro;
-using UI.HintsPanel;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Components;
+using MibeNo;
 
 namespace UI.CalibrationScreen
 {

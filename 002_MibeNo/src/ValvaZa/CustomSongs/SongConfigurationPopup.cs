@@ -73,14 +73,14 @@ namespace ValvaZa.CustomSongs
             // where 400 pixels of horizontal mouse travel move the value by 1, e.g. 100 px right
             // from 120 gives 120.25.
             bpmSliderSetting.Initialize(
-                    minValue: 60f,
-                    maxValue: 200f,
-                    defaultValue: 1f,
-                    valueTextFormat: "n2",
-                    unscaledValueTextFormat: "n2",
-                    reliabilityFactorMax: 10,
-                    getCurrentValue: () => bpm,
-                    setCurrentValue: (newVal) => { bpm = newVal; songVisualizer.SetBpm(bpm); });
+                    60f,
+                    200f,
+                    1f,
+                    "n2",
+                    "n2",
+                    10,
+                    () => bpm,
+                    (newVal) => { bpm = newVal; songVisualizer.SetBpm(bpm); });
             bpmSliderSetting.ClickToAnalogSpeedPerSecondScale = 5f;
             bpmSliderSetting.OnChanged += () =>
             {
@@ -146,14 +146,14 @@ namespace ValvaZa.CustomSongs
 
             // Offset is a fraction of one beat, so it stays within 0 to 1.
             beatOffsetSliderSetting.Initialize(
-                    minValue: 0f,
-                    maxValue: 1f,
-                    defaultValue: 1f,
-                    valueTextFormat: "n2",
-                    unscaledValueTextFormat: "n2",
-                    reliabilityFactorMax: 0.1f,
-                    getCurrentValue: () => normalizedBeatOffset,
-                    setCurrentValue: (newVal) => { normalizedBeatOffset = newVal; songVisualizer.SetNormalizedBeatOffset(normalizedBeatOffset); });
+                    0f,
+                    1f,
+                    1f,
+                    "n2",
+                    "n2",
+                    0.1f,
+                    () => normalizedBeatOffset,
+                    (newVal) => { normalizedBeatOffset = newVal; songVisualizer.SetNormalizedBeatOffset(normalizedBeatOffset); });
             beatOffsetSliderSetting.ClickToAnalogSpeedPerSecondScale = 10f;
             beatOffsetSliderSetting.OnChanged += () =>
             {
