@@ -1,5 +1,5 @@
 // Stand-in for the extension methods of UnityEngine.UI.Extensions (Unity UI Extensions): the
-// component already on a game object, or a new one.
+// component already on a game object, or a new one; the canvas a rect transform lies in.
 namespace UnityEngine.UI.Extensions
 {
     public static class ExtensionMethods
@@ -8,6 +8,11 @@ namespace UnityEngine.UI.Extensions
         {
             var component = gameObject.GetComponent<T>();
             return component != null ? component : gameObject.AddComponent<T>();
+        }
+
+        public static Canvas GetParentCanvas(this RectTransform rt)
+        {
+            return rt.GetComponentInParent<Canvas>();
         }
     }
 }

@@ -32,6 +32,14 @@ namespace UnityEngine
 
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
 
+        // The display's modes: the one 1920x1080 display offers these window sizes.
+        public static Resolution[] resolutions => new[]
+        {
+            new Resolution { width = 1280, height = 720 },
+            new Resolution { width = 1600, height = 900 },
+            new Resolution { width = 1920, height = 1080 }
+        };
+
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, RefreshRate preferredRefreshRate)

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         [SerializeField] private bool m_Interactable = true;
 
@@ -30,6 +30,19 @@ namespace UnityEngine.UI
                 }
             }
             return true;
+        }
+
+        // A press on a selectable selects it, as the engine's pointer input does.
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (IsInteractable())
+            {
+                Select();
+            }
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
         }
 
         public virtual void Select()

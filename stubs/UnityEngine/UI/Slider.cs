@@ -2,10 +2,11 @@
 // (rounded when wholeNumbers is set) that raises onValueChanged when it changes.
 using System;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable]
         public class SliderEvent : UnityEvent<float>
@@ -74,6 +75,12 @@ namespace UnityEngine.UI
         }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        // Dragging sets the value from the pointer's place along the fill area, which needs the
+        // layout the engine computes; none is computed here, so a drag leaves the value as it is.
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+        }
 
         private float ClampValue(float input)
         {
