@@ -8,7 +8,7 @@ using MibeNo.CharacterActionsSystem;
 /// <summary>
 /// Thrust attack over an area: hits the player if inside the attack shape, then dashes forward.
 /// </summary>
-public class AreaAttackAction : MonoBehaviour, IHasUser, IMeleeDestructionAttack, IOneBeatAction, ICharacterAction, IHasAttackType, IAttackBlockable, IAttackRange, IInterruptableAttack
+public class AreaAttackAction : MonoBehaviour, IHasUser, IMeleeDestructionAttack, IOneBeatAction, IInterruptableAction, IHasAttackType, IAttackBlockable, IAttackRange, IInterruptableAttack
 {
     public string Name => gameObject.name;
     public GameObject User => user;

@@ -119,6 +119,12 @@ where TResult : class
         GoToAttack(-1);
     }
 
+    /// <summary>
+    /// Performs the next attack of the combo; a result that is not an AttackResult reads as null.
+    /// </summary>
+    public virtual AttackResult Perform(Vector2 direction, TimedEvent timedEvent, Action onFinished)
+        => CreateResult(attack => attack.Perform(direction, timedEvent, onFinished) as TResult) as AttackResult;
+
     protected TResult CreateResult(Func<TAttack, TResult> getResult, int attackIndex = -1)
     {
         // -1 advances the combo; any other index jumps straight to that attack.

@@ -1,4 +1,5 @@
 using System;
+using MibeNo.CharacterActionsSystem;
 using UnityEngine;
 
 /// <summary>

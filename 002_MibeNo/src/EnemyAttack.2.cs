@@ -45,6 +45,11 @@ public abstract class EnemyAttack<TAttackImpl, TResult> : MonoBehaviour, IEnemyA
 
     protected virtual void OnAwake() { }
 
+    /// <summary>
+    /// The combat manager's form: the attack goes off with no aim and no timed event.
+    /// </summary>
+    public AttackResult Perform(Action onFinished) => GetResult(() => Attack.Perform(Vector2.zero, null, onFinished) as TResult) as AttackResult;
+
     public void OnWindowClose(TimedEvent timedEvent)
     {
         foreach (var component in enemyAttackComponents)

@@ -1,9 +1,10 @@
+using MibeNo.CharacterActionsSystem;
 using UnityEngine;
 
 /// <summary>
 /// Shared contract of attacks and the enemy wrappers that forward to them.
 /// </summary>
-public interface IAttackBase
+public interface IAttackBase : ITimedAction
 {
     public GameObject User { get; }
     public System.Action OnFinished { get; set; }

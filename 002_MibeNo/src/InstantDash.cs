@@ -89,7 +89,7 @@ public class InstantDash : MonoBehaviour
 
         // The body must move before the sprite is snapped back, so the tween target reads the new
         // position.
-        dashLogic.PerformToTargetPosition(destination);
+        dashLogic.PerformToTargetPosition(destination, 0f, Ease.Linear, null);
 
         // Stops a previous dash's tween from fighting this one over the sprite position.
         movementTween.Kill();

@@ -31,9 +31,9 @@ public abstract class PowerAttackAction<TAttack, TResult> :
 
     /// <summary>
     /// Returns null when the action is disabled or cannot be afforded; a shortage also fires a
-    /// notification.
+    /// notification. ignoreActionStatus performs it whatever other actions are in progress.
     /// </summary>
-    protected TResult PerformAsPowerAttackAction(Func<TResult> performAttack, bool ignoreFlowCost = false)
+    protected TResult PerformAsPowerAttackAction(Func<TResult> performAttack, bool ignoreFlowCost = false, bool ignoreActionStatus = false)
     {
         if (!Enabled)
         {
@@ -62,7 +62,7 @@ public abstract class PowerAttackAction<TAttack, TResult> :
             OnAttackPerformed(attackResult);
 
             return attackResult;
-        });
+        }, ignoreActionStatus);
     }
 
     public void Enable()

@@ -1,4 +1,3 @@
-using Content.Enemy.Scripts.AI;
 using System.Linq;
 using MibeNo.CharacterActionsSystem;
 using UnityEngine;
@@ -7,7 +6,7 @@ using Unity.VisualScripting;
 using Utility;
 
 public class RangedAreaAttackAction : MonoBehaviour,
-    IHasUser, IMeleeDestructionAttack, IOneBeatAction, IInterruptableAction, IHasAttackType, IAttackRange, IInterruptableAttack
+    IHasUser, IMeleeDestructionAttack, IOneBeatAction, IInterruptableAction, IHasAttackType, IAttackRange, IInterruptableAttack, IAttackBlockable
 {
     [SerializeField] private GameObject user;
     [SerializeField] private ActionTimeState actionTimeState;

@@ -11,7 +11,7 @@ using UnityEngine;
 /// One-beat dash thrust: it dashes along the attack direction and resolves the hit through the
 /// melee logic.
 /// </summary>
-public class ThrustAttackAction : MonoBehaviour, IHasAttackType, IDashAttack, IOneBeatAction, IInterruptableAction, IMeleeDestructionAttack, IHasUser, IAttackRange, IInterruptableAttack
+public class ThrustAttackAction : MonoBehaviour, IHasAttackType, IDashAttack, IOneBeatAction, IInterruptableAction, IMeleeDestructionAttack, IHasUser, IAttackRange, IInterruptableAttack, IAttackBlockable
 {
     [SerializeField] private GameObject user;
     [SerializeField] private ActionTimeState actionTimeState;

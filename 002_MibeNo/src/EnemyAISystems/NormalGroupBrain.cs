@@ -319,7 +319,7 @@ namespace EnemyAISystems
                 // Enemies standing on a hazard keep 30% of their attack desire, so they are picked
                 // less often but can still be chosen.
                 groupContext.PlannedEnemy = candidates
-                    .RandomElementWeighted(enemy => Utility.Utility.GetEnemyAttackDesire(enemy) * (enemy.AI.IsOnHazard() ? 0.3f : 1.0f));
+                    .RandomElementWeighted(enemy => Utility.GetEnemyAttackDesire(enemy) * (enemy.AI.IsOnHazard() ? 0.3f : 1.0f));
                 groupContext.PlannedEnemy.SequenceController.PrepareActions(timedEvent);
                 
                 // The warning is shown only when the prepared sequence has a non-idle action.
@@ -400,20 +400,20 @@ namespace EnemyAISystems
 
             offensivePositionEvaluationResult = offensivePositionsEvaluator.EvaluateAttackingPositions(
                 player.transform.position,
-                radius: 16,
-                nonRangedAttackDistance: 5f,
-                barrierEnemyAttackDistance: 1.25f,
-                closeAggressionAttackDistance: 0.75f,
-                mediumAggressionAttackDistance: 0.25f,
-                damageMonitorRangeIncrease: false,
-                assignPositions: true);
+                anglesCovered: 16,
+                maxDistance: 5f,
+                minDistance: 1.25f,
+                stepSize: 0.75f,
+                height: 0.25f,
+                validatePaths: false,
+                useCharacterCast: true);
             
             
 
             // Only enemies within 8 units of the player get spaced-out angles at least 70 degrees
             // apart and take part in the bidding. Their own angle offsets are then added.
             var distantEnemies = AllEnemies.Where(x => Vector3.Distance(x.transform.position, player.transform.position) < 8.0f).ToList();
-            var enemyToAngle = Utility.Utility.CalculateSpacedOutAngles(distantEnemies, player.transform, 70.0f);
+            var enemyToAngle = Utility.CalculateSpacedOutAngles(distantEnemies, player.transform, 70.0f);
             
             
             foreach (var enemy in enemyToAngle.Keys.ToList())
@@ -550,17 +550,18 @@ namespace EnemyAISystems
             }
             
             
-            // This second scan uses a wider 8.5 attack distance and its own tuning values. It
-            // leaves position assignment to the bidding below.
+            // This second scan reaches 8.5 from the player, with its own tuning values, and
+            // measures along plain rays instead of the character's cast. The bidding below assigns
+            // its positions.
             rangedEnemiesOffensivePositionEvaluationResult = offensivePositionsEvaluator.EvaluateAttackingPositions(
                 player.transform.position,
-                radius: 16,
-                nonRangedAttackDistance: 8.5f,
-                barrierEnemyAttackDistance: 1.25f,
-                closeAggressionAttackDistance: 1.25f,
-                mediumAggressionAttackDistance: 1.25f,
-                damageMonitorRangeIncrease: true,
-                assignPositions: false);
+                anglesCovered: 16,
+                maxDistance: 8.5f,
+                minDistance: 1.25f,
+                stepSize: 1.25f,
+                height: 1.25f,
+                validatePaths: true,
+                useCharacterCast: false);
 
             var rangedAssignment = new BiddingBasedRaysAssignment(player);
             // Ranged enemies bid with no preferred angles.
@@ -576,7 +577,7 @@ namespace EnemyAISystems
         
         private void SpaceOutEnemies(List<EnemyController> enemies, float minAngle)
         {
-            var angles = Utility.Utility.CalculateSpacedOutAngles(enemies, player.transform, minAngle);
+            var angles = Utility.CalculateSpacedOutAngles(enemies, player.transform, minAngle);
         }
         #endregion
     }

@@ -1,7 +1,6 @@
 using JetBrains.Annotations;
 using MibeNo.CharacterActionsSystem;
 using MibeNo.Utility;
-using MibeNo.Utility.Editor;
 
 namespace EnemySequencesSystem
 {
@@ -30,7 +29,7 @@ namespace EnemySequencesSystem
                 // A new combat-manager attack is made on each run of the first step, and the field
                 // keeps the latest one so Interrupt and InterruptAtEvent unregister that same
                 // instance.
-                combatManagerAttack = new CombatManager.IMeleeDestructibleAttack(attackAction.User.GetComponent<EnemyController>(), 
+                combatManagerAttack = new CombatManager.CustomMeleeDestructibleAttack(attackAction.User, attackAction.AttackType, 
                     (timedEvent, playerPerformedInput, attackResponse, time) =>
                 {
                     // Direction is read when the combat manager resolves the attack, not at
@@ -38,7 +37,9 @@ namespace EnemySequencesSystem
                     return PerformAttack(timedEvent, GetToPlayerDir(), playerPerformedInput, 
                         attackResponse, time);
                 },
+                    attackAction.IsTargetInRange,
                     (UnityEngine.Vector2 direction) => { return attackAction.GetObstaclesToDestroy(direction); },
+                    attackAction.IsResponseCorrect,
                     InterruptAtEvent);
                 combatManager.RegisterMeleeDestructionAttack(combatManagerAttack);
             });

@@ -3,7 +3,6 @@ using DG.Tweening;
 using NaughtyAttributes;
 using UnityEngine;
 using Utility.Events;
-using Utility.Tween;
 
 
 namespace MibeNo.MovementSystems

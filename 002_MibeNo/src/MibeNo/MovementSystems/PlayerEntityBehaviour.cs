@@ -54,6 +54,11 @@ namespace MibeNo.MovementSystems
             deathAction.Perform();
         }
         
+        /// <summary>
+        /// The player has no fall over a railing; such a death plays as a regular one.
+        /// </summary>
+        public override void OnDeathByRailing(Vector2 deathBlowForce, float fadeOutDelay, float gravity) => OnDeath(deathBlowForce);
+
         public override void OnDeathByRunOver(Vector2 hitDirection)
         {
             deathAction.PerformByRanOver(hitDirection);

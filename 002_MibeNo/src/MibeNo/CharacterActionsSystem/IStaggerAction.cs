@@ -1,0 +1,9 @@
+namespace MibeNo.CharacterActionsSystem
+{
+    /// <summary>
+    /// Marks a character action that staggers the character.
+    /// </summary>
+    public interface IStaggerAction : ICharacterAction
+    {
+    }
+}
