@@ -20,7 +20,7 @@ public class ActionReferenceMapper<T>
     public ActionReference CreateActionReference()
     {
         return new ActionReference(
-            subscriber: a =>
+            subscribe: a =>
             {
                 Action<T> subscribe = _ => a();
                 // Subscribing the same action twice overwrites the stored wrapper, so the first
@@ -28,7 +28,7 @@ public class ActionReferenceMapper<T>
                 actionsMap[a] = subscribe;
                 this.subscribe(subscribe);
             },
-            unsubscriber: a =>
+            unsubscribe: a =>
             {
                 // Throws KeyNotFoundException if the action was never subscribed.
                 Action<T> unsubscribe = actionsMap[a];

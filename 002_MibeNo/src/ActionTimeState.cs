@@ -34,9 +34,9 @@ public class ActionTimeState : MonoBehaviour
         TimeContextUtils.UpdateTweenTracker(TimeContext, performTweensTracker);
     }
 
-    public void StartProgress(float duration, float uninterruptableDuration, System.Action onFinished)
+    public void StartProgress(float duration, float uninterruptableDuration = 0, System.Action onComplete = null)
     {
-        // A restart completes the running action first, so its onFinished runs; the copy is needed
+        // A restart completes the running action first, so its onComplete runs; the copy is needed
         // because completion kills tracked tweens during the loop.
         foreach (var tween in performTweensTracker.ActiveTweens.ToList())
             tween.Complete();
@@ -49,7 +49,7 @@ public class ActionTimeState : MonoBehaviour
         {
             InProgress = false;
             CanInterrupt = false;
-            onFinished?.Invoke();
+            onComplete?.Invoke();
             OnFinished?.Invoke();
 
             performTweensTracker.KillTrackedTweens(false);

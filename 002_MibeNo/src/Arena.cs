@@ -2,6 +2,7 @@ using Cinemachine;
 using MibeNo.Audio;
 using UnityEngine;
 using Utility.Events;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Arena with its own spawner, virtual camera and player spawn point.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Utility = MibeNo.Utility;
+using MibeNo.Utility;
 using DG.Tweening;
 using System.Linq;
 using MibeNo.CharacterActionsSystem;
@@ -84,12 +84,12 @@ public class Attack : MonoBehaviour, IDirectionalAttack
         // facing.
         if (direction == Vector2.zero)
         {
-            direction = Utility.SpaceUtils.TopDown3DTo2D(characterMovement.Direction);
+            direction = SpaceUtils.TopDown3DTo2D(characterMovement.Direction);
         }
         characterMovement.FaceDirection(direction, force: false);
 
         // Override targets skip the shape query entirely, including its alive filter.
-        var targets = targetsOverride != null ? targetsOverride.ToArray() : AttackShape.GetTargetsInRange(Utility.SpaceUtils.TopDown2DTo3D(direction));
+        var targets = targetsOverride != null ? targetsOverride.ToArray() : AttackShape.GetTargetsInRange(SpaceUtils.TopDown2DTo3D(direction));
 
         foreach (var comp in attackComponents)
         {

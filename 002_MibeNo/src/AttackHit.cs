@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MibeNo.Utility;
 using UnityEngine;
-using Utility = MibeNo.Utility;
 
 /// <summary>
 /// Resolves one attack against each target: a correct response leads to a parry or dodge, otherwise
@@ -231,7 +230,7 @@ public class AttackHit : MonoBehaviour, IValueProvider<AttackHit>
         if (executable != null && target.CurrentHealth > 0 && executable.CheckCanExecute())
         {
             // Execution direction points from attacker to target, opposite to dir.
-            executable.Execute(dir: Utility.SpaceUtils.TopDown3DTo2D(distance).normalized);
+            executable.Execute(dir: SpaceUtils.TopDown3DTo2D(distance).normalized);
             executed = true;
         }
         else
@@ -247,7 +246,7 @@ public class AttackHit : MonoBehaviour, IValueProvider<AttackHit>
                 // Direct (no interception -> shield, barrier, etc.)
                 if (attackOverride == null)
                 {
-                    damagable.DealDamage(damage, dir: -Utility.SpaceUtils.TopDown3DTo2D(dir).normalized, knockback: true);
+                    damagable.DealDamage(damage, dir: -SpaceUtils.TopDown3DTo2D(dir).normalized, knockback: true);
 
                     var balance = damagable.GetComponent<Balance>();  // Decrease balance of not guarded player
 

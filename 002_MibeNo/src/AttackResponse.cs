@@ -10,7 +10,7 @@ public class AttackResponse
 
     public bool Dodge { get; }
 
-    public AttackResponse(GameObject blocker, Func<AttackType, bool> canBlockAttackType, bool dodge, Func<AttackType, bool> canDeflectAttackType = null)
+    public AttackResponse(GameObject blocker, Func<AttackType, bool> canBlockAttackType, bool dodge = false, Func<AttackType, bool> canDeflectAttackType = null)
     {
         Blocker = blocker;
         this.canBlockAttackType = canBlockAttackType;

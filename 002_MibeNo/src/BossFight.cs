@@ -4,18 +4,16 @@ using System.Linq;
 using DG.Tweening;
 using NaughtyAttributes;
 using ValvaZa.DiscoSamurai.BossFights;
-using Savegames;
 using MibeNo.Audio;
 using MibeNo.Dialogues;
+using MibeNo.MovementSystems;
 using MibeNo.Utility;
 using UnityEngine;
 using Utility;
-using IK;
-using CombatSystem;
 using ValvaZa.DiscoSamurai;
 using static BossFightConfig;
-using static EnemySequencesSystem;
-using Ink;
+using EnemySequencesSystem;
+using MibeNo;
 
 /// <summary>
 /// Upravena trida, nebude spouset cutscenu s cernymi pruhy diky time pressure (escapuje se velmi rychle).
@@ -207,7 +205,7 @@ public class BossFight : MonoBehaviour
             // enemies
             Vector3 playerPosition = combatManager.Player.transform.position;
             List<SpawnPoint> spawnPoints = combatManager.CurrentEnemyGroupsSpawner.SpawnPoints
-                .GetSpawnPointsPrioritized(playerPosition, bossEnemy.CharacterMovement.Position)
+                .GetSpawnPointsPrioritized(playerPosition, new[] { bossEnemy.CharacterMovement.Position })
                 .ToList();
 
             IEnumerable<EnemyDefinition> enemiesToSpawn = summonEnemiesConfig.Enemies.Where(x => x != null);
@@ -308,7 +306,7 @@ public class BossFight : MonoBehaviour
         // Spawn point comes from arena if provided; otherwise fall back to closest/prioritized group spawn point
         ISpawnPoint spawnPoint = config.BossSpawnpoint != null
             ? (GameManager.Instance.LevelsPlayer.CurrentLevel as DefaultLevel).LevelInstance.Arena.EnemySpawner.CreateSpawnpointAtTransform(config.BossSpawnpoint)
-            : combatManager.CurrentEnemyGroupsSpawner.SpawnPoints.GetSpawnPointsPrioritized(combatManager.Player.transform.position)
+            : combatManager.CurrentEnemyGroupsSpawner.SpawnPoints.GetSpawnPointsPrioritized(combatManager.Player.transform.position, null)
                 .First();
 
         bossEnemy.CharacterMovement.PutAtPosition(spawnPoint.Position);
@@ -588,7 +586,7 @@ public class BossFight : MonoBehaviour
                 int nextEventStepIndex = currentGrenadesSpawnStepIndex + 1;
                 var nextStep = config.Steps.ElementAtOrDefault(nextEventStepIndex);
 
-                if (nextStep != null && nextStep.StepType == GrenadesStepType.Grenades)
+                if (nextStep != null && nextStep.StepType == GrenadesSpawnStepType.Spawn)
                 {
                     bossEnemy.UniversalSimpleAction.Perform(() => bossEnemy.CharacterAnimations.GrenadeAttack_Prepare.Play(), 1);
 
@@ -611,7 +609,7 @@ public class BossFight : MonoBehaviour
                         if (nextEventStepIndex >= 0)
                         {
                             var step = nextStep;
-                            if (step.StepType == GrenadesStepType.Grenades)
+                            if (step.StepType == GrenadesSpawnStepType.Spawn)
                             {
                                 foreach (var groupToSpawn in step.GroupsToSpawn)
                                 {

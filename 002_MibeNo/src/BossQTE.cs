@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using MibeNo.Audio;
-using MibeNo.Effects.Generation;
+using MibeNo.MovementSystems;
 using MibeNo.Utility;
 using UnityEngine;
 using UnityEngine.Audio;

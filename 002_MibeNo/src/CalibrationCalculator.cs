@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MibeNo.Utility;
 using UnityEngine;
+using Utility;
 
 /// <summary>
 /// Pairs recorded input times with beat times to estimate how early or late the player presses on

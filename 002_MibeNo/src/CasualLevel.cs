@@ -1,13 +1,11 @@
 using DG.Tweening;
-using Dialogues;
-using Dialogues.Actions;
 using LevelFlow;
 using System;
-using MibeNo.Dialogues.Actions;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.Serialization;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Story level that respawns its instance from levelTemplate on every load and restart, then drives

@@ -4,6 +4,7 @@ using System.Linq;
 using MibeNo.Utility;
 using UnityEngine;
 using LevelFlow;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// A level built from rooms; references are gathered once in Configure and serialized for later

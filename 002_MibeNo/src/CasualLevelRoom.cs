@@ -1,9 +1,9 @@
 using Cinemachine;
 using GameplayBackgrounds;
-using LevelTransitions;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
+using MibeNo.MovementSystems;
 
 public class CasualLevelRoom : MonoBehaviour
 {
@@ -21,7 +21,7 @@ public class CasualLevelRoom : MonoBehaviour
     [SerializeField] private ArenaCameraFocusPoint cameraFollow;
     [SerializeField] private RoomsController roomsController;
 
-    private Level levelTransitionsLevel;
+    private LevelTransitions.Level levelTransitionsLevel;
     private ILightSettings? lightSettings;
     [SerializeField, HideInInspector] private RoomExit[] roomExits;
     [SerializeField, HideInInspector] private Light[] directionalLights;
@@ -86,9 +86,9 @@ public class CasualLevelRoom : MonoBehaviour
             }
         }
 
-        levelTransitionsLevel = new Level(
-          world: gameObject,
-          background: backgroundDefinition,
+        levelTransitionsLevel = new LevelTransitions.Level(
+          gameObject: gameObject,
+          backgroundDefinition: backgroundDefinition,
           lightSettings: lightSettings);
 
         // The shared defaults run before the time-of-day hook, so that hook can override them.

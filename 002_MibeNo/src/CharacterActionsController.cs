@@ -5,6 +5,7 @@ using MibeNo.CameraUtils;
 using MibeNo.Debugging;
 using MibeNo.Utility;
 using UnityEngine;
+using MibeNo.MovementSystems;
 
 public class CharacterActionsController : MonoBehaviour
 {

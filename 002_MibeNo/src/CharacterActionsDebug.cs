@@ -5,6 +5,7 @@ using System.Text;
 using MibeNo.CharacterActionsSystem;
 using TMPro;
 using UnityEngine;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Shows the player's in-progress actions and the last five interrupt messages in a text panel.

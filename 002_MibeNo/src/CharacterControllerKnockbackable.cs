@@ -2,6 +2,7 @@ using DG.Tweening;
 using MibeNo.MovementSystems;
 using MibeNo.Utility;
 using UnityEngine;
+using MibeNo;
 
 /// <summary>
 /// Applies knockback to a character-controller-driven character, either as an impulse or as a timed
@@ -108,7 +109,8 @@ public class CharacterControllerKnockbackable : MonoBehaviour, IKnockbackable
         // Faces away from the destination, so the character looks toward where it is pushed from.
         characterDirection.FaceDirection(SpaceUtils.OnlyXZ(transform.position - destination).normalized);
 
-        var moveTween = transform.DOMove(destination, duration).OnComplete(() =>
+        Tween moveTween = null;
+        moveTween = transform.DOMove(destination, duration).OnComplete(() =>
         {
             physicsState.UnRegisterUnstoppableMovement();
             feetParticlesController.UnregisterFeetParticlesActivator(this);

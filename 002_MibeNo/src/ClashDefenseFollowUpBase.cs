@@ -1,5 +1,4 @@
 using MibeNo.CharacterActionsSystem;
-using MibeNo.GenericRhythm;
 using UnityEngine;
 
 /// <summary>

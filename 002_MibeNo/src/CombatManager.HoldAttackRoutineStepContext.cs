@@ -1,4 +1,5 @@
 using UnityEngine;
+using MibeNo.MovementSystems;
 
 public partial class CombatManager
 {

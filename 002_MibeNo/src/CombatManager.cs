@@ -4,6 +4,7 @@ using System.Linq;
 using MibeNo.Utility;
 using UnityEngine;
 using Utility;
+using MibeNo.MovementSystems;
 public partial class CombatManager : MonoBehaviour
 {
     [field: SerializeField]
@@ -330,6 +331,16 @@ public partial class CombatManager : MonoBehaviour
     public void UnregisterEnemyLightAttack(TimeWindowEnemyLightAttack attack)
     {
         registeredEnemyLightAttacks.Remove(attack);
+    }
+
+    /// <summary>
+    /// Resolves the registered light attacks against this beat's response, then clears them; each
+    /// hit result is wrapped in the manager's AttackResult with its double-attack flag.
+    /// </summary>
+    public IReadOnlyList<AttackResult> PerformRegisteredLightAttacks(EnemyController parryMatchedEnemy, TimedEvent timedEvent, bool playerPerformedInput, AttackResponse attackResponse, double time)
+    {
+        var results = PerformRegisteredParryableAttacks<TimeWindowEnemyLightAttack, AttackHit.Result>(registeredEnemyLightAttacks, registeredEnemyLightAttacks.Clear, parryMatchedEnemy, timedEvent, playerPerformedInput, attackResponse, time);
+        return results.Select(x => new AttackResult(x.User, x.TargetHits, x.ExecutedTargets, x.IsPartOfDoubleAttack)).ToList();
     }
     public IReadOnlyList<IRangedDestructibleAttack.AttackResult> PerformRegisteredRangedAttacks(TimedEvent timedEvent, bool playerPerformedInput, AttackResponse attackResponse, double time)
     {

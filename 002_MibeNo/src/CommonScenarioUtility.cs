@@ -3,12 +3,12 @@ using System.Collections;
 using Cinemachine;
 using DG.Tweening;
 using GameplayBackgrounds;
-using MibeNo.CameraControl;
 using MibeNo.Dialogues;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Video;
 using Utility.Events;
+using MibeNo.MovementSystems;
 
 public class CommonScenarioUtility : MonoBehaviour
 {

@@ -1,6 +1,6 @@
 using System.Linq;
 using UnityEngine;
-using Utility = MibeNo.Utility;
+using MibeNo.Utility;
 
 
 public class ConeAttackShape : AttackShape
@@ -23,7 +23,7 @@ public class ConeAttackShape : AttackShape
 
         rb.rotation = Quaternion.LookRotation(attackDirection);
 
-        Collider[] colliders = Utility.PhysicsUtils.Overlap(collider, hitLayers, QueryTriggerInteraction.Ignore);
+        Collider[] colliders = PhysicsUtils.Overlap(collider, hitLayers, QueryTriggerInteraction.Ignore);
 
         rb.rotation = prevRotation;
 
@@ -37,7 +37,7 @@ public class ConeAttackShape : AttackShape
     {
         // A target standing on the same spot in XZ (within 0.01) counts as inside, since a
         // zero-length direction has no usable angle.
-        if (Vector3.Distance(Utility.SpaceUtils.OnlyXZ(position), Utility.SpaceUtils.OnlyXZ(transform.position)) < 0.01f)
+        if (Vector3.Distance(SpaceUtils.OnlyXZ(position), SpaceUtils.OnlyXZ(transform.position)) < 0.01f)
         {
             return true;
         }
@@ -46,7 +46,7 @@ public class ConeAttackShape : AttackShape
 
         // Compared against half the angle: with 90 degrees, targets up to 45 degrees either side
         // of forward are hit.
-        return Vector3.Angle(Utility.SpaceUtils.OnlyXZ(transform.forward), direction) <= coneAngle / 2;
+        return Vector3.Angle(SpaceUtils.OnlyXZ(transform.forward), direction) <= coneAngle / 2;
     }
 
     private void OnDrawGizmosSelected()

@@ -2,6 +2,7 @@ using DG.Tweening;
 using NaughtyAttributes;
 using UnityEngine;
 using UnityEngine.UI.Extensions;
+using MibeNo.MovementSystems;
 
 public class DamageOverlay : MonoBehaviour
 {

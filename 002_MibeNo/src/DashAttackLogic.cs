@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MibeNo.MovementSystems;
 using UnityEngine;
+using MibeNo.Utility;
 
 /// <summary>
 /// Dash attack: moves the user up to the best reachable target, or a short fixed distance in the

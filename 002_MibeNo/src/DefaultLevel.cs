@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Cinemachine;
 using DG.Tweening;
-using DiscoSamurai.Levels;
 using GameplayBackgrounds;
 using LevelFlow;
-using Localization;
 using ValvaZa.DiscoSamurai.Keychains.UnlockConditions;
 using MibeNo.Utility;
 using Unity.AI.Navigation;
@@ -16,8 +14,9 @@ using UnityEngine.AI;
 using UnityEngine.Localization;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.Serialization;
-using UnityMusicTimeline;
 using Utility;
+using MibeNo;
+using MibeNo.MovementSystems;
 
 public class DefaultLevel : Level
 {

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.AI;
 using Unity.AI.Navigation;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Lifetime: SetValues/Setup, PerformTransition, optional RequestExit, then Destroy, which also
@@ -128,13 +129,13 @@ public class DefaultLevelInstance : MonoBehaviour, IExitableLevel
     {
         levelTransitions.Show(
             levelTransitionsLevel,
-            onCoverShown: () => {
+            onPreviousLevelHidden: () => {
                 // Hazards start only once the transition cover is fully shown, so electric floor
                 // beats count from the moment the level is hidden behind the cover.
                 HazardsContext.Activate(combatManager, electricFloorStartBeat);
                 onTransition?.Invoke();
             },
-            uncoverDelay: .1f
+            levelHiddenDelay: .1f
         );
         
         // These run immediately, not in the cover callback, so the camera and player are already
@@ -164,11 +165,11 @@ public class DefaultLevelInstance : MonoBehaviour, IExitableLevel
         // The transition callback runs in the position step, right before the player is moved, so
         // the level is visible at the moment the player lands.
         return commonScenarioUtility.CreateSpawnSequence(arena,
-            setPlayerPosition: () => {
+            performLevelTransition: () => {
                 performLevelTransition?.Invoke();
                 this.PutPlayerAtSpawnPoint(spawnpoint);
             },
-            spawn: () => {
+            onSpawn: () => {
                 player.ModelController.SetVirtualModel();
                 player.FX.ShowIndicators();
                 

@@ -1,5 +1,6 @@
 using NaughtyAttributes;
 using MibeNo.Audio;
+using MibeNo.MovementSystems;
 using MibeNo.Utility;
 using UnityEngine;
 

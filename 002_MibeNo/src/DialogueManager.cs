@@ -4,6 +4,7 @@ using MibeNo.Dialogues;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Runs one dialogue at a time, blocking player actions through an inactivity source until the

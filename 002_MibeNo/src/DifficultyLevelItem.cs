@@ -3,7 +3,6 @@ using MibeNo.UI.Animations;
 using MibeNo;
 using UnityEngine;
 using MibeNo.Audio;
-using MibeNo.Common.Audio;
 
 /// <summary>
 /// One selectable difficulty entry; a locked entry ignores all visual state changes and is never

@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Localization;
+using MibeNo.MovementSystems;
 
 [CreateAssetMenu(menuName = "Tutorial/Combat/Double Parry")]
 public class DoubleParryTutorial : CombatTutorial

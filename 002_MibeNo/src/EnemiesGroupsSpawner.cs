@@ -5,6 +5,7 @@ using MibeNo.Audio;
 using UnityEngine;
 using Utility;
 using Utility.Events;
+using MibeNo.MovementSystems;
 using Random = UnityEngine.Random;
 
 /// <summary>
@@ -382,7 +383,7 @@ public class EnemiesGroupsSpawner : MonoBehaviour
 public static class SpawnUtils
 {
     // Returns given spawn points, sorted by priority in decreasinng order (first one has most priority)
-    public static IEnumerable<T> GetSpawnPointsPrioritized<T>(IEnumerable<T> spawnPoints, Vector3 playerPos, ICollection<Vector3> enemiesPositions) where T : ISpawnPoint
+    public static IEnumerable<T> GetSpawnPointsPrioritized<T>(this IEnumerable<T> spawnPoints, Vector3 playerPos, ICollection<Vector3> enemiesPositions) where T : ISpawnPoint
     {
         // Score is highest at 5 units from the player, falling linearly to 0 at 0 and at 12 units
         // and negative beyond; e.g. 8.5 units gives (12-8.5)/7 = 0.5.

@@ -8,6 +8,7 @@ using UnityEngine;
 using MibeNo.CharacterActionsSystem;
 using Utility;
 using Utility.Events;
+using MibeNo.MovementSystems;
 using static TimeWindowManager;
 using IAnimation = MibeNo.Animations.IAnimation;
 
@@ -217,7 +218,7 @@ public abstract class EnemyHoldAttack<TGuardBrokenAction, TClashLostAction, TCla
         if (requireMiss)
             hitTargets = new Entity[0];
 
-        var attackResult = attack.Perform(direction, timedEvent, targets: hitTargets);
+        var attackResult = attack.Perform(direction, timedEvent, null, targetsOverride: hitTargets);
         return attackResult;
     }
 
@@ -371,8 +372,10 @@ public abstract class EnemyHoldAttack<TGuardBrokenAction, TClashLostAction, TCla
                 // This local shadows the serialized attack field. It is only used to check parry
                 // positioning, and the strike later still uses the field.
                 var enemyController = user.GetComponent<EnemyController>();
+                var lightAttackAction = enemyController.CombatToolkit.LightAttackComboAction;
                 var attack = new TimeWindowEnemyLightAttack(enemyController,
-                    enemyController.CombatToolkit.LightAttackComboAction.MinDistanceFromTarget);
+                    lightAttackAction.MinDistanceFromTarget, lightAttackAction.PreferredDashDistanceWithTarget,
+                    lightAttackAction.PerformWithDash, lightAttackAction.Perform, lightAttackAction.GetObstaclesToDestroy, null);
 
                 // A correct answer starts a clash only if the player can be placed for the parry.
                 // Otherwise the strike goes ahead with requireMiss, so a correct answer is never

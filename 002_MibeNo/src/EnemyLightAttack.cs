@@ -65,15 +65,13 @@ public class EnemyLightAttack : MonoBehaviour,
         characterAnimations.LightAttack.Play(attackIndex, RhythmContext.BeatSystem.SecondsPerBeat);
         characterDirection.FaceDirection(direction.TopDown2DTo3D());
         dashAttackLogic.Perform(targets, direction);
-        // Every light-attack path hits all targets, ignores invincibility and shows visuals; only
-        // the target source differs between overloads.
+        // Every light-attack path hits all its targets and shows hit FX; only the target source
+        // differs between overloads.
         return meleeAttackLogic.Perform(targets: targets,
                                   timedEvent: timedEvent,
                                   attackResponse: attackResponse,
                                   time: time,
-                                  hitAll: true,
-                                  ignoreInvincibility: true,
-                                  visuals: true);
+                                  useHitFX: true);
     }
     public AttackHit.Result PerformWithDash(Entity target, TimedEvent timedEvent, Vector2 direction, AttackResponse attackResponse, double time)
     {
@@ -88,9 +86,7 @@ public class EnemyLightAttack : MonoBehaviour,
                                   timedEvent: timedEvent,
                                   attackResponse: attackResponse,
                                   time: time,
-                                  hitAll: true,
-                                  ignoreInvincibility: true,
-                                  visuals: true);
+                                  useHitFX: true);
     }
     /// <summary>
     /// Same as the targeted dash variant but without moving the character.
@@ -103,9 +99,7 @@ public class EnemyLightAttack : MonoBehaviour,
                                               timedEvent: timedEvent,
                                               attackResponse: attackResponse,
                                               time: time,
-                                              hitAll: true,
-                                              ignoreInvincibility: true,
-                                              visuals: true);
+                                              useHitFX: true);
     }
     public void Prepare(TimedEvent timedEvent)
     {

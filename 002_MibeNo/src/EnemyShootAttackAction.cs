@@ -1,4 +1,3 @@
-using EnemySequencesSystem.CharacterActionExtensions;
 using MibeNo.CharacterActionsSystem;
 using UnityEngine;
 using EnemySequencesSystem;

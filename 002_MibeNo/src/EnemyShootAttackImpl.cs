@@ -50,7 +50,7 @@ public class EnemyShootAttackImpl : Attack
             {
                 // Blocked: no targets are hit, and attack components are not told the attack was
                 // performed.
-                return new EnemyShootAttack.AttackResult(System.Array.Empty<TargetHit>(), hitObstacle, hitExplosiveObstacle);
+                return new EnemyShootAttack.AttackResult(System.Array.Empty<TargetHit>(), hitObstacle, hitExplosiveObstacle, true);
             }
             else
             {
@@ -59,8 +59,8 @@ public class EnemyShootAttackImpl : Attack
                 {
                     attackComponent.OnPerform(enemiesToHit);
                 }
-                var attackHits = AttackHit.PerformAttack(enemiesToHit, timedEvent, null, deflectOnCloseTargets: true, rotateTowardsTargetDuringAttack: true);
-                return new EnemyShootAttack.AttackResult(attackHits.TargetHits);
+                var attackHits = AttackHit.PerformAttack(enemiesToHit, timedEvent, null);
+                return new EnemyShootAttack.AttackResult(attackHits.TargetHits, null, null, attackHits.DealDamage);
             }
         }
         else
@@ -68,7 +68,7 @@ public class EnemyShootAttackImpl : Attack
             // With no enemy the shot still travels along the aim direction and can hit an
             // obstacle.
             GetObstacleInPath(direction, out DestructibleBehaviour hitObstacle, out ExplosiveBehaviour hitExplosiveObstacle);
-            return new EnemyShootAttack.AttackResult(System.Array.Empty<TargetHit>(), hitObstacle, hitExplosiveObstacle);
+            return new EnemyShootAttack.AttackResult(System.Array.Empty<TargetHit>(), hitObstacle, hitExplosiveObstacle, true);
         }
     }
 

@@ -3,6 +3,7 @@ using MibeNo.Audio;
 using MibeNo.Utility;
 using UnityEngine;
 using Utility.Events;
+using MibeNo.MovementSystems;
 
 
 public class ExplosiveBehaviour : MonoBehaviour {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using MibeNo;
 using UnityEngine;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Shows a timing circle that shrinks toward each queued event's target time, plus a flash circle

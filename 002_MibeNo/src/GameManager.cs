@@ -15,6 +15,8 @@ using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Utility;
+using MibeNo.MovementSystems;
+using MibeNo;
 using Debug = UnityEngine.Debug;
 using Input = UnityEngine.Input;
 using Object = System.Object;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MibeNo;
-using MibeNo.SoundSystem;
 using UnityEngine;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Collects per-level stats by hooking gameplay events once in Init; each stat registers a

@@ -4,6 +4,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Localization;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Wires the gameplay subsystems to the player and rhythm context for one play session.

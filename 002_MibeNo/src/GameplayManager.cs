@@ -8,6 +8,7 @@ using LevelFlow;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Video;
+using MibeNo.MovementSystems;
 using Object = UnityEngine.Object;
 
 /// <summary>

@@ -6,7 +6,6 @@ using MibeNo.UI.Animations;
 using MibeNo.UI.ScreensManagement;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Utility.SaveSystem;
 
 /// <summary>
 /// Pause overlay for gameplay: routes pause-screen choices to the owner's callbacks and shows or

@@ -8,6 +8,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utility;
 using Utility.Events;
+using MibeNo;
+using MibeNo.MovementSystems;
 using Random = UnityEngine.Random;
 
 /// <summary>

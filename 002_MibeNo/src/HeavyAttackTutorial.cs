@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Localization;
+using MibeNo.MovementSystems;
 
 [CreateAssetMenuAttribute(menuName = "Tutorial/Combat/Heavy attack")]
 public class HeavyAttackTutorial : CombatTutorial

@@ -1,5 +1,4 @@
 using InputActionsSystem;
-using MibeNo.Common.Text;
 using MibeNo.Utility;
 using UnityEngine;
 using UnityEngine.Localization;

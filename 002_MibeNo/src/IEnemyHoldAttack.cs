@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// A hold attack spread over four beat calls, meant to be called in order.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DamageSystem;
 using UnityEngine;
 
 public interface ISpawnPoint

@@ -4,8 +4,8 @@ public static class KeychainsDescriptionsUI {
         return $"<color=white><b>({text})</b></color>";
     }
     
-    public static string AsChange( int initialValue, int changedValue) {
-        return AsChange(initialValue.ToString(), changedValue.ToString());
+    public static string AsChange( int from, int to) {
+        return AsChange(from.ToString(), to.ToString());
     }
     
     public static string AsChange( string initialValue, string changedValue) {

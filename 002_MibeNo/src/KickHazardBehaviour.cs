@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using MibeNo.Utility;
 using UnityEngine;
+using MibeNo.MovementSystems;
 
 
 public class KickHazardBehaviour : MonoBehaviour, IEnvironmentHazard {

@@ -6,6 +6,7 @@ using MibeNo.Utility;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Localization;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Scripted end of the final fight: places both characters, plays dialogue, waits for a kick press,

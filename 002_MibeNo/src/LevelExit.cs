@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Localization;
 using MibeNo.Dialogues;
+using MibeNo;
 
 /// <summary>
 /// An exit is live only when its own flag is on and no local or global deactivator is registered;

@@ -57,7 +57,7 @@ public class LevelMeshMerger
     }
     
     public List<MeshFilter> SearchByChildNames(
-        Transform root, string[] correctChildrenKeywords
+        Transform root, params string[] correctChildrenKeywords
     ) {
         var meshFilters = new List<MeshFilter>();
         

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MibeNo.MovementSystems;
 using MibeNo.Utility;
 using UnityEngine;
 using Utility;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NaughtyAttributes;
 using MibeNo.UI.Animations;
-using MibeNo.UI.Loading;
 using MibeNo.UI.ScreensManagement;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using MibeNo;
 
 public class MusicController : MonoBehaviour
 {

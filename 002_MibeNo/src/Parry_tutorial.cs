@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Localization;
+using MibeNo.MovementSystems;
 
 [CreateAssetMenu(menuName = "Tutorial/Combat/Parry")]
 public class ParryTutorial : CombatTutorial

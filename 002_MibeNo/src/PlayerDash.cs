@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using MibeNo.Utility;
 using Utility.Events;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Beat-timed dash. Spending a charge skips refilling on the next closed window, and later windows

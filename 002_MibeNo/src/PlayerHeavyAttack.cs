@@ -6,6 +6,7 @@ using DG.Tweening;
 using MibeNo.Utility;
 using UnityEngine;
 using Utility;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Heavy attack charged on one rhythm event and released on a later one; Prepared is true only

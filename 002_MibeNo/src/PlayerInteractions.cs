@@ -7,6 +7,7 @@ using MibeNo.Audio;
 using MibeNo.CharacterActionsSystem;
 using UnityEngine;
 using Utility;
+using MibeNo.MovementSystems;
 using static PlayerInteractions;
 
 /// <summary>

@@ -1,12 +1,10 @@
-using ValvaZa.CustomSongs;
-
 public class PlayerProfile {
 	public PlaythroughData PlaythroughData { get; }
 	public bool BeatenGame { get; private set; }
 
-	public Song CustomSong { get; private set; }
+	public ValvaZa.CustomSongs.Song CustomSong { get; private set; }
 
-	public PlayerProfile(PlaythroughData playthroughData, bool beatenGame, Song customSong) {
+	public PlayerProfile(PlaythroughData playthroughData, bool beatenGame, ValvaZa.CustomSongs.Song customSong) {
 		PlaythroughData = playthroughData;
 		BeatenGame = beatenGame;
 		CustomSong = customSong;
@@ -19,7 +17,7 @@ public class PlayerProfile {
 	/// <summary>
 	/// Returns the song it was given, so the call can be used as a value.
 	/// </summary>
-	public Song SetCustomSong(Song customSong) {
+	public ValvaZa.CustomSongs.Song SetCustomSong(ValvaZa.CustomSongs.Song customSong) {
 		return CustomSong = customSong;
 	}
 }

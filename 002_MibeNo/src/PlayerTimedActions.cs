@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Builds every beat-timed player action once in Awake; input code schedules them, and each takes
@@ -80,7 +81,8 @@ public class PlayerTimedActions : MonoBehaviour
                     new AttackResponse(
                         user.gameObject,
                         attackType => AttackBlockRelations.IsBlockTypeCorrect(attackType, BlockType.Light)
-                    )
+                    ),
+                    playerActions.Clash
                 )
                 {
                     ReleasedClash = true
@@ -103,7 +105,8 @@ public class PlayerTimedActions : MonoBehaviour
                         user.gameObject,
                         _ => true,
                         true
-                    )
+                    ),
+                    playerActions.GrabClash
                 )
                 {
                     ReleasedGrab = true
@@ -168,7 +171,7 @@ public class PlayerTimedActions : MonoBehaviour
                         AttackResponse attackResponse = new AttackResponse(
                             user,
                             attackType => AttackBlockRelations.IsBlockTypeCorrect(attackType, responseBlockType),
-                            autoNextDirection: responseBlockType == BlockType.Dodge
+                            dodge: responseBlockType == BlockType.Dodge
                         );
                         // The dash is handed back as a delegate to be run by the window manager
                         // rather than run here.
@@ -186,7 +189,7 @@ public class PlayerTimedActions : MonoBehaviour
                         return new AttackResponse(
                             user,
                             attackType => AttackBlockRelations.IsBlockTypeCorrect(attackType, BlockType.Dodge),
-                            autoNextDirection: true
+                            dodge: true
                         );
                     });
             },

@@ -9,6 +9,8 @@ using ValvaZa.DiscoSamurai.Racing;
 using UnityEngine;
 using UnityEngine.Video;
 using Utility;
+using MibeNo.MovementSystems;
+using MibeNo;
 
 /// <summary>
 /// A racing stage driven by a timeline: opening dialogue and tutorial, obstacle rows synced to the

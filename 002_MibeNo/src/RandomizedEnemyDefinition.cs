@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Content.Enemies.Scripts.Definitions;
-using Content.Enemy.Scripts.AI;
 using EnemyAISystems;
 using EnemySequencesSystem;
 using UnityEngine;

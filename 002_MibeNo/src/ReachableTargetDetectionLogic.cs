@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using MibeNo.Dialogues;
-using MibeNo.Environment.Teleporters;
 using MibeNo.MovementSystems;
 using MibeNo.Utility;
 using UnityEngine;

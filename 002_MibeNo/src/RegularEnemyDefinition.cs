@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Content.Enemies.Scripts.Definitions;
 using EnemyAISystems;
 using EnemySequencesSystem;
 using UnityEngine;

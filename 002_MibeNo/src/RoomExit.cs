@@ -1,11 +1,11 @@
 using System;
 using DG.Tweening;
-using Gameplay.Utility;
 using MibeNo.Audio;
 using MibeNo.Dialogues;
-using MibeNo.Level;
 using UnityEngine;
 using UnityEngine.Localization;
+using MibeNo;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Interactable room exit that plays optional dialogues and level events around moving the player

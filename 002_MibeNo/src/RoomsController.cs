@@ -1,9 +1,9 @@
 using Cinemachine;
-using Gameplay.Utility;
 using System.Collections.Generic;
 using MibeNo.Utility;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Switches the visible room and its camera, and places the player at a destination exit.

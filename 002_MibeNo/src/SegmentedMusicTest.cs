@@ -2,6 +2,7 @@ using System.Collections;
 using DG.Tweening;
 using UnityEngine;
 using NaughtyAttributes;
+using MibeNo;
 
 /// <summary>
 /// Play-mode harness for the segmented song player: starts a test song, flashes a circle on each

@@ -1,4 +1,3 @@
-using ValvaZa.CustomSongs;
 using System;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -24,9 +23,9 @@ public class SelectedSongUI : MonoBehaviour
 
     public event Action OnChangeSongRequested;
 
-    private Song song;
+    private ValvaZa.CustomSongs.Song song;
 
-    public Song Song => song;
+    public ValvaZa.CustomSongs.Song Song => song;
 
     private void Start()
     {
@@ -45,7 +44,7 @@ public class SelectedSongUI : MonoBehaviour
         };
     }
 
-    public void SetSong(Song song)
+    public void SetSong(ValvaZa.CustomSongs.Song song)
     {
         this.song = song;
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Localization;
+using MibeNo.MovementSystems;
 
 [CreateAssetMenu(menuName = "Tutorial/Combat/Shoot attack")]
 public class ShootTutorial : CombatTutorial

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Localization;
 using SettingsScreenSystem;
+using MibeNo;
 using MibeNo.Audio;
 using MibeNo.UI.Animations;
 using MibeNo.UI.ScreensManagement;
@@ -269,7 +270,7 @@ public class SimpleCalibrationScreen : MonoBehaviour, IScreen
 
     private void PlayCalibrationSong()
     {
-        calibrationRoom.RhythmContext.MusicController.PlaySegmentedSong(calibrationSong, shouldStartFromZero: true,
+        calibrationRoom.RhythmContext.MusicController.PlaySegmentedSong(calibrationSong, restart: true,
             new FadeableSegmentedSongPlayer.SongStartConfig()
             {
                 FadeConfig = new FadeableSegmentedSongPlayer.FadeConfig() { Enabled = false }

@@ -4,6 +4,7 @@ using MibeNo.Audio;
 using MibeNo.Utility;
 using UnityEngine;
 using Utility.Events;
+using MibeNo.MovementSystems;
 
 /// <summary>
 /// Places enemies at a point, fades them in over one beat, and holds their final setup until the

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using MibeNo.CharacterActionsSystem;
 
 /// <summary>
 /// Tutorial run in three phases: light attacks, then blocks, then alternating attack and block

@@ -75,8 +75,8 @@ public class Stagger : CharacterActionBase, IInterruptableAction, ITimedAction
             characterAnimations.StaggerPose.Play();
             movementController.Stop();
 
-            // timeIndependent ignores timeScale; pausing is handled only through the tracker.
-            performTween = DOVirtual.DelayedCall(duration, () => InProgress = false, timeIndependent: true);
+            // ignoreTimeScale ignores timeScale; pausing is handled only through the tracker.
+            performTween = DOVirtual.DelayedCall(duration, () => InProgress = false, ignoreTimeScale: true);
 
             tweenTracker.Register(performTween);
         });

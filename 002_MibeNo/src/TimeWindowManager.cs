@@ -6,6 +6,7 @@ using MibeNo.Audio;
 using Unity.VisualScripting;
 using UnityEngine;
 using Utility;
+using MibeNo.MovementSystems;
 using static CombatManager;
 using Random = System.Random;
 using ValueTuple = System.ValueTuple;
@@ -83,8 +84,8 @@ public class TimeWindowManager : MonoBehaviour
         // window without action.
         if (currentTimedEvent != null && combatManager.HalfBeatAttacksPresent() && TimeContext.TimeAtFrameStart > GetHalfBeatAutoPerformTime())
         {
-            var halfBeatLightAttacks = combatManager.PerformRegisteredHalfBeatLightAttacks(timeAtPerform: TimeContext.TimeAtFrameStart);
-            var halfBeatAttackResults = combatManager.PerformRegisteredHalfBeatAttacks();
+            var halfBeatLightAttacks = combatManager.PerformRegisteredHalfBeatLightAttacks(null, false, null, TimeContext.TimeAtFrameStart);
+            var halfBeatAttackResults = combatManager.PerformRegisteredHalfBeatAttacks(null);
             var halfBeatResults = halfBeatLightAttacks.Concat(halfBeatAttackResults.Select(x => x.Item2)).ToList();
             PerformHalfBeatAttacksPostureCheck(halfBeatResults);
             foreach (EnemyController registeredEnemy in combatManager.RegisteredEnemies)
@@ -163,9 +164,9 @@ public class TimeWindowManager : MonoBehaviour
         if (!currentTimedEventUsedDash && !isDash && combatManager.HalfBeatAttacksPresent())
         {
             var attackResponse = createAttackResponse.Invoke();
-            // The half-beat light attacks are forced to count as parried, using the frame-start
-            // DSP time.
-            var halfBeatLightAttacks = combatManager.PerformRegisteredHalfBeatLightAttacks(attackResponse: attackResponse, forceParry: true, timeAtPerform: SmoothDSP.ValueOnFrameStart);
+            // The half-beat light attacks count the player's input, using the frame-start DSP
+            // time.
+            var halfBeatLightAttacks = combatManager.PerformRegisteredHalfBeatLightAttacks(null, true, attackResponse, SmoothDSP.ValueOnFrameStart);
             var halfBeatAttackResults = combatManager.PerformRegisteredHalfBeatAttacks(attackResponse);
 
             PositionPlayerBasedOnRangedAttackBlock(halfBeatAttackResults, Singleton<GameplayManager>.GetInstance().Player);
@@ -818,8 +819,8 @@ public class TimeWindowManager : MonoBehaviour
     public class WindowContext
     {
         public TimedEventTriggerResult TimedEventTriggerResult { get; }
-        public IReadOnlyList<IAttack> RegisteredAttacks { get; }
-        public WindowContext(TimedEventTriggerResult timedEventTriggerResult, IReadOnlyList<IAttack> registeredAttacks)
+        public IReadOnlyList<CombatManager.IAttack> RegisteredAttacks { get; }
+        public WindowContext(TimedEventTriggerResult timedEventTriggerResult, IReadOnlyList<CombatManager.IAttack> registeredAttacks)
         {
             TimedEventTriggerResult = timedEventTriggerResult;
             RegisteredAttacks = registeredAttacks;

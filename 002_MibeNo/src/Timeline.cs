@@ -3,6 +3,7 @@ using DG.Tweening;
 using MibeNo.Dialogues;
 using UnityEngine;
 using UnityEngine.Video;
+using MibeNo.MovementSystems;
 
 public class CallbackTimelineAction : ITimelinePlayerAction
 {

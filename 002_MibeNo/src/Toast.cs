@@ -1,5 +1,6 @@
 using UnityEngine;
 using TMPro;
+using MibeNo.UI.Animations;
 
 
 public class Toast : MonoBehaviour

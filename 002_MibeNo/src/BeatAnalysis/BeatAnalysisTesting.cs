@@ -59,7 +59,7 @@ namespace BeatAnalysis
 		public void TestBeatAnalyzer()
 		{
 			BeatAnalyzer analyzer = new BeatAnalyzer();
-			BeatAnalyzer.AnalysisResult analysisResult = analyzer.Analyze(testClip);
+			BeatAnalyzer.AnalysisResult analysisResult = analyzer.Analyze(testClip, null);
 			Debug.Log(
 				$"Result - BPM: {analysisResult.DetectedBPM:0.000}  Offset: {analysisResult.DetectedNormalizedOffset:0.000}  Analysis duration: {analysisResult.AnalysisDuration:0.000}");
 		}
@@ -221,7 +221,7 @@ namespace BeatAnalysis
 			Log("Convert to mono");
 
 			// Calculate complex dimension
-			ComplexDimensionCalculator.CalculatedStationaritiesData stationaritiesData = new ComplexDimensionCalculator()
+			ComplexDimensionCalculator.CalculationResult stationaritiesData = new ComplexDimensionCalculator()
 				.Calculate(monoSignal, clip.frequency,
 					new List<ComplexDimensionCalculator.CalculationFrequencyRange>()
 					{

@@ -43,9 +43,9 @@ namespace BeatAnalysis
             return output;
         }
 
-        public override DiscreteSignal ApplyTo(DiscreteSignal signal, FilteringMethod method = FilteringMethod.Difference)
+        public override DiscreteSignal ApplyTo(DiscreteSignal signal, FilteringMethod method = FilteringMethod.DifferenceEquation)
         {
-            if(method != FilteringMethod.Difference)
+            if(method != FilteringMethod.DifferenceEquation)
             {
                 return base.ApplyTo(signal, method);
             }

@@ -1,4 +1,3 @@
-using MegaPotatoCG.Customizer;
 using UnityEngine;
 
 namespace CharacterCreation

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using JetBrains.Annotations;
 using MibeNo.CharacterActionsSystem;
-using MibeNo.Utility.Editor;
 using UnityEngine;
 
 namespace EnemySequencesSystem

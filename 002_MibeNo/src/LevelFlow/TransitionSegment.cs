@@ -1,6 +1,8 @@
 using System;
 using UnityEngine;
 using UnityEngine.Localization;
+using MibeNo;
+using MibeNo.MovementSystems;
 
 namespace LevelFlow
 {

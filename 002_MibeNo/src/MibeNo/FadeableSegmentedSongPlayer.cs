@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using MibeNo.Utility;
+using Utility;
 using UnityEngine;
 
 namespace MibeNo
@@ -56,7 +56,7 @@ namespace MibeNo
                         // The fade starts at the requested DSP time, as an offset from this frame;
                         // with no start time it begins at once.
                         currentPlayer.FadeOut(songStartConfig?.FadeConfig?.Duration ?? 1.0f,
-                            startDspTime: (float)(songStartConfig?.StartDspTime - SmoothDSP.ValueOnFrameStart ?? 0.0));
+                            fadeStartDelay: (float)(songStartConfig?.StartDspTime - SmoothDSP.ValueOnFrameStart ?? 0.0));
                     }
                     else
                     {
@@ -116,7 +116,7 @@ namespace MibeNo
 
         public void FadeOut(float fadeDuration)
         {
-            System.Array.ForEach(Players, player => player.FadeOut(fadeDuration));
+            System.Array.ForEach(Players, player => player.FadeOut(fadeDuration, 0f));
         }
 
         public double ScheduleOutro()

@@ -100,8 +100,8 @@ namespace MibeNo.Audio
             List<PlayData> playDatas = new List<PlayData>();
             foreach (SoundEffect soundEffect in additionalSoundEffects)
             {
-                var playData = soundEffect.Play(volume, pitch, priority, audioMixerGroup, scheduledTime);
-                playDatas.Add(playData);
+                var nestedPlayData = soundEffect.Play(volume, pitch, priority, audioMixerGroup, scheduledTime);
+                playDatas.Add(nestedPlayData);
             }
 
             if (randomSoundEffectsPool.Length > 0)

@@ -13,7 +13,7 @@ namespace MibeNo.CameraUtils
 		{
 			// A plane with normal up and distance -h holds every point with y equal to h, so
 			// groundHeight 2 gives the plane y = 2.
-			return MouseWorldDirection(camera, from, new(Vector3.up, -groundHeight));
+			return MouseWorldDirection(camera, from, new Plane(Vector3.up, -groundHeight));
 		}
 
 		/// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.IUnified;
-using ValvaZa.Utility;
+using Utility;
 
 namespace ValvaZa.Achievements
 {

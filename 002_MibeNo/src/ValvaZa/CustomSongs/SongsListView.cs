@@ -6,7 +6,6 @@ using UnityEngine;
 using MibeNo.Utility;
 using Utility;
 using UnityEngine.UI;
-using ValvaZa.ProceduralCreatures;
 
 namespace ValvaZa.CustomSongs
 {

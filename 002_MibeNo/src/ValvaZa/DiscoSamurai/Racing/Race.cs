@@ -3,7 +3,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using GameplayBackgrounds;
-using ValvaZa.DiscoSamurai.Manual;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +12,7 @@ using UltEvents;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using Utility;
+using MibeNo;
 
 namespace ValvaZa.DiscoSamurai.Racing
 {
@@ -674,12 +674,12 @@ namespace ValvaZa.DiscoSamurai.Racing
             player.Prepare(rhythmContext, raceWorld);
 
             gameplayUI.PlayerHealthUI.SetPlayerBehaviour(new PlayerHealthUI.PlayerBehaviour(
-                        raceMaxHealthGetter: () => player.MaxHealth,
-                        raceHealthGetter: () => player.CurrentHealth,
-                        subscribeHealthChanged: action => player.OnHealthChanged += action,
-                        unsubscribeHealthChanged: action => player.OnHealthChanged -= action,
-                        subscribeMaxHealthChanged: null,
-                        unsubscribeMaxHealthChanged: null));
+                        getMaxHealth: () => player.MaxHealth,
+                        getCurrentHealth: () => player.CurrentHealth,
+                        addOnHealthChangeListener: action => player.OnHealthChanged += action,
+                        removeOnHealthChangeListener: action => player.OnHealthChanged -= action,
+                        addOnMaxHealthChangeListener: null,
+                        removeOnMaxHealthChangeListener: null));
 
             foreach (IRaceLifetimeEvent raceEvent in this.raceEvents)
             {

@@ -1,6 +1,6 @@
-using Racing;
 using MibeNo.Dialogues;
 using UnityEngine;
+using MibeNo;
 
 namespace ValvaZa.DiscoSamurai.Racing
 {

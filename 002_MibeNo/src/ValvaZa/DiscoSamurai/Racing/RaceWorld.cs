@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DiscoSamurai.AI;
-using DiscoSamurai.Objects;
-using ValvaZa.DiscoSamurai.Core;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using Utility;
@@ -327,7 +324,7 @@ namespace ValvaZa.DiscoSamurai.Racing
         public class MoveResult
         {
             public List<Collider> CollidersHit {get;}
-            public List<(EnemyObstacle, Collider)> CollidersShot {get;}
+            public List<(EnemyObstacle obstacle, Collider collider)> CollidersShot {get;}
 
             public MoveResult(List<Collider> collidersHit, List<(EnemyObstacle, Collider)> collidersShot)
             {
