@@ -77,7 +77,7 @@ public class AreaAttackLogic : MonoBehaviour
     {
         var response = new AttackResponse(playerEntity.gameObject, (_) => true);
 
-        TargetHit playerHit = new TargetHit(playerEntity, response, true);
+        TargetHit playerHit = new TargetHit(playerEntity, response, true, false, false, false);
 
         return new AttackHit.Result(user,
             sourceAttackResult.TargetHits.Append(playerHit).ToList(),

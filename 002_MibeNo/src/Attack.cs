@@ -101,7 +101,7 @@ public class Attack : MonoBehaviour, IDirectionalAttack
 
         var targetHits = result.TargetHits;
 
-        return new AttackResult(User, targetHits, result.ExecutedTargets, isPhysBlocked: false);
+        return new AttackResult(User, targetHits, result.ExecutedTargets);
     }
 
     protected void StartTiming(Action onFinished)

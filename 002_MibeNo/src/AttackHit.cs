@@ -204,7 +204,7 @@ public class AttackHit : MonoBehaviour, IValueProvider<AttackHit>
             // target is not reported again.
             bool killed = initialHealth > 0 && target.CurrentHealth <= 0;
 
-            targetHits.Add(new TargetHit(target, targetResponse, isResponseCorrect: is_response_correct, loseBalance: loseBalance, crited: crited,
+            targetHits.Add(new TargetHit(target, targetResponse, correctResponse: is_response_correct, deflected: loseBalance, critical: crited,
             killed: killed));
         }
 
@@ -230,7 +230,7 @@ public class AttackHit : MonoBehaviour, IValueProvider<AttackHit>
         if (executable != null && target.CurrentHealth > 0 && executable.CheckCanExecute())
         {
             // Execution direction points from attacker to target, opposite to dir.
-            executable.Execute(dir: SpaceUtils.TopDown3DTo2D(distance).normalized);
+            executable.Execute(attackForce: SpaceUtils.TopDown3DTo2D(distance).normalized);
             executed = true;
         }
         else
@@ -246,7 +246,7 @@ public class AttackHit : MonoBehaviour, IValueProvider<AttackHit>
                 // Direct (no interception -> shield, barrier, etc.)
                 if (attackOverride == null)
                 {
-                    damagable.DealDamage(damage, dir: -SpaceUtils.TopDown3DTo2D(dir).normalized, knockback: true);
+                    damagable.DealDamage(damage, attackForce: -SpaceUtils.TopDown3DTo2D(dir).normalized, stagger: true);
 
                     var balance = damagable.GetComponent<Balance>();  // Decrease balance of not guarded player
 

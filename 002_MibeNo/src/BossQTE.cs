@@ -204,7 +204,7 @@ public class BossQTE : MonoBehaviour
     private void PerformMiss(TimedEvent attackEndEvent)
     {
         Player player = combatManager.Player.GetComponent<Player>();
-        player.PlayerActions.LightAttackAction.Perform(Vector2.zero, attackEndEvent: attackEndEvent, isMiss: true);
+        player.PlayerActions.LightAttackAction.Perform(Vector2.zero, null, null, endTimedEvent: attackEndEvent, forceMiss: true);
         player.FX.ShowMiss();
         qteMissSound.Play();
     }

@@ -31,6 +31,18 @@ public class CharacterFadeOutParticlesFX
     }
 
     /// <summary>
+    /// Every mesh emits while the character fades, and stops emitting once the fade is over.
+    /// </summary>
+    public void FadeOut(float duration)
+    {
+        foreach (var fadeOutParticles in fadeOutParticleSystems)
+        {
+            fadeOutParticles.Play();
+            tweenTracker.Register(DOVirtual.DelayedCall(duration, () => fadeOutParticles.ParticleSystem.Stop()));
+        }
+    }
+
+    /// <summary>
     /// Only kills the tracked tweens. The instantiated particle objects stay under their parent.
     /// </summary>
     public void CleanUp()

@@ -178,7 +178,7 @@ public class ClashEvent : MonoBehaviour
     private IEnumerator SliderCoro(IClashable attacker, IClashable defender, RythmContext rhythmContext, Vector3 clashPoint)
     {
         timingSlider = gameplayUI.SpawnTimingSlider();
-        timingSlider.Configure(showClashImage: true);
+        timingSlider.Configure(showFill: true);
         timingSlider.PlayShowAnim();
 
         var timedEventsQueue = rhythmContext.TimedEventsQueue;

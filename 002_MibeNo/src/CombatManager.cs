@@ -478,21 +478,21 @@ public partial class CombatManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Interrupts each owner's sequence and removes its animator override. The routines are dropped
+    /// Interrupts each owner's sequence and its current action. The routines are dropped
     /// without running OnFinished.
     /// </summary>
     public void InterruptHoldAttackCoroutines()
     {
         foreach (var overheadAttackRoutine in registeredOverheadAttackRoutines.ToArray())
         {
-            overheadAttackRoutine.Attack.User.GetComponent<EnemyController>().SequenceController.InterruptSequence(removeAnimatorOverride: true);
+            overheadAttackRoutine.Attack.User.GetComponent<EnemyController>().SequenceController.InterruptSequence(interruptCurrentAction: true);
         }
 
         registeredOverheadAttackRoutines.Clear();
 
         foreach (var grabAttackRoutine in registeredGrabAttackRoutines.ToArray())
         {
-            grabAttackRoutine.Attack.User.GetComponent<EnemyController>().SequenceController.InterruptSequence(removeAnimatorOverride: true);
+            grabAttackRoutine.Attack.User.GetComponent<EnemyController>().SequenceController.InterruptSequence(interruptCurrentAction: true);
         }
 
         registeredGrabAttackRoutines.Clear();
@@ -646,9 +646,9 @@ public partial class CombatManager : MonoBehaviour
 
                 }
                 // The direction points from the grenade's target to the enemy and is passed as the
-                // hit origin.
+                // attack force.
                 var direction = (enemy.CharacterMovement.Position - grenadeThrowRoutine.TargetPosition).normalized;
-                enemy.Entity.DealDamage(GameManager.Instance.GameConfig.GrenadeFriendlyFireDamage, hitOrigin: direction.TopDown3DTo2D(), vfxThrough: true, soundThrough: true);
+                enemy.Entity.DealDamage(GameManager.Instance.GameConfig.GrenadeFriendlyFireDamage, attackForce: direction.TopDown3DTo2D());
             }
         }
     }

@@ -153,7 +153,7 @@ public class DashAttackLogic : MonoBehaviour, IAttackShape, IAttackLifeCycleComp
                 // Dead entities and colliders rejected by the caller are never targets.
                 return entity != null && entity.CurrentHealth > 0 && invalidateTarget?.Invoke(collider) != true;
             },
-            ignoreHit:ignoreHit
+            QueryTriggerInteraction.Ignore, ignoreHit:ignoreHit
         );
         rb.rotation = previousRotation;
         var target = targetCollider == null ? null : targetCollider.GetComponent<Entity>();

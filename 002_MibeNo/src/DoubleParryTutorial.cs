@@ -12,7 +12,7 @@ public class DoubleParryTutorial : CombatTutorial
     private PerformActionXTimesTutorialBehaviour performActionXTimesTutorialBehaviour;
 
     /// <summary>
-    /// Counts evaluated half beats in which at least one damage attack was blocked, at most one per
+    /// Counts evaluated half beats in which at least one light attack was blocked, at most one per
     /// half beat however many were blocked.
     /// </summary>
     public override void OnCombatStart(CombatManager combatManager)
@@ -25,7 +25,7 @@ public class DoubleParryTutorial : CombatTutorial
             new TutorialActionReferenceMapper<TimeWindowManager.HalfBeatResult>(
                 a => timeWindowManager.OnHalfBeatEvaluated += a,
                 a => timeWindowManager.OnHalfBeatEvaluated -= a,
-                halfBeatResult => halfBeatResult.HalfBeatAttackResults.Any(x => x.AttackType == AttackType.Damage && x.Blocked)).CreateActionReference(),
+                halfBeatResult => halfBeatResult.HalfBeatAttackResults.Any(x => x.AttackType == AttackType.Light && x.Blocked)).CreateActionReference(),
             requiredPerforms);
 
         performActionXTimesTutorialBehaviour.OnCombatStart(combatManager);

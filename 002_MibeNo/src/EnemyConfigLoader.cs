@@ -160,7 +160,7 @@ public class EnemyConfigLoader : MonoBehaviour
         // Passing false leaves any existing barrier state unchanged.
         if (useBarrier)
         {
-            combatToolkit.Barrier.Activate(barrierDurationOnRestore: 0.4f);
+            combatToolkit.Barrier.Activate(visualActivationDuration: 0.4f);
         }
     }
 }

@@ -101,7 +101,7 @@ public class EnemyController : MonoBehaviour
             // enemy's registered actions.
             if (balance.OffBalance)
             {
-                sequenceController.ResetToBeginning(resetToFirstAction: true);
+                sequenceController.ResetToBeginning();
                 CombatManager.UnregisterActionsOfUser(gameObject);
             }
         };

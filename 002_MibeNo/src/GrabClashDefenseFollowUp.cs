@@ -25,6 +25,6 @@ public class GrabClashDefenseFollowUp : ClashDefenseFollowUpBase
         // Dashes 0.75 along the current facing before the effects spawn, so they appear at the new
         // position.
         instantDash.DashInDirection(transform.forward, 0.75f);
-        spawnFxComponent.OnPerform();
+        spawnFxComponent.OnPerform(new Entity[0]);
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 /// Base class for attacks held in the combat manager from Perform until they are interrupted or
 /// destroyed.
 /// </summary>
-public abstract class HoldAttackAction<THoldAttack> : CharacterActionBase where THoldAttack : IEnemyHoldAttack
+public abstract class HoldAttackAction<THoldAttack> : CharacterActionBase, IInterruptableAction where THoldAttack : IEnemyHoldAttack
 {
     [SerializeField] private CharacterActions characterActions;
     [SerializeField] private CharacterActionsContext characterActionsContext;

@@ -77,7 +77,7 @@ public class KickKnockback : MonoBehaviour, IAttackHitResult
                 // pulled back toward the attacker.
                 return colliderHazard != null &&
                        toTarget.magnitude < (colliderHazard.GameObject.transform.position - user.transform.position).magnitude;
-            }, QueryTriggerInteraction.Collide, priorityFunc: (x, _) => CalculateHazardPriority(kickTarget.transform.position, x, attackDirection));
+            }, QueryTriggerInteraction.Collide, calculateTargetPriority: (x, _) => CalculateHazardPriority(kickTarget.transform.position, x, attackDirection));
             IEnvironmentHazard hazard = hazardCollider != null ? hazardCollider.GetComponentInParent<IEnvironmentHazard>() : null;
 
             if (hazard == null)
@@ -87,7 +87,7 @@ public class KickKnockback : MonoBehaviour, IAttackHitResult
                 float pushForce = distance * 0.5f;
                 CharacterMovementNew.StraightMotionResult simulationResult = kickTarget.GetComponent<EnemyController>()
                                                                   .CharacterMovement.SimulateStraightMotion(knockbackDirection, pushForce);
-                knockbackable.KnockbackToDestination(simulationResult.Destination, 0.1f);
+                knockbackable.KnockbackToDestination(simulationResult.Destination, 0.1f, null);
             }
             else
             {

@@ -37,7 +37,7 @@ public class LaneHazardCarBehaviour : LaneHazardVehicleBehaviourBase
         // Starts early by that lead time so the pass-by lands four beats after spawn. At 0.5 s per
         // beat with a 1.21 s lead, it starts 0.79 s from now.
         double curSoundEffectStart = SmoothDSP.ValueOnFrameStart + rhythmContext.BeatSystem.SecondsPerBeat * 4 - timeToReach;
-        soundEffectsScheduler.Play(carPassBySound, 1, pitch: 1, startDspTime: curSoundEffectStart);
+        soundEffectsScheduler.Play(carPassBySound, 1, pitchScale: 1, scheduledTime: curSoundEffectStart);
         
         //Playing horns.
         if (Random.value > 0.5f)
@@ -46,16 +46,16 @@ public class LaneHazardCarBehaviour : LaneHazardVehicleBehaviourBase
             soundEffectsScheduler.Play(carHornShortSound, 0.7f);
             // Offsets from the frame-start DSP time keep the horns on the beat: here half a beat
             // and one beat later.
-            soundEffectsScheduler.Play(carHornShortSound, 0.85f, startDspTime: SmoothDSP.ValueOnFrameStart + rhythmContext.BeatSystem.SecondsPerBeat * 0.5);
-            soundEffectsScheduler.Play(carHornMediumSound, 1f, startDspTime: SmoothDSP.ValueOnFrameStart + rhythmContext.BeatSystem.SecondsPerBeat);
+            soundEffectsScheduler.Play(carHornShortSound, 0.85f, scheduledTime: SmoothDSP.ValueOnFrameStart + rhythmContext.BeatSystem.SecondsPerBeat * 0.5);
+            soundEffectsScheduler.Play(carHornMediumSound, 1f, scheduledTime: SmoothDSP.ValueOnFrameStart + rhythmContext.BeatSystem.SecondsPerBeat);
         }
         else
         {
             //Playing a medium horn, then a short horn and another medium horn.
             soundEffectsScheduler.Play(carHornMediumSound, 0.7f);
             // Here the later horns play one and a half beats and two beats after spawn.
-            soundEffectsScheduler.Play(carHornShortSound, 0.85f, startDspTime: SmoothDSP.ValueOnFrameStart + rhythmContext.BeatSystem.SecondsPerBeat * 1.5);
-            soundEffectsScheduler.Play(carHornMediumSound, 1f, startDspTime: SmoothDSP.ValueOnFrameStart + rhythmContext.BeatSystem.SecondsPerBeat * 2f);
+            soundEffectsScheduler.Play(carHornShortSound, 0.85f, scheduledTime: SmoothDSP.ValueOnFrameStart + rhythmContext.BeatSystem.SecondsPerBeat * 1.5);
+            soundEffectsScheduler.Play(carHornMediumSound, 1f, scheduledTime: SmoothDSP.ValueOnFrameStart + rhythmContext.BeatSystem.SecondsPerBeat * 2f);
         }
     }
 }

@@ -87,13 +87,13 @@ public class Parry : MonoBehaviour
     public AttackResponse CreateAttackReponse(BlockType blockType)
     {
         return new AttackResponse(
-            user: user,
-            onBlockTransitionCondition: attackType =>
+            blocker: user,
+            canBlockAttackType: attackType =>
             {
                 return AttackBlockRelations.IsBlockTypeCorrect(attackType, blockType);
             },
-            isDodge: blockType == BlockType.Dodge,
-            canDeflectCondition: (attackType) =>
+            dodge: blockType == BlockType.Dodge,
+            canDeflectAttackType: (attackType) =>
             {
                 return deflectInteractionsOverrides.ContainsKey(attackType)
                     ? deflectInteractionsOverrides[attackType] : attackType != AttackType.Shoot;

@@ -134,7 +134,7 @@ public class PlayerDash : MonoBehaviour, IBeatDash
         CombatManager.RegisterPlayerMovement(new CombatManager.WindowMovement(user, beforeDash, result.Destination));
 
         cameraShakeEvent.RaiseEvent(topDownDirection * cameraShakeForce);
-        Singleton<GamepadVibrationsController>.GetInstance().Pulse(0.05f, low: 0f, high: 0.3f);
+        Singleton<GamepadVibrationsController>.GetInstance().Pulse(duration: 0.05f, lowFrequency: 0f, highFrequency: 0.3f);
 
         if (useClashDodgeAnimation)
         {

@@ -99,7 +99,7 @@ public class PlayerHeavyAttack : MonoBehaviour
     {
         if (Prepared)
         {
-            characterDirection.FaceDirection(characterActionsController.ActionDirection.TopDown2DTo3D(), keepUpAngle: false);
+            characterDirection.FaceDirection(characterActionsController.ActionDirection.TopDown2DTo3D());
         }
     }
 
@@ -144,7 +144,7 @@ public class PlayerHeavyAttack : MonoBehaviour
     public void StartChannel(Vector2 direction, TimedEvent timedEvent)
     {
         startChannelTimedEvent = timedEvent;
-        characterDirection.FaceDirection(direction.TopDown2DTo3D(), keepUpAngle: false);
+        characterDirection.FaceDirection(direction.TopDown2DTo3D());
         chargeParticles.Play();
         chargeParticles.transform.localScale = Vector3.zero;
         chargeParticles.transform.DOScale(originalChargeParticlesScale, 0.4f);
@@ -161,8 +161,8 @@ public class PlayerHeavyAttack : MonoBehaviour
         vibration?.Stop();
         vibration = null;
         vibration = Singleton<GamepadVibrationsController>.GetInstance().Rumble(
-            easeInCurve: null,
-            easeOutCurve: AnimationCurve.Linear(0, 0.08f, remainingTime + 0.1f, 0.4f));
+            lowFrequencyCurve: null,
+            highFrequencyCurve: AnimationCurve.Linear(0, 0.08f, remainingTime + 0.1f, 0.4f), duration: remainingTime + 0.1f);
         
         if (gameplayUI == null)
         {
@@ -188,11 +188,11 @@ public class PlayerHeavyAttack : MonoBehaviour
             return null;
         }
 
-        characterDirection.FaceDirection(direction.TopDown2DTo3D(), keepUpAngle: false);
+        characterDirection.FaceDirection(direction.TopDown2DTo3D());
         vibration?.Stop();
         vibration = null;
 
-        AttackResult attackResult = heavyAttackHit.Perform(direction);
+        AttackResult attackResult = heavyAttackHit.Perform(direction, timedEvent, null);
         // Flow is granted once per release if any hit left a target at zero health, not once per
         // kill.
         if (attackResult.TargetHits.Any(x => x.Entity.CurrentHealth <= 0))

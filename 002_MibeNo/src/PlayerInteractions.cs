@@ -83,7 +83,7 @@ public class PlayerInteractions : MonoBehaviour
         // An off-beat press still releases the heavy attack, and no miss is shown for it.
         HeavyAttackRelease.AddOffBeatAction((triggerResult, direction) =>
         {
-            playerActions.HeavyAttackAction.Release(direction);
+            playerActions.HeavyAttackAction.Release(direction, triggerResult.HitTimedEvent);
         });
 
         ClashRelease = new TimedActionInteraction(playerTimedActions.ClashRelease);

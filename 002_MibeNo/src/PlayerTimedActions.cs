@@ -209,7 +209,7 @@ public class PlayerTimedActions : MonoBehaviour
                 {
                     // KickPerformed is raised before the response is built and can receive a null
                     // result.
-                    var result = playerActions.KickAttackAction.Perform(direction);
+                    var result = playerActions.KickAttackAction.Perform(direction, null);
                     KickPerformed?.Invoke(result, windowContext.TimedEventTriggerResult.HitTimedEvent);
                     
                     // Only the first hit target is passed on to be interrupted by the kick; null

@@ -58,7 +58,7 @@ public class ReachableTargetDetection : MonoBehaviour
 
     public Collider DetectAt(Vector3 customPosition, Vector2 attackDirection, Func<Collider, bool> isValidTarget, QueryTriggerInteraction queryTriggerInteraction, Func<GameObject, Vector2, float> calculateTargetPriority)
     {
-        return CreateLogic().DetectAt(customPosition, attackDirection, isValidTarget, queryTriggerInteraction, calculateTargetPriority: calculateTargetPriority);
+        return CreateLogic().DetectAt(customPosition, attackDirection, isValidTarget, queryTriggerInteraction, ignoreHit: null, calculateTargetPriority: calculateTargetPriority);
     }
 
 

@@ -71,7 +71,7 @@ public class SimpleSpawnPoint : SpawnPoint
         {
             enemy.CharacterMovement.PutAtPosition(this.point.transform.position);
 
-            var toPlayer = enemy.GetComponent<EnemyExternalDependencies>().GetValue().Player.GetComponent<Player>()
+            var toPlayer = ((IValueProvider<CombatManager>)enemy.GetComponent<EnemyExternalDependencies>()).GetValue().Player.GetComponent<Player>()
                 .CharacterMovement.Position - enemy.CharacterMovement.Position;
 
             enemy.GetComponent<CharacterDirection>().FaceDirection(toPlayer.normalized, false);

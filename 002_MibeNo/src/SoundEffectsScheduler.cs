@@ -35,7 +35,7 @@ public class SoundEffectsScheduler : MonoBehaviour
         this.timeContext = timeContext;
     }
 
-    public SoundEffect.PlayData Play(SoundEffect soundEffect, float volumeScale, float pitchScale, int priority, AudioMixerGroup audioMixerGroup = null, double scheduledTime = 0)
+    public SoundEffect.PlayData Play(SoundEffect soundEffect, float volumeScale, float pitchScale = 1, int priority = 128, AudioMixerGroup audioMixerGroup = null, double scheduledTime = 0)
     {
         var playData = soundEffect.Play(volumeScale, pitchScale, priority, audioMixerGroup, scheduledTime);
 

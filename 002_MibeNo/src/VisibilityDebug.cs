@@ -1,3 +1,4 @@
+using MibeNo;
 using MibeNo.Utility;
 using UnityEngine;
 using UnityEngine.UI;

@@ -125,7 +125,7 @@ public class WaveformCloseup : MonoBehaviour
         waveformBeatMarkers.SetMarkers(bpm, normalizedBeatOffset, segmentStartSongTime, segmentEndSongTime);
         // The playhead is placed relative to the window; progress outside it maps below 0 or above
         // 1.
-        playbackArea.SetTimeIndicator(MathUtility.Remap(NormalizedSegmentStart, NormalizedSegmentEnd, 0, 1, songProgress));
+        playbackArea.SetTimeIndicator(MathUtility.Remap(NormalizedSegmentStart, NormalizedSegmentEnd, 0, 1, songProgress), false);
     }
 
     public void SetBpm(float bpm)

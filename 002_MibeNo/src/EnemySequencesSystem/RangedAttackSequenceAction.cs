@@ -31,13 +31,15 @@ namespace EnemySequencesSystem
             {
                 PrepareAttack(updateParams.TimedEvent);
 
-                combatManagerAttack = new CombatManager.IRangedDestructibleAttack(attackAction.User.GetComponent<EnemyController>(),
+                combatManagerAttack = new CombatManager.CustomRangedDestructibleAttack(attackAction.User,
                     (timedEvent, playerPerformedInput, attackResponse, time) =>
                     {
                         // Aim is taken at resolution time from the current player position.
                         return performAttack(attackAction, timedEvent, 
                             GetToPlayerDir(), playerPerformedInput, attackResponse, time);
-                    }, InterruptAtTimedEvent);
+                    },
+                    // The shot is aimed at the player when it resolves, so there is no range limit.
+                    _ => true, attackAction.AttackType, attackAction.IsResponseCorrect, InterruptAtTimedEvent);
                 combatManager.RegisterRangedDestructionAttack(combatManagerAttack);
             });
             // Empty second step makes the action last two window closes.

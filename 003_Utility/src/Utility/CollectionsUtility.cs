@@ -58,6 +58,14 @@ namespace Utility
         }
 
         /// <summary>
+        /// True for a null sequence or one with no element.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
+        {
+            return source == null || !source.Any();
+        }
+
+        /// <summary>
         /// Keeps the first element of each key, in the original order.
         /// </summary>
         public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)

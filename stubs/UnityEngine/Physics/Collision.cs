@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Collision (Unity engine): what OnCollisionEnter/Stay hand over. With no
-// physics simulated the engine never raises these, so it only carries the colliding object.
+// physics simulated the engine never raises these, so it only carries plain values.
 namespace UnityEngine
 {
     public class Collision
@@ -11,5 +11,9 @@ namespace UnityEngine
         public Transform transform => collider != null ? collider.transform : null;
 
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+
+        public Vector3 relativeVelocity { get; internal set; }
+
+        public Vector3 impulse { get; internal set; }
     }
 }

@@ -4,6 +4,7 @@ namespace UnityEngine.Rendering
 {
     public enum CompareFunction
     {
-        Disabled = 0
+        Disabled = 0,
+        NotEqual = 6
     }
 }

@@ -61,6 +61,33 @@ namespace UnityEngine
 
         public Color[] GetPixels() => (Color[])pixels.Clone();
 
+        // A block of pixels, row by row from its lower left corner; the block must lie inside the
+        // texture.
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var block = new Color[blockWidth * blockHeight];
+            for (var row = 0; row < blockHeight; row++)
+            {
+                Array.Copy(pixels, (y + row) * width + x, block, row * blockWidth, blockWidth);
+            }
+            return block;
+        }
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            for (var row = 0; row < blockHeight; row++)
+            {
+                for (var column = 0; column < blockWidth; column++)
+                {
+                    SetPixel(x + column, y + row, colors[row * blockWidth + column]);
+                }
+            }
+        }
+
+        // Decoding image files (PNG, JPG) is not done here: the data is not loaded and the texture
+        // stays as it was.
+        public bool LoadImage(byte[] data) => false;
+
         // Reads from the active render target. Nothing is rendered here, so what is read is the
         // empty (transparent black) image.
         public void ReadPixels(Rect source, int destX, int destY)

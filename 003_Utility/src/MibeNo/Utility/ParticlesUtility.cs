@@ -13,5 +13,23 @@ namespace MibeNo.Utility
             ParticleSystem.MainModule main = particleSystem.main;
             main.stopAction = stopAction;
         }
+
+        /// <summary>
+        /// Turns the emission module on, so the system spawns particles again while it plays.
+        /// </summary>
+        public static void EnableEmission(this ParticleSystem particleSystem)
+        {
+            ParticleSystem.EmissionModule emission = particleSystem.emission;
+            emission.enabled = true;
+        }
+
+        /// <summary>
+        /// Turns the emission module off; particles already spawned live out their lifetime.
+        /// </summary>
+        public static void DisableEmission(this ParticleSystem particleSystem)
+        {
+            ParticleSystem.EmissionModule emission = particleSystem.emission;
+            emission.enabled = false;
+        }
     }
 }

@@ -436,12 +436,12 @@ namespace ValvaZa.DiscoSamurai.Racing
                         // Events that received an input fade at half rate after the target, so the
                         // green or red result stays visible longer.
                         float alpha = 0.75f - Mathf.Abs(beatDelta * (complexColor ? 0.5f : 1));
-                        highlightableObstacle.SetHighlightColor(ColorUtility.WithA(mainColor * alpha, 1f));
+                        highlightableObstacle.SetHighlightColor(ColorExtensions.WithA(mainColor * alpha, 1f));
                     }
                     else
                     {
                         float alpha = 1f - Mathf.Abs(beatDelta) * 0f;
-                        highlightableObstacle.SetHighlightColor(ColorUtility.WithA(mainColor * alpha, 1f));
+                        highlightableObstacle.SetHighlightColor(ColorExtensions.WithA(mainColor * alpha, 1f));
                     }
                 }
             }
