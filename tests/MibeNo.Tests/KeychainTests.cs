@@ -1,0 +1,105 @@
+using System;
+using MibeNo.MovementSystems;
+using UnityEngine;
+using ValvaZa.DiscoSamurai.Keychains.UnlockConditions;
+using Xunit;
+using static ChallengeHandler.CheckStatus;
+
+namespace MibeNo.Tests
+{
+    /// <summary>
+    /// Keychain challenges (a level's unlock condition, checked by the ChallengeHandler on the
+    /// level's stats) and a perk equipped through GameplayManager.SetKeychains.
+    /// </summary>
+    public class KeychainTests : ProfileWorldTest
+    {
+        /// <summary>
+        /// A level holding a keychain and its condition, registered as GameManager.Start does.
+        /// </summary>
+        private static DefaultLevel ChallengeLevel(KeychainUnlockConditionType type, ChallengeHandler handler, out Keychain keychain)
+        {
+            var level = (DefaultLevel)BuildChapters(1)[0].GetLevels()[0];
+            keychain = BuildConfig("challenge").Keychains[0];
+            Set(level, "keychainToUnlock", keychain);
+            Set(level.KeychainUnlockCondition, "unlockConditionType", type);
+            level.KeychainUnlockCondition.GameStartRegisterUnlockCondition(level.KeychainToUnlock, level, handler);
+            level.KeychainToUnlock.SetUnlockCondition(level.KeychainUnlockCondition);
+            return level;
+        }
+
+        [Fact]
+        public void ChallengeOfAReachedLevelUnlocksItsKeychainOnceWhenItsConditionIsMet()
+        {
+            var handler = new ChallengeHandler();
+            var level = ChallengeLevel(KeychainUnlockConditionType.DontGetHit, handler, out var keychain);
+            int unlocks = 0;
+            keychain.OnUnlock += () => unlocks++;
+            var cleanRun = new LevelStats();
+
+            Assert.Equal(ChallengeNotAvailable, handler.CheckChallenge(level, cleanRun).Status);
+            level.Unlocked = true;
+            var result = handler.CheckChallenge(level, cleanRun);
+
+            Assert.Equal(ChallengeSuccess, result.Status);
+            Assert.Same(keychain, result.ChallengeKeychain);
+            Assert.True(keychain.Unlocked);
+            Assert.Equal(ChallengeNotAvailable, handler.CheckChallenge(level, cleanRun).Status);
+            Assert.Equal(1, unlocks);
+        }
+
+        [Theory]
+        [InlineData(KeychainUnlockConditionType.DontGetHit, "HitsReceived=1", false)]
+        [InlineData(KeychainUnlockConditionType.DontParryAnyShoot, "PlayerParriedRangedAttacks=1", false)]
+        [InlineData(KeychainUnlockConditionType.DontUseAnyPower, "ThrowPowerUses=1", false)]
+        [InlineData(KeychainUnlockConditionType.KillAllRangedEnemiesUsingPistol, "SpawnedRangedEnemies=2,RangedEnemiesKilledWithPistol=1", false)]
+        [InlineData(KeychainUnlockConditionType.KillAllRangedEnemiesUsingPistol, "SpawnedRangedEnemies=2,RangedEnemiesKilledWithPistol=2,PlayerParriedRangedAttacks=1", true)]
+        [InlineData(KeychainUnlockConditionType.ReachComboStreak, "HighestComboStreak=14", false)]
+        [InlineData(KeychainUnlockConditionType.ReachComboStreak, "HighestComboStreak=15", true)]
+        [InlineData(KeychainUnlockConditionType.KickXEnemiesIntoTraffic, "EnemiesKilledByKickIntoTraffic=1", true)]
+        [InlineData(KeychainUnlockConditionType.ParryMultipleAttacksAtOnceXTimes, "MultipleAttacksParriedAtOnce=1", true)]
+        [InlineData(KeychainUnlockConditionType.StunXEnemiesUsingGongs, "EnemiesStunnedWithGong=4", true)]
+        [InlineData(KeychainUnlockConditionType.KillXEnemiesUsingGrenades, "EnemiesKilledWithGrenades=4", true)]
+        [InlineData(KeychainUnlockConditionType.ThrowXGrenadesBack, "GrenadesThrownBack=2", true)]
+        [InlineData(KeychainUnlockConditionType.KillXEnemiesWithKickHazards, "EnemiesKilledByKickHazard=1", true)]
+        [InlineData(KeychainUnlockConditionType.KillXEnemiesWithElectricFloor, "EnemiesKilledByElectricFloor=3", true)]
+        [InlineData(KeychainUnlockConditionType.WinOptionalFight, "WonOptionalFight=1", true)]
+        public void EachConditionJudgesTheStatItIsAbout(KeychainUnlockConditionType type, string stats, bool met)
+        {
+            var handler = new ChallengeHandler();
+            var level = ChallengeLevel(type, handler, out var keychain);
+            level.Unlocked = true;
+            var levelStats = new LevelStats();
+            foreach (var entry in stats.Split(','))
+            {
+                var stat = typeof(LevelStats).GetProperty(entry.Split('=')[0]).GetValue(levelStats);
+                int value = int.Parse(entry.Split('=')[1]);
+                if (stat is IntGameplayStat count)
+                {
+                    count.SetValue(value);
+                }
+                else
+                {
+                    ((BoolGameplayStat)stat).SetValue(value != 0);
+                }
+            }
+
+            Assert.Equal(met ? ChallengeSuccess : ChallengeFailure, handler.CheckChallenge(level, levelStats).Status);
+            Assert.Equal(met, keychain.Unlocked);
+        }
+
+        [Fact]
+        public void EquippedPerkChangesThePlayerUntilItIsTakenOff()
+        {
+            var player = new GameObject("Player").AddComponent<Player>();
+            Set(player, "Dash", player.gameObject.AddComponent<PlayerDash>());
+            var gameplayManager = new GameObject("GameplayLogic").AddComponent<GameplayManager>();
+            Set(gameplayManager, "player", player);
+
+            gameplayManager.SetKeychains(new Keychain[] { ScriptableObject.CreateInstance<ExtraDashKeychain>() });
+            Assert.Equal(3, player.Dash.MaxCharges);
+
+            gameplayManager.SetKeychains(Array.Empty<Keychain>());
+            Assert.Equal(2, player.Dash.MaxCharges);
+        }
+    }
+}
