@@ -1,25 +1,29 @@
 // Stand-in for the game's main scene. The engine loads the scene file and sets every serialized
 // field before any Awake; the scene files are not part of this repository, so this builds the root
 // objects in code, fills their private [SerializeField] fields by reflection (as the engine's scene
-// loading does), and only then activates them. Art is left blank (null or a 1x1 sprite), music is
-// silent clips, and assets are ScriptableObject instances made here.
+// loading does), and only then activates the roots. Art is left blank (null sprites), music is
+// silent clips, sounds are an empty SoundEffect, and assets are ScriptableObject instances made here.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using GameplayBackgrounds;
-using MibeNo;
 using MibeNo.Audio;
 using MibeNo.MovementSystems;
+using MibeNo.UI;
 using MibeNo.UI.Animations;
 using MibeNo.Utility;
 using NewSaveSystem;
+using SettingsScreenSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.InputSystem;
+using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using ValvaZa.CustomSongs;
 using ValvaZa.Tips;
+using PointerEvents = MibeNo.PointerEvents;
 
 namespace MibeNo.Host
 {
@@ -29,13 +33,17 @@ namespace MibeNo.Host
         private Transform prefabs;
         private SoundEffect silence;
         private AudioMixer mixer;
+        private GamepadIconsProvider gamepadIcons;
+        private PopupCreator popupCreator;
+        private CommonPopupsCreator commonPopupsCreator;
+        private GameConfig gameConfig;
         private MainMenu mainMenu;
 
         public bool MainMenuShown => mainMenu != null && mainMenu.gameObject.activeInHierarchy && (bool)Get(mainMenu, "shown");
 
         /// <summary>
-        /// Builds the scene inactive, then wakes the roots in order, as the engine does once the
-        /// scene is loaded.
+        /// Builds the scene with every root inactive, then activates the roots in order, so each
+        /// Awake sees its fields set, as after the engine's scene load.
         /// </summary>
         public GameManager Build()
         {
@@ -43,65 +51,79 @@ namespace MibeNo.Host
             prefabs = Root("[Prefabs]").transform;
             silence = Asset<SoundEffect>("Silence");
             mixer = Asset<AudioMixer>("Mixer");
+            gameConfig = Asset<GameConfig>("GameConfig");
+            gamepadIcons = Asset<GamepadIconsProvider>("Gamepad icons");
+            Set(gamepadIcons, "playStationIcons", Asset<PlayStationIcons>("PlayStation icons"));
+            Set(gamepadIcons, "xboxIcons", Asset<XboxIcons>("Xbox icons"));
+            Set(gamepadIcons, "spriteAssetTemplate", Asset<TMP_SpriteAsset>("Sprite asset template"));
+            popupCreator = Asset<PopupCreator>("Popup creator");
+            Set(popupCreator, "popupTemplatePrefab", PopupTemplate(prefabs, "Popup"));
+            Set(popupCreator, "buttonPrefab", Button(prefabs, "Popup button"));
+            commonPopupsCreator = Asset<CommonPopupsCreator>("Common popups creator");
+            Set(commonPopupsCreator, "popupCreator", popupCreator);
 
-            SmoothDSP smoothDsp = Root("SmoothDSP").AddComponent<SmoothDSP>();
-            RythmContext rhythmContext = BuildRhythmContext("RythmContext");
-            InputManager inputManager = BuildInputManager();
-            var latencySettings = Asset<LatencySettings>("User latency settings");
-            Set(rhythmContext, "LatencySettings", latencySettings);
-
-            GameManager gameManager = BuildGameManager(rhythmContext, latencySettings);
-
-            foreach (GameObject root in roots)
+            var volumes = new[]
             {
-                if (root.transform != prefabs)
-                {
-                    root.SetActive(true);
-                }
+                Volume("Master volume", "MasterVolume"), Volume("Music volume", "MusicVolume"),
+                Volume("Sound effects volume", "SoundEffectsVolume"), Volume("Metronome volume", "MetronomeVolume")
+            };
+            var latencySettings = Asset<LatencySettings>("User latency settings");
+
+            Root("SmoothDSP").AddComponent<SmoothDSP>();
+            RythmContext rhythmContext = BuildRhythmContext(Root("RythmContext"), latencySettings);
+            BuildInputManager();
+            BuildTransitions();
+            GameManager gameManager = BuildGameManager(rhythmContext, latencySettings, volumes);
+
+            foreach (GameObject root in roots.Where(x => x.transform != prefabs))
+            {
+                root.SetActive(true);
             }
             return gameManager;
         }
 
-        private GameManager BuildGameManager(RythmContext rhythmContext, LatencySettings latencySettings)
-        {
-            GameObject go = Root("GameManager");
-            var gameManager = go.AddComponent<GameManager>();
+        // ---- the game's root objects ----
 
-            var gameConfig = Asset<GameConfig>("GameConfig");
-            var player = Root("Player").AddComponent<Player>();
+        private GameManager BuildGameManager(RythmContext rhythmContext, LatencySettings latencySettings, VolumeControl[] volumes)
+        {
+            var gameManager = Root("GameManager").AddComponent<GameManager>();
+
             var levelsPlayer = Root("LevelsPlayer").AddComponent<LevelsPlayer>();
             var levelsManager = Root("LevelsManager").AddComponent<LevelsManager>();
             Set(levelsManager, "levelsPlayer", levelsPlayer);
             Set(levelsManager, "spawnEnemiesEvent", Asset<global::Utility.Events.VoidEvent>("Spawn enemies event"));
             Set(levelsManager, "enemyGroupSpawnSound", silence);
 
-            var saveSystems = Root("SaveSystems");
-            var gameSaveSystem = saveSystems.AddComponent<GameSaveSystem>();
+            GameObject saveSystems = Root("SaveSystems");
             var settingsSaveSystem = saveSystems.AddComponent<SettingsSaveSystem>();
-            Set(settingsSaveSystem, "masterVolumeSetting", Volume("Master volume", "MasterVolume"));
-            Set(settingsSaveSystem, "musicVolumeSetting", Volume("Music volume", "MusicVolume"));
-            Set(settingsSaveSystem, "soundEffectsVolumeSetting", Volume("Sound effects volume", "SoundEffectsVolume"));
-            Set(settingsSaveSystem, "metronomeVolumeSetting", Volume("Metronome volume", "MetronomeVolume"));
+            Set(settingsSaveSystem, "masterVolumeSetting", volumes[0]);
+            Set(settingsSaveSystem, "musicVolumeSetting", volumes[1]);
+            Set(settingsSaveSystem, "soundEffectsVolumeSetting", volumes[2]);
+            Set(settingsSaveSystem, "metronomeVolumeSetting", volumes[3]);
             Set(settingsSaveSystem, "userLatencySettings", latencySettings);
-
-            var chapters = Root("Chapters").transform;
 
             var tipsDefinitions = Root("TipsDefinitions").AddComponent<TipsDefinitions>();
             var tipsProvider = Root("TipsProvider").AddComponent<TipsProvider>();
             Set(tipsProvider, "tipsDefinitions", tipsDefinitions);
             Set(tipsProvider, "levelsManager", levelsManager);
 
-            var introController = Root("IntroController").AddComponent<IntroController>();
-            Set(introController, "photosensitivityWarningEntryAnim", Animated(introController.transform, "Photosensitivity warning"));
+            GameObject introCanvas = Canvas("Intro canvas");
+            var introController = introCanvas.AddComponent<IntroController>();
+            Set(introController, "photosensitivityWarningEntryAnim", Animated(Child(introCanvas.transform, "Photosensitivity warning", true)));
 
-            var calibrationRoom = Root("RhythmCalibrationRoom").AddComponent<RhythmCalibrationRoom>();
-            Set(calibrationRoom, "rhythmContext", BuildRhythmContext("Calibration RythmContext", calibrationRoom.transform));
+            // The calibration room has its own rhythm context and a player model; the game
+            // switches the room off in GameManager.Start until calibration opens it.
+            GameObject room = Root("RhythmCalibrationRoom");
+            var calibrationRoom = room.AddComponent<RhythmCalibrationRoom>();
+            Set(calibrationRoom, "rhythmContext", BuildRhythmContext(Child(room.transform, "RythmContext"), latencySettings));
+            Set(calibrationRoom, "player", Child(room.transform, "Player").AddComponent<Player>());
 
-            var songsList = Root("Custom songs list");
+            // The list of built-in and custom songs sits in the hidden music selection panel.
+            GameObject songsList = Root("Custom songs list", true);
             songsList.SetActive(false);
 
-            Set(gameManager, "mainMenu", mainMenu = BuildMainMenu(rhythmContext, latencySettings));
-            Set(gameManager, "player", player);
+            Set(gameManager, "mainMenu", mainMenu = BuildMainMenu(rhythmContext, latencySettings, volumes));
+            Set(gameManager, "player", Root("Player").AddComponent<Player>());
             Set(gameManager, "mainMenuSong", Song("Main menu song", 120f));
             Set(gameManager, "casualLevelsSong", Song("Casual levels song", 120f));
             Set(gameManager, "segmentedGameplaySong", Song("Gameplay song", 120f));
@@ -118,15 +140,15 @@ namespace MibeNo.Host
             Set(gameManager, "levelsManager", levelsManager);
             Set(gameManager, "levelsPlayer", levelsPlayer);
             Set(gameManager, "commonScenarioUtility", Root("CommonScenarioUtility").AddComponent<CommonScenarioUtility>());
-            Set(gameManager, "mainChaptersParent", chapters);
-            Set(gameManager, "gameSaveSystem", gameSaveSystem);
+            // The chapters parent holds no chapters: the levels are not part of this scene stand-in.
+            Set(gameManager, "mainChaptersParent", Root("Chapters").transform);
+            Set(gameManager, "gameSaveSystem", saveSystems.AddComponent<GameSaveSystem>());
             Set(gameManager, "settingsSaveSystem", settingsSaveSystem);
             return gameManager;
         }
 
-        private RythmContext BuildRhythmContext(string name, Transform parent = null)
+        private RythmContext BuildRhythmContext(GameObject go, LatencySettings latencySettings)
         {
-            GameObject go = parent == null ? Root(name) : Child(parent, name);
             var context = go.AddComponent<RythmContext>();
             var timeContext = go.AddComponent<TimeContext>();
             var beatSystem = go.AddComponent<BeatSystem>();
@@ -168,24 +190,22 @@ namespace MibeNo.Host
             Set(context, "TimedEventsQueue", queue);
             Set(context, "HalfBeatTimedEventsQueue", halfBeatQueue);
             Set(context, "EventsGenerator", generator);
-            Set(context, "LatencySettings", Asset<LatencySettings>("Latency settings"));
+            Set(context, "LatencySettings", latencySettings);
             Set(context, "MusicController", musicController);
             Set(context, "BeatSoundsScheduler", soundsScheduler);
             return context;
         }
 
-        private InputManager BuildInputManager()
+        private void BuildInputManager()
         {
             GameObject go = Root("InputManager");
             var inputManager = go.AddComponent<InputManager>();
             var unityInputManager = Child(go.transform, "UnityInputManager").AddComponent<UnityInputManager>();
-            Set(unityInputManager, "playerInput", unityInputManager.gameObject.AddComponent<PlayerInput>());
+            var playerInput = unityInputManager.gameObject.AddComponent<PlayerInput>();
+            playerInput.neverAutoSwitchControlSchemes = true;
+            Set(unityInputManager, "playerInput", playerInput);
             Set(unityInputManager, "mouseMovementTracking", unityInputManager.gameObject.AddComponent<MouseMovementTracking>());
 
-            var gamepadIcons = Asset<GamepadIconsProvider>("Gamepad icons");
-            Set(gamepadIcons, "playStationIcons", Asset<PlayStationIcons>("PlayStation icons"));
-            Set(gamepadIcons, "xboxIcons", Asset<XboxIcons>("Xbox icons"));
-            Set(gamepadIcons, "spriteAssetTemplate", Asset<TMP_SpriteAsset>("Sprite asset template"));
             var desktopIcons = Asset<DesktopIconsSet>("Desktop icons");
             Set(desktopIcons, "spriteAssetTemplate", Asset<TMP_SpriteAsset>("Sprite asset template"));
 
@@ -193,6 +213,7 @@ namespace MibeNo.Host
             Set(glyphGenerator, "renderCamera", glyphGenerator.gameObject.AddComponent<Camera>());
             Set(glyphGenerator, "label", Child(glyphGenerator.transform, "Label", true).AddComponent<TextMeshProUGUI>());
 
+            // The scheme names are the control-scheme groups of the game's input actions.
             Set(inputManager, "defaultDesktopScheme", "Keyboard&Mouse");
             Set(inputManager, "defaultGamepadScheme", "Gamepad");
             Set(inputManager, "alternativeGamepadScheme", "Gamepad");
@@ -200,28 +221,482 @@ namespace MibeNo.Host
             Set(inputManager, "unityInputManager", unityInputManager);
             Set(inputManager, "desktopIcons", desktopIcons);
             Set(inputManager, "glyphGenerator", glyphGenerator);
-            return inputManager;
         }
 
-        private MainMenu BuildMainMenu(RythmContext rhythmContext, LatencySettings latencySettings)
+        private void BuildTransitions()
         {
-            GameObject canvas = Root("Main menu canvas", true);
-            canvas.AddComponent<Canvas>();
-            canvas.AddComponent<CanvasScaler>();
+            GameObject canvas = Canvas("Transitions canvas");
+            var transitions = canvas.AddComponent<ScreenTransitionsManager>();
+            Set(transitions, "background", Animated(Child(canvas.transform, "Cover", true)));
+
+            var swordCut = canvas.AddComponent<SwordCutTransition>();
+            Set(swordCut, "upperHalf", Child(canvas.transform, "Upper half", true).transform);
+            Set(swordCut, "lowerHalf", Child(canvas.transform, "Lower half", true).transform);
+            Set(swordCut, "slash", Child(canvas.transform, "Slash", true).AddComponent<Image>());
+        }
+
+        // ---- main menu ----
+
+        private MainMenu BuildMainMenu(RythmContext rhythmContext, LatencySettings latencySettings, VolumeControl[] volumes)
+        {
+            GameObject canvas = Canvas("Main menu canvas");
+            Transform ui = canvas.transform;
             var menu = canvas.AddComponent<MainMenu>();
-            Set(menu, "rhythmContext", rhythmContext);
+
+            GameObject background = Child(ui, "Background", true);
+            Child(background.transform, "Sun rays", true).AddComponent<Image>();
+            var popupManager = Child(ui, "Popups", true).AddComponent<PopupManager>();
+            Set(popupManager, "background", Animated(Child(popupManager.transform, "Dim", true)));
+            Set(popupManager, "graphicRaycaster", popupManager.gameObject.AddComponent<GraphicRaycaster>());
+
+            var calibrationScreen = BuildCalibrationScreen(ui);
+            Set(menu, "titleScreen", BuildTitleScreen(ui, popupManager));
+            Set(menu, "profileSelectScreen", BuildProfileSelectScreen(ui));
+            Set(menu, "settingsScreen", BuildSettingsScreen(ui, volumes));
+            Set(menu, "chapterSelectScreen", BuildChapterSelectScreen(ui));
+            Set(menu, "levelSelectScreen", BuildLevelSelectScreen(ui));
+            Set(menu, "creditsScreen", BuildCreditsScreen(ui));
+            Set(menu, "difficultySelectScreen", BuildDifficultySelectScreen(ui, popupManager));
+            Set(menu, "keychainsSelectScreen", BuildKeychainsSelectScreen(ui, popupManager));
+            Set(menu, "simpleCalibrationScreen", calibrationScreen);
+            Set(menu, "backgroundAnim", Animated(background));
             Set(menu, "userLatencySettings", latencySettings);
+            Set(menu, "rhythmContext", rhythmContext);
+            Set(menu, "background", background);
+            Set(menu, "commonPopupsCreator", commonPopupsCreator);
+            Set(menu, "popupManager", popupManager);
+            // Popups draw over the screens.
+            popupManager.transform.SetAsLastSibling();
             return menu;
         }
 
-        // ---- small pieces ----
+        private TitleScreen BuildTitleScreen(Transform ui, PopupManager popupManager)
+        {
+            GameObject go = Child(ui, "Title screen", true);
+            var screen = go.AddComponent<TitleScreen>();
+            Set(screen, "entryAnimation", Animated(go));
 
-        private EntryAnimation Animated(Transform parent, string name)
+            GameObject buttons = Child(go.transform, "Buttons", true);
+            Set(screen, "buttonsController", buttons.AddComponent<MenuButtonsController>());
+            Set(screen, "menuNavigation", buttons.AddComponent<MenuNavigation>());
+            // Slotted buttons are shown or hidden with their slot, depending on the profile.
+            foreach (string name in new[] { "continue", "newGame", "levelSelect", "play", "startDemo", "changeProfile", "settings", "credits", "exit" })
+            {
+                GameObject slot = Child(buttons.transform, name + " slot", true);
+                Set(screen, name + "Btn", MenuButton(slot.transform, name));
+                if (name == "continue" || name == "newGame" || name == "levelSelect" || name == "startDemo")
+                {
+                    Set(screen, name + "BtnSlot", slot);
+                }
+            }
+
+            GameObject visualiser = Child(go.transform, "Audio visualiser", true);
+            var audioVisualiser = visualiser.AddComponent<MenuAudioVisualiser>();
+            Set(audioVisualiser, "audioColumnsPool", Pool<RectTransform>(Child(visualiser.transform, "Column", true).transform));
+            Set(audioVisualiser, "perspectiveMaterial", new Material(Shader.Find("UI/Default")));
+            Leaves(audioVisualiser);
+            Set(screen, "menuAudioVisualiser", audioVisualiser);
+
+            Set(screen, "popupManager", popupManager);
+            Set(screen, "commonPopupsCreator", commonPopupsCreator);
+            Leaves(screen);
+            return screen;
+        }
+
+        private SettingsScreen BuildSettingsScreen(Transform ui, VolumeControl[] volumes)
+        {
+            GameObject go = Child(ui, "Settings screen", true);
+            var screen = go.AddComponent<SettingsScreen>();
+            Set(screen, "entryAnimation", Animated(go));
+            var highlight = Child(go.transform, "Highlight controller", true).AddComponent<SettingsHighlightController>();
+            Leaves(highlight);
+
+            GameObject tabs = Child(go.transform, "Tabs", true);
+            Set(screen, "tabButtonsController", tabs.AddComponent<SettingsTabButtonsController>());
+            GameObject contents = Child(go.transform, "Contents", true);
+            var contentController = contents.AddComponent<SettingsContentController>();
+            Set(contentController, "title", LocalizedText(go.transform, "Title"));
+            Set(screen, "contentController", contentController);
+
+            Transform Page(string name)
+            {
+                GameObject page = Child(contents.transform, name, true);
+                var content = page.AddComponent<SettingsContent>();
+                Set(content, "settingsNavigation", page.AddComponent<SettingsNavigation>());
+                GameObject tab = Child(tabs.transform, name + " tab", true);
+                var tabButton = tab.AddComponent<SettingsTabButton>();
+                Set(tabButton, "content", content);
+                Set(tabButton, "pointerEvents", tab.AddComponent<PointerEvents>());
+                Set(tabButton, "background", tab.AddComponent<Image>());
+                Leaves(tabButton);
+                return page.transform;
+            }
+
+            Transform audio = Page("Audio");
+            string[] volumeNames = { "master", "music", "soundEffects", "metronome" };
+            for (int i = 0; i < volumes.Length; i++)
+            {
+                GameObject item = Child(audio, volumeNames[i] + " volume", true);
+                var volume = item.AddComponent<VolumeSetting>();
+                SliderSetting slider = Slider(item.transform, "Slider", highlight);
+                var audioSlider = slider.gameObject.AddComponent<AudioSlider>();
+                Set(audioSlider, "volumeSetting", volumes[i]);
+                Set(volume, "sliderSetting", slider);
+                Set(volume, "audioSlider", audioSlider);
+                Set(screen, volumeNames[i] + "VolumeSetting", volume);
+            }
+
+            Transform display = Page("Display");
+            Set(screen, "languageSetting", Dropdown<LocaleDropdownSetting>(display, "Language", highlight, screen));
+            Set(screen, "resolutionSetting", Dropdown<ResolutionDropdownSetting>(display, "Resolution", highlight, screen));
+            Set(screen, "fullScreenModeSetting", Dropdown<FullScreenModeDropdownSetting>(display, "Full screen mode", highlight, screen));
+            Set(screen, "vSyncSetting", Toggle(display, "VSync", highlight));
+            Set(screen, "limitFramerateSetting", Toggle(display, "Limit framerate", highlight));
+            GameObject framerate = Child(display, "Max framerate", true);
+            var framerateSetting = framerate.AddComponent<IntInputFieldSetting>();
+            Set(framerateSetting, "inputField", framerate.AddComponent<TMP_InputField>());
+            Set(framerateSetting, "canvasGroup", framerate.AddComponent<CanvasGroup>());
+            Set(framerateSetting, "pointerEvents", framerate.AddComponent<PointerEvents>());
+            Set(framerateSetting, "settingsHighlightController", highlight);
+            Set(screen, "maxFramerateSetting", framerateSetting);
+            Set(screen, "uiScaleSetting", Slider(display, "UI scale", highlight));
+            Set(screen, "screenshakeIntensitySetting", Slider(display, "Screenshake intensity", highlight));
+
+            Transform accessibility = Page("Accessibility");
+            Set(screen, "useMetronomeSetting", Toggle(accessibility, "Use metronome", highlight));
+            Set(screen, "flashingIntensitySetting", Slider(accessibility, "Flashing intensity", highlight));
+            Set(screen, "enablePlayerFlashingSetting", Toggle(accessibility, "Enable player flashing", highlight));
+
+            Set(screen, "hintsPanelController", Hints(go.transform));
+            foreach (string name in new[] { "back", "apply", "restoreDefaults", "calibrate" })
+            {
+                Set(screen, name + "Btn", Button(go.transform, name));
+            }
+            return screen;
+        }
+
+        private CreditsScreen BuildCreditsScreen(Transform ui)
+        {
+            GameObject go = Child(ui, "Credits screen", true);
+            var screen = go.AddComponent<CreditsScreen>();
+            Set(screen, "entryAnimation", Animated(go));
+            GameObject buttons = Child(go.transform, "Buttons", true);
+            Set(screen, "buttonsController", buttons.AddComponent<MenuButtonsController>());
+            Set(screen, "menuNavigation", buttons.AddComponent<MenuNavigation>());
+            Set(screen, "backBtn", MenuButton(buttons.transform, "Back"));
+
+            GameObject scrollView = Child(go.transform, "Scroll view", true);
+            var scrollRect = scrollView.AddComponent<ScrollRect>();
+            GameObject content = Child(scrollView.transform, "Content", true);
+            scrollRect.content = (RectTransform)content.transform;
+            Set(screen, "scrollRect", scrollRect);
+            Set(screen, "scrollViewEntryAnimation", Animated(scrollView));
+            Set(screen, "creditsContent", Child(content.transform, "Credits", true));
+            Set(screen, "playtestThanksContent", Child(content.transform, "Playtest thanks", true));
+            Set(screen, "autoScrollElements", new[] { content });
+            return screen;
+        }
+
+        private ChapterSelectScreen BuildChapterSelectScreen(Transform ui)
+        {
+            GameObject go = Child(ui, "Chapter select screen", true);
+            var screen = go.AddComponent<ChapterSelectScreen>();
+            Set(screen, "backgroundAnimation", Animated(Child(go.transform, "Background", true)));
+            GameObject window = Child(go.transform, "Window", true);
+            var slide = window.AddComponent<SlideThroughAnimation>();
+            Set(slide, "rectTransform", window.transform);
+            Set(screen, "windowAnimation", slide);
+            GameObject layout = Child(window.transform, "Chapters", true);
+            Set(screen, "chaptersLayout", layout.AddComponent<SquareSelectionLayout>());
+            Set(screen, "chapterItemsPool", Pool<ChapterItem>(Item<ChapterItem>(layout.transform, "Chapter item")));
+            foreach (string name in new[] { "back", "play", "leftArrow", "rightArrow" })
+            {
+                Set(screen, name + "Btn", Button(window.transform, name));
+            }
+            return screen;
+        }
+
+        private LevelSelectScreen BuildLevelSelectScreen(Transform ui)
+        {
+            GameObject go = Child(ui, "Level select screen", true);
+            var screen = go.AddComponent<LevelSelectScreen>();
+            Set(screen, "bgAnimation", Animated(Child(go.transform, "Background", true)));
+            GameObject window = Child(go.transform, "Window", true);
+            Set(screen, "windowAnimation", Animated(window));
+            GameObject layout = Child(window.transform, "Levels", true);
+            Set(screen, "levelsLayout", layout.AddComponent<SquareSelectionLayout>());
+            Set(screen, "levelItemsPool", Pool<LevelItem>(LevelItem(layout.transform)));
+            foreach (string name in new[] { "back", "play", "leftArrow", "rightArrow", "customMusic" })
+            {
+                Set(screen, name + "Btn", Button(window.transform, name));
+            }
+            Set(screen, "title", LocalizedText(window.transform, "Title"));
+            // The challenge, selected song and music selection panels come with a level; this
+            // scene has no levels, so they are left out.
+            return screen;
+        }
+
+        private ProfileSelectScreen BuildProfileSelectScreen(Transform ui)
+        {
+            GameObject go = Child(ui, "Profile select screen", true);
+            var screen = go.AddComponent<ProfileSelectScreen>();
+            GameObject items = Child(go.transform, "Profiles", true);
+            Set(screen, "itemsNavigation", items.AddComponent<ProfileItemsNavigation>());
+            Set(screen, "itemsController", items.AddComponent<ProfileItemsController>());
+            for (int i = 0; i < 4; i++)
+            {
+                Item<ProfileItem>(items.transform, $"Profile {i + 1}");
+            }
+            Set(screen, "backBtn", Button(go.transform, "Back"));
+            Set(screen, "selectBtn", Button(go.transform, "Select"));
+            Set(screen, "hintsController", Hints(go.transform));
+            Set(screen, "sidewaysSlideAnimation", SidewaysSlide(go));
+            return screen;
+        }
+
+        private DifficultySelectScreen BuildDifficultySelectScreen(Transform ui, PopupManager popupManager)
+        {
+            GameObject go = Child(ui, "Difficulty select screen", true);
+            var screen = go.AddComponent<DifficultySelectScreen>();
+            GameObject items = Child(go.transform, "Difficulty levels", true);
+            Set(screen, "itemsNavigation", items.AddComponent<DifficultyLevelItemNavigation>());
+            Set(screen, "itemsController", items.AddComponent<DifficultyLevelItemButtonsController>());
+            Set(screen, "backBtn", Button(go.transform, "Back"));
+            Set(screen, "nextBtn", Button(go.transform, "Next"));
+            Set(screen, "hintsController", Hints(go.transform));
+            Set(screen, "sidewaysSlideAnimation", SidewaysSlide(go));
+            Set(screen, "popupManager", popupManager);
+            Set(screen, "popupsCreator", commonPopupsCreator);
+            return screen;
+        }
+
+        private KeychainsSelectScreen BuildKeychainsSelectScreen(Transform ui, PopupManager popupManager)
+        {
+            GameObject go = Child(ui, "Keychains select screen", true);
+            var screen = go.AddComponent<KeychainsSelectScreen>();
+            Set(screen, "gameConfig", gameConfig);
+            Set(screen, "backBtn", Button(go.transform, "Back"));
+            Set(screen, "nextBtn", Button(go.transform, "Next"));
+            Set(screen, "hintsController", Hints(go.transform));
+            Set(screen, "sidewaysSlideAnimation", SidewaysSlide(go));
+            Set(screen, "levelItem", LevelItem(go.transform));
+
+            GameObject slots = Child(go.transform, "Slots", true);
+            var keychainsSlots = slots.AddComponent<KeychainsSlots>();
+            Set(keychainsSlots, "slotsPool", Pool<KeychainSlotItem>(Item<KeychainSlotItem>(slots.transform, "Slot")));
+            Set(screen, "keychainsSlots", keychainsSlots);
+
+            GameObject grid = Child(go.transform, "Keychains", true);
+            var itemsGrid = grid.AddComponent<KeychainItemsGrid>();
+            var keychainItem = Item<KeychainItem>(grid.transform, "Keychain");
+            Set(keychainItem, "inputIcon", InputIcon(keychainItem.transform));
+            Set(itemsGrid, "itemsPool", Pool<KeychainItem>(keychainItem));
+            Set(itemsGrid, "itemsController", grid.AddComponent<KeychainItemsController>());
+            Set(itemsGrid, "navigation", grid.AddComponent<KeychainItemsNavigation>());
+            Set(itemsGrid, "gridLayout", grid.AddComponent<GridLayoutGroup>());
+            Set(screen, "keychainItemsGrid", itemsGrid);
+            Set(screen, "keychainDescription", Item<KeychainDescription>(go.transform, "Description"));
+
+            Set(screen, "popupCreator", popupCreator);
+            Set(screen, "popupManager", popupManager);
+            Set(screen, "unappliedChangesPopupTemplate", PopupTemplate(popupManager.transform, "Unapplied changes popup"));
+            Leaves(screen);
+            return screen;
+        }
+
+        private SimpleCalibrationScreen BuildCalibrationScreen(Transform ui)
+        {
+            GameObject go = Child(ui, "Calibration screen", true);
+            var screen = go.AddComponent<SimpleCalibrationScreen>();
+            Set(screen, "entryAnimation", Animated(go));
+            var highlight = Child(go.transform, "Highlight controller", true).AddComponent<SettingsHighlightController>();
+            Leaves(highlight);
+            GameObject sliders = Child(go.transform, "Sliders", true);
+            Set(screen, "settingsNavigation", sliders.AddComponent<SettingsNavigation>());
+            Set(screen, "inputCorrectionSlider", Slider(sliders.transform, "Input correction", highlight));
+            Set(screen, "visualDelaySlider", Slider(sliders.transform, "Visual delay", highlight));
+            foreach (string name in new[] { "registerInput", "accept", "discard" })
+            {
+                Set(screen, name + "Btn", Button(go.transform, name));
+            }
+            GameObject delays = Child(go.transform, "Input delays", true);
+            var inputDelays = delays.AddComponent<InputDelaysUI>();
+            Set(inputDelays, "rowsPool", Pool<InputDelayRow>(Item<InputDelayRow>(delays.transform, "Row")));
+            Set(screen, "inputDelaysUI", inputDelays);
+            Set(screen, "hintsPanelController", Hints(go.transform));
+            Set(screen, "calibrationSong", Song("Calibration song", 120f));
+            Leaves(screen);
+            return screen;
+        }
+
+        // ---- prefab-like pieces ----
+
+        private MenuButton MenuButton(Transform parent, string name)
         {
             GameObject go = Child(parent, name, true);
+            var button = go.AddComponent<MenuButton>();
+            GameObject image = Child(go.transform, "Image", true);
+            Set(button, "targetImage", image.AddComponent<Image>());
+            image.AddComponent<PointerEvents>();
+            Set(button, "exitScreenAnim", Animated(go));
+            Set(button, "exitScreenSelectedAnim", Animated(image));
+            Leaves(button);
+            return button;
+        }
+
+        private FloatingButton Button(Transform parent, string name)
+        {
+            GameObject go = Child(parent, name, true);
+            var button = go.AddComponent<FloatingButton>();
+            Set(button, "image", go.AddComponent<Image>());
+            Set(button, "pointerEvents", go.AddComponent<PointerEvents>());
+            Set(button, "buttonHover", go.AddComponent<ButtonHover>());
+            Set(button, "canvasGroup", go.AddComponent<CanvasGroup>());
+            LocalizedText(go.transform, "Text");
+            Set(button, "inputIcon", InputIcon(go.transform));
+            Leaves(button);
+            return button;
+        }
+
+        private AdaptiveInputActionIcon InputIcon(Transform parent)
+        {
+            GameObject go = Child(parent, "Input icon", true);
+            var icon = go.AddComponent<AdaptiveInputActionIcon>();
+            GameObject gamepad = Child(go.transform, "Gamepad", true);
+            var gamepadIcon = gamepad.AddComponent<GamepadBindingIcon>();
+            Set(gamepadIcon, "image", gamepad.AddComponent<Image>());
+            Set(gamepadIcon, "gamepadIcons", gamepadIcons);
+            GameObject desktop = Child(go.transform, "Desktop", true);
+            var desktopIcon = desktop.AddComponent<DesktopBindingIconDefault>();
+            Set(desktopIcon, "image", desktop.AddComponent<Image>());
+            Set(icon, "gamepadBindingIcon", gamepadIcon);
+            Set(icon, "dekstopBindingIcon", desktopIcon);
+            return icon;
+        }
+
+        private PopupTemplate PopupTemplate(Transform parent, string name)
+        {
+            GameObject go = Child(parent, name, true);
+            var template = go.AddComponent<PopupTemplate>();
+            Set(template, "entryAnimation", Animated(go));
+            GameObject title = Child(go.transform, "Title", true);
+            title.AddComponent<HorizontalLayoutGroup>();
+            Set(template, "titleSection", title);
+            Set(template, "titleText", LocalizedText(title.transform, "Text"));
+            Set(template, "defaultContent", LocalizedText(go.transform, "Message"));
+            Set(template, "linkHandler", go.AddComponent<TMProLinkHandler>());
+            Leaves(template);
+            return template;
+        }
+
+        private HintsPanelController Hints(Transform parent)
+        {
+            GameObject go = Child(parent, "Hints", true);
+            var hints = go.AddComponent<HintsPanelController>();
+            Set(hints, "layout", go.AddComponent<HorizontalLayoutGroup>());
+            GameObject hint = Child(go.transform, "Hint", true);
+            var inputHint = hint.AddComponent<InputHint>();
+            TextMeshProUGUI text = LocalizedText(hint.transform, "Text");
+            Set(inputHint, "text", text);
+            Set(inputHint, "localizeStringEvent", text.GetComponent<LocalizeStringEvent>());
+            Set(inputHint, "inputIcon", InputIcon(hint.transform));
+            Set(inputHint, "contentSizeFitter", hint.AddComponent<ContentSizeFitter>());
+            Set(inputHint, "layout", hint.AddComponent<HorizontalLayoutGroup>());
+            Set(inputHint, "canvasGroup", hint.AddComponent<CanvasGroup>());
+            Set(hints, "inputHintTemplate", inputHint);
+            return hints;
+        }
+
+        private SidewaysSlideAnimationMB SidewaysSlide(GameObject go)
+        {
+            var slide = go.AddComponent<SidewaysSlideAnimationMB>();
+            Set(slide, "rectTransform", go.transform);
+            Set(slide, "canvasGroup", go.GetComponent<CanvasGroup>() ?? go.AddComponent<CanvasGroup>());
+            return slide;
+        }
+
+        private SliderSetting Slider(Transform parent, string name, SettingsHighlightController highlight)
+        {
+            GameObject go = Child(parent, name, true);
+            var setting = go.AddComponent<SliderSetting>();
+            var slider = go.AddComponent<Slider>();
+            Set(setting, "slider", slider);
+            Set(setting, "pointerEvents", go.AddComponent<PointerEvents>());
+            Set(setting, "settingsHighlightController", highlight);
+            var label = Child(go.transform, "Value", true).AddComponent<SliderLabel>();
+            Set(label, "slider", slider);
+            Set(label, "text", label.gameObject.AddComponent<TextMeshProUGUI>());
+            Set(setting, "sliderLabel", label);
+            Leaves(setting);
+            return setting;
+        }
+
+        private ToggleSetting Toggle(Transform parent, string name, SettingsHighlightController highlight)
+        {
+            GameObject go = Child(parent, name, true);
+            var setting = go.AddComponent<ToggleSetting>();
+            Set(setting, "toggle", go.AddComponent<Toggle>());
+            Set(setting, "canvasGroup", go.AddComponent<CanvasGroup>());
+            Set(setting, "pointerEvents", go.AddComponent<PointerEvents>());
+            Set(setting, "settingsHighlightController", highlight);
+            return setting;
+        }
+
+        private T Dropdown<T>(Transform parent, string name, SettingsHighlightController highlight, SettingsScreen screen) where T : Component
+        {
+            GameObject go = Child(parent, name, true);
+            var setting = go.AddComponent<T>();
+            var dropdown = go.AddComponent<TMP_Dropdown>();
+            dropdown.captionText = Child(go.transform, "Caption", true).AddComponent<TextMeshProUGUI>();
+            dropdown.itemText = Child(go.transform, "Item", true).AddComponent<TextMeshProUGUI>();
+            Set(setting, "dropdown", dropdown);
+            Set(setting, "pointerEvents", go.AddComponent<PointerEvents>());
+            Set(setting, "settingsNavigation", parent.GetComponent<SettingsNavigation>());
+            Set(setting, "settingsHighlightController", highlight);
+            Set(setting, "settingsScreen", screen);
+            return setting;
+        }
+
+        private LevelItem LevelItem(Transform parent)
+        {
+            var item = Item<LevelItem>(parent, "Level item");
+            var keychainIcon = Item<LevelItemKeychainIcon>(item.transform, "Keychain icon");
+            Set(item, "keychainIcon", keychainIcon);
+            return item;
+        }
+
+        /// <summary>
+        /// A list entry or panel whose fields point at plain parts of its own.
+        /// </summary>
+        private T Item<T>(Transform parent, string name) where T : Component
+        {
+            var item = Child(parent, name, true).AddComponent<T>();
+            Leaves(item);
+            return item;
+        }
+
+        private EntryAnimation Animated(GameObject go)
+        {
             var animation = go.AddComponent<EntryAnimation>();
-            Set(animation, "target", go.GetComponent<RectTransform>());
+            Set(animation, "target", go.transform);
             return animation;
+        }
+
+        private static TextMeshProUGUI LocalizedText(Transform parent, string name)
+        {
+            GameObject go = Child(parent, name, true);
+            var text = go.AddComponent<TextMeshProUGUI>();
+            go.AddComponent<LocalizeStringEvent>();
+            return text;
+        }
+
+        private static FieldPool<T> Pool<T>(Transform template) where T : Component => Pool(template.GetComponent<T>());
+
+        private static FieldPool<T> Pool<T>(T template) where T : Component
+        {
+            var pool = new FieldPool<T>();
+            Set(pool, "instanceTemplate", template);
+            return pool;
         }
 
         private VolumeControl Volume(string name, string parameter)
@@ -236,10 +711,10 @@ namespace MibeNo.Host
         /// <summary>
         /// A song of one silent segment of eight beats.
         /// </summary>
-        private SegmentedSong Song(string name, float bpm)
+        private static SegmentedSong Song(string name, float bpm)
         {
             var song = Asset<SegmentedSong>(name);
-            int frequency = 44100;
+            const int frequency = 44100;
             var clip = AudioClip.Create(name + " segment", (int)(frequency * 8 * 60f / bpm), 2, frequency, false);
             song.Init(bpm, 0f, null, new[] { new SegmentedSong.Segment(clip, MusicIntensity.Medium) });
             return song;
@@ -250,6 +725,14 @@ namespace MibeNo.Host
             var asset = ScriptableObject.CreateInstance<T>();
             asset.name = name;
             return asset;
+        }
+
+        private GameObject Canvas(string name)
+        {
+            GameObject go = Root(name, true);
+            go.AddComponent<Canvas>();
+            go.AddComponent<CanvasScaler>();
+            return go;
         }
 
         private GameObject Root(string name, bool ui = false)
@@ -265,6 +748,43 @@ namespace MibeNo.Host
             var go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
             go.transform.SetParent(parent, false);
             return go;
+        }
+
+        // ---- serialized fields ----
+
+        private static readonly Type[] LeafTypes =
+        {
+            typeof(GameObject), typeof(RectTransform), typeof(Image), typeof(RawImage), typeof(TextMeshProUGUI),
+            typeof(TMP_Text), typeof(CanvasGroup), typeof(LayoutElement), typeof(HorizontalLayoutGroup),
+            typeof(ContentSizeFitter), typeof(SoundEffect)
+        };
+
+        /// <summary>
+        /// Gives each still empty serialized field of a plain kind (a text, an image, a sub-object,
+        /// a layout piece) a part of its own under the component, as a prefab's fields point at its
+        /// parts; sound fields get the silent sound.
+        /// </summary>
+        private void Leaves(Component component)
+        {
+            for (Type type = component.GetType(); type != null && type.Assembly == typeof(GameManager).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(component) != null
+                        || !LeafTypes.Contains(field.FieldType))
+                    {
+                        continue;
+                    }
+                    if (field.FieldType == typeof(SoundEffect))
+                    {
+                        field.SetValue(component, silence);
+                        continue;
+                    }
+                    GameObject part = Child(component.transform, field.Name, true);
+                    Type partType = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType;
+                    field.SetValue(component, partType == typeof(GameObject) ? part : partType == typeof(RectTransform) ? part.transform : part.AddComponent(partType));
+                }
+            }
         }
 
         /// <summary>

@@ -27,6 +27,7 @@ namespace MibeNo.Tests
             var root = new GameObject("Input");
             root.SetActive(false);
             var playerInput = root.AddComponent<PlayerInput>();
+            // The scene's PlayerInput holds the project's actions asset, the one InputMaster is made from.
             playerInput.actions = Get<InputActionAsset>(new InputMaster(), "asset");
             var unityInput = root.AddComponent<UnityInputManager>();
             Set(unityInput, "playerInput", playerInput);

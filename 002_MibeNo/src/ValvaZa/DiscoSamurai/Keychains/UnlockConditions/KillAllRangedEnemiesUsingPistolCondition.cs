@@ -9,7 +9,7 @@ namespace ValvaZa.DiscoSamurai.Keychains.UnlockConditions
     [Serializable]
     public class KillAllRangedEnemiesUsingPistolCondition : EvaluateLevelStatsCondition
     {
-        protected override bool ConditionMet(LevelStats levelStats) => levelStats.PlayerParriedRangedAttacks.Value == 0;
+        protected override bool ConditionMet(LevelStats levelStats) => levelStats.RangedEnemiesKilledWithPistol.Value >= levelStats.SpawnedRangedEnemies.Value;
 
         /// <summary>
         /// Returns the shared localized string from CommonData as it is.
