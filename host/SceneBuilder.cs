@@ -292,7 +292,7 @@ namespace MibeNo.Host
 
             GameObject visualiser = Child(go.transform, "Audio visualiser", true);
             var audioVisualiser = visualiser.AddComponent<MenuAudioVisualiser>();
-            Set(audioVisualiser, "audioColumnsPool", Pool<RectTransform>(Child(visualiser.transform, "Column", true).transform));
+            Set(audioVisualiser, "audioColumnsPool", Pool((RectTransform)Child(visualiser.transform, "Column", true).transform));
             Set(audioVisualiser, "perspectiveMaterial", new Material(Shader.Find("UI/Default")));
             Leaves(audioVisualiser);
             Set(screen, "menuAudioVisualiser", audioVisualiser);
@@ -583,8 +583,9 @@ namespace MibeNo.Host
             title.AddComponent<HorizontalLayoutGroup>();
             Set(template, "titleSection", title);
             Set(template, "titleText", LocalizedText(title.transform, "Text"));
-            Set(template, "defaultContent", LocalizedText(go.transform, "Message"));
-            Set(template, "linkHandler", go.AddComponent<TMProLinkHandler>());
+            TextMeshProUGUI message = LocalizedText(go.transform, "Message");
+            Set(template, "defaultContent", message);
+            Set(template, "linkHandler", message.gameObject.AddComponent<TMProLinkHandler>());
             Leaves(template);
             return template;
         }
@@ -689,8 +690,6 @@ namespace MibeNo.Host
             go.AddComponent<LocalizeStringEvent>();
             return text;
         }
-
-        private static FieldPool<T> Pool<T>(Transform template) where T : Component => Pool(template.GetComponent<T>());
 
         private static FieldPool<T> Pool<T>(T template) where T : Component
         {

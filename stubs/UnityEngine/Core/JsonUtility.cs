@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.JsonUtility (Unity engine), handing on to Newtonsoft.Json over the fields
 // the engine serializes (public and [SerializeField] ones). References to engine objects are
-// written as their instance IDs and read back to the live objects, as the engine does.
+// written as their instance IDs and read back to the live objects, as the engine does; in the
+// game's shipped assets they are written as {"resource": "<Resources path>"}.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -89,8 +90,13 @@ namespace UnityEngine
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
                 var token = JToken.Load(reader);
-                var id = token.Type == JTokenType.Object ? (int?)token["instanceID"] ?? 0 : 0;
-                return Object.FindByInstanceId(id);
+                if (token.Type != JTokenType.Object)
+                {
+                    return null;
+                }
+                // An asset the game ships names the assets it references by their Resources path.
+                var resource = (string)token["resource"];
+                return resource != null ? Resources.Load(resource, objectType) : Object.FindByInstanceId((int?)token["instanceID"] ?? 0);
             }
         }
     }

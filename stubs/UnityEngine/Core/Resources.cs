@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources (Unity engine): loads what the game ships under its Resources
 // folder (copied beside the assembly): a ScriptableObject from "<path>.json", written as the
-// engine's JsonUtility writes it, and a TextAsset from "<path>.txt", "<path>.json" or "<path>.bytes".
-// A path with no such file loads nothing, as in the engine.
+// engine's JsonUtility writes it (an asset it references is named by its Resources path), and a
+// TextAsset from "<path>.txt", "<path>.json" or "<path>.bytes". A path with no such file loads
+// nothing, as in the engine.
 using System;
 using System.Collections.Generic;
 using System.IO;
