@@ -30,6 +30,7 @@ namespace MibeNo.Host
     internal sealed class SceneBuilder
     {
         private readonly List<GameObject> roots = new List<GameObject>();
+        private readonly HashSet<GameObject> inactiveRoots = new HashSet<GameObject>();
         private Transform prefabs;
         private SoundEffect silence;
         private AudioMixer mixer;
@@ -48,7 +49,7 @@ namespace MibeNo.Host
         public GameManager Build()
         {
             // Prefabs live under an inactive holder, so they never wake; Instantiate copies them.
-            prefabs = Root("[Prefabs]").transform;
+            prefabs = Root("[Prefabs]", active: false).transform;
             silence = Asset<SoundEffect>("Silence");
             mixer = Asset<AudioMixer>("Mixer");
             gameConfig = Asset<GameConfig>("GameConfig");
@@ -75,7 +76,7 @@ namespace MibeNo.Host
             BuildTransitions();
             GameManager gameManager = BuildGameManager(rhythmContext, latencySettings, volumes);
 
-            foreach (GameObject root in roots.Where(x => x.transform != prefabs))
+            foreach (GameObject root in roots.Where(x => !inactiveRoots.Contains(x)))
             {
                 root.SetActive(true);
             }
@@ -119,8 +120,7 @@ namespace MibeNo.Host
             Set(calibrationRoom, "player", Child(room.transform, "Player").AddComponent<Player>());
 
             // The list of built-in and custom songs sits in the hidden music selection panel.
-            GameObject songsList = Root("Custom songs list", true);
-            songsList.SetActive(false);
+            GameObject songsList = Root("Custom songs list", true, active: false);
 
             Set(gameManager, "mainMenu", mainMenu = BuildMainMenu(rhythmContext, latencySettings, volumes));
             Set(gameManager, "player", Root("Player").AddComponent<Player>());
@@ -408,7 +408,7 @@ namespace MibeNo.Host
             Set(screen, "windowAnimation", slide);
             GameObject layout = Child(window.transform, "Chapters", true);
             Set(screen, "chaptersLayout", layout.AddComponent<SquareSelectionLayout>());
-            Set(screen, "chapterItemsPool", Pool<ChapterItem>(Item<ChapterItem>(layout.transform, "Chapter item")));
+            Set(screen, "chapterItemsPool", Pool(Item<ChapterItem>(layout.transform, "Chapter item", "nameText")));
             foreach (string name in new[] { "back", "play", "leftArrow", "rightArrow" })
             {
                 Set(screen, name + "Btn", Button(window.transform, name));
@@ -461,6 +461,10 @@ namespace MibeNo.Host
             GameObject items = Child(go.transform, "Difficulty levels", true);
             Set(screen, "itemsNavigation", items.AddComponent<DifficultyLevelItemNavigation>());
             Set(screen, "itemsController", items.AddComponent<DifficultyLevelItemButtonsController>());
+            foreach (string name in new[] { "Easy", "Normal", "Hard", "Hardcore" })
+            {
+                Item<DifficultyLevelItem>(items.transform, name);
+            }
             Set(screen, "backBtn", Button(go.transform, "Back"));
             Set(screen, "nextBtn", Button(go.transform, "Next"));
             Set(screen, "hintsController", Hints(go.transform));
@@ -483,7 +487,7 @@ namespace MibeNo.Host
 
             GameObject slots = Child(go.transform, "Slots", true);
             var keychainsSlots = slots.AddComponent<KeychainsSlots>();
-            Set(keychainsSlots, "slotsPool", Pool<KeychainSlotItem>(Item<KeychainSlotItem>(slots.transform, "Slot")));
+            Set(keychainsSlots, "slotsPool", Pool(Item<KeychainSlotItem>(slots.transform, "Slot", "keychainName")));
             Set(screen, "keychainsSlots", keychainsSlots);
 
             GameObject grid = Child(go.transform, "Keychains", true);
@@ -495,12 +499,12 @@ namespace MibeNo.Host
             Set(itemsGrid, "navigation", grid.AddComponent<KeychainItemsNavigation>());
             Set(itemsGrid, "gridLayout", grid.AddComponent<GridLayoutGroup>());
             Set(screen, "keychainItemsGrid", itemsGrid);
-            Set(screen, "keychainDescription", Item<KeychainDescription>(go.transform, "Description"));
+            Set(screen, "keychainDescription", Item<KeychainDescription>(go.transform, "Description", "title", "description"));
 
             Set(screen, "popupCreator", popupCreator);
             Set(screen, "popupManager", popupManager);
             Set(screen, "unappliedChangesPopupTemplate", PopupTemplate(popupManager.transform, "Unapplied changes popup"));
-            Leaves(screen);
+            Leaves(screen, "chapterName");
             return screen;
         }
 
@@ -521,7 +525,7 @@ namespace MibeNo.Host
             }
             GameObject delays = Child(go.transform, "Input delays", true);
             var inputDelays = delays.AddComponent<InputDelaysUI>();
-            Set(inputDelays, "rowsPool", Pool<InputDelayRow>(Item<InputDelayRow>(delays.transform, "Row")));
+            Set(inputDelays, "rowsPool", Pool(Item<InputDelayRow>(delays.transform, "Row", "feedbackText")));
             Set(screen, "inputDelaysUI", inputDelays);
             Set(screen, "hintsPanelController", Hints(go.transform));
             Set(screen, "calibrationSong", Song("Calibration song", 120f));
@@ -660,7 +664,7 @@ namespace MibeNo.Host
 
         private LevelItem LevelItem(Transform parent)
         {
-            var item = Item<LevelItem>(parent, "Level item");
+            var item = Item<LevelItem>(parent, "Level item", "nameText");
             var keychainIcon = Item<LevelItemKeychainIcon>(item.transform, "Keychain icon");
             Set(item, "keychainIcon", keychainIcon);
             return item;
@@ -669,10 +673,10 @@ namespace MibeNo.Host
         /// <summary>
         /// A list entry or panel whose fields point at plain parts of its own.
         /// </summary>
-        private T Item<T>(Transform parent, string name) where T : Component
+        private T Item<T>(Transform parent, string name, params string[] localizedTexts) where T : Component
         {
             var item = Child(parent, name, true).AddComponent<T>();
-            Leaves(item);
+            Leaves(item, localizedTexts);
             return item;
         }
 
@@ -683,11 +687,14 @@ namespace MibeNo.Host
             return animation;
         }
 
+        /// <summary>
+        /// A text filled from a localized string: the scene wires the event's update to the text.
+        /// </summary>
         private static TextMeshProUGUI LocalizedText(Transform parent, string name)
         {
             GameObject go = Child(parent, name, true);
             var text = go.AddComponent<TextMeshProUGUI>();
-            go.AddComponent<LocalizeStringEvent>();
+            go.AddComponent<LocalizeStringEvent>().OnUpdateString.AddListener(value => text.text = value);
             return text;
         }
 
@@ -734,11 +741,19 @@ namespace MibeNo.Host
             return go;
         }
 
-        private GameObject Root(string name, bool ui = false)
+        /// <summary>
+        /// A root object, kept inactive until the whole scene is built; an object that is inactive
+        /// in the scene stays so.
+        /// </summary>
+        private GameObject Root(string name, bool ui = false, bool active = true)
         {
             var go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
             go.SetActive(false);
             roots.Add(go);
+            if (!active)
+            {
+                inactiveRoots.Add(go);
+            }
             return go;
         }
 
@@ -763,7 +778,7 @@ namespace MibeNo.Host
         /// a layout piece) a part of its own under the component, as a prefab's fields point at its
         /// parts; sound fields get the silent sound.
         /// </summary>
-        private void Leaves(Component component)
+        private void Leaves(Component component, params string[] localizedTexts)
         {
             for (Type type = component.GetType(); type != null && type.Assembly == typeof(GameManager).Assembly; type = type.BaseType)
             {
@@ -777,6 +792,11 @@ namespace MibeNo.Host
                     if (field.FieldType == typeof(SoundEffect))
                     {
                         field.SetValue(component, silence);
+                        continue;
+                    }
+                    if (localizedTexts.Contains(field.Name))
+                    {
+                        field.SetValue(component, LocalizedText(component.transform, field.Name));
                         continue;
                     }
                     GameObject part = Child(component.transform, field.Name, true);

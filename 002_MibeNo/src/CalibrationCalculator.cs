@@ -127,9 +127,8 @@ public class CalibrationCalculator
                 break;
             }
 
-            // Except also removes duplicates, so equal offsets that stay are collapsed to one
-            // value.
-            remainingOffsets = remainingOffsets.Except(offsetsToRemove).ToList();
+            // Every copy of a removed value goes; equal offsets that stay are all kept.
+            remainingOffsets.RemoveAll(offsetsToRemove.Contains);
         }
 
         return remainingOffsets;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Assets.IUnified;
 using MibeNo.Audio;
 using MibeNo.CharacterActionsSystem;
@@ -28,6 +27,7 @@ namespace MibeNo.Tests
             actions = go.AddComponent<CharacterActions>();
             var context = go.AddComponent<CharacterActionsContext>();
             var animator = go.AddComponent<Animator>();
+            var statesConfiguration = go.AddComponent<AnimatorStatesConfiguration>();
             var customAnimator = go.AddComponent<CustomAnimator>();
             var animations = go.AddComponent<CharacterAnimations>();
             var physicsState = go.AddComponent<PhysicsState>();
@@ -40,7 +40,11 @@ namespace MibeNo.Tests
             stagger = go.AddComponent<Stagger>();
 
             var timeContextProvider = new ValueProvider<TimeContext> { Result = rhythm };
+            Set(statesConfiguration, "animator", animator);
+            Set(statesConfiguration, "animatorControllerData", ScriptableObject.CreateInstance<AnimatorControllerData>());
             Set(customAnimator, "animator", animator);
+            Set(customAnimator, "statesConfiguration", statesConfiguration);
+            Set(direction, "rigidbody", go.AddComponent<Rigidbody>());
             Set(animations, "customAnimator", customAnimator);
             Set(animations, "rythmContextProvider", new ValueProvider<RythmContext> { Result = rhythm });
             Set(movementController, "characterMovement", characterMovementNew);
@@ -112,7 +116,7 @@ namespace MibeNo.Tests
         }
 
         [Fact]
-        public void AnActionInterruptsTheOthersItsRulesAllowButNotItself()
+        public void AnActionInterruptsTheActionsItsRulesLetItOverrideAndReportsThem()
         {
             BuildPlayer(BuildRhythmContext(), staggerIsLowPriority: true);
 
