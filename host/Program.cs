@@ -5,7 +5,8 @@
 // Usage: MibeNo.Host [--seconds N] [--quiet] [--press <seconds>:<controlPath>]...
 //   --seconds N   simulated seconds to run (default 10); the run also ends on Application.Quit()
 //   --quiet       show only warnings and errors from the game
-//   --press T:P   at simulated second T, press the control P (e.g. 3:<Keyboard>/enter) for one frame
+//   --press T:P   at simulated second T, press the control P (e.g. 4:<Keyboard>/enter) for one frame,
+//                 through the Input System stand-in; repeat to press several in turn
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,16 +30,15 @@ namespace MibeNo.Host
             {
                 switch (args[i])
                 {
-                    case "--seconds" when i + 1 < args.Length:
-                        seconds = float.Parse(args[++i], CultureInfo.InvariantCulture);
+                    case "--seconds" when i + 1 < args.Length && float.TryParse(args[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds):
+                        i++;
                         break;
                     case "--quiet":
                         quiet = true;
                         break;
-                    case "--press" when i + 1 < args.Length:
-                        string press = args[++i];
-                        int colon = press.IndexOf(':');
-                        presses.Add((float.Parse(press.Substring(0, colon), CultureInfo.InvariantCulture), press.Substring(colon + 1)));
+                    case "--press" when i + 1 < args.Length && TryParsePress(args[i + 1], out var press):
+                        presses.Add(press);
+                        i++;
                         break;
                     default:
                         Console.Error.WriteLine("usage: MibeNo.Host [--seconds N] [--quiet] [--press <seconds>:<controlPath>]...");
@@ -73,11 +73,6 @@ namespace MibeNo.Host
                 else if (type != LogType.Log)
                 {
                     errors++;
-                    if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace))
-                    {
-                        // The engine prints only the message; the first frames of the trace tell where.
-                        Console.Error.WriteLine(string.Join(Environment.NewLine, stackTrace.Split('\n').Take(6).Select(l => "    " + l.Trim())));
-                    }
                 }
             };
             bool quit = false;
@@ -85,7 +80,7 @@ namespace MibeNo.Host
 
             EngineLoop.Boot(typeof(GameManager).Assembly);
             var scene = new SceneBuilder();
-            GameManager gameManager = scene.Build();
+            scene.Build();
 
             int frames = 0;
             int totalFrames = (int)Math.Ceiling(seconds / FrameTime);
@@ -113,6 +108,19 @@ namespace MibeNo.Host
             console.WriteLine($"[host] main menu shown: {(scene.MainMenuShown ? "yes" : "no")}");
             console.WriteLine($"[host] errors logged: {errors}, warnings logged: {warnings}");
             return errors == 0 ? 0 : 1;
+        }
+
+        private static bool TryParsePress(string text, out (float time, string control) press)
+        {
+            int colon = text.IndexOf(':');
+            press = default;
+            if (colon <= 0 || colon == text.Length - 1
+                || !float.TryParse(text.Substring(0, colon), NumberStyles.Float, CultureInfo.InvariantCulture, out float time))
+            {
+                return false;
+            }
+            press = (time, text.Substring(colon + 1));
+            return true;
         }
     }
 }

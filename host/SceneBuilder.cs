@@ -23,7 +23,6 @@ using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using ValvaZa.CustomSongs;
 using ValvaZa.Tips;
-using PointerEvents = MibeNo.PointerEvents;
 
 namespace MibeNo.Host
 {
@@ -71,8 +70,10 @@ namespace MibeNo.Host
             var latencySettings = Asset<LatencySettings>("User latency settings");
 
             Root("SmoothDSP").AddComponent<SmoothDSP>();
+            Root("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             RythmContext rhythmContext = BuildRhythmContext(Root("RythmContext"), latencySettings);
             BuildInputManager();
+            Root("GamepadVibrations").AddComponent<GamepadVibrationsController>();
             BuildTransitions();
             GameManager gameManager = BuildGameManager(rhythmContext, latencySettings, volumes);
 
@@ -123,6 +124,8 @@ namespace MibeNo.Host
             GameObject songsList = Root("Custom songs list", true, active: false);
 
             Set(gameManager, "mainMenu", mainMenu = BuildMainMenu(rhythmContext, latencySettings, volumes));
+            // The player template holds only its hub component: the character's parts (movement,
+            // actions, model) belong to gameplay, which this scene stand-in does not carry.
             Set(gameManager, "player", Root("Player").AddComponent<Player>());
             Set(gameManager, "mainMenuSong", Song("Main menu song", 120f));
             Set(gameManager, "casualLevelsSong", Song("Casual levels song", 120f));
@@ -202,6 +205,8 @@ namespace MibeNo.Host
             var inputManager = go.AddComponent<InputManager>();
             var unityInputManager = Child(go.transform, "UnityInputManager").AddComponent<UnityInputManager>();
             var playerInput = unityInputManager.gameObject.AddComponent<PlayerInput>();
+            // The component points at the game's input actions asset, the one InputMaster is made from.
+            playerInput.actions = (InputActionAsset)Get(new InputMaster(), "asset");
             playerInput.neverAutoSwitchControlSchemes = true;
             Set(unityInputManager, "playerInput", playerInput);
             Set(unityInputManager, "mouseMovementTracking", unityInputManager.gameObject.AddComponent<MouseMovementTracking>());
@@ -249,7 +254,6 @@ namespace MibeNo.Host
             Set(popupManager, "background", Animated(Child(popupManager.transform, "Dim", true)));
             Set(popupManager, "graphicRaycaster", popupManager.gameObject.AddComponent<GraphicRaycaster>());
 
-            var calibrationScreen = BuildCalibrationScreen(ui);
             Set(menu, "titleScreen", BuildTitleScreen(ui, popupManager));
             Set(menu, "profileSelectScreen", BuildProfileSelectScreen(ui));
             Set(menu, "settingsScreen", BuildSettingsScreen(ui, volumes));
@@ -258,7 +262,7 @@ namespace MibeNo.Host
             Set(menu, "creditsScreen", BuildCreditsScreen(ui));
             Set(menu, "difficultySelectScreen", BuildDifficultySelectScreen(ui, popupManager));
             Set(menu, "keychainsSelectScreen", BuildKeychainsSelectScreen(ui, popupManager));
-            Set(menu, "simpleCalibrationScreen", calibrationScreen);
+            Set(menu, "simpleCalibrationScreen", BuildCalibrationScreen(ui));
             Set(menu, "backgroundAnim", Animated(background));
             Set(menu, "userLatencySettings", latencySettings);
             Set(menu, "rhythmContext", rhythmContext);
@@ -425,7 +429,7 @@ namespace MibeNo.Host
             Set(screen, "windowAnimation", Animated(window));
             GameObject layout = Child(window.transform, "Levels", true);
             Set(screen, "levelsLayout", layout.AddComponent<SquareSelectionLayout>());
-            Set(screen, "levelItemsPool", Pool<LevelItem>(LevelItem(layout.transform)));
+            Set(screen, "levelItemsPool", Pool(LevelItem(layout.transform)));
             foreach (string name in new[] { "back", "play", "leftArrow", "rightArrow", "customMusic" })
             {
                 Set(screen, name + "Btn", Button(window.transform, name));
@@ -494,7 +498,7 @@ namespace MibeNo.Host
             var itemsGrid = grid.AddComponent<KeychainItemsGrid>();
             var keychainItem = Item<KeychainItem>(grid.transform, "Keychain");
             Set(keychainItem, "inputIcon", InputIcon(keychainItem.transform));
-            Set(itemsGrid, "itemsPool", Pool<KeychainItem>(keychainItem));
+            Set(itemsGrid, "itemsPool", Pool(keychainItem));
             Set(itemsGrid, "itemsController", grid.AddComponent<KeychainItemsController>());
             Set(itemsGrid, "navigation", grid.AddComponent<KeychainItemsNavigation>());
             Set(itemsGrid, "gridLayout", grid.AddComponent<GridLayoutGroup>());
@@ -653,7 +657,15 @@ namespace MibeNo.Host
             var setting = go.AddComponent<T>();
             var dropdown = go.AddComponent<TMP_Dropdown>();
             dropdown.captionText = Child(go.transform, "Caption", true).AddComponent<TextMeshProUGUI>();
-            dropdown.itemText = Child(go.transform, "Item", true).AddComponent<TextMeshProUGUI>();
+            // The open list is a copy of a hidden template: a scroll view with one item to clone.
+            GameObject template = Child(go.transform, "Template", true);
+            template.AddComponent<ScrollRect>();
+            GameObject item = Child(template.transform, "Item", true);
+            var dropdownItem = item.AddComponent<TMP_Dropdown.DropdownItem>();
+            dropdown.itemText = Child(item.transform, "Item label", true).AddComponent<TextMeshProUGUI>();
+            Set(dropdownItem, "m_Text", dropdown.itemText);
+            Set(dropdownItem, "m_Toggle", item.AddComponent<Toggle>());
+            Set(dropdown, "m_Template", template.transform);
             Set(setting, "dropdown", dropdown);
             Set(setting, "pointerEvents", go.AddComponent<PointerEvents>());
             Set(setting, "settingsNavigation", parent.GetComponent<SettingsNavigation>());

@@ -41,7 +41,8 @@ namespace UnityEngine
         private static void Write(LogType type, object message, string stackTrace = "")
         {
             var text = message is Exception e ? $"{e.GetType().Name}: {e.Message}" : message?.ToString() ?? "Null";
-            var line = type == LogType.Log ? text : $"[{type}] {text}";
+            // An exception is printed with its stack trace, as the player's log shows it.
+            var line = type == LogType.Log ? text : $"[{type}] {(message is Exception ex ? ex.ToString() : text)}";
             if (type == LogType.Log)
             {
                 Console.Out.WriteLine(line);
