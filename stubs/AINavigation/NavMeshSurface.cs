@@ -8,9 +8,7 @@ namespace Unity.AI.Navigation
     public enum CollectObjects
     {
         All,
-        Volume,
-        Children,
-        MarkedWithModifier
+        Children = 2
     }
 
     public class NavMeshSurface : MonoBehaviour

@@ -22,8 +22,6 @@ namespace Cinemachine
         {
         }
 
-        public ICinemachineCamera ActiveVirtualCamera => liveCamera == null ? null : liveCamera;
-
         private void LateUpdate()
         {
             var next = CinemachineCore.FindLiveCamera();

@@ -28,8 +28,7 @@ namespace Cinemachine
         internal enum Stage
         {
             Body,
-            Aim,
-            Noise,
+            Noise = 2,
         }
 
         // The live camera: the highest priority, and of equal priorities the one enabled last.

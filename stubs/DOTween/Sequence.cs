@@ -33,7 +33,7 @@ namespace DG.Tweening
             {
                 tween.loops = 1;
             }
-            var start = duration + tween.delay;
+            var start = duration;
             entries.Add(new Entry(tween, null, start));
             duration = Mathf.Max(duration, start + tween.FullDuration);
         }

@@ -1,7 +1,6 @@
-// Stand-in for DG.Tweening.Tween (DOTween): the base of tweeners and sequences. A tween waits its
-// delay, then runs its cycles (loops) one after another, every other one backwards for Yoyo; it
-// calls OnStart when it first runs, OnUpdate after each step, OnComplete when it reaches its end
-// and OnKill when it is killed. A tween at the root is advanced by TweenManager in the frame loop;
+// Stand-in for DG.Tweening.Tween (DOTween): the base of tweeners and sequences. A tween runs its
+// cycles (loops) one after another, every other one backwards for Yoyo; it calls OnUpdate after
+// each step, OnComplete when it reaches its end and OnKill when it is killed. A tween at the root is advanced by TweenManager in the frame loop;
 // a tween inside a sequence is moved by the sequence.
 using System;
 using UnityEngine;
@@ -14,7 +13,6 @@ namespace DG.Tweening
         public float timeScale = 1f;
 
         internal object target;
-        internal float delay;
         internal int loops = 1;
         internal LoopType loopType = LoopType.Restart;
         internal UpdateType updateType = UpdateType.Normal;
@@ -22,7 +20,6 @@ namespace DG.Tweening
         internal bool autoKill = true;
         internal Ease easeType = EaseFunctions.DefaultEase;
         internal AnimationCurve customEase;
-        internal TweenCallback onStart;
         internal TweenCallback onUpdate;
         internal TweenCallback onComplete;
         internal TweenCallback onKill;
@@ -32,9 +29,7 @@ namespace DG.Tweening
         internal bool isPlaying = true;
         internal bool isComplete;
         internal bool startupDone;
-        internal bool startFired;
         internal bool cycleFresh = true;
-        internal float elapsedDelay;
         internal float fullPosition;
         internal int creationFrame;
 
@@ -48,7 +43,7 @@ namespace DG.Tweening
 
         internal bool HasInfiniteLoops => loops < 0;
 
-        // The length of all cycles, without the delay.
+        // The length of all cycles.
         internal float FullDuration => HasInfiniteLoops ? float.PositiveInfinity : CycleDuration * loops;
 
         // Takes the start values from the target (tweeners) when the tween first runs.
@@ -70,16 +65,6 @@ namespace DG.Tweening
                 return;
             }
             deltaTime *= timeScale;
-            if (elapsedDelay < delay)
-            {
-                elapsedDelay += deltaTime;
-                if (elapsedDelay < delay)
-                {
-                    return;
-                }
-                deltaTime = elapsedDelay - delay;
-                elapsedDelay = delay;
-            }
             GoTo(fullPosition + deltaTime, true);
             if (active && isComplete)
             {
@@ -94,22 +79,13 @@ namespace DG.Tweening
             }
         }
 
-        // Moves the tween to a position counted from its start across all cycles (delay excluded).
+        // Moves the tween to a position counted from its start across all cycles.
         internal void GoTo(float position, bool fireCallbacks)
         {
             if (!startupDone)
             {
                 startupDone = true;
                 Startup();
-            }
-            if (!startFired)
-            {
-                startFired = true;
-                Invoke(onStart);
-                if (!active)
-                {
-                    return;
-                }
             }
             var full = FullDuration;
             position = Mathf.Clamp(position, 0f, full);
@@ -184,25 +160,12 @@ namespace DG.Tweening
             }
             if (!isComplete)
             {
-                elapsedDelay = delay;
                 GoTo(FullDuration, withCallbacks);
             }
             if (active && isComplete && autoKill)
             {
                 DoKill();
             }
-        }
-
-        // Back to the start, delay included or not, playing.
-        internal void DoRestart(bool includeDelay)
-        {
-            if (!active || sequenceParent != null)
-            {
-                return;
-            }
-            Rewind();
-            elapsedDelay = includeDelay ? 0f : delay;
-            isPlaying = true;
         }
 
         internal void Rewind()

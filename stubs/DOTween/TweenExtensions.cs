@@ -43,39 +43,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static void Restart(this Tween t, bool includeDelay = true) => t?.DoRestart(includeDelay);
-
         public static bool IsActive(this Tween t) => t != null && t.active;
-
-        public static bool IsPlaying(this Tween t) => t != null && t.active && t.isPlaying && !t.isComplete;
-
-        // The length of one cycle, or of all of them (infinite for endless loops); delay excluded.
-        public static float Duration(this Tween t, bool includeLoops = true)
-        {
-            if (t == null)
-            {
-                return 0f;
-            }
-            return includeLoops ? t.FullDuration : t.CycleDuration;
-        }
-
-        // The time run so far (delay excluded), in all cycles or in the current one.
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            if (t == null)
-            {
-                return 0f;
-            }
-            if (includeLoops || t.CycleDuration <= 0f)
-            {
-                return t.fullPosition;
-            }
-            var cycles = (int)(t.fullPosition / t.CycleDuration);
-            if (!t.HasInfiniteLoops && cycles >= t.loops)
-            {
-                cycles = t.loops - 1;
-            }
-            return t.fullPosition - cycles * t.CycleDuration;
-        }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for DG.Tweening.TweenSettingsExtensions (DOTween): the chained settings of tweens
-// (target, delay, loops, ease, update clock, callbacks), building sequences, and From.
+// (target, loops, ease, update clock, callbacks), building sequences, and From.
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using UnityEngine;
@@ -13,15 +13,6 @@ namespace DG.Tweening
             if (t != null)
             {
                 t.target = target;
-            }
-            return t;
-        }
-
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
-        {
-            if (t != null)
-            {
-                t.delay = Mathf.Max(0f, delay);
             }
             return t;
         }
@@ -82,15 +73,6 @@ namespace DG.Tweening
             {
                 t.updateType = updateType;
                 t.isIndependentUpdate = isIndependentUpdate;
-            }
-            return t;
-        }
-
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null)
-            {
-                t.onStart = action;
             }
             return t;
         }

@@ -15,8 +15,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             done = true;
         }
 
-        public bool IsDone => done;
-
         public TObject Result { get; }
 
         public TObject WaitForCompletion() => Result;
@@ -39,8 +37,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             Result = result;
             done = true;
         }
-
-        public bool IsDone => done;
 
         public object Result { get; }
 

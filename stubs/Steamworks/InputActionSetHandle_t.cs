@@ -8,11 +8,6 @@ namespace Steamworks
     {
         private readonly ulong value;
 
-        public InputActionSetHandle_t(ulong value)
-        {
-            this.value = value;
-        }
-
         public bool Equals(InputActionSetHandle_t other) => value == other.value;
 
         public override bool Equals(object obj) => obj is InputActionSetHandle_t other && Equals(other);

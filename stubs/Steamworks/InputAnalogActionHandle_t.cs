@@ -8,11 +8,6 @@ namespace Steamworks
     {
         private readonly ulong value;
 
-        public InputAnalogActionHandle_t(ulong value)
-        {
-            this.value = value;
-        }
-
         public bool Equals(InputAnalogActionHandle_t other) => value == other.value;
 
         public override bool Equals(object obj) => obj is InputAnalogActionHandle_t other && Equals(other);
@@ -20,9 +15,5 @@ namespace Steamworks
         public override int GetHashCode() => value.GetHashCode();
 
         public override string ToString() => value.ToString();
-
-        public static bool operator ==(InputAnalogActionHandle_t a, InputAnalogActionHandle_t b) => a.value == b.value;
-
-        public static bool operator !=(InputAnalogActionHandle_t a, InputAnalogActionHandle_t b) => a.value != b.value;
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for TMPro.TMP_InputField (TextMeshPro): the text, checked character by character with
-// onValidateInput and cut to characterLimit, shown on the text component and raising
-// onValueChanged when it changes. There is no keyboard here: selecting the field (EventSystem)
+// onValidateInput and cut to characterLimit, shown on the text component and raising its
+// OnChangeEvent when it changes. There is no keyboard here: selecting the field (EventSystem)
 // starts editing, OnSubmit stands for the Enter key (onSubmit, then onEndEdit) and OnDeselect
 // ends editing (onEndEdit if still editing, then onDeselect).
 using System;
@@ -16,8 +16,7 @@ namespace TMPro
     {
         public enum ContentType
         {
-            Standard,
-            IntegerNumber
+            IntegerNumber = 1
         }
 
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
@@ -76,12 +75,6 @@ namespace TMPro
         {
             get => m_OnDeselect;
             set => m_OnDeselect = value;
-        }
-
-        public OnChangeEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
         }
 
         public string text

@@ -8,8 +8,6 @@ namespace UnityEngine.Rendering
 {
     public class VolumeComponent : ScriptableObject
     {
-        public bool active = true;
-
         // The component's parameters: its public fields of a parameter type.
         internal IEnumerable<VolumeParameter> Parameters =>
             GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)

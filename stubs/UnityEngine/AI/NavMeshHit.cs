@@ -5,10 +5,6 @@ namespace UnityEngine.AI
     {
         public Vector3 position { get; set; }
 
-        public Vector3 normal { get; set; }
-
-        public float distance { get; set; }
-
         public int mask { get; set; }
 
         public bool hit { get; set; }

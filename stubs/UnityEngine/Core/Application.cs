@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
         LinuxPlayer = 13,
         Switch = 32
     }

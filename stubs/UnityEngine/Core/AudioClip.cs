@@ -7,16 +7,13 @@ namespace UnityEngine
     public enum AudioClipLoadType
     {
         DecompressOnLoad,
-        CompressedInMemory,
-        Streaming
+        Streaming = 2
     }
 
     public enum AudioDataLoadState
     {
         Unloaded,
-        Loading,
-        Loaded,
-        Failed
+        Loaded = 2
     }
 
     public sealed class AudioClip : Object
@@ -49,11 +46,6 @@ namespace UnityEngine
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             return Create(name, lengthSamples, channels, frequency, stream, null, null);
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
-        {
-            return Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
         }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback)

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Component and UnityEngine.Behaviour (Unity engine): a component's link
 // to its game object, the component queries, and the enabled state with OnEnable/OnDisable.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -32,25 +31,11 @@ namespace UnityEngine
             set => owner.name = value;
         }
 
-        public string tag
-        {
-            get => owner.tag;
-            set => owner.tag = value;
-        }
-
         public bool CompareTag(string tag) => owner.CompareTag(tag);
 
         public T GetComponent<T>() => owner.GetComponent<T>();
 
-        public Component GetComponent(Type type) => owner.GetComponent(type);
-
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
-
         public T[] GetComponents<T>() => owner.GetComponents<T>();
-
-        public void GetComponents<T>(List<T> results) => owner.GetComponents(results);
-
-        public Component[] GetComponents(Type type) => owner.GetComponents(type);
 
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
 
@@ -60,24 +45,11 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
 
-        public void GetComponentsInChildren<T>(List<T> results) => owner.GetComponentsInChildren(results);
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => owner.GetComponentsInChildren(includeInactive, results);
-
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
 
         public T GetComponentInParent<T>(bool includeInactive) => owner.GetComponentInParent<T>(includeInactive);
 
-        public T[] GetComponentsInParent<T>() => owner.GetComponentsInParent<T>();
-
         public T[] GetComponentsInParent<T>(bool includeInactive) => owner.GetComponentsInParent<T>(includeInactive);
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            owner.SendMessage(methodName, value, options);
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options) => owner.SendMessage(methodName, null, options);
 
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {

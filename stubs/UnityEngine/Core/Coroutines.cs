@@ -120,10 +120,6 @@ namespace UnityEngine
 
         public bool isDone => done;
 
-        public virtual float progress => done ? 1f : 0f;
-
-        public bool allowSceneActivation { get; set; } = true;
-
         protected internal void Complete()
         {
             if (done)

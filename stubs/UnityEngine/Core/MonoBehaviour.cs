@@ -15,10 +15,6 @@ namespace UnityEngine
         private Action fixedUpdate;
         private bool messagesBound;
 
-        public bool useGUILayout { get; set; } = true;
-
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -40,16 +36,6 @@ namespace UnityEngine
                 Coroutines.Stop(this, routine, null);
             }
         }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            if (routine != null)
-            {
-                Coroutines.Stop(this, null, routine);
-            }
-        }
-
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
 
         internal override void OnAwake()
         {

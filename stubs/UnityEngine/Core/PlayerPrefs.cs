@@ -49,11 +49,7 @@ namespace UnityEngine
             return Values.TryGetValue(key, out var value) && value is string s ? s : defaultValue;
         }
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
         public static void DeleteKey(string key) => Values.Remove(key);
-
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values, Formatting.Indented));
     }

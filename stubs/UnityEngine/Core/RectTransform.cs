@@ -6,20 +6,6 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
-
-        public enum Edge
-        {
-            Left,
-            Right,
-            Top,
-            Bottom
-        }
-
         private Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
         private Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);
         private Vector2 pivotValue = new Vector2(0.5f, 0.5f);
@@ -59,20 +45,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get
-            {
-                var anchored = anchoredPosition;
-                return new Vector3(anchored.x, anchored.y, localPosition.z);
-            }
-            set
-            {
-                anchoredPosition = value;
-                localPosition = new Vector3(localPosition.x, localPosition.y, value.z);
-            }
-        }
-
         public Rect rect
         {
             get
@@ -104,14 +76,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var i = (int)axis;
-            var delta = sizeDeltaValue;
-            delta[i] = size - ParentSize()[i] * (anchorMaxValue[i] - anchorMinValue[i]);
-            sizeDelta = delta;
-        }
-
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             var r = rect;
@@ -128,11 +92,6 @@ namespace UnityEngine
             {
                 fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
             }
-        }
-
-        // The rectangle is worked out when it is read, so there is nothing to bring up to date.
-        public void ForceUpdateRectTransforms()
-        {
         }
 
         internal override void CopyLocalFrom(Transform other)

@@ -23,8 +23,6 @@ namespace UnityEngine
 
         public string text => Encoding.UTF8.GetString(content);
 
-        public byte[] bytes => content;
-
         public override string ToString() => text;
     }
 }

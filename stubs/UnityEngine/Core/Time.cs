@@ -31,15 +31,7 @@ namespace UnityEngine
 
         public static float fixedTime { get; private set; }
 
-        public static float fixedUnscaledTime => fixedTime;
-
-        public static float timeSinceLevelLoad => time;
-
-        public static float smoothDeltaTime => deltaTime;
-
         public static int frameCount { get; private set; }
-
-        public static bool inFixedTimeStep => inFixedStep;
 
         internal static void BeginFrame(float unscaledDelta)
         {

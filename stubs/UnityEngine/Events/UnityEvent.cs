@@ -9,10 +9,6 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -60,17 +56,5 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase<UnityAction<T0>>
     {
         public void Invoke(T0 arg0) => InvokeAll(l => l(arg0));
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase<UnityAction<T0, T1>>
-    {
-        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(l => l(arg0, arg1));
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase<UnityAction<T0, T1, T2>>
-    {
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(l => l(arg0, arg1, arg2));
     }
 }

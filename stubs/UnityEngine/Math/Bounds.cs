@@ -44,13 +44,6 @@ namespace UnityEngine
             center = min + extents;
         }
 
-        public bool Contains(Vector3 point)
-        {
-            var lo = min;
-            var hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
         public void Encapsulate(Vector3 point)
         {
             var lo = min;
@@ -58,23 +51,6 @@ namespace UnityEngine
             SetMinMax(
                 new Vector3(Math.Min(lo.x, point.x), Math.Min(lo.y, point.y), Math.Min(lo.z, point.z)),
                 new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z)));
-        }
-
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.min);
-            Encapsulate(bounds.max);
-        }
-
-        public bool Intersects(Bounds bounds)
-        {
-            var lo = min;
-            var hi = max;
-            var otherLo = bounds.min;
-            var otherHi = bounds.max;
-            return lo.x <= otherHi.x && hi.x >= otherLo.x
-                && lo.y <= otherHi.y && hi.y >= otherLo.y
-                && lo.z <= otherHi.z && hi.z >= otherLo.z;
         }
 
         public Vector3 ClosestPoint(Vector3 point)

@@ -25,24 +25,5 @@ namespace UnityEngine
             }
             return Array.IndexOf(LayerNames, layerName);
         }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < LayerNames.Length ? LayerNames[layer] ?? "" : "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            var mask = 0;
-            foreach (var name in layerNames)
-            {
-                var layer = NameToLayer(name);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
-        }
     }
 }

@@ -84,19 +84,7 @@ namespace UnityEngine
         [JsonIgnore]
         public Matrix4x4 inverse => Inverse(this);
 
-        public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-
         public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            var x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            var y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            var z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            var w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            var inv = 1f / w;
-            return new Vector3(x * inv, y * inv, z * inv);
-        }
 
         public Vector3 MultiplyPoint3x4(Vector3 point)
         {
@@ -232,15 +220,6 @@ namespace UnityEngine
                 }
             }
             return result;
-        }
-
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector)
-        {
-            return new Vector4(
-                Vector4.Dot(lhs.GetRow(0), vector),
-                Vector4.Dot(lhs.GetRow(1), vector),
-                Vector4.Dot(lhs.GetRow(2), vector),
-                Vector4.Dot(lhs.GetRow(3), vector));
         }
 
         public override string ToString()

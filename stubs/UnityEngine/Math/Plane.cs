@@ -22,10 +22,6 @@ namespace UnityEngine
             m_Distance = d;
         }
 
-        public Vector3 normal => m_Normal;
-
-        public float distance => m_Distance;
-
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
 
         public bool Raycast(Ray ray, out float enter)

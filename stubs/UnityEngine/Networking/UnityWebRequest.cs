@@ -14,8 +14,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            DataProcessingError = 4
         }
 
         private readonly string url;

@@ -42,7 +42,5 @@ namespace UnityEngine
         }
 
         public virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
     }
 }

@@ -8,10 +8,6 @@ namespace UnityEngine
 
         public GameObject gameObject => collider != null ? collider.gameObject : null;
 
-        public Transform transform => collider != null ? collider.transform : null;
-
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-
         public Vector3 relativeVelocity { get; internal set; }
 
         public Vector3 impulse { get; internal set; }

@@ -12,14 +12,6 @@ namespace UnityEngine
             set => sharedMeshValue = value;
         }
 
-        [SerializeField] private bool convexValue;
-
-        public bool convex
-        {
-            get => convexValue;
-            set => convexValue = value;
-        }
-
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
     }
 }

@@ -77,8 +77,6 @@ namespace UnityEngine
 
         public void MovePosition(Vector3 position) => transform.position = position;
 
-        public void MoveRotation(Quaternion rotation) => transform.rotation = rotation;
-
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             switch (mode)

@@ -9,10 +9,7 @@ namespace UnityEngine
         [Flags]
         public enum Target
         {
-            Vertex = 1,
-            Index = 2,
-            Structured = 16,
-            Raw = 32
+            Structured = 16
         }
 
         private Array data;

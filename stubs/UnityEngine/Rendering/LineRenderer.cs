@@ -29,8 +29,6 @@ namespace UnityEngine
             points[index] = position;
         }
 
-        public Vector3 GetPosition(int index) => points[index];
-
         // Sets as many points as fit in positionCount, as the engine does.
         public void SetPositions(Vector3[] positions)
         {

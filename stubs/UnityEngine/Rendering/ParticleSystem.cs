@@ -29,8 +29,6 @@ namespace UnityEngine
 
         public bool isPlaying => playing && !paused;
 
-        public bool isStopped => !playing && !paused;
-
         public float time
         {
             get => timeValue;

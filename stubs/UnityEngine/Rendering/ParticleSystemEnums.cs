@@ -18,31 +18,20 @@ namespace UnityEngine
 
     public enum ParticleSystemShapeType
     {
-        Sphere = 0,
-        Hemisphere = 2,
         Cone = 4,
-        Box = 5,
-        Mesh = 6,
-        Circle = 10,
-        SingleSidedEdge = 12,
-        MeshRenderer = 13,
         SkinnedMeshRenderer = 14
     }
 
     public enum ParticleSystemCurveMode
     {
         Constant,
-        Curve,
-        TwoCurves,
-        TwoConstants
+        TwoConstants = 3
     }
 
     public enum ParticleSystemGradientMode
     {
         Color,
         Gradient,
-        TwoColors,
-        TwoGradients,
-        RandomColor
+        RandomColor = 4
     }
 }

@@ -84,20 +84,6 @@ namespace UnityEngine
                 get => modeValue;
                 set => modeValue = value;
             }
-
-            public Color color
-            {
-                get => colorValue;
-                set => colorValue = value;
-            }
-
-            public Gradient gradient
-            {
-                get => gradientValue;
-                set => gradientValue = value;
-            }
-
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 
         // A burst of particles at a time in the cycle; its count is a constant or a range.
@@ -111,12 +97,6 @@ namespace UnityEngine
             {
                 timeValue = time;
                 countValue = count;
-            }
-
-            public float time
-            {
-                get => timeValue;
-                set => timeValue = value;
             }
 
             public MinMaxCurve count

@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public class RenderTexture : Texture
     {
-        private bool created;
-
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
@@ -19,15 +17,11 @@ namespace UnityEngine
 
         public bool Create()
         {
-            created = true;
             return true;
         }
 
-        public bool IsCreated() => created;
-
         public void Release()
         {
-            created = false;
         }
     }
 }

@@ -140,27 +140,11 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         [SerializeField] private Mesh sharedMeshValue;
-        private Mesh meshValue;
 
         public Mesh sharedMesh
         {
             get => sharedMeshValue;
             set => sharedMeshValue = value;
-        }
-
-        // Reading the mesh gives this filter its own copy, as in the engine.
-        public Mesh mesh
-        {
-            get
-            {
-                if (meshValue == null && sharedMesh != null)
-                {
-                    meshValue = Instantiate(sharedMesh);
-                    sharedMesh = meshValue;
-                }
-                return meshValue;
-            }
-            set => sharedMesh = meshValue = value;
         }
     }
 }

@@ -4,16 +4,7 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point,
-        Bilinear,
-        Trilinear
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat,
-        Clamp,
-        Mirror,
-        MirrorOnce
+        Bilinear
     }
 
     public abstract class Texture : Object
@@ -23,7 +14,5 @@ namespace UnityEngine
         public virtual int height { get; set; }
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-
-        public TextureWrapMode wrapMode { get; set; }
     }
 }

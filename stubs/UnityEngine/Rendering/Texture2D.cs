@@ -10,9 +10,7 @@ namespace UnityEngine
     public enum TextureFormat
     {
         Alpha8 = 1,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32 = 4
     }
 
     public class Texture2D : Texture
@@ -50,16 +48,6 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-
-        public void SetPixels(Color[] colors)
-        {
-            for (var i = 0; i < pixels.Length && i < colors.Length; i++)
-            {
-                pixels[i] = Stored(colors[i]);
-            }
-        }
-
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         // A block of pixels, row by row from its lower left corner; the block must lie inside the
         // texture.

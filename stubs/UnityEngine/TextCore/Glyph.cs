@@ -73,30 +73,6 @@ namespace UnityEngine.TextCore
         public GlyphRect(Rect rect) : this((int)rect.x, (int)rect.y, (int)rect.width, (int)rect.height)
         {
         }
-
-        public int x
-        {
-            get => m_X;
-            set => m_X = value;
-        }
-
-        public int y
-        {
-            get => m_Y;
-            set => m_Y = value;
-        }
-
-        public int width
-        {
-            get => m_Width;
-            set => m_Width = value;
-        }
-
-        public int height
-        {
-            get => m_Height;
-            set => m_Height = value;
-        }
     }
 
     [Serializable]

@@ -5,8 +5,7 @@ namespace UnityEngine
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        WorldSpace = 2
     }
 
     [RequireComponent(typeof(RectTransform))]

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI.CanvasScaler (Unity UI): gives its canvas a scale factor, when enabled,
 // when a setting changes and every frame: its own scaleFactor in the constant pixel size mode, the
 // screen's size against referenceResolution (matched by width, height, a blend of the two, expand
-// or shrink) in the scale-with-screen-size mode. The physical-size mode leaves the canvas alone.
+// or shrink) in the scale-with-screen-size mode.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -12,8 +12,7 @@ namespace UnityEngine.UI
         public enum ScaleMode
         {
             ConstantPixelSize,
-            ScaleWithScreenSize,
-            ConstantPhysicalSize
+            ScaleWithScreenSize
         }
 
         public enum ScreenMatchMode

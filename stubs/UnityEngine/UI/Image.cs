@@ -7,8 +7,7 @@ namespace UnityEngine.UI
         {
             Simple,
             Sliced,
-            Tiled,
-            Filled
+            Filled = 3
         }
 
         private const float ReferencePixelsPerUnit = 100f;

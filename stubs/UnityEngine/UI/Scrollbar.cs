@@ -7,9 +7,7 @@ namespace UnityEngine.UI
         public enum Direction
         {
             LeftToRight,
-            RightToLeft,
-            BottomToTop,
-            TopToBottom
+            TopToBottom = 3
         }
 
         [SerializeField] private Direction m_Direction;
