@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using GameplayBackgrounds;
 using MibeNo.Audio;
+using MibeNo.CharacterActionsSystem;
 using MibeNo.MovementSystems;
 using MibeNo.UI;
 using MibeNo.UI.Animations;
@@ -90,6 +91,7 @@ namespace MibeNo.Host
         {
             var gameManager = Root("GameManager").AddComponent<GameManager>();
 
+            BackgroundController backgroundController = BuildCameras();
             var levelsPlayer = Root("LevelsPlayer").AddComponent<LevelsPlayer>();
             var levelsManager = Root("LevelsManager").AddComponent<LevelsManager>();
             Set(levelsManager, "levelsPlayer", levelsPlayer);
@@ -124,9 +126,9 @@ namespace MibeNo.Host
             GameObject songsList = Root("Custom songs list", true, active: false);
 
             Set(gameManager, "mainMenu", mainMenu = BuildMainMenu(rhythmContext, latencySettings, volumes));
-            // The player template holds only its hub component: the character's parts (movement,
-            // actions, model) belong to gameplay, which this scene stand-in does not carry.
-            Set(gameManager, "player", Root("Player").AddComponent<Player>());
+            Set(gameManager, "player", BuildPlayer(rhythmContext));
+            Set(gameManager, "gameplayLogicPrefab", BuildGameplayLogicTemplate(rhythmContext));
+            Set(gameManager, "gameplayUIPrefab", BuildGameplayUITemplate(volumes));
             Set(gameManager, "mainMenuSong", Song("Main menu song", 120f));
             Set(gameManager, "casualLevelsSong", Song("Casual levels song", 120f));
             Set(gameManager, "segmentedGameplaySong", Song("Gameplay song", 120f));
@@ -136,15 +138,18 @@ namespace MibeNo.Host
             Set(gameManager, "introController", introController);
             Set(gameManager, "rhythmCalibrationRoom", calibrationRoom);
             Set(gameManager, "defaultLevelsData", Asset<DefaultLevelsData>("DefaultLevelsData"));
-            Set(gameManager, "backgroundController", Root("Backgrounds").AddComponent<BackgroundController>());
+            Set(gameManager, "backgroundController", backgroundController);
             Set(gameManager, "customSongsListView", songsList.AddComponent<SongsListView>());
             Set(gameManager, "tipsDefinitions", tipsDefinitions);
             Set(gameManager, "tipsProvider", tipsProvider);
             Set(gameManager, "levelsManager", levelsManager);
             Set(gameManager, "levelsPlayer", levelsPlayer);
-            Set(gameManager, "commonScenarioUtility", Root("CommonScenarioUtility").AddComponent<CommonScenarioUtility>());
-            // The chapters parent holds no chapters: the levels are not part of this scene stand-in.
-            Set(gameManager, "mainChaptersParent", Root("Chapters").transform);
+            CommonScenarioUtility levels = BuildLevels(levelsManager, backgroundController, out Chapter chapter);
+            Set(gameManager, "commonScenarioUtility", levels);
+            Set(gameManager, "mainChaptersParent", chapter.transform.parent);
+            // No streets chapter and no test chapter: the code takes neither (racing levels check
+            // the streets chapter for null; the test chapter is only kept out of the chapter lists
+            // and played by a debug key of the legacy input, which is never pressed here).
             Set(gameManager, "gameSaveSystem", saveSystems.AddComponent<GameSaveSystem>());
             Set(gameManager, "settingsSaveSystem", settingsSaveSystem);
             return gameManager;
@@ -238,6 +243,485 @@ namespace MibeNo.Host
             Set(swordCut, "upperHalf", Child(canvas.transform, "Upper half", true).transform);
             Set(swordCut, "lowerHalf", Child(canvas.transform, "Lower half", true).transform);
             Set(swordCut, "slash", Child(canvas.transform, "Slash", true).AddComponent<Image>());
+        }
+
+        // ---- levels and gameplay ----
+
+        /// <summary>
+        /// The main camera, with the gameplay backgrounds drawn under it, and the camera of the
+        /// screen-space UI.
+        /// </summary>
+        private BackgroundController BuildCameras()
+        {
+            GameObject go = Root("Main Camera");
+            go.tag = "MainCamera";
+            go.AddComponent<Camera>();
+            GameObject uiCamera = Root("UI Camera");
+            uiCamera.tag = "UICamera";
+            uiCamera.AddComponent<Camera>();
+            return Child(go.transform, "Backgrounds").AddComponent<BackgroundController>();
+        }
+
+        /// <summary>
+        /// The levels of the game: one chapter of two default levels (finishing the first unlocks
+        /// the second), with the scenario utility the levels find above them, and the level
+        /// transitions and lights that levels are placed and lit with.
+        /// </summary>
+        private CommonScenarioUtility BuildLevels(LevelsManager levelsManager, BackgroundController backgroundController, out Chapter chapter)
+        {
+            GameObject go = Root("Levels");
+            var utility = go.AddComponent<CommonScenarioUtility>();
+            Set(utility, "popupCreator", popupCreator);
+
+            var lightController = Child(go.transform, "Lights").AddComponent<LightController>();
+            Set(lightController, "directionalLight", Child(lightController.transform, "Directional light").AddComponent<Light>());
+            var transitions = go.AddComponent<LevelTransitions>();
+            Set(transitions, "backgroundController", backgroundController);
+            Set(transitions, "lightController", lightController);
+            Set(levelsManager, "levelTransitions", transitions);
+            Set(levelsManager, "lightController", lightController);
+            // Each default level gets a copy of the electric floor manager for its hazards.
+            var electricFloorManager = Child(prefabs, "Electric floor manager").AddComponent<ElectricFloorManager>();
+            Leaves(electricFloorManager);
+            Set(levelsManager, "electricFloorManagerPrefab", electricFloorManager);
+
+            Transform chapters = Child(go.transform, "Chapters").transform;
+            chapter = Child(chapters, "Chapter 1").AddComponent<Chapter>();
+            Set(chapter, "song", Song("Chapter 1 song", 120f));
+            Set(chapter, "devName", "Chapter 1");
+            DefaultLevel(chapter.transform, "Level 1");
+            DefaultLevel(chapter.transform, "Level 2");
+            return utility;
+        }
+
+        /// <summary>
+        /// The smallest default level: an arena with its camera, camera focus and player spawn
+        /// point, a level config with no combat groups, and a level flow of one level event whose
+        /// action ends the level. The level object is the inactive template that each play of the
+        /// level copies.
+        /// </summary>
+        private DefaultLevel DefaultLevel(Transform chapter, string name)
+        {
+            GameObject go = Child(chapter, name);
+            go.SetActive(false);
+            var level = go.AddComponent<DefaultLevel>();
+            Set(level, "DevName", name);
+            Set(level, "levelConfig", Asset<LevelConfig>(name + " config"));
+            Set(level, "defaultExitDirection", Vector3.right);
+            var levelEnd = new LevelFlow.LevelFlowSegmentContainer();
+            levelEnd.SetAsEndLevelEvent();
+            ((LevelFlow.LevelFlowTimeline)Get(level, "timeline")).AddSegment(levelEnd);
+
+            GameObject arenaObject = Child(go.transform, "Arena");
+            arenaObject.AddComponent<Rigidbody>();
+            var arena = arenaObject.AddComponent<Arena>();
+            var spawner = arenaObject.AddComponent<EnemiesGroupsSpawner>();
+            Set(spawner, "spawnPointsParent", Child(arenaObject.transform, "Spawn points").transform);
+            Set(arena, "spawner", spawner);
+            Set(arena, "virtualCamera", Child(arenaObject.transform, "Virtual camera").AddComponent<Cinemachine.CinemachineVirtualCamera>());
+            Set(arena, "playerSpawnPoint", Child(arenaObject.transform, "Player spawn point").transform);
+            Set(Child(arenaObject.transform, "Camera focus point").AddComponent<ArenaCameraFocusPoint>(), "arenaCenter", arenaObject.transform);
+            Set(level, "levelTemplateArena", arena);
+            return level;
+        }
+
+        /// <summary>
+        /// The player character template, hidden in the scene; gameplay spawns a copy of it. It
+        /// carries the parts the game's player is made of: health, flow, movement, the actions with
+        /// their beat-timed wrappers, the attacks (each on an object of its own), the effects and
+        /// the model switch, with blank models and effects for the art.
+        /// </summary>
+        private Player BuildPlayer(RythmContext rhythmContext)
+        {
+            GameObject go = Root("Player", active: false);
+            var player = go.AddComponent<Player>();
+            foreach (Type part in new[]
+            {
+                typeof(Rigidbody), typeof(CapsuleCollider), typeof(Animator), typeof(AnimatorStatesConfiguration), typeof(CustomAnimator),
+                typeof(CharacterAnimations), typeof(CharacterAnimationEvents), typeof(PhysicsState), typeof(MibeNo.MovementSystems.CharacterMovementNew),
+                typeof(MovementController), typeof(CharacterDirection), typeof(CharacterMovement), typeof(Entity), typeof(Flow),
+                typeof(PlayerExternalDependencies), typeof(PlayerAttackResponder), typeof(CharacterActions),
+                typeof(CharacterActionsContext), typeof(CharacterActionsController), typeof(PlayerActions), typeof(PlayerTimedActions),
+                typeof(PlayerInteractions), typeof(PlayerEnvironmentInteractions), typeof(PlayerFX), typeof(PlayerModelController),
+                typeof(ActionTimeState), typeof(MoveAction), typeof(AdaptiveMovementAction), typeof(Dash), typeof(PlayerDash),
+                typeof(PlayerDashAction), typeof(InstantDash), typeof(Parry), typeof(ParryAction), typeof(ParrySuccess), typeof(ParrySuccessAction),
+                typeof(SweepParryAction), typeof(LightAttackComboAttack), typeof(LightAttackComboAttackAction), typeof(PlayerHeavyAttack),
+                typeof(ChanneledAttackAction), typeof(KickPowerAttackAction), typeof(ShootPowerAttackAction), typeof(ThrowAction),
+                typeof(PowerAttackAction), typeof(ClashAction), typeof(GrabClashAction), typeof(QteGetReadyAction), typeof(PostureBreakAction),
+                typeof(PlayerDeathAction)
+            })
+            {
+                go.AddComponent(part);
+            }
+
+            Set(go.GetComponent<AnimatorStatesConfiguration>(), "animatorControllerData", Asset<AnimatorControllerData>("Player animator data"));
+            var dependencies = go.GetComponent<PlayerExternalDependencies>();
+            Set(dependencies, "rythmContext", rhythmContext);
+            Set(dependencies, "timeContext", rhythmContext.TimeContext);
+
+            // Target detection in front of the character, for the parry and the attacks' dashes.
+            GameObject detection = Child(go.transform, "Target detection");
+            var targetDetection = detection.AddComponent<ReachableTargetDetection>();
+            Set(targetDetection, "TargetDetectionCollider", detection.AddComponent<CapsuleCollider>());
+            Set(targetDetection, "UserCollider", go.GetComponent<CapsuleCollider>());
+            Set(targetDetection, "User", go.transform);
+
+            // The model placeholders: the combat and casual models the model switch toggles, the
+            // body and hair the effects tint, the shadow, and the heavy attack's charge indicators.
+            var model = go.GetComponent<PlayerModelController>();
+            Set(model, "virtualModel", Child(go.transform, "Virtual model").AddComponent<Animator>());
+            Set(model, "casualModel", Child(go.transform, "Casual model").AddComponent<Animator>());
+            PlayerEffects(go.GetComponent<PlayerFX>());
+            var heavyAttack = go.GetComponent<PlayerHeavyAttack>();
+            Set(heavyAttack, "chargeParticles", Child(go.transform, "Charge particles").AddComponent<ParticleSystem>());
+            Set(heavyAttack, "progressCircle", Child(go.transform, "Progress circle").transform);
+            Set(heavyAttack, "targetIndicator", Child(go.transform, "Target indicator"));
+            Set(heavyAttack, "rangeIndicator", Child(go.transform, "Range indicator"));
+
+            Set(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", Containers(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs",
+                PlayerAttack<LightAttack>(go, "Light attack")));
+            PlayerAttack<PlayerHeavyAttackHit>(go, "Heavy attack");
+            PlayerAttack<PlayerKickAttack>(go, "Kick");
+            PlayerAttack<PlayerShootAttack>(go, "Shoot");
+
+            Parts(go);
+            var actions = go.GetComponent<CharacterActions>();
+            Set(actions, "timedActions", Containers(actions, "timedActions", go.GetComponentsInChildren<ITimedAction>(true)));
+            Set(actions, "interruptableActions", Containers(actions, "interruptableActions", go.GetComponentsInChildren<IInterruptableAction>(true)));
+            return player;
+        }
+
+        /// <summary>
+        /// The player's effects: the body and hair the beat flashes tint, the shadow, the direction
+        /// and beat indicators on the ground, and the spawn, despawn and miss particles.
+        /// </summary>
+        private void PlayerEffects(PlayerFX fx)
+        {
+            Transform player = fx.transform;
+            Set(fx, "characterModel", Child(player, "Body").AddComponent<SkinnedMeshRenderer>());
+            Set(fx, "hairModel", Child(player, "Hair"));
+            Set(fx, "shadowProjector", Child(player, "Shadow").AddComponent<UnityEngine.Rendering.Universal.DecalProjector>());
+            var direction = Child(player, "Direction indicator").AddComponent<DirectionIndicator>();
+            Set(direction, "decal", Child(direction.transform, "Decal").AddComponent<UnityEngine.Rendering.Universal.DecalProjector>());
+            Set(fx, "directionIndicator", direction);
+            var beatIndicator = Child(player, "Beat indicator").AddComponent<PulseDecalsSpawner>();
+            Set(beatIndicator, "decalPrefab", Child(prefabs, "Beat decal").AddComponent<UnityEngine.Rendering.Universal.DecalProjector>());
+            Set(fx, "beatIndicator", beatIndicator);
+            Set(fx, "despawnProgressParticlesPrefab", Child(prefabs, "Despawn particles").AddComponent<ParticleSystem>());
+            Set(fx, "spawnFinishedParticlesPrefab", Child(prefabs, "Spawn particles").AddComponent<ParticleSystem>());
+            Set(fx, "beatMissParticles", Child(player, "Beat miss particles").AddComponent<ParticleSystem>());
+        }
+
+        /// <summary>
+        /// One of the player's attacks on an object of its own: its hit, time state and shape, and
+        /// the (empty) groups of components run through the attack and on its hits.
+        /// </summary>
+        private static T PlayerAttack<T>(GameObject player, string name) where T : PlayerAttackBase
+        {
+            GameObject go = Child(player.transform, name);
+            go.AddComponent<AttackHit>();
+            go.AddComponent<ActionTimeState>();
+            if (typeof(T) == typeof(LightAttack) || typeof(T) == typeof(PlayerHeavyAttackHit))
+            {
+                go.AddComponent<DashAttackLogic>();
+            }
+            else
+            {
+                go.AddComponent<TargetDetectionAttackShape>();
+            }
+            var attack = go.AddComponent<T>();
+            foreach (string group in new[] { "attackComponents", "successfulHitComponents", "parriedHitComponents", "commonHitComponents" })
+            {
+                Set(attack, group + "Transform", Child(go.transform, group).transform);
+            }
+            return attack;
+        }
+
+        /// <summary>
+        /// An inspector array of interface containers of the field's type, holding the given parts.
+        /// </summary>
+        private static Array Containers(object owner, string field, params object[] results)
+        {
+            Type type = Field(owner, field).FieldType.GetElementType();
+            Array array = Array.CreateInstance(type, results.Length);
+            for (int i = 0; i < results.Length; i++)
+            {
+                object container = Activator.CreateInstance(type, true);
+                type.GetProperty("Result").SetValue(container, results[i]);
+                array.SetValue(container, i);
+            }
+            return array;
+        }
+
+        /// <summary>
+        /// The gameplay logic template: the managers of one play session on one object.
+        /// </summary>
+        private GameplayLogic BuildGameplayLogicTemplate(RythmContext rhythmContext)
+        {
+            GameObject go = Child(prefabs, "Gameplay logic");
+            var logic = go.AddComponent<GameplayLogic>();
+            foreach (Type part in new[]
+            {
+                typeof(GameplayManager), typeof(CombatManager), typeof(TimeWindowManager), typeof(EnemyExternalDependencies), typeof(EnemySpawner),
+                typeof(DialogueManager), typeof(Unity.AI.Navigation.NavMeshSurface), typeof(ClashManager), typeof(GameplayMusicDirector),
+                typeof(GameplayEventsTracker), typeof(ObjectiveManager), typeof(EnemyAISystems.EnemiesDirector), typeof(FightManager)
+            })
+            {
+                go.AddComponent(part);
+            }
+            // The pause stops the game clock of the scene's rhythm context.
+            Set(go.GetComponent<GameplayManager>(), "timeContext", rhythmContext.TimeContext);
+            Set(go.GetComponent<TimeWindowManager>(), "gameConfig", gameConfig);
+            Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "gameConfig", gameConfig);
+            Set(go.GetComponent<DialogueManager>(), "dialogueTriggerEvent", Asset<DialogueTriggerEvent>("Dialogue trigger event"));
+            Parts(go);
+            return logic;
+        }
+
+        /// <summary>
+        /// The gameplay UI template: the HUD over the level, the dialogue and popups, the pause and
+        /// death menus. Each direct child becomes a canvas of its own when the UI wakes.
+        /// </summary>
+        private GameplayUI BuildGameplayUITemplate(VolumeControl[] volumes)
+        {
+            GameObject go = Child(prefabs, "Gameplay UI", true);
+            var ui = go.AddComponent<GameplayUI>();
+            Set(ui, "canvasGroup", go.AddComponent<CanvasGroup>());
+            var canvases = go.AddComponent<GameplayCanvasesInitializer>();
+            Set(canvases, "canvasTemplate", go.AddComponent<Canvas>());
+            Set(canvases, "canvasScalerTemplate", go.AddComponent<CanvasScaler>());
+            Set(ui, "gameplayCanvasesInitializer", canvases);
+            Set(ui, "objectiveChangedEvent", Asset<global::Utility.Events.StringEvent>("Objective changed event"));
+
+            BuildPlayerStatusUI(ui);
+            GameplayKeychainsUI keychains = BuildKeychainsUI(ui);
+            BuildGameplayUIController(ui, keychains);
+            Set(ui, "tutorialPopupManager", GameplayPopupManager(go.transform, "Tutorial popups"));
+            Set(ui, "demoFinishedPopupManager", GameplayPopupManager(go.transform, "Demo finished popups"));
+            Set(ui, "gameplayMenu", BuildGameplayMenu(go.transform, volumes, keychains));
+            Set(ui, "deathMenu", BuildDeathMenu(go.transform));
+            return ui;
+        }
+
+        /// <summary>
+        /// The player's status on the HUD: health, the three powers, the lower panel with the flow
+        /// meter and the beats coming in, the miss timing and the damage overlay.
+        /// </summary>
+        private void BuildPlayerStatusUI(GameplayUI ui)
+        {
+            Transform hud = ui.transform;
+            var health = Item<PlayerHealthUI>(hud, "Player health");
+            Set(health, "segmentsPool", Pool(Child(health.transform, "Segment", true).AddComponent<Image>().rectTransform));
+            Set(ui, "playerHealthUI", health);
+            foreach (string power in new[] { "kick", "shoot", "throw" })
+            {
+                var powerUI = Item<PowerUI>(hud, power + " power");
+                Set(powerUI, "inputIcon", InputIcon(powerUI.transform));
+                Set(ui, power + "PowerUI", powerUI);
+            }
+
+            GameObject lower = Child(hud, "Lower UI", true);
+            var flow = Item<FlowUI>(lower.transform, "Flow");
+            flow.gameObject.AddComponent<LayoutElement>();
+            Set(flow, "entryAnimation", Animated(flow.gameObject));
+            var flowBar = Item<SegmentedBar>(flow.transform, "Amount bar");
+            var flowSegment = Item<Bar>(flowBar.transform, "Segment");
+            flowSegment.FillImage.type = Image.Type.Filled;
+            Set(flowBar, "segmentsPool", Pool(flowSegment));
+            Set(flow, "amountBar", flowBar);
+            var beats = Child(lower.transform, "Beats", true).AddComponent<BarBeatVisualiser>();
+            Set(beats, "beatSymbolPrefab", Child(beats.transform, "Beat symbol", true).AddComponent<Image>().rectTransform);
+            Set(beats, "latencySymbolPrefab", Child(beats.transform, "Latency symbol", true).AddComponent<Image>().rectTransform);
+            var lowerUI = lower.AddComponent<LowerUI>();
+            Set(lowerUI, "entryAnimation", Animated(lower));
+            Set(lowerUI, "barBeatVisualiser", beats);
+            Set(lowerUI, "flowUI", flow);
+            Leaves(lowerUI);
+            Set(ui, "flowUI", flow);
+            Set(ui, "barBeatVisualiser", beats);
+            Set(ui, "lowerUI", lowerUI);
+
+            var missInfo = Item<MissInfoUI>(hud, "Miss info");
+            Set(missInfo, "uiGameobjectTracker", missInfo.gameObject.AddComponent<UITrackGameObject>());
+            Set(ui, "missInfoUI", missInfo);
+            var damage = Item<DamageOverlay>(hud, "Damage overlay");
+            Set(damage, "flippable", damage.gameObject.AddComponent<UnityEngine.UI.Extensions.UIFlippable>());
+            Set(damage, "cameraShakeEvent", Asset<global::Utility.Events.Vector2Event>("Camera shake event"));
+            Set(ui, "damageOverlay", damage);
+        }
+
+        /// <summary>
+        /// The keychains worn in the level and the level's challenge prompts.
+        /// </summary>
+        private GameplayKeychainsUI BuildKeychainsUI(GameplayUI ui)
+        {
+            Transform hud = ui.transform;
+            var keychains = Item<GameplayKeychainsUI>(hud, "Keychains");
+            Set(keychains, "keychainItemsPool", Pool(Item<GameplayUIKeychainItem>(keychains.transform, "Keychain")));
+            Set(keychains, "entryAnimation", Animated(keychains.gameObject));
+            Set(ui, "keychainsUI", keychains);
+            var challengeAvailable = Item<GameplayChallengeAvailableUI>(hud, "Challenge available", "challengeTextGui");
+            Set(challengeAvailable, "entryAnimation", Animated(challengeAvailable.gameObject));
+            Set(challengeAvailable, "keychainIcon", Item<LevelItemKeychainIcon>(challengeAvailable.transform, "Keychain icon"));
+            Set(ui, "challengeUnlockUI", challengeAvailable);
+            var challengeFailed = Item<GameplayChallengeFailedUI>(hud, "Challenge failed", "descriptionTextGui");
+            Set(challengeFailed, "entryAnimation", Animated(challengeFailed.gameObject));
+            Set(challengeFailed, "textInputActionsProcessor", challengeFailed.gameObject.AddComponent<TextInputActionsProcessor>());
+            Set(ui, "challengeFailedUI", challengeFailed);
+            return keychains;
+        }
+
+        /// <summary>
+        /// The dialogue and the controller that shows the status display (lower panel, combo
+        /// streak, edge pulse) or the dialogue in its place.
+        /// </summary>
+        private void BuildGameplayUIController(GameplayUI ui, GameplayKeychainsUI keychains)
+        {
+            Transform hud = ui.transform;
+            DialogueUI dialogue = BuildDialogueUI(hud);
+            Set(ui, "dialogueUI", dialogue);
+            var controller = ui.gameObject.AddComponent<GameplayUIController>();
+            Set(controller, "dialogueUI", dialogue);
+            Set(controller, "lowerUI", ui.LowerUI);
+            Set(controller, "keychainsUI", keychains);
+            Set(controller, "musicMixer", mixer);
+            var streak = Item<StreakUI>(hud, "Streak");
+            Set(streak, "entryAnimation", Animated(streak.gameObject));
+            Set(streak, "fadeAnimation", Animated(((TextMeshProUGUI)Get(streak, "text")).gameObject));
+            Set(controller, "streakUI", streak);
+            var edgePulse = Child(hud, "Edge pulse", true).AddComponent<EdgePulse>();
+            Set(edgePulse, "entryAnimation", Animated(edgePulse.gameObject));
+            foreach (string corners in new[] { "ltrbCorners", "lbrtCorners" })
+            {
+                Set(edgePulse, corners, new[] { Child(edgePulse.transform, corners + " 1", true).AddComponent<Image>(), Child(edgePulse.transform, corners + " 2", true).AddComponent<Image>() });
+            }
+            Set(controller, "edgePulse", edgePulse);
+            Set(ui, "gameplayUIController", controller);
+        }
+
+        private DialogueUI BuildDialogueUI(Transform hud)
+        {
+            GameObject go = Child(hud, "Dialogue", true);
+            var dialogue = go.AddComponent<DialogueUI>();
+            var avatars = Item<DialogueAvatarController>(go.transform, "Avatars");
+            Set(avatars, "avatarTemplate", Item<DialogueAvatarUI>(avatars.transform, "Avatar"));
+            Set(dialogue, "avatarUI", avatars);
+            var bubble = Item<SpeechBubbleUI>(go.transform, "Speech bubble");
+            Set(bubble, "entryAnimation", Animated(bubble.gameObject));
+            Set(bubble, "nextLineHintIcon", InputIcon(bubble.transform));
+            Set(bubble, "skipHintIcon", InputIcon(bubble.transform));
+            Set(bubble, "gibberishPlayer", bubble.gameObject.AddComponent<DialogueGiberrishPlayer>());
+            Set(dialogue, "speechBubble", bubble);
+            Leaves(dialogue);
+            return dialogue;
+        }
+
+        private PopupManager GameplayPopupManager(Transform hud, string name)
+        {
+            var popupManager = Child(hud, name, true).AddComponent<PopupManager>();
+            Set(popupManager, "background", Animated(Child(popupManager.transform, "Dim", true)));
+            Set(popupManager, "graphicRaycaster", popupManager.gameObject.AddComponent<GraphicRaycaster>());
+            return popupManager;
+        }
+
+        /// <summary>
+        /// The pause menu: the pause screen over the settings, calibration and keychains screens
+        /// the main menu has too.
+        /// </summary>
+        private GameplayMenu BuildGameplayMenu(Transform hud, VolumeControl[] volumes, GameplayKeychainsUI keychains)
+        {
+            GameObject go = Child(hud, "Gameplay menu", true);
+            var menu = go.AddComponent<GameplayMenu>();
+            Set(menu, "backgroundAnimation", Animated(Child(go.transform, "Background", true)));
+            Set(menu, "opaqueBackgroundAnimation", Animated(Child(go.transform, "Opaque background", true)));
+            var popupManager = GameplayPopupManager(go.transform, "Popups");
+
+            GameObject pause = Child(go.transform, "Pause screen", true);
+            var pauseScreen = pause.AddComponent<PauseScreen>();
+            Set(pauseScreen, "entryAnimation", Animated(pause));
+            GameObject buttons = Child(pause.transform, "Buttons", true);
+            Set(pauseScreen, "buttonsController", buttons.AddComponent<FloatingButtonsController>());
+            Set(pauseScreen, "navigation", buttons.AddComponent<FloatingButtonsNavigation>());
+            foreach (string name in new[] { "continue", "restartArena", "restartLevelToCheckpoint", "changeKeychains", "settings", "exitToMenu", "exitToDesktop" })
+            {
+                GameObject slot = Child(buttons.transform, name + " slot", true);
+                Set(pauseScreen, name + "Btn", Button(slot.transform, name));
+            }
+            Set(pauseScreen, "restartLevelBtnSlot", buttons.transform.Find("restartArena slot").gameObject);
+            Set(pauseScreen, "restartLevelToCheckpointBtnSlot", buttons.transform.Find("restartLevelToCheckpoint slot").gameObject);
+            Set(pauseScreen, "changeKeychainsBtnSlot", buttons.transform.Find("changeKeychains slot").gameObject);
+            Set(pauseScreen, "popupManager", popupManager);
+            Set(pauseScreen, "commonPopupsCreator", commonPopupsCreator);
+            Set(pauseScreen, "gameplayKeychainsUI", keychains);
+            var challenge = Item<PauseScreenChallengeUI>(pause.transform, "Challenge");
+            Set(challenge, "keychainIcon", Item<LevelItemKeychainIcon>(challenge.transform, "Keychain icon"));
+            Set(pauseScreen, "challengeUI", challenge);
+            Set(menu, "pauseScreen", pauseScreen);
+
+            Set(menu, "settingsScreen", BuildSettingsScreen(go.transform, volumes));
+            Set(menu, "simpleCalibrationScreen", BuildCalibrationScreen(go.transform));
+            Set(menu, "calibrationScreen", BuildStepsCalibrationScreen(go.transform));
+            Set(menu, "keychainsSelectScreen", BuildKeychainsSelectScreen(go.transform, popupManager));
+            popupManager.transform.SetAsLastSibling();
+            return menu;
+        }
+
+        /// <summary>
+        /// The calibration in steps (video delay, audio delay, result) that runs in the calibration
+        /// room.
+        /// </summary>
+        private CalibrationScreen BuildStepsCalibrationScreen(Transform parent)
+        {
+            GameObject go = Child(parent, "Calibration screen", true);
+            var screen = go.AddComponent<CalibrationScreen>();
+            Set(screen, "entryAnimation", Animated(go));
+            HintsPanelController hints = Hints(go.transform);
+            Set(screen, "hintsPanelController", hints);
+            Set(screen, "nextBtn", Button(go.transform, "Next"));
+
+            var video = Item<global::UI.CalibrationScreen.VideoInputCalibrationStep>(go.transform, "Video step", "titleText", "instructionText");
+            Set(video, "flashingCircle", Item<MibeNo.FlashingCircle>(video.transform, "Flashing circle"));
+            Set(video, "hintsPanelController", hints);
+            Set(video, "textInputActionsProcessor", video.gameObject.AddComponent<TextInputActionsProcessor>());
+            Set(screen, "videoInputCalibrationStep", video);
+            var audio = Item<global::UI.CalibrationScreen.AudioInputCalibrationStep>(go.transform, "Audio step", "titleText", "instructionText");
+            Set(audio, "hintsPanelController", hints);
+            Set(audio, "textInputActionsProcessor", audio.gameObject.AddComponent<TextInputActionsProcessor>());
+            Set(audio, "calibrationSong", Asset<Song>("Calibration song"));
+            Set(screen, "audioInputCalibrationStep", audio);
+            var result = Item<global::UI.CalibrationScreen.CalibrationResultStep>(go.transform, "Result step", "resultText");
+            Set(result, "discardBtn", Button(result.transform, "Discard"));
+            Set(result, "acceptBtn", Button(result.transform, "Accept"));
+            Set(screen, "calibrationResultStep", result);
+            return screen;
+        }
+
+        private DeathMenu BuildDeathMenu(Transform hud)
+        {
+            GameObject go = Child(hud, "Death menu", true);
+            var menu = go.AddComponent<DeathMenu>();
+            Set(menu, "backgroundAnim", Animated(Child(go.transform, "Background", true)));
+            GameObject death = Child(go.transform, "Death screen", true);
+            var deathScreen = death.AddComponent<DeathScreen>();
+            Set(deathScreen, "entryAnimation", Animated(death));
+            GameObject buttons = Child(death.transform, "Buttons", true);
+            Set(deathScreen, "buttonsController", buttons.AddComponent<FloatingButtonsController>());
+            Set(deathScreen, "buttonsNavigation", buttons.AddComponent<FloatingButtonsNavigation>());
+            foreach (string name in new[] { "restart", "changeKeychains", "skip", "exitToMenu", "exitToDesktop" })
+            {
+                GameObject slot = Child(buttons.transform, name + " slot", true);
+                Set(deathScreen, name + "Btn", Button(slot.transform, name));
+            }
+            Set(deathScreen, "changeKeychainsBtnSlot", buttons.transform.Find("changeKeychains slot").gameObject);
+            Set(deathScreen, "skipBtnSlot", buttons.transform.Find("skip slot").gameObject);
+            GameObject tip = Child(death.transform, "Tip", true);
+            Set(deathScreen, "tip", tip);
+            Set(deathScreen, "tipEntryAnimation", Animated(tip));
+            Set(deathScreen, "tipText", LocalizedText(tip.transform, "Text"));
+            Leaves(deathScreen, "deathMessageText");
+            Set(menu, "deathScreen", deathScreen);
+            Set(menu, "keychainsSelectScreen", BuildKeychainsSelectScreen(go.transform, GameplayPopupManager(go.transform, "Popups")));
+            return menu;
         }
 
         // ---- main menu ----
@@ -435,8 +919,8 @@ namespace MibeNo.Host
                 Set(screen, name + "Btn", Button(window.transform, name));
             }
             Set(screen, "title", LocalizedText(window.transform, "Title"));
-            // The challenge, selected song and music selection panels come with a level; this
-            // scene has no levels, so they are left out.
+            // The challenge, selected song and music selection (custom songs) panels are left
+            // out, so this screen, opened on a chapter, does not run here.
             return screen;
         }
 
@@ -445,7 +929,7 @@ namespace MibeNo.Host
             GameObject go = Child(ui, "Profile select screen", true);
             var screen = go.AddComponent<ProfileSelectScreen>();
             GameObject items = Child(go.transform, "Profiles", true);
-            Set(screen, "itemsNavigation", items.AddComponent<ProfileItemsNavigation>());
+            Set(screen, "itemsNavigation", Sideways(items.AddComponent<ProfileItemsNavigation>()));
             Set(screen, "itemsController", items.AddComponent<ProfileItemsController>());
             for (int i = 0; i < 4; i++)
             {
@@ -463,7 +947,7 @@ namespace MibeNo.Host
             GameObject go = Child(ui, "Difficulty select screen", true);
             var screen = go.AddComponent<DifficultySelectScreen>();
             GameObject items = Child(go.transform, "Difficulty levels", true);
-            Set(screen, "itemsNavigation", items.AddComponent<DifficultyLevelItemNavigation>());
+            Set(screen, "itemsNavigation", Sideways(items.AddComponent<DifficultyLevelItemNavigation>()));
             Set(screen, "itemsController", items.AddComponent<DifficultyLevelItemButtonsController>());
             foreach (string name in new[] { "Easy", "Normal", "Hard", "Hardcore" })
             {
@@ -614,6 +1098,17 @@ namespace MibeNo.Host
             Set(inputHint, "canvasGroup", hint.AddComponent<CanvasGroup>());
             Set(hints, "inputHintTemplate", inputHint);
             return hints;
+        }
+
+        /// <summary>
+        /// A row of items picked with left and right: moving selects the item, and Select is left
+        /// to the screen, which confirms the selection.
+        /// </summary>
+        private static T Sideways<T>(T navigation) where T : Component
+        {
+            Set(navigation, "axis", NavigationAxis.Horizontal);
+            Set(navigation, "selectOnNavigation", true);
+            return navigation;
         }
 
         private SidewaysSlideAnimationMB SidewaysSlide(GameObject go)
@@ -814,6 +1309,62 @@ namespace MibeNo.Host
                     GameObject part = Child(component.transform, field.Name, true);
                     Type partType = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType;
                     field.SetValue(component, partType == typeof(GameObject) ? part : partType == typeof(RectTransform) ? part.transform : part.AddComponent(partType));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Points each still empty serialized field of the object's components (and of the
+        /// serializable parts of those) at the object's own part of that kind, as a prefab's fields
+        /// point at its parts: a component (not a bare transform), an interface held in a container,
+        /// and the "user" object its actions act for; sound fields get the silent sound. The nearest
+        /// part is taken: one on the component's own object or below it, else any.
+        /// </summary>
+        private void Parts(GameObject go)
+        {
+            foreach (Component component in go.GetComponentsInChildren<Component>(true))
+            {
+                Component[] parts = component.GetComponentsInChildren<Component>(true).Concat(go.GetComponentsInChildren<Component>(true)).ToArray();
+                FillParts(component, go, parts, 0);
+            }
+        }
+
+        private void FillParts(object target, GameObject user, Component[] parts, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type.Assembly == typeof(GameManager).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                    {
+                        continue;
+                    }
+                    object value = field.GetValue(target);
+                    if (value is IUnifiedContainerBase.IUnifiedContainerBase container)
+                    {
+                        PropertyInfo result = container.GetType().GetProperty("Result");
+                        if (result.GetValue(container) == null)
+                        {
+                            result.SetValue(container, parts.FirstOrDefault(x => result.PropertyType.IsInstanceOfType(x)));
+                        }
+                    }
+                    else if (value == null && field.FieldType == typeof(SoundEffect))
+                    {
+                        field.SetValue(target, silence);
+                    }
+                    else if (value == null && typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(Transform))
+                    {
+                        field.SetValue(target, parts.FirstOrDefault(x => field.FieldType.IsInstanceOfType(x)));
+                    }
+                    else if (value == null && field.FieldType == typeof(GameObject) && field.Name.Trim('<').Split('>')[0].Equals("user", StringComparison.OrdinalIgnoreCase))
+                    {
+                        field.SetValue(target, user);
+                    }
+                    else if (value != null && depth < 3 && field.FieldType.IsClass && field.FieldType.Assembly == typeof(GameManager).Assembly
+                             && field.FieldType.IsDefined(typeof(SerializableAttribute)))
+                    {
+                        FillParts(value, user, parts, depth + 1);
+                    }
                 }
             }
         }

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using MibeNo.Host;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -40,6 +43,9 @@ namespace MibeNo.Tests
 
         private SceneBuilder Start()
         {
+            // The game's smoothed DSP clock is static and only moves forward; a new boot in this
+            // process starts it over, as a new start of the player would.
+            typeof(SmoothDSP).GetProperty(nameof(SmoothDSP.ValueOnFrameStart)).SetValue(null, 0d);
             EngineLoop.Boot(typeof(GameManager).Assembly);
             var scene = new SceneBuilder();
             scene.Build();
@@ -82,6 +88,69 @@ namespace MibeNo.Tests
 
             Assert.True(quit);
             Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ANewGamePlaysTheChapterThroughToTheGameCompletedMainMenu()
+        {
+            var scene = Start();
+            GameManager game = GameManager.Instance;
+            var completions = new List<(Level level, bool firstTime, string song, bool playing, int beat)>();
+            var unlocked = new List<Level>();
+            game.OnLevelCompleted += result => completions.Add((result.Level, result.FirstTimeCompleted,
+                game.RhythmContext.MusicController.SegmentedSongPlayer.CurrentSong.name,
+                game.RhythmContext.MusicController.SegmentedSongPlayer.CurrentAudioSource.isPlaying, game.RhythmContext.BeatSystem.CurrentBeat));
+            game.OnLevelUnlocked += unlocked.Add;
+
+            // New game, then the first difficulty (picked with the arrows) and Next.
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/enter");
+            RunFor(1f);
+            Press("<Keyboard>/rightArrow");
+            Press("<Keyboard>/enter");
+            RunFor(8f);
+
+            // Each level ends by its own flow, on the beat of the chapter's song: completing the
+            // first unlocks the second, and completing the last beats the game.
+            Level[] levels = game.Chapters.Single().GetLevels();
+            Assert.Equal(2, levels.Length);
+            Assert.All(levels, level => Assert.True(level.Completed));
+            Assert.Equal(levels.Skip(1), unlocked);
+            var firstCompletions = completions.Where(x => x.firstTime).ToList();
+            Assert.Equal(levels, firstCompletions.Select(x => x.level));
+            Assert.All(completions, x => Assert.Equal(game.Chapters.Single().Song.name, x.song));
+            Assert.All(completions, x => Assert.True(x.playing));
+            Assert.True(firstCompletions[0].beat > 0 && firstCompletions[1].beat > firstCompletions[0].beat);
+
+            JToken save = JObject.Parse(File.ReadAllText(Path.Combine(DataPath, "Saves", "save_slot_1.json")))["content"];
+            Assert.Equal(2, (int)save["unlocked levels"]);
+            Assert.Equal(2, (int)save["completed levels"]);
+            Assert.True((bool)save["beaten game"]);
+
+            // Back in the main menu the credits roll; closing them shows the game completed popup.
+            object Screen(string screen, string shownField) => SceneBuilder.Get(SceneBuilder.Get(Object.FindObjectOfType<MainMenu>(), screen), shownField);
+            Assert.True(scene.MainMenuShown);
+            Assert.True((bool?)Screen("creditsScreen", "shown"));
+            Press("<Keyboard>/escape");
+            Press("<Keyboard>/enter");
+            RunFor(1f);
+
+            // The hover is still on New game: Play, two below it past Level select, lists the
+            // chapter; Change profile, below Play, lists the profiles.
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/enter");
+            RunFor(1f);
+            Assert.True((bool)Screen("chapterSelectScreen", "shown"));
+            Press("<Keyboard>/escape");
+            RunFor(1f);
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/enter");
+            RunFor(1f);
+            Assert.True((bool?)Screen("profileSelectScreen", "isOpen"));
+
+            Assert.Empty(errors);
+            Assert.False(quit);
         }
     }
 }

@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         private GameObject owner;
         internal bool awoken;
+        private bool destroyMessagesSent;
 
         internal static Component Create(Type type, GameObject owner)
         {
@@ -69,8 +70,27 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>
+        /// Sends, once, the messages a component gets as it is destroyed (OnDisable, OnDestroy). As
+        /// in the engine they come before it is gone: while they run, the component and the rest of
+        /// its game object still exist.
+        /// </summary>
+        internal void SendDestroyMessages(bool wasActive)
+        {
+            if (!destroyMessagesSent)
+            {
+                destroyMessagesSent = true;
+                OnDestroying(wasActive);
+            }
+        }
+
+        internal virtual void OnDestroying(bool wasActive)
+        {
+        }
+
         internal virtual void DestroyComponent(bool wasActive)
         {
+            SendDestroyMessages(wasActive);
             base.DestroyNow();
         }
 
@@ -158,13 +178,12 @@ namespace UnityEngine
         {
         }
 
-        internal override void DestroyComponent(bool wasActive)
+        internal override void OnDestroying(bool wasActive)
         {
             if (wasActive && enabledValue && awoken)
             {
                 OnBecameDisabled();
             }
-            base.DestroyComponent(wasActive);
         }
     }
 }

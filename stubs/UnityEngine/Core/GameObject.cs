@@ -245,6 +245,12 @@ namespace UnityEngine
                 child.gameObject.DestroyNow();
             }
             var wasActive = activeInHierarchy;
+            // As in the engine, every script gets its destroy messages while all the components of
+            // the object still exist.
+            foreach (var component in components.ToArray())
+            {
+                component.SendDestroyMessages(wasActive);
+            }
             foreach (var component in components.ToArray())
             {
                 component.DestroyComponent(wasActive);

@@ -53,14 +53,19 @@ namespace UnityEngine
             Coroutines.StopAll(this);
         }
 
-        internal override void DestroyComponent(bool wasActive)
+        internal override void OnDestroying(bool wasActive)
         {
-            base.DestroyComponent(wasActive);
+            base.OnDestroying(wasActive);
             Coroutines.StopAll(this);
             if (awoken)
             {
                 Messages.Send(this, "OnDestroy");
             }
+        }
+
+        internal override void DestroyComponent(bool wasActive)
+        {
+            base.DestroyComponent(wasActive);
             EngineLoop.UnregisterBehaviour(this);
         }
 
