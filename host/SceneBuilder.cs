@@ -256,7 +256,7 @@ namespace MibeNo.Host
             GameObject go = Root("Main Camera");
             go.tag = "MainCamera";
             go.AddComponent<Camera>();
-            GameObject uiCamera = Root("UI Camera");
+            GameObject uiCamera = Root("UICamera");
             uiCamera.tag = "UICamera";
             uiCamera.AddComponent<Camera>();
             return Child(go.transform, "Backgrounds").AddComponent<BackgroundController>();
@@ -1050,7 +1050,7 @@ namespace MibeNo.Host
             return button;
         }
 
-        private AdaptiveInputActionIcon InputIcon(Transform parent)
+        internal AdaptiveInputActionIcon InputIcon(Transform parent)
         {
             GameObject go = Child(parent, "Input icon", true);
             var icon = go.AddComponent<AdaptiveInputActionIcon>();
@@ -1285,7 +1285,7 @@ namespace MibeNo.Host
         /// a layout piece) a part of its own under the component, as a prefab's fields point at its
         /// parts; sound fields get the silent sound.
         /// </summary>
-        private void Leaves(Component component, params string[] localizedTexts)
+        internal void Leaves(Component component, params string[] localizedTexts)
         {
             for (Type type = component.GetType(); type != null && type.Assembly == typeof(GameManager).Assembly; type = type.BaseType)
             {
@@ -1320,7 +1320,7 @@ namespace MibeNo.Host
         /// and the "user" object its actions act for; sound fields get the silent sound. The nearest
         /// part is taken: one on the component's own object or below it, else any.
         /// </summary>
-        private void Parts(GameObject go)
+        internal void Parts(GameObject go)
         {
             foreach (Component component in go.GetComponentsInChildren<Component>(true))
             {

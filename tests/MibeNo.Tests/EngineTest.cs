@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Reflection;
+using MibeNo.Host;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +21,9 @@ namespace MibeNo.Tests
         {
             Environment.SetEnvironmentVariable("MIBENO_PERSISTENT_DATA_PATH", DataPath);
             EngineLoop.Reset();
+            // The game's smoothed audio clock is a static that only moves forward; a new start of
+            // the player begins it at zero.
+            typeof(SmoothDSP).GetProperty(nameof(SmoothDSP.ValueOnFrameStart)).SetValue(null, 0d);
         }
 
         public virtual void Dispose()
@@ -44,31 +47,15 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
-        /// Sets a field the engine's scene loading would set (a private [SerializeField] one).
+        /// Sets a field the engine's scene loading would set (a private [SerializeField] one), as the
+        /// host's scene builder does.
         /// </summary>
         protected static T Set<T>(T target, string field, object value)
         {
-            FindField(target.GetType(), field).SetValue(target, value);
+            SceneBuilder.Set(target, field, value);
             return target;
         }
 
-        protected static TValue Get<TValue>(object target, string field)
-        {
-            return (TValue)FindField(target.GetType(), field).GetValue(target);
-        }
-
-        private static FieldInfo FindField(Type type, string field)
-        {
-            for (var t = type; t != null; t = t.BaseType)
-            {
-                var found = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                            ?? t.GetField($"<{field}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            throw new MissingFieldException(type.Name, field);
-        }
+        protected static TValue Get<TValue>(object target, string field) => (TValue)SceneBuilder.Get(target, field);
     }
 }

@@ -20,8 +20,6 @@ namespace MibeNo.Tests
         /// </summary>
         private static MusicController BuildMusicController()
         {
-            // The smoothed DSP clock is a static that outlives the world; a fresh start begins it at 0.
-            typeof(SmoothDSP).GetProperty(nameof(SmoothDSP.ValueOnFrameStart)).SetValue(null, 0d);
             new GameObject("Smooth DSP").AddComponent<SmoothDSP>();
 
             var root = new GameObject("Rhythm context");

@@ -17,9 +17,6 @@ namespace MibeNo.Tests
 
         protected RhythmSceneTest()
         {
-            // The smoothed audio clock is static and never goes back, as the player's audio clock
-            // never does; the fresh world's clock starts again at zero.
-            typeof(SmoothDSP).GetProperty(nameof(SmoothDSP.ValueOnFrameStart)).SetValue(null, 0d);
             Application.logMessageReceived += OnLog;
         }
 

@@ -43,9 +43,6 @@ namespace MibeNo.Tests
 
         private SceneBuilder Start()
         {
-            // The game's smoothed DSP clock is static and only moves forward; a new boot in this
-            // process starts it over, as a new start of the player would.
-            typeof(SmoothDSP).GetProperty(nameof(SmoothDSP.ValueOnFrameStart)).SetValue(null, 0d);
             EngineLoop.Boot(typeof(GameManager).Assembly);
             var scene = new SceneBuilder();
             scene.Build();

@@ -37,11 +37,11 @@ namespace EnemyAISystems
             for (int i = 0; i < enemyAngles.Count; i++)
             {
                 // The last enemy wraps to the first, so the gap across the -180/180 seam is also
-                // checked.
+                // checked; that gap goes round the circle, a full turn when all angles are equal.
                 int nextIndex = (i + 1) % enemyAngles.Count;
 
                 float currentAngularDistance = enemyAngles[nextIndex].Angle - enemyAngles[i].Angle;
-                if (currentAngularDistance < 0) currentAngularDistance += 360f;
+                if (nextIndex == 0) currentAngularDistance += 360f;
 
                 // Each gap that is too small is split by moving the pair apart; a single pass
                 // means corrections from neighbouring gaps can add up or partly cancel.
