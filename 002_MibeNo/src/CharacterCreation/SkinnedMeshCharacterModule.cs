@@ -13,19 +13,21 @@ namespace CharacterCreation
         private void Awake()
         {
             // Prefabs may be authored with a plain MeshRenderer; in that case it is swapped for a
-            // SkinnedMeshRenderer that keeps the materials.
+            // SkinnedMeshRenderer that keeps the mesh and the materials.
             var meshRenderer = GetComponent<MeshRenderer>();
             var meshFilter = GetComponent<MeshFilter>();
 
             if (meshRenderer != null)
             {
-                // Materials are read before Destroy, because the renderer cannot be used after it
-                // is removed.
+                // Mesh and materials are read before Destroy, because the renderer and filter
+                // cannot be used after they are removed.
                 var materials = meshRenderer.materials;
+                var mesh = meshFilter != null ? meshFilter.sharedMesh : null;
                 Destroy(meshRenderer);
                 Destroy(meshFilter);
 
                 skinnedMeshRenderer = gameObject.AddComponent<SkinnedMeshRenderer>();
+                skinnedMeshRenderer.sharedMesh = mesh;
                 skinnedMeshRenderer.materials = materials;
             }
             else

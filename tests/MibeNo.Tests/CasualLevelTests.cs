@@ -1,0 +1,263 @@
+using System.Linq;
+using Cinemachine;
+using LevelFlow;
+using MibeNo.Dialogues;
+using MibeNo.MovementSystems;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.InputSystem;
+using UnityEngine.Localization;
+using Xunit;
+
+namespace MibeNo.Tests
+{
+    /// <summary>
+    /// A casual (story) level as the game plays it: the host's main scene with a second chapter
+    /// holding a casual level of two rooms, built as a casual level prefab holds them (the level's
+    /// instance template and rooms controller, each room's camera and camera focus, the player's
+    /// spawn point, exits between the rooms and the level exit), started as the level select
+    /// starts a level. The player walks into an exit's trigger area, as the physics engine reports
+    /// it, and presses interact. The gameplay UI's input hints and the dialogue's gibberish voice,
+    /// which the host leaves out, are added as the game's scene holds them.
+    /// </summary>
+    public class CasualLevelTests : FightTest
+    {
+        private CasualLevel casual;
+        private RoomExit toHall;
+        private CasualLevelRoom kitchen;
+        private CasualLevelRoom hall;
+
+        public CasualLevelTests()
+        {
+            var ui = Get<GameplayUI>(Game, "gameplayUIPrefab");
+            var hints = Rect(ui.transform, "Input hints").gameObject.AddComponent<GameplayInputHints>();
+            var hint = Rect(hints.transform, "Hint").gameObject.AddComponent<GameplayInputHint>();
+            scene.Leaves(hint, "hintText");
+            Set(hint, "inputIcon", scene.InputIcon(hint.transform));
+            Set(hint, "trackGameObject", hint.gameObject.AddComponent<UITrackGameObject>());
+            Set(hint, "innerLayoutGroups", new UnityEngine.UI.LayoutGroup[0]);
+            Set(hint, "layoutGroup", hint.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>());
+            Set(hint, "entryAnimation", Set(hint.gameObject.AddComponent<MibeNo.UI.Animations.EntryAnimation>(), "target", hint.transform));
+            Set(hints, "hintTemplate", hint);
+            Set(ui, "gameplayInputHints", hints);
+            var gibberish = ui.GetComponentInChildren<DialogueGiberrishPlayer>(true);
+            Set(gibberish, "timeContext", Game.RhythmContext.TimeContext);
+            Set(gibberish, "gibberishSounds", new[] { AudioClip.Create("Gibberish", 4410, 1, 44100, false) });
+            // The player prefab is tagged Player, which trigger areas look for.
+            Get<Player>(Game, "player").gameObject.tag = "Player";
+        }
+
+        // ---- the level ----
+
+        /// <summary>
+        /// A kitchen (with the spawn point and a closed exit to the hall) and a hall (with the exit
+        /// back and the level exit); the level opens the kitchen's exit when it starts and greets
+        /// the player in its flow.
+        /// </summary>
+        private void BuildLevel()
+        {
+            var chapter = new GameObject("Chapter 2");
+            chapter.SetActive(false);
+            chapter.transform.SetParent(Get<Transform>(Game, "mainChaptersParent"), false);
+            Set(chapter.AddComponent<Chapter>(), "song", Get<SegmentedSong>(Game, "casualLevelsSong"));
+            GameObject go = Child(chapter.transform, "Flat");
+            go.SetActive(false);
+            casual = go.AddComponent<CasualLevel>();
+            var template = go.AddComponent<CasualLevelInstance>();
+            Set(template, "roomsController", Child(go.transform, "Rooms controller").AddComponent<RoomsController>());
+            Set(casual, "levelTemplate", template);
+
+            kitchen = Room(go.transform, "Kitchen", Vector3.zero);
+            hall = Room(go.transform, "Hall", new Vector3(30, 0, 0));
+            var spawn = Child(kitchen.transform, "Spawn point").AddComponent<PlayerSpawnPoint>();
+            spawn.transform.localPosition = new Vector3(1, 0, 2);
+            toHall = Exit(kitchen.transform, "To the hall", new Vector3(4, 0, 0));
+            Set(toHall, "active", false);
+            RoomExit toKitchen = Exit(hall.transform, "To the kitchen", new Vector3(-4, 0, 0));
+            Set(toHall, "targetExit", toKitchen);
+            Set(toKitchen, "targetExit", toHall);
+            GameObject levelExit = Child(hall.transform, "Level exit", typeof(BoxCollider));
+            levelExit.transform.localPosition = new Vector3(4, 0, 0);
+            var exit = levelExit.AddComponent<LevelExit>();
+            Set(exit, "triggerArea", levelExit.GetComponent<BoxCollider>());
+            Set(exit, "exitFloorMark", FloorMark(levelExit.transform));
+            Set(exit, "onDialogueFinished", new LevelCustomEvent());
+            Set(exit, "customProfiles", new LevelExit.Profile[0]);
+
+            var open = new CustomEventAction();
+            Set(open, "objectType", CustomEventAction.ObjectType.RoomExit);
+            Set(open, "targetObject", toHall);
+            Set(open, "method", nameof(RoomExit.Activate));
+            var onStart = new LevelCustomEvent();
+            Set(onStart, "actions", new System.Collections.Generic.List<CustomEventAction> { open });
+            Set(casual, "onLevelStart", onStart);
+            var timeline = new LevelFlowTimeline();
+            Set(timeline, "segments", new System.Collections.Generic.List<LevelFlowSegmentContainer>());
+            var greeting = new LevelFlowSegmentContainer();
+            greeting.SetAsDialogueSegment(DialogueDefinition.CreateInstance(new System.Collections.Generic.List<DialogueDefinition.DialogueLine>
+            {
+                new DialogueDefinition.DialogueLine(ScriptableObject.CreateInstance<CharacterDefinition>(), new LocalizedString("Dialogues", "welcome"))
+            }));
+            timeline.AddSegment(greeting);
+            Set(casual, "timeline", timeline);
+            chapter.SetActive(true);
+        }
+
+        private static CasualLevelRoom Room(Transform level, string name, Vector3 position)
+        {
+            GameObject go = Child(level, name);
+            go.transform.localPosition = position;
+            var room = go.AddComponent<CasualLevelRoom>();
+            Set(room, "vCam", Child(go.transform, "Camera").AddComponent<CinemachineVirtualCamera>());
+            Set(room, "cameraFollow", Set(Child(go.transform, "Camera focus").AddComponent<ArenaCameraFocusPoint>(), "arenaCenter", go.transform));
+            foreach (string unityEvent in new[] { "configureDefaults", "configureWhenDay", "configureWhenDawnDusk", "configureWhenNight" })
+            {
+                Set(room, unityEvent, new UnityEvent());
+            }
+            return room;
+        }
+
+        private static RoomExit Exit(Transform room, string name, Vector3 position)
+        {
+            GameObject go = Child(room, name, typeof(BoxCollider));
+            go.transform.localPosition = position;
+            var exit = go.AddComponent<RoomExit>();
+            Set(exit, "triggerArea", go.GetComponent<BoxCollider>());
+            Set(exit, "floorMark", FloorMark(go.transform));
+            foreach (string levelEvent in new[] { "onBeforeExitDialoguePerformed", "onExitPerformed", "onAfterExitDialoguePerformed" })
+            {
+                Set(exit, levelEvent, new LevelCustomEvent());
+            }
+            return exit;
+        }
+
+        private static ExitFloorMark FloorMark(Transform exit)
+        {
+            GameObject go = Child(exit, "Floor mark", typeof(UnityEngine.Rendering.Universal.DecalProjector), typeof(SpriteRenderer));
+            go.GetComponent<UnityEngine.Rendering.Universal.DecalProjector>().material = new Material((Shader)null);
+            var mark = go.AddComponent<ExitFloorMark>();
+            Set(mark, "floorDecal", go.GetComponent<UnityEngine.Rendering.Universal.DecalProjector>());
+            Set(mark, "floorSprite", go.GetComponent<SpriteRenderer>());
+            return mark;
+        }
+
+        // ---- playing ----
+
+        private static Player LivePlayer => GameplayManager.GetInstance().Player;
+
+        /// <summary>
+        /// The copy of a part of the level template in the level instance being played.
+        /// </summary>
+        private static T Live<T>(T part) where T : Component =>
+            GameplayManager.GetInstance().LevelInstance.GetComponentsInChildren<T>(true)
+                .Single(x => x.name == part.name);
+
+        /// <summary>
+        /// The player walks into the area, as the physics engine reports the player's interaction
+        /// collider entering its trigger, presses interact and, if that moved the player away,
+        /// has left the area when physics next looks.
+        /// </summary>
+        private static void Interact(Collider area)
+        {
+            Collider collider = Get<Collider>(LivePlayer.GetComponent<PlayerEnvironmentInteractions>(), "interactionsCollider");
+            Trigger(area, "OnTriggerEnter", collider);
+            EngineLoop.RunFrame(1f / 60f);
+            Press("<Keyboard>/f");
+            Trigger(area, "OnTriggerExit", collider);
+        }
+
+        private static void Trigger(Collider area, string message, Collider other) =>
+            typeof(PhysicsCallbacks).GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(area.GetComponent<PhysicsCallbacks>(), new object[] { other });
+
+        private static void Press(string control)
+        {
+            InputSystem.FeedInput(control, 1f);
+            EngineLoop.RunFrame(1f / 60f);
+            InputSystem.FeedInput(control, 0f);
+            EngineLoop.RunFrame(1f / 60f);
+        }
+
+        private LevelFlowTimelinePlayer StartLevel()
+        {
+            BuildLevel();
+            RunFor(6f);
+            Game.StartMainScenario(casual);
+            LevelFlowTimelinePlayer flow = null;
+            RunUntil(() => (flow = Object.FindObjectOfType<LevelFlowTimelinePlayer>()) != null);
+            return flow;
+        }
+
+        [Fact]
+        public void TheLevelStartsInItsMainRoomThePlayerMovesThroughItsExitsAndLeavesThroughTheLevelExit()
+        {
+            LevelFlowTimelinePlayer flow = StartLevel();
+            var levelsPlayer = Get<LevelsPlayer>(Game, "levelsPlayer");
+            CasualLevelRoom liveKitchen = Live(kitchen), liveHall = Live(hall);
+            RoomExit liveToHall = Live(toHall);
+
+            // The player stands at the spawn point of the kitchen, the room shown with its camera
+            // live; the level's start event has opened the exit to the hall.
+            Assert.Equal(liveKitchen.transform.position + new Vector3(1, 0, 2), LivePlayer.transform.position);
+            Assert.True(liveKitchen.gameObject.activeSelf);
+            Assert.False(liveHall.gameObject.activeSelf);
+            Assert.Equal(100, liveKitchen.VCam.Priority);
+            Assert.True(Get<bool>(liveToHall, "active"));
+            Assert.False(Get<bool>(toHall, "active"));
+
+            // The flow greets the player; the level can be restarted only while it runs.
+            RunFor(2f);
+            Assert.Equal("welcome", Get<TMPro.TextMeshProUGUI>(Get<SpeechBubbleUI>(GameplayManager.GetInstance().GameplayUI.DialogueUI, "speechBubble"), "text").text);
+            Assert.True(levelsPlayer.CanRestartCurrentLevel());
+            Press("<Keyboard>/space");
+            RunFor(0.5f);
+            Assert.True(flow.Completed);
+            Assert.False(levelsPlayer.CanRestartCurrentLevel());
+
+            // Through the exit the player comes out at the hall's exit back, and the camera and
+            // the shown room follow.
+            Interact(liveToHall.GetComponent<Collider>());
+            RunFor(0.5f);
+            Assert.Equal(Live(Get<RoomExit>(toHall, "targetExit")).transform.position, LivePlayer.transform.position);
+            Assert.True(liveHall.VCam.isActiveAndEnabled);
+            Assert.Equal(100, liveHall.VCam.Priority);
+            Assert.False(liveKitchen.gameObject.activeSelf);
+
+            // The level exit ends the level on the beat after it is used.
+            Interact(liveHall.GetComponentInChildren<LevelExit>().GetComponent<Collider>());
+            RunUntil(() => casual.Completed, 3f);
+            Assert.Empty(Errors);
+        }
+
+        /// <summary>
+        /// The pause menu's restart, while the level's flow runs.
+        /// </summary>
+        [Fact]
+        public void ARestartRespawnsTheLevelInPlaceAndPlaysItFromItsStartAgain()
+        {
+            StartLevel();
+            var levelsPlayer = Get<LevelsPlayer>(Game, "levelsPlayer");
+            GameObject first = GameplayManager.GetInstance().LevelInstance;
+            Vector3 place = first.transform.position;
+            RunFor(2f);
+
+            levelsPlayer.RestartCurrentLevel();
+            RunFor(0.1f);
+            GameObject second = GameplayManager.GetInstance().LevelInstance;
+            DialogueUI dialogue = GameplayManager.GetInstance().GameplayUI.DialogueUI;
+            Assert.False(Get<bool>(dialogue, "shown"));
+            Assert.True(first == null);
+            Assert.Equal(place, second.transform.position);
+            Assert.Equal(Live(kitchen).transform.position + new Vector3(1, 0, 2), LivePlayer.transform.position);
+
+            // The start event and the flow run again on the new copy of the level.
+            LevelFlowTimelinePlayer flow = null;
+            RunUntil(() => (flow = second.GetComponent<LevelFlowTimelinePlayer>()) != null);
+            RunFor(2f);
+            Assert.Equal(0, flow.CurrentSegmentIndex);
+            Assert.True(Get<bool>(dialogue, "shown"));
+            Assert.True(Get<bool>(Live(toHall), "active"));
+            Assert.Empty(Errors);
+        }
+    }
+}
