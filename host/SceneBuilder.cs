@@ -16,6 +16,7 @@ using MibeNo.UI.Animations;
 using MibeNo.Utility;
 using NewSaveSystem;
 using SettingsScreenSystem;
+using SongConfigurationUIElements;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -97,6 +98,9 @@ namespace MibeNo.Host
             Set(levelsManager, "levelsPlayer", levelsPlayer);
             Set(levelsManager, "spawnEnemiesEvent", Asset<global::Utility.Events.VoidEvent>("Spawn enemies event"));
             Set(levelsManager, "enemyGroupSpawnSound", silence);
+            var spawnParticles = Child(prefabs, "Enemy spawn particles").AddComponent<ParticleSystem>();
+            Set(levelsManager, "spawnProgressParticlesPrefab", spawnParticles);
+            Set(levelsManager, "spawnFinishedParticlesPrefab", spawnParticles);
 
             GameObject saveSystems = Root("SaveSystems");
             var settingsSaveSystem = saveSystems.AddComponent<SettingsSaveSystem>();
@@ -122,13 +126,10 @@ namespace MibeNo.Host
             Set(calibrationRoom, "rhythmContext", BuildRhythmContext(Child(room.transform, "RythmContext"), latencySettings));
             Set(calibrationRoom, "player", Child(room.transform, "Player").AddComponent<Player>());
 
-            // The list of built-in and custom songs sits in the hidden music selection panel.
-            GameObject songsList = Root("Custom songs list", true, active: false);
-
             Set(gameManager, "mainMenu", mainMenu = BuildMainMenu(rhythmContext, latencySettings, volumes));
             Set(gameManager, "player", BuildPlayer(rhythmContext));
-            Set(gameManager, "gameplayLogicPrefab", BuildGameplayLogicTemplate(rhythmContext));
-            Set(gameManager, "gameplayUIPrefab", BuildGameplayUITemplate(volumes));
+            Set(gameManager, "gameplayLogicPrefab", BuildGameplayLogicTemplate(rhythmContext, levelsManager));
+            Set(gameManager, "gameplayUIPrefab", BuildGameplayUITemplate(volumes, rhythmContext));
             Set(gameManager, "mainMenuSong", Song("Main menu song", 120f));
             Set(gameManager, "casualLevelsSong", Song("Casual levels song", 120f));
             Set(gameManager, "segmentedGameplaySong", Song("Gameplay song", 120f));
@@ -139,7 +140,7 @@ namespace MibeNo.Host
             Set(gameManager, "rhythmCalibrationRoom", calibrationRoom);
             Set(gameManager, "defaultLevelsData", Asset<DefaultLevelsData>("DefaultLevelsData"));
             Set(gameManager, "backgroundController", backgroundController);
-            Set(gameManager, "customSongsListView", songsList.AddComponent<SongsListView>());
+            Set(gameManager, "customSongsListView", mainMenu.GetComponentInChildren<SongsListView>(true));
             Set(gameManager, "tipsDefinitions", tipsDefinitions);
             Set(gameManager, "tipsProvider", tipsProvider);
             Set(gameManager, "levelsManager", levelsManager);
@@ -248,30 +249,54 @@ namespace MibeNo.Host
         // ---- levels and gameplay ----
 
         /// <summary>
-        /// The main camera, with the gameplay backgrounds drawn under it, and the camera of the
-        /// screen-space UI.
+        /// The main camera, with its Cinemachine brain (a linear default blend, no custom blends)
+        /// and post-processing volume, the gameplay backgrounds drawn under it (the racing levels'
+        /// skyline), and the camera of the screen-space UI.
         /// </summary>
         private BackgroundController BuildCameras()
         {
             GameObject go = Root("Main Camera");
             go.tag = "MainCamera";
             go.AddComponent<Camera>();
+            var brain = go.AddComponent<Cinemachine.CinemachineBrain>();
+            brain.m_DefaultBlend.m_CustomCurve = AnimationCurve.Linear(0, 0, 1, 1);
+            brain.m_CustomBlends = Asset<Cinemachine.CinemachineBlenderSettings>("Camera blends");
+            brain.m_CustomBlends.m_CustomBlends = new Cinemachine.CinemachineBlenderSettings.CustomBlend[0];
+            go.AddComponent<UnityEngine.Rendering.Volume>().profile.Add<UnityEngine.Rendering.Universal.Vignette>();
+            go.AddComponent<PostProcessingController>();
             GameObject uiCamera = Root("UICamera");
             uiCamera.tag = "UICamera";
             uiCamera.AddComponent<Camera>();
-            return Child(go.transform, "Backgrounds").AddComponent<BackgroundController>();
+
+            var backgrounds = Child(go.transform, "Backgrounds").AddComponent<BackgroundController>();
+            var skyline = Child(backgrounds.transform, "Skyline").AddComponent<ParalaxBackground>();
+            Set(skyline, "content", Child(skyline.transform, "Content").transform);
+            Set(skyline, "buildingsTemplate", Child(skyline.transform.GetChild(0), "Buildings"));
+            var fog = Child(skyline.transform, "Fog").AddComponent<FogController>();
+            Set(fog, "material", new Material((Shader)null));
+            Set(skyline, "fogController", fog);
+            ((SerializableDictionaryLib.SerializableDictionary<ParalaxBackgroundDefinition, ParalaxBackground>)Get(backgrounds, "paralaxBackgrounds")).Add(Asset<ParalaxBackgroundDefinition>("Skyline"), skyline);
+            return backgrounds;
         }
 
         /// <summary>
         /// The levels of the game: one chapter of two default levels (finishing the first unlocks
-        /// the second), with the scenario utility the levels find above them, and the level
-        /// transitions and lights that levels are placed and lit with.
+        /// the second), with the scenario utility the levels find above them (its popups and
+        /// tutorial popups), and the level transitions and lights that levels are placed and lit with.
         /// </summary>
         private CommonScenarioUtility BuildLevels(LevelsManager levelsManager, BackgroundController backgroundController, out Chapter chapter)
         {
             GameObject go = Root("Levels");
             var utility = go.AddComponent<CommonScenarioUtility>();
             Set(utility, "popupCreator", popupCreator);
+            var tutorialContent = Item<TutorialPopupContent>(prefabs, "Tutorial popup content");
+            Set(tutorialContent, "defaultVideoPlayer", tutorialContent.gameObject.AddComponent<UnityEngine.Video.VideoPlayer>());
+            Set(tutorialContent, "textInputActionsProcessor", tutorialContent.gameObject.AddComponent<TextInputActionsProcessor>());
+            var tutorialPopups = Asset<TutorialPopupsCreator>("Tutorial popups creator");
+            Set(tutorialPopups, "popupCreator", popupCreator);
+            Set(tutorialPopups, "tutorialPopupContentPrefab", tutorialContent);
+            Set(tutorialPopups, "okLString", new UnityEngine.Localization.LocalizedString("UI", "Ok"));
+            Set(utility, "tutorialPopupCreator", tutorialPopups);
 
             var lightController = Child(go.transform, "Lights").AddComponent<LightController>();
             Set(lightController, "directionalLight", Child(lightController.transform, "Directional light").AddComponent<Light>());
@@ -326,14 +351,16 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The player character template, hidden in the scene; gameplay spawns a copy of it. It
-        /// carries the parts the game's player is made of: health, flow, movement, the actions with
-        /// their beat-timed wrappers, the attacks (each on an object of its own), the effects and
-        /// the model switch, with blank models and effects for the art.
+        /// The player character template, hidden in the scene and tagged as the player that trigger
+        /// areas look for; gameplay spawns a copy of it. It carries the parts the game's player is
+        /// made of: health, flow, movement, the actions with their beat-timed wrappers, the attacks
+        /// (each on an object of its own), the effects and the model switch, with blank models and
+        /// effects for the art.
         /// </summary>
         private Player BuildPlayer(RythmContext rhythmContext)
         {
             GameObject go = Root("Player", active: false);
+            go.tag = "Player";
             var player = go.AddComponent<Player>();
             foreach (Type part in new[]
             {
@@ -368,9 +395,20 @@ namespace MibeNo.Host
 
             // The model placeholders: the combat and casual models the model switch toggles, the
             // body and hair the effects tint, the shadow, and the heavy attack's charge indicators.
+            // The models' animator data is baked from their controller: the states timed to the beat
+            // (the QTE's get-ready pose and the light attack's strikes).
             var model = go.GetComponent<PlayerModelController>();
-            Set(model, "virtualModel", Child(go.transform, "Virtual model").AddComponent<Animator>());
-            Set(model, "casualModel", Child(go.transform, "Casual model").AddComponent<Animator>());
+            AnimatorControllerData modelData = AnimatorData("qte_get_ready", "attack_combo_1", "attack_combo_2", "attack_combo_3", "attack_combo_4");
+            foreach ((string field, string name) in new[] { ("virtualModel", "Virtual model"), ("casualModel", "Casual model") })
+            {
+                var animator = Child(go.transform, name).AddComponent<Animator>();
+                Set(animator.gameObject.AddComponent<AnimatorStatesConfiguration>(), "animatorControllerData", modelData);
+                Set(model, field, animator);
+            }
+            var dash = go.GetComponent<InstantDash>();
+            Set(dash, "dashParticlesPrefab", Child(prefabs, "Dash particles"));
+            Set(dash, "user", go.transform);
+            Set(dash, "spriteModel", go.transform.Find("Virtual model"));
             PlayerEffects(go.GetComponent<PlayerFX>());
             var heavyAttack = go.GetComponent<PlayerHeavyAttack>();
             Set(heavyAttack, "chargeParticles", Child(go.transform, "Charge particles").AddComponent<ParticleSystem>());
@@ -378,8 +416,9 @@ namespace MibeNo.Host
             Set(heavyAttack, "targetIndicator", Child(go.transform, "Target indicator"));
             Set(heavyAttack, "rangeIndicator", Child(go.transform, "Range indicator"));
 
-            Set(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", Containers(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs",
-                PlayerAttack<LightAttack>(go, "Light attack")));
+            LightAttack lightAttack = PlayerAttack<LightAttack>(go, "Light attack");
+            Set(lightAttack, "animationComponent", lightAttack.gameObject.AddComponent<AttackAnimationComponent>());
+            Set(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", Containers(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", lightAttack));
             PlayerAttack<PlayerHeavyAttackHit>(go, "Heavy attack");
             PlayerAttack<PlayerKickAttack>(go, "Kick");
             PlayerAttack<PlayerShootAttack>(go, "Shoot");
@@ -393,11 +432,20 @@ namespace MibeNo.Host
 
         /// <summary>
         /// The player's effects: the body and hair the beat flashes tint, the shadow, the direction
-        /// and beat indicators on the ground, and the spawn, despawn and miss particles.
+        /// and beat indicators on the ground, the spawn, despawn and miss particles, the sword's
+        /// glint and the slash.
         /// </summary>
         private void PlayerEffects(PlayerFX fx)
         {
             Transform player = fx.transform;
+            var glimmer = Child(player, "Sword glimmer").AddComponent<SwordGlimmer>();
+            Child(glimmer.transform, "Star").AddComponent<SpriteRenderer>();
+            Set(glimmer, "bladeHilt", Child(glimmer.transform, "Hilt").transform);
+            Set(glimmer, "bladeTip", Child(glimmer.transform, "Tip").transform);
+            GameObject slash = Child(player, "Slash");
+            slash.AddComponent<SpriteRenderer>();
+            slash.AddComponent<Animator>();
+            slash.AddComponent<SlashFXManager>();
             Set(fx, "characterModel", Child(player, "Body").AddComponent<SkinnedMeshRenderer>());
             Set(fx, "hairModel", Child(player, "Hair"));
             Set(fx, "shadowProjector", Child(player, "Shadow").AddComponent<UnityEngine.Rendering.Universal.DecalProjector>());
@@ -454,9 +502,11 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The gameplay logic template: the managers of one play session on one object.
+        /// The gameplay logic template: the managers of one play session on one object, the
+        /// movement the enemies' director checks paths with, the duel camera, and the prefabs of
+        /// the boss fight (with its QTE) and of the grenade.
         /// </summary>
-        private GameplayLogic BuildGameplayLogicTemplate(RythmContext rhythmContext)
+        private GameplayLogic BuildGameplayLogicTemplate(RythmContext rhythmContext, LevelsManager levelsManager)
         {
             GameObject go = Child(prefabs, "Gameplay logic");
             var logic = go.AddComponent<GameplayLogic>();
@@ -464,25 +514,49 @@ namespace MibeNo.Host
             {
                 typeof(GameplayManager), typeof(CombatManager), typeof(TimeWindowManager), typeof(EnemyExternalDependencies), typeof(EnemySpawner),
                 typeof(DialogueManager), typeof(Unity.AI.Navigation.NavMeshSurface), typeof(ClashManager), typeof(GameplayMusicDirector),
-                typeof(GameplayEventsTracker), typeof(ObjectiveManager), typeof(EnemyAISystems.EnemiesDirector), typeof(FightManager)
+                typeof(GameplayEventsTracker), typeof(ObjectiveManager), typeof(EnemyAISystems.EnemiesDirector), typeof(FightManager),
+                typeof(OrderedBeatEvents)
             })
             {
                 go.AddComponent(part);
             }
             // The pause stops the game clock of the scene's rhythm context.
             Set(go.GetComponent<GameplayManager>(), "timeContext", rhythmContext.TimeContext);
+            Set(go.GetComponent<EnemyExternalDependencies>(), "timeContext", rhythmContext.TimeContext);
             Set(go.GetComponent<TimeWindowManager>(), "gameConfig", gameConfig);
             Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "gameConfig", gameConfig);
             Set(go.GetComponent<DialogueManager>(), "dialogueTriggerEvent", Asset<DialogueTriggerEvent>("Dialogue trigger event"));
+            Set(go.GetComponent<FightManager>(), "spawnEnemiesEvent", levelsManager.SpawnEnemiesEvent);
+            Set(go.GetComponent<OrderedBeatEvents>(), "arenaSpawnEvent", levelsManager.SpawnEnemiesEvent);
+            Set(go.GetComponent<OrderedBeatEvents>(), "levelTransitionEvent", Asset<global::Utility.Events.VoidEvent>("Level transition event"));
+            GameObject obstruction = Child(go.transform, "Obstruction detection");
+            obstruction.AddComponent<Rigidbody>();
+            obstruction.AddComponent<CapsuleCollider>();
+            obstruction.AddComponent<MibeNo.MovementSystems.CharacterMovementNew>();
+            var duel = Child(go.transform, "Duel camera").AddComponent<DuelCamera>();
+            Child(duel.transform, "Virtual camera").AddComponent<Cinemachine.CinemachineVirtualCamera>();
+            Set(duel, "vCamFollowTarget", Child(duel.transform, "Follow target").transform);
+
+            var bossFight = Child(prefabs, "Boss fight").AddComponent<BossQTE>();
+            bossFight.gameObject.AddComponent<BossFight>();
+            bossFight.gameObject.AddComponent<UnityEngine.Rendering.Volume>();
+            Parts(bossFight.gameObject);
+            Set(bossFight, "musicGroup", mixer.FindMatchingGroups("Master")[0]);
+            Set(go.GetComponent<CombatManager>(), "BossFightPrefab", bossFight.GetComponent<BossFight>());
+            var grenade = Child(prefabs, "Grenade").AddComponent<GrenadeThrowRoutine>();
+            Leaves(grenade);
+            Set(grenade, "explosionParticlesPrefab", Child(prefabs, "Explosion").AddComponent<ParticleSystem>());
+            Set(go.GetComponent<CombatManager>(), "GrenadeThrowRoutinePrefab", grenade);
             Parts(go);
             return logic;
         }
 
         /// <summary>
-        /// The gameplay UI template: the HUD over the level, the dialogue and popups, the pause and
-        /// death menus. Each direct child becomes a canvas of its own when the UI wakes.
+        /// The gameplay UI template: the HUD over the level, the dialogue and popups, the input
+        /// hints, the fade cut, the boss fight's UI, the pause and death menus. Each direct child
+        /// becomes a canvas of its own when the UI wakes.
         /// </summary>
-        private GameplayUI BuildGameplayUITemplate(VolumeControl[] volumes)
+        private GameplayUI BuildGameplayUITemplate(VolumeControl[] volumes, RythmContext rhythmContext)
         {
             GameObject go = Child(prefabs, "Gameplay UI", true);
             var ui = go.AddComponent<GameplayUI>();
@@ -495,12 +569,60 @@ namespace MibeNo.Host
 
             BuildPlayerStatusUI(ui);
             GameplayKeychainsUI keychains = BuildKeychainsUI(ui);
-            BuildGameplayUIController(ui, keychains);
+            BuildGameplayUIController(ui, keychains, rhythmContext);
+            BuildInputHints(ui);
+            BuildBossUI(ui);
+            Set(ui, "fadeCutUI", Item<MibeNo.FadeCutUI>(go.transform, "Fade cut", "text"));
             Set(ui, "tutorialPopupManager", GameplayPopupManager(go.transform, "Tutorial popups"));
             Set(ui, "demoFinishedPopupManager", GameplayPopupManager(go.transform, "Demo finished popups"));
             Set(ui, "gameplayMenu", BuildGameplayMenu(go.transform, volumes, keychains));
             Set(ui, "deathMenu", BuildDeathMenu(go.transform));
+            // The full-screen and warning indicator rects, and the rest of the plain parts.
+            Leaves(ui);
             return ui;
+        }
+
+        /// <summary>
+        /// The input hints shown over things in the level, each copied from a template.
+        /// </summary>
+        private void BuildInputHints(GameplayUI ui)
+        {
+            var hints = Child(ui.transform, "Input hints", true).AddComponent<GameplayInputHints>();
+            var hint = Item<GameplayInputHint>(hints.transform, "Hint", "hintText");
+            Set(hint, "inputIcon", InputIcon(hint.transform));
+            Set(hint, "trackGameObject", hint.gameObject.AddComponent<UITrackGameObject>());
+            Set(hint, "innerLayoutGroups", new LayoutGroup[0]);
+            Set(hint, "layoutGroup", hint.gameObject.AddComponent<HorizontalLayoutGroup>());
+            Set(hint, "entryAnimation", Animated(hint.gameObject));
+            Set(hints, "hintTemplate", hint);
+            Set(ui, "gameplayInputHints", hints);
+        }
+
+        /// <summary>
+        /// The boss fight's UI: the cinematic bars, the boss's health and stamina bars, and the
+        /// memo of the QTE's rhythm.
+        /// </summary>
+        private void BuildBossUI(GameplayUI ui)
+        {
+            Transform hud = ui.transform;
+            Set(ui, "cinematicBars", Item<CinematicBars>(hud, "Cinematic bars"));
+            var status = Item<BossStatusUI>(hud, "Boss status");
+            Set(status, "entryAnimation", Animated(status.gameObject));
+            foreach (string bar in new[] { "healthBar", "staminaBar" })
+            {
+                var statusBar = Item<BossStatusBar>(status.transform, bar);
+                Set(statusBar, "segmentsPool", Pool(Child(statusBar.transform, "Segment", true).AddComponent<Image>()));
+                Set(status, bar, statusBar);
+            }
+            Set(ui, "bossStatusUI", status);
+            var memo = Item<BossQteRhythmMemoUI>(hud, "Boss QTE memo");
+            GameObject slot = Child(memo.transform, "Icon slot", true);
+            Child(slot.transform, "Icon", true).AddComponent<Image>().gameObject.AddComponent<Outline>();
+            Set(memo, "rhythmIconSlotsPool", Pool((RectTransform)slot.transform));
+            Set(memo, "entryAnimation", Animated(memo.gameObject));
+            Set(memo, "inputsCountEntryAnimation", Animated(Child(memo.transform, "Inputs count", true)));
+            Set(memo, "inputIcon", InputIcon(memo.transform));
+            Set(ui, "bossQteRhythmMemoUI", memo);
         }
 
         /// <summary>
@@ -575,10 +697,10 @@ namespace MibeNo.Host
         /// The dialogue and the controller that shows the status display (lower panel, combo
         /// streak, edge pulse) or the dialogue in its place.
         /// </summary>
-        private void BuildGameplayUIController(GameplayUI ui, GameplayKeychainsUI keychains)
+        private void BuildGameplayUIController(GameplayUI ui, GameplayKeychainsUI keychains, RythmContext rhythmContext)
         {
             Transform hud = ui.transform;
-            DialogueUI dialogue = BuildDialogueUI(hud);
+            DialogueUI dialogue = BuildDialogueUI(hud, rhythmContext);
             Set(ui, "dialogueUI", dialogue);
             var controller = ui.gameObject.AddComponent<GameplayUIController>();
             Set(controller, "dialogueUI", dialogue);
@@ -599,7 +721,11 @@ namespace MibeNo.Host
             Set(ui, "gameplayUIController", controller);
         }
 
-        private DialogueUI BuildDialogueUI(Transform hud)
+        /// <summary>
+        /// The dialogue: the speakers' avatars and the speech bubble, which voices each line with
+        /// gibberish sounds (a silent clip) on the game's clock.
+        /// </summary>
+        private DialogueUI BuildDialogueUI(Transform hud, RythmContext rhythmContext)
         {
             GameObject go = Child(hud, "Dialogue", true);
             var dialogue = go.AddComponent<DialogueUI>();
@@ -610,7 +736,10 @@ namespace MibeNo.Host
             Set(bubble, "entryAnimation", Animated(bubble.gameObject));
             Set(bubble, "nextLineHintIcon", InputIcon(bubble.transform));
             Set(bubble, "skipHintIcon", InputIcon(bubble.transform));
-            Set(bubble, "gibberishPlayer", bubble.gameObject.AddComponent<DialogueGiberrishPlayer>());
+            var gibberish = bubble.gameObject.AddComponent<DialogueGiberrishPlayer>();
+            Set(gibberish, "timeContext", rhythmContext.TimeContext);
+            Set(gibberish, "gibberishSounds", new[] { AudioClip.Create("Gibberish", 4410, 1, 44100, false) });
+            Set(bubble, "gibberishPlayer", gibberish);
             Set(dialogue, "speechBubble", bubble);
             Leaves(dialogue);
             return dialogue;
@@ -742,7 +871,7 @@ namespace MibeNo.Host
             Set(menu, "profileSelectScreen", BuildProfileSelectScreen(ui));
             Set(menu, "settingsScreen", BuildSettingsScreen(ui, volumes));
             Set(menu, "chapterSelectScreen", BuildChapterSelectScreen(ui));
-            Set(menu, "levelSelectScreen", BuildLevelSelectScreen(ui));
+            Set(menu, "levelSelectScreen", BuildLevelSelectScreen(ui, popupManager));
             Set(menu, "creditsScreen", BuildCreditsScreen(ui));
             Set(menu, "difficultySelectScreen", BuildDifficultySelectScreen(ui, popupManager));
             Set(menu, "keychainsSelectScreen", BuildKeychainsSelectScreen(ui, popupManager));
@@ -904,7 +1033,11 @@ namespace MibeNo.Host
             return screen;
         }
 
-        private LevelSelectScreen BuildLevelSelectScreen(Transform ui)
+        /// <summary>
+        /// The levels of a chapter, with the selected level's challenge, the song picked for the
+        /// levels and the music selection (custom songs) it opens.
+        /// </summary>
+        private LevelSelectScreen BuildLevelSelectScreen(Transform ui, PopupManager popupManager)
         {
             GameObject go = Child(ui, "Level select screen", true);
             var screen = go.AddComponent<LevelSelectScreen>();
@@ -919,9 +1052,171 @@ namespace MibeNo.Host
                 Set(screen, name + "Btn", Button(window.transform, name));
             }
             Set(screen, "title", LocalizedText(window.transform, "Title"));
-            // The challenge, selected song and music selection (custom songs) panels are left
-            // out, so this screen, opened on a chapter, does not run here.
+            Set(screen, "challengeUI", Item<ChallengeUI>(window.transform, "Challenge", "challengeDescription", "label"));
+            var selectedSong = Item<SelectedSongUI>(window.transform, "Selected song", "songName");
+            Set(selectedSong, "changeSongBtn", Button(selectedSong.transform, "Change song"));
+            Set(screen, "selectedSongUI", selectedSong);
+            Set(screen, "musicSelectionUI", BuildMusicSelectionUI(go.transform, popupManager));
             return screen;
+        }
+
+        /// <summary>
+        /// The music selection: the list of songs (the default, built-in ones, the player's own and
+        /// an entry to add one from a file), and the configuration and trimming screens of a
+        /// player's song. The older configuration popup, which nothing opens, is kept switched off.
+        /// </summary>
+        private MusicSelectionUI BuildMusicSelectionUI(Transform parent, PopupManager popupManager)
+        {
+            GameObject go = Child(parent, "Music selection", true);
+            var music = go.AddComponent<MusicSelectionUI>();
+            Set(music, "entryAnimation", Animated(go));
+            Set(music, "audioSource", go.AddComponent<AudioSource>());
+            var selection = Item<SongSelectionPopup>(go.transform, "Song selection");
+            GameObject list = Child(selection.transform, "Songs", true);
+            var scroll = list.AddComponent<ScrollRect>();
+            scroll.viewport = (RectTransform)Child(list.transform, "Viewport", true).transform;
+            scroll.content = (RectTransform)Child(scroll.viewport, "Content", true).transform;
+            var songsList = list.AddComponent<SongsListView>();
+            Set(songsList, "targetScrollRect", scroll);
+            Set(songsList, "buttonsController", list.AddComponent<UniversalButtonsController>());
+            // Moving through the list selects (and previews) a song; Select is the popup's.
+            var songsNavigation = list.AddComponent<UniversalButtonsNavigation>();
+            Set(songsNavigation, "selectOnNavigation", true);
+            Set(songsList, "buttonsNavigation", songsNavigation);
+            Set(songsList, "defaultSongRow", Item<ActionRow>(scroll.content, "Default song"));
+            Set(songsList, "addNewSongRow", Item<ActionRow>(scroll.content, "Add new song"));
+            var row = Item<CustomSongRow>(scroll.content, "Custom song");
+            Set(row, "editBtn", Button(row.transform, "Edit"));
+            Set(row, "deleteBtn", Button(row.transform, "Delete"));
+            Set(songsList, "customSongRowsPool", Pool(row));
+            Set(selection, "songsListView", songsList);
+            Set(selection, "selectBtn", Button(selection.transform, "Select"));
+            Set(selection, "backBtn", Button(selection.transform, "Back"));
+            Set(selection, "hintsPanelController", Hints(selection.transform));
+            Set(music, "songSelectionPopup", selection);
+            var oldPopup = Item<SongConfigurationPopup>(go.transform, "Song configuration popup");
+            oldPopup.gameObject.SetActive(false);
+            Set(music, "songConfigurationPopup", oldPopup);
+            Set(music, "songConfigurationScreen", BuildSongConfigurationScreen(go.transform, popupManager));
+            Set(music, "commonPopupsCreator", commonPopupsCreator);
+            Set(music, "popupManager", popupManager);
+            return music;
+        }
+
+        /// <summary>
+        /// The configuration of a player's song: the whole song's waveform with the trimmed range
+        /// lit and a play/pause button, the tempo and offset section, and the trimming screen its
+        /// trim button opens. It steps through its buttons and sliders.
+        /// </summary>
+        private SongConfigurationScreen BuildSongConfigurationScreen(Transform parent, PopupManager popupManager)
+        {
+            var screen = Item<SongConfigurationScreen>(parent, "Song configuration screen", "songNameTextField");
+            Transform go = screen.transform;
+            Set(screen, "entryAnimation", Animated(go.gameObject));
+            Set(screen, "audioSource", go.gameObject.AddComponent<AudioSource>());
+            var playback = Item<PlaybackSection>(go, "Playback");
+            Item<PlaybackArea>(playback.transform, "Playback area");
+            Item<WaveformImage>(playback.transform, "Waveform");
+            Set(Item<PlayPauseButton>(playback.transform, "Play pause"), "floatingBtn", Button(playback.transform, "Play"));
+            Parts(playback.gameObject);
+            Set(screen, "playbackSection", playback);
+
+            var section = Item<ConfigurationSection>(go, "Configuration");
+            var highlight = Item<SettingsHighlightController>(section.transform, "Highlight controller");
+            Set(section, "waveformCloseup", Closeup(section.transform, "Waveform close-up"));
+            Set(section, "bpmSliderSetting", Slider(section.transform, "Tempo slider", highlight));
+            Set(section, "beatOffsetSliderSetting", Slider(section.transform, "Offset slider", highlight));
+            Set(section, "bpmInputField", InputField(section.transform, "Tempo field"));
+            Set(section, "beatOffsetInputField", InputField(section.transform, "Offset field"));
+            Set(section, "autoDetectBtn", Button(section.transform, "Detect"));
+            Set(screen, "configurationSection", section);
+
+            foreach (string name in new[] { "apply", "back", "trim", "help" })
+            {
+                Set(screen, name + "Btn", Button(go, name));
+            }
+            Set(screen, "buttonsController", go.gameObject.AddComponent<UniversalButtonsController>());
+            Set(screen, "buttonsNavigation", go.gameObject.AddComponent<UniversalButtonsNavigation>());
+            Set(screen, "focus", Item<DarkRectanglesFocus>(go, "Focus"));
+            Set(screen, "segmentVisualisationLines", Lines(go, "Close-up lines"));
+            Set(screen, "hintsPanelController", Hints(go));
+            Set(screen, "songTrimmingScreen", BuildSongTrimmingScreen(parent));
+            Set(screen, "popupManager", popupManager);
+            Set(screen, "popupCreator", popupCreator);
+            Set(screen, "helpPopupTemplate", PopupTemplate(popupManager.transform, "Song configuration help popup"));
+            Set(screen, "metronomeMixerGroup", mixer.FindMatchingGroups("Master")[0]);
+            return screen;
+        }
+
+        /// <summary>
+        /// The trimming of a player's song: the whole song's waveform with handles for the trim
+        /// start and end and their text fields, and a close-up of each end with its own handle.
+        /// </summary>
+        private SongTrimmingScreen BuildSongTrimmingScreen(Transform parent)
+        {
+            var screen = Item<SongTrimmingScreen>(parent, "Song trimming screen", "songNameTextField");
+            Transform go = screen.transform;
+            Set(screen, "audioSource", go.gameObject.AddComponent<AudioSource>());
+            Set(screen, "entryAnimation", Animated(go.gameObject));
+            var area = Item<PlaybackArea>(go, "Playback area");
+            Set(screen, "playbackArea", area);
+            var areaInput = area.gameObject.AddComponent<PlaybackAreaInputHandler>();
+            Set(areaInput, "playbackArea", area);
+            Set(screen, "playbackAreaInputHandler", areaInput);
+            Set(screen, "waveformImage", Item<WaveformImage>(go, "Waveform"));
+            Set(screen, "waveformFocus", Item<DarkRectanglesFocus>(go, "Focus"));
+            Set(screen, "backBtn", Button(go, "Back"));
+            Set(screen, "hintsPanelController", Hints(go));
+            foreach (string end in new[] { "Start", "End" })
+            {
+                Set(screen, $"trim{end}Handle", TrimHandle(area.transform, $"Trim {end} handle"));
+                Set(screen, $"trim{end}InputField", InputField(go, $"Trim {end} field"));
+                WaveformCloseup closeup = Closeup(go, $"{end} close-up");
+                Set(screen, $"waveformCloseup{end}", closeup);
+                Set(screen, $"waveformCloseup{end}TrimHandle", TrimHandle(closeup.transform, "Trim handle"));
+                Set(screen, $"waveformCloseup{end}Focus", Item<DarkRectanglesFocus>(closeup.transform, "Focus"));
+                Set(screen, $"waveformCloseup{end}Lines", Lines(go, $"{end} close-up lines"));
+            }
+            return screen;
+        }
+
+        /// <summary>
+        /// A close-up of the song's waveform over a window of its time, with the beat markers over
+        /// and under it and a playback area scrubbed with the mouse.
+        /// </summary>
+        private WaveformCloseup Closeup(Transform parent, string name)
+        {
+            var closeup = Item<WaveformCloseup>(parent, name);
+            Item<PlaybackArea>(closeup.transform, "Playback area").gameObject.AddComponent<PlaybackAreaInputHandler>();
+            Item<WaveformImage>(closeup.transform, "Waveform");
+            var markers = Item<WaveformBeatMarkers>(closeup.transform, "Beat markers");
+            Set(markers, "markersPool", Pool(Child(markers.transform, "Marker", true).AddComponent<Image>()));
+            Set(markers, "underWaveformMarkersPool", Pool(Child(markers.transform, "Marker under", true).AddComponent<Image>()));
+            Parts(closeup.gameObject);
+            return closeup;
+        }
+
+        private TrimHandle TrimHandle(Transform area, string name)
+        {
+            var handle = Child(area, name, true).AddComponent<TrimHandle>();
+            Set(handle, "playbackArea", area);
+            Leaves(handle);
+            return handle;
+        }
+
+        private SegmentVisualisationLines Lines(Transform parent, string name)
+        {
+            var lines = Child(parent, name, true).AddComponent<SegmentVisualisationLines>();
+            Set(lines, "leftLine", Child(lines.transform, "Left", true).AddComponent<UnityEngine.UI.Extensions.UILineRenderer>());
+            Set(lines, "rightLine", Child(lines.transform, "Right", true).AddComponent<UnityEngine.UI.Extensions.UILineRenderer>());
+            return lines;
+        }
+
+        private static TMP_InputField InputField(Transform parent, string name)
+        {
+            var field = Child(parent, name, true).AddComponent<TMP_InputField>();
+            field.textComponent = Child(field.transform, "Text", true).AddComponent<TextMeshProUGUI>();
+            return field;
         }
 
         private ProfileSelectScreen BuildProfileSelectScreen(Transform ui)
@@ -1231,6 +1526,20 @@ namespace MibeNo.Host
             var clip = AudioClip.Create(name + " segment", (int)(frequency * 8 * 60f / bpm), 2, frequency, false);
             song.Init(bpm, 0f, null, new[] { new SegmentedSong.Segment(clip, MusicIntensity.Medium) });
             return song;
+        }
+
+        /// <summary>
+        /// A model's animator data, as baked from its controller: the states timed to the beat.
+        /// </summary>
+        internal static AnimatorControllerData AnimatorData(params string[] states)
+        {
+            var data = Asset<AnimatorControllerData>("Animator data");
+            foreach (string state in states)
+            {
+                ((IDictionary<string, Motion>)Get(data, "statesMotions"))[state] = new Motion();
+                ((IDictionary<string, float>)Get(data, "statesSpeeds"))[state] = 1f;
+            }
+            return data;
         }
 
         private static T Asset<T>(string name) where T : ScriptableObject

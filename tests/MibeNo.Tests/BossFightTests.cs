@@ -3,12 +3,8 @@ using System.Linq;
 using EnemySequencesSystem;
 using LevelFlow;
 using MibeNo.MovementSystems;
-using MibeNo.UI.Animations;
-using MibeNo.Utility;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
 using ValvaZa.DiscoSamurai.BossFights;
 using Xunit;
 
@@ -16,11 +12,9 @@ namespace MibeNo.Tests
 {
     /// <summary>
     /// A boss fight as the level's flow runs it: the first level opens with a boss-fight segment
-    /// and its config (the boss, its phases with their events, songs and QTE rhythms), the combat
-    /// manager has its boss-fight prefab (the fight with its QTE) and grenade prefab, and the scene
-    /// carries the boss UI (cinematic bars, status bars, the QTE memo), the duel camera and the
-    /// player's parts for the QTE strikes, which the host's fightless scene leaves out. The UI
-    /// camera is named as the QTE memo looks it up. The player's strikes are fed as mouse clicks.
+    /// and its config (the boss, its phases with their events, songs and QTE rhythms), in the host's
+    /// scene with its boss-fight and grenade prefabs, boss UI and duel camera. The player's strikes
+    /// are fed as mouse clicks.
     /// </summary>
     public class BossFightTests : FightTest
     {
@@ -40,74 +34,11 @@ namespace MibeNo.Tests
             Set(segment.BossFightSegment, "config", config);
             Get<LevelFlowTimeline>(Level, "timeline").InsertSegment(segment, 0);
 
-            GameplayLogic logic = Get<GameplayLogic>(Game, "gameplayLogicPrefab");
-            GameplayUI ui = Get<GameplayUI>(Game, "gameplayUIPrefab");
-            GameObject fight = Child(Prefabs, "Boss fight", typeof(BossQTE), typeof(BossFight), typeof(UnityEngine.Rendering.Volume));
-            Wire(fight);
-            Set(fight.GetComponent<BossQTE>(), "musicGroup", Get<AudioMixer>(ui.GetComponent<GameplayUIController>(), "musicMixer").FindMatchingGroups("")[0]);
-            Set(logic.GetComponent<CombatManager>(), "BossFightPrefab", fight.GetComponent<BossFight>());
-            var grenade = Child(Prefabs, "Grenade", typeof(GrenadeThrowRoutine)).GetComponent<GrenadeThrowRoutine>();
-            scene.Leaves(grenade);
-            Set(grenade, "explosionParticlesPrefab", Child(Prefabs, "Explosion", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
-            Set(logic.GetComponent<CombatManager>(), "GrenadeThrowRoutinePrefab", grenade);
-            var duel = Child(logic.transform, "Duel camera", typeof(DuelCamera)).GetComponent<DuelCamera>();
-            Set(duel, "vCam", Child(duel.transform, "Virtual camera", typeof(Cinemachine.CinemachineVirtualCamera)).GetComponent<Cinemachine.CinemachineVirtualCamera>());
-            Set(duel, "vCamFollowTarget", Child(duel.transform, "Follow target").transform);
-            Set(duel, "combatManager", logic.GetComponent<CombatManager>());
-
-            Set(ui, "cinematicBars", Item<CinematicBars>(ui.transform, "Cinematic bars"));
-            var status = Item<BossStatusUI>(ui.transform, "Boss status");
-            Set(status, "entryAnimation", Animated(status.gameObject));
-            foreach (string bar in new[] { "healthBar", "staminaBar" })
-            {
-                var statusBar = Item<BossStatusBar>(status.transform, bar);
-                Set(statusBar, "segmentsPool", Set(new FieldPool<Image>(), "instanceTemplate", Item<Image>(statusBar.transform, "Segment")));
-                Set(status, bar, statusBar);
-            }
-            Set(ui, "bossStatusUI", status);
-            var memo = Item<BossQteRhythmMemoUI>(ui.transform, "Boss QTE memo");
-            RectTransform slot = Rect(memo.transform, "Icon slot");
-            Rect(slot, "Icon").gameObject.AddComponent<Image>().gameObject.AddComponent<Outline>();
-            Set(memo, "rhythmIconSlotsPool", Set(new FieldPool<RectTransform>(), "instanceTemplate", slot));
-            Set(memo, "entryAnimation", Animated(memo.gameObject));
-            Set(memo, "inputsCountEntryAnimation", Animated(Rect(memo.transform, "Inputs count").gameObject));
-            Set(memo, "inputIcon", scene.InputIcon(memo.transform));
-            Set(ui, "bossQteRhythmMemoUI", memo);
-
-            // The player's strike: its attack animation and slash, its dash, the sword's glint and
-            // the models' animator data for the QTE's get-ready pose and strikes.
-            Player player = Get<Player>(Game, "player");
-            var glimmer = Child(player.transform, "Sword glimmer", typeof(SwordGlimmer)).GetComponent<SwordGlimmer>();
-            Set(glimmer, "glimmerSprite", Child(glimmer.transform, "Star", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>());
-            Set(glimmer, "bladeHilt", Child(glimmer.transform, "Hilt").transform);
-            Set(glimmer, "bladeTip", Child(glimmer.transform, "Tip").transform);
-            Set(player.FX, "swordGlimmer", glimmer);
-            GameObject slash = Child(player.transform, "Slash", typeof(SpriteRenderer), typeof(Animator), typeof(SlashFXManager));
-            Set(slash.GetComponent<SlashFXManager>(), "slashSpriteRenderer", slash.GetComponent<SpriteRenderer>());
-            Set(slash.GetComponent<SlashFXManager>(), "animator", slash.GetComponent<Animator>());
-            Set(player.FX, "slashFXManager", slash.GetComponent<SlashFXManager>());
-            var lightAttack = player.GetComponentInChildren<LightAttack>(true);
-            var animation = lightAttack.gameObject.AddComponent<AttackAnimationComponent>();
-            Set(animation, "characterAnimations", player.GetComponent<CharacterAnimations>());
-            Set(animation, "rhythmContextProvider", Get<object>(player.GetComponent<CharacterAnimations>(), "rythmContextProvider"));
-            Set(lightAttack, "animationComponent", animation);
-            var dash = player.GetComponent<InstantDash>();
-            Set(dash, "dashParticlesPrefab", Child(Prefabs, "Dash particles"));
-            Set(dash, "user", player.transform);
-            Set(dash, "spriteModel", player.transform.Find("Virtual model"));
-            foreach (Animator model in player.GetComponentsInChildren<Animator>(true).Where(x => x.name.EndsWith("model")))
-            {
-                var states = Set(model.gameObject.AddComponent<AnimatorStatesConfiguration>(), "animator", model);
-                Set(states, "animatorControllerData", AnimatorData("qte_get_ready", "attack_combo_1", "attack_combo_2", "attack_combo_3", "attack_combo_4"));
-            }
-
             // Plays until the fight has started and closed its first beat window.
             PlayLevel();
             RunUntil(() => Fight != null);
             RunBeats(1);
         }
-
-        private static EntryAnimation Animated(GameObject go) => Set(go.AddComponent<EntryAnimation>(), "target", go.transform);
 
         /// <summary>
         /// A phase: its health, its event, its QTE rhythm of four half-beats (strikes on the first

@@ -17,8 +17,7 @@ namespace MibeNo.Tests
     /// instance template and rooms controller, each room's camera and camera focus, the player's
     /// spawn point, exits between the rooms and the level exit), started as the level select
     /// starts a level. The player walks into an exit's trigger area, as the physics engine reports
-    /// it, and presses interact. The gameplay UI's input hints and the dialogue's gibberish voice,
-    /// which the host leaves out, are added as the game's scene holds them.
+    /// it, and presses interact.
     /// </summary>
     public class CasualLevelTests : FightTest
     {
@@ -26,26 +25,6 @@ namespace MibeNo.Tests
         private RoomExit toHall;
         private CasualLevelRoom kitchen;
         private CasualLevelRoom hall;
-
-        public CasualLevelTests()
-        {
-            var ui = Get<GameplayUI>(Game, "gameplayUIPrefab");
-            var hints = Rect(ui.transform, "Input hints").gameObject.AddComponent<GameplayInputHints>();
-            var hint = Rect(hints.transform, "Hint").gameObject.AddComponent<GameplayInputHint>();
-            scene.Leaves(hint, "hintText");
-            Set(hint, "inputIcon", scene.InputIcon(hint.transform));
-            Set(hint, "trackGameObject", hint.gameObject.AddComponent<UITrackGameObject>());
-            Set(hint, "innerLayoutGroups", new UnityEngine.UI.LayoutGroup[0]);
-            Set(hint, "layoutGroup", hint.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>());
-            Set(hint, "entryAnimation", Set(hint.gameObject.AddComponent<MibeNo.UI.Animations.EntryAnimation>(), "target", hint.transform));
-            Set(hints, "hintTemplate", hint);
-            Set(ui, "gameplayInputHints", hints);
-            var gibberish = ui.GetComponentInChildren<DialogueGiberrishPlayer>(true);
-            Set(gibberish, "timeContext", Game.RhythmContext.TimeContext);
-            Set(gibberish, "gibberishSounds", new[] { AudioClip.Create("Gibberish", 4410, 1, 44100, false) });
-            // The player prefab is tagged Player, which trigger areas look for.
-            Get<Player>(Game, "player").gameObject.tag = "Player";
-        }
 
         // ---- the level ----
 

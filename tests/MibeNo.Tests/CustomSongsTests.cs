@@ -14,55 +14,8 @@ namespace MibeNo.Tests
     /// </summary>
     public class CustomSongsTests : EngineTest
     {
-        private const int Frequency = 44100;
-        private const int Channels = 2;
-
         private class CoroutineOwner : MonoBehaviour
         {
-        }
-
-        /// <summary>
-        /// Writes a 16-bit PCM WAV file into the test's data folder and returns its path.
-        /// </summary>
-        private string WriteWav(string fileName, float seconds, Func<int, int, float> sample)
-        {
-            Directory.CreateDirectory(DataPath);
-            string path = Path.Combine(DataPath, fileName);
-            int frames = Mathf.RoundToInt(seconds * Frequency);
-            using var writer = new BinaryWriter(File.Create(path));
-            writer.Write("RIFF"u8);
-            writer.Write(36 + frames * Channels * 2);
-            writer.Write("WAVEfmt "u8);
-            writer.Write(16);
-            writer.Write((short)1);
-            writer.Write((short)Channels);
-            writer.Write(Frequency);
-            writer.Write(Frequency * Channels * 2);
-            writer.Write((short)(Channels * 2));
-            writer.Write((short)16);
-            writer.Write("data"u8);
-            writer.Write(frames * Channels * 2);
-            for (int frame = 0; frame < frames; frame++)
-            {
-                for (int channel = 0; channel < Channels; channel++)
-                {
-                    writer.Write((short)Mathf.RoundToInt(Mathf.Clamp(sample(frame, channel), -1f, 1f) * 32767));
-                }
-            }
-            return path;
-        }
-
-        /// <summary>
-        /// Short decaying 1 kHz clicks, one on each beat from the first frame on.
-        /// </summary>
-        private static Func<int, int, float> Clicks(float bpm)
-        {
-            int beatFrames = Mathf.RoundToInt(60f / bpm * Frequency);
-            return (frame, channel) =>
-            {
-                float t = (float)(frame % beatFrames) / Frequency;
-                return t < 0.03f ? 0.8f * Mathf.Exp(-t / 0.005f) * Mathf.Sin(2 * Mathf.PI * 1000f * t) : 0f;
-            };
         }
 
         /// <summary>

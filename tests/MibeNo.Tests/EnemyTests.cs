@@ -8,7 +8,6 @@ using MibeNo.Host;
 using MibeNo.MovementSystems;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using Utility.Events;
 using Xunit;
 
 namespace MibeNo.Tests
@@ -17,12 +16,9 @@ namespace MibeNo.Tests
     /// A fight as the game plays it: the host's scene (host/SceneBuilder) with the first level given
     /// a combat segment, its combat groups and spawn points, a new game started from the main menu,
     /// and the level's flow starting the fight; the enemies come from enemy definitions over an enemy
-    /// prefab that carries the parts the enemy code uses. The scene's parts the host leaves out for
-    /// its fightless levels are added as the game's scene holds them: the gameplay logic's beat
-    /// events (OrderedBeatEvents) and its obstruction-detection movement, the enemy dependencies'
-    /// time context, the spawn particles and the gameplay UI's full-screen and warning rects. The
-    /// physics stand-in has no floor and finds no one, so the characters stand without gravity and
-    /// an enemy's dash hits nobody; navigation finds no path, so enemies stay where they spawn.
+    /// prefab that carries the parts the enemy code uses. The physics stand-in has no floor and
+    /// finds no one, so the characters stand without gravity and an enemy's dash hits nobody;
+    /// navigation finds no path, so enemies stay where they spawn.
     /// </summary>
     public abstract class FightTest : EngineTest
     {
@@ -46,7 +42,7 @@ namespace MibeNo.Tests
             holder.SetActive(false);
             Prefabs = holder.transform;
             Level = UnityEngine.Object.FindObjectsOfType<DefaultLevel>(true).Single(x => x.name == "Level 1");
-            PrepareSceneForFights();
+            Set(Get<Player>(Game, "player").GetComponent<CharacterMovementNew>(), "gravityForce", 0f);
         }
 
         public override void Dispose()
@@ -61,30 +57,6 @@ namespace MibeNo.Tests
             {
                 Errors.Add(condition + "\n" + stackTrace);
             }
-        }
-
-        private void PrepareSceneForFights()
-        {
-            var levelsManager = UnityEngine.Object.FindObjectOfType<LevelsManager>();
-            var spawnParticles = Child(Prefabs, "Spawn particles").AddComponent<ParticleSystem>();
-            Set(levelsManager, "spawnProgressParticlesPrefab", spawnParticles);
-            Set(levelsManager, "spawnFinishedParticlesPrefab", spawnParticles);
-            Set(Get<Player>(Game, "player").GetComponent<CharacterMovementNew>(), "gravityForce", 0f);
-
-            GameplayLogic logic = Get<GameplayLogic>(Game, "gameplayLogicPrefab");
-            var beatEvents = logic.gameObject.AddComponent<OrderedBeatEvents>();
-            Set(beatEvents, "timeWindowManager", logic.GetComponent<TimeWindowManager>());
-            Set(beatEvents, "levelTransitionEvent", ScriptableObject.CreateInstance<VoidEvent>());
-            Set(beatEvents, "arenaSpawnEvent", levelsManager.SpawnEnemiesEvent);
-            Set(logic.GetComponent<FightManager>(), "spawnEnemiesEvent", levelsManager.SpawnEnemiesEvent);
-            Set(logic.GetComponent<EnemyExternalDependencies>(), "timeContext", Game.RhythmContext.TimeContext);
-            GameObject obstruction = Child(logic.transform, "Obstruction detection", typeof(Rigidbody), typeof(CapsuleCollider), typeof(CharacterMovementNew));
-            Wire(obstruction);
-            Set(logic.GetComponent<EnemiesDirector>(), "obstructionDetectionMovement", obstruction.GetComponent<CharacterMovementNew>());
-
-            GameplayUI ui = Get<GameplayUI>(Game, "gameplayUIPrefab");
-            Set(ui, "fullScreenRect", Rect(ui.transform, "Full screen"));
-            Set(ui, "warningIndicatorsRect", Rect(ui.transform, "Warning indicators"));
         }
 
         // ---- the level ----
@@ -281,27 +253,13 @@ namespace MibeNo.Tests
         protected CharacterModel ModelPrefab()
         {
             GameObject go = Child(Prefabs, "Model", typeof(CharacterModel), typeof(Animator), typeof(AnimatorStatesConfiguration), typeof(CharacterAnimationEvents));
-            Set(go.GetComponent<AnimatorStatesConfiguration>(), "animatorControllerData", AnimatorData("attack_combo_1"));
+            Set(go.GetComponent<AnimatorStatesConfiguration>(), "animatorControllerData", SceneBuilder.AnimatorData("attack_combo_1"));
             Wire(go);
             Set(go.GetComponent<CharacterModel>(), "meshRenderers", new[] { Child(go.transform, "Body", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>() });
             return go.GetComponent<CharacterModel>();
         }
 
         // ---- building ----
-
-        /// <summary>
-        /// Animator data as baked from a model's controller, for the states timed to the beat.
-        /// </summary>
-        protected static AnimatorControllerData AnimatorData(params string[] states)
-        {
-            var data = ScriptableObject.CreateInstance<AnimatorControllerData>();
-            foreach (string state in states)
-            {
-                Get<IDictionary<string, Motion>>(data, "statesMotions")[state] = new Motion();
-                Get<IDictionary<string, float>>(data, "statesSpeeds")[state] = 1f;
-            }
-            return data;
-        }
 
         /// <summary>
         /// The host's own prefab wiring, as it wires the player: empty fields point at the object's

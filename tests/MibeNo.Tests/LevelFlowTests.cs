@@ -15,9 +15,7 @@ namespace MibeNo.Tests
     /// <summary>
     /// A level's flow as DefaultLevel plays it: the host's first level is given the segments of a
     /// level designer's timeline before its closing level-exit event, a new game starts, and the
-    /// level's LevelFlowTimelinePlayer runs them. The gameplay UI's fade cut, the dialogue's
-    /// gibberish voice (its clock and a silent clip) and the scenario utility's tutorial popups,
-    /// which the host leaves out, are added as the game's scene holds them.
+    /// level's LevelFlowTimelinePlayer runs them.
     /// </summary>
     public class LevelFlowTests : FightTest
     {
@@ -43,28 +41,6 @@ namespace MibeNo.Tests
 
         private LevelFlowTimelinePlayer flow;
         private static double Now => Time.timeAsDouble;
-
-        public LevelFlowTests()
-        {
-            var ui = Get<GameplayUI>(Game, "gameplayUIPrefab");
-            var fadeCut = Rect(ui.transform, "Fade cut").gameObject.AddComponent<MibeNo.FadeCutUI>();
-            scene.Leaves(fadeCut, "text");
-            Set(ui, "fadeCutUI", fadeCut);
-            var gibberish = ui.GetComponentInChildren<DialogueGiberrishPlayer>(true);
-            Set(gibberish, "timeContext", Game.RhythmContext.TimeContext);
-            Set(gibberish, "gibberishSounds", new[] { AudioClip.Create("Gibberish", 4410, 1, 44100, false) });
-
-            var content = Rect(Prefabs, "Tutorial content").gameObject.AddComponent<TutorialPopupContent>();
-            scene.Leaves(content);
-            Set(content, "defaultVideoPlayer", content.gameObject.AddComponent<UnityEngine.Video.VideoPlayer>());
-            Set(content, "textInputActionsProcessor", content.gameObject.AddComponent<TextInputActionsProcessor>());
-            var creator = ScriptableObject.CreateInstance<TutorialPopupsCreator>();
-            var utility = UnityEngine.Object.FindObjectOfType<CommonScenarioUtility>();
-            Set(creator, "popupCreator", Get<PopupCreator>(utility, "popupCreator"));
-            Set(creator, "tutorialPopupContentPrefab", content);
-            Set(creator, "okLString", new LocalizedString("UI", "Ok"));
-            Set(utility, "tutorialPopupCreator", creator);
-        }
 
         public override void Dispose()
         {

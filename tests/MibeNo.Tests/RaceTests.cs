@@ -5,7 +5,6 @@ using GameplayBackgrounds;
 using MibeNo.Host;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using ValvaZa.DiscoSamurai.Racing;
 using Xunit;
@@ -87,8 +86,9 @@ namespace MibeNo.Tests
             EngineLoop.Boot(typeof(GameManager).Assembly);
             scene = new SceneBuilder();
             GameManager game = scene.Build();
-            var background = ScriptableObject.CreateInstance<ParalaxBackgroundDefinition>();
-            AddCameraParts(background);
+            // The race's world is drawn over the scene's skyline background.
+            ParalaxBackgroundDefinition background = Get<SerializableDictionaryLib.SerializableDictionary<ParalaxBackgroundDefinition, ParalaxBackground>>(
+                Object.FindObjectOfType<BackgroundController>(), "paralaxBackgrounds").Keys.Single();
 
             var chapter = new GameObject("Chapter 2");
             chapter.SetActive(false);
@@ -108,33 +108,6 @@ namespace MibeNo.Tests
                 EngineLoop.RunFrame(Frame);
             }
             return level;
-        }
-
-        /// <summary>
-        /// What the race needs of the scene's main camera and backgrounds: the camera brain the
-        /// level adds its blend to, the post-processing volume, and the race's skyline background.
-        /// </summary>
-        private static void AddCameraParts(ParalaxBackgroundDefinition definition)
-        {
-            GameObject camera = Camera.main.gameObject;
-            var brain = camera.AddComponent<CinemachineBrain>();
-            brain.m_DefaultBlend.m_CustomCurve = AnimationCurve.Linear(0, 0, 1, 1);
-            brain.m_CustomBlends = ScriptableObject.CreateInstance<CinemachineBlenderSettings>();
-            brain.m_CustomBlends.m_CustomBlends = new CinemachineBlenderSettings.CustomBlend[0];
-            camera.AddComponent<Volume>().profile.Add<Vignette>();
-            camera.AddComponent<PostProcessingController>();
-
-            var backgrounds = Object.FindObjectOfType<BackgroundController>();
-            GameObject go = Child(backgrounds.transform, "Skyline");
-            go.SetActive(false);
-            var skyline = go.AddComponent<ParalaxBackground>();
-            Set(skyline, "content", Child(go.transform, "Content").transform);
-            Set(skyline, "buildingsTemplate", Child(go.transform.GetChild(0), "Buildings"));
-            var fog = Child(go.transform, "Fog").AddComponent<FogController>();
-            Set(fog, "material", new Material((Shader)null));
-            Set(skyline, "fogController", fog);
-            go.SetActive(true);
-            Get<SerializableDictionaryLib.SerializableDictionary<ParalaxBackgroundDefinition, ParalaxBackground>>(backgrounds, "paralaxBackgrounds").Add(definition, skyline);
         }
 
         private static SegmentedSong RaceSong()

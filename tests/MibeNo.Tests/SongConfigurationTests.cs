@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using MibeNo.Host;
@@ -5,94 +6,66 @@ using SettingsScreenSystem;
 using SongConfigurationUIElements;
 using TMPro;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
 namespace MibeNo.Tests
 {
     /// <summary>
-    /// Configuring a custom song, in the parts that can be built here. The configuration screen
-    /// and the trimming screen cannot be opened: each draws the song's waveform with the
-    /// "WaveformMat" material loaded from Resources, an art asset that is not part of this
-    /// repository, so Open stops there. What is tested is the configuration section's tempo and
-    /// offset entry, which works without a song's waveform, and the screens' song player, which
-    /// plays the preview of the trimmed range. Both sit in the host's main scene, whose input
-    /// manager and rhythm context they use.
+    /// Configuring a custom song on the configuration screen of the level select's music selection
+    /// in the host's main scene: adding and applying a song, its tempo and offset section, and the
+    /// song player that the configuration and trimming screens preview the trimmed range with.
     /// </summary>
     public class SongConfigurationTests : EngineTest
     {
-        private readonly SceneBuilder scene = new SceneBuilder();
-        private readonly Transform canvas;
+        private readonly List<string> errors = new List<string>();
 
         public SongConfigurationTests()
         {
+            Application.logMessageReceived += OnLog;
             EngineLoop.Boot(typeof(GameManager).Assembly);
-            scene.Build();
+            new SceneBuilder().Build();
             RunFor(1f);
-            canvas = new GameObject("Song configuration canvas", typeof(RectTransform), typeof(Canvas)).transform;
         }
 
-        private static RectTransform Rect(Transform parent, string name)
+        public override void Dispose()
         {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return (RectTransform)go.transform;
+            Application.logMessageReceived -= OnLog;
+            Environment.SetEnvironmentVariable("MIBENO_FILE_DIALOG_PATH", null);
+            base.Dispose();
         }
 
-        private T Item<T>(Transform parent, string name) where T : Component
+        private void OnLog(string condition, string stackTrace, LogType type)
         {
-            var item = Rect(parent, name).gameObject.AddComponent<T>();
-            scene.Leaves(item);
-            return item;
-        }
-
-        private SliderSetting Slider(Transform parent, string name)
-        {
-            var setting = Item<SliderSetting>(parent, name);
-            Set(setting, "slider", setting.gameObject.AddComponent<Slider>());
-            Set(setting, "pointerEvents", setting.gameObject.AddComponent<PointerEvents>());
-            Set(setting, "settingsHighlightController", Item<SettingsHighlightController>(parent, name + " highlight"));
-            return setting;
-        }
-
-        private TMP_InputField Field(Transform parent, string name)
-        {
-            var field = Rect(parent, name).gameObject.AddComponent<TMP_InputField>();
-            field.textComponent = Rect(field.transform, "Text").gameObject.AddComponent<TextMeshProUGUI>();
-            return field;
+            if (type == LogType.Error || type == LogType.Exception)
+            {
+                errors.Add(condition + "\n" + stackTrace);
+            }
         }
 
         /// <summary>
-        /// The configuration section as the screen holds it: the waveform close-up, the tempo and
-        /// offset sliders and text fields, the detected values and the detect button.
+        /// The player picks Play, the chapter, the level select's custom music (C), then the list's
+        /// last row, "add new song", whose file dialog hands back a 10 s click track at 128 BPM: the
+        /// song is added and its configuration opens.
         /// </summary>
         private ConfigurationSection Section()
         {
-            RectTransform root = Rect(canvas, "Configuration section");
-            root.gameObject.SetActive(false);
-            var section = root.gameObject.AddComponent<ConfigurationSection>();
+            Environment.SetEnvironmentVariable("MIBENO_FILE_DIALOG_PATH", WriteWav("clicks.wav", 10f, Clicks(128f)));
+            RunFor(5f);
+            foreach (string control in new[] { "downArrow", "downArrow", "enter", "enter", "c", "downArrow", "enter" })
+            {
+                Press("<Keyboard>/" + control);
+            }
+            return UnityEngine.Object.FindObjectOfType<ConfigurationSection>();
+        }
 
-            var closeup = Item<WaveformCloseup>(root, "Waveform close-up");
-            var area = Item<PlaybackArea>(closeup.transform, "Playback area");
-            var input = area.gameObject.AddComponent<PlaybackAreaInputHandler>();
-            Set(input, "playbackArea", area);
-            Set(closeup, "waveformImage", Item<WaveformImage>(closeup.transform, "Waveform"));
-            Set(closeup, "waveformBeatMarkers", Item<WaveformBeatMarkers>(closeup.transform, "Beat markers"));
-            Set(closeup, "playbackArea", area);
-            Set(closeup, "playbackAreaInputHandler", input);
-            Set(closeup, "rhythmIndicatorOutline", Item<Image>(closeup.transform, "Outline"));
-            Set(section, "waveformCloseup", closeup);
-
-            Set(section, "bpmSliderSetting", Slider(root, "Tempo slider"));
-            Set(section, "beatOffsetSliderSetting", Slider(root, "Offset slider"));
-            Set(section, "bpmInputField", Field(root, "Tempo field"));
-            Set(section, "beatOffsetInputField", Field(root, "Offset field"));
-            var detect = Item<FloatingButton>(root, "Detect");
-            Set(detect, "inputIcon", scene.InputIcon(detect.transform));
-            Set(section, "autoDetectBtn", detect);
-            scene.Leaves(section);
-            root.gameObject.SetActive(true);
-            return section;
+        private static void Press(string control)
+        {
+            InputSystem.FeedInput(control, 1f);
+            EngineLoop.RunFrame(1f / 60f);
+            InputSystem.FeedInput(control, 0f);
+            RunFor(0.5f);
         }
 
         /// <summary>
@@ -103,6 +76,29 @@ namespace MibeNo.Tests
             field.OnSelect(null);
             field.text = text;
             field.OnSubmit(null);
+        }
+
+        [Fact]
+        public void AnAddedSongIsConfiguredFromItsDetectedTempoAndKeepsWhatIsApplied()
+        {
+            ConfigurationSection section = Section();
+            var screen = UnityEngine.Object.FindObjectOfType<SongConfigurationScreen>();
+            Assert.True(Get<bool?>(screen, "shown"));
+            Assert.Equal(128f, section.Bpm, 0.5f);
+            Assert.Equal("clicks.wav", Get<TextMeshProUGUI>(screen, "songNameTextField").text);
+
+            // A typed tempo, applied (X), then the music selection left (Escape).
+            Type(Get<TMP_InputField>(section, "bpmInputField"), "130");
+            Press("<Keyboard>/x");
+            Assert.False(Get<bool?>(screen, "shown"));
+            Press("<Keyboard>/escape");
+
+            ValvaZa.CustomSongs.CustomSongData song = GameManager.Instance.CustomSongsManager.Songs.Single();
+            Assert.Equal(("clicks.wav", 130f), (song.Name, song.BPM));
+            // The trim end of the 10 s song is refitted to whole beats of the applied tempo.
+            Assert.Equal(21f, song.TrimEnd * 130f / 60f, 2);
+            Assert.Contains("clicks.wav", PlayerPrefs.GetString("RegisteredCustomSongs"));
+            Assert.Empty(errors);
         }
 
         [Theory]

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources (Unity engine): loads what the game ships under its Resources
 // folder (copied beside the assembly): a ScriptableObject from "<path>.json", written as the
-// engine's JsonUtility writes it (an asset it references is named by its Resources path), and a
-// TextAsset from "<path>.txt", "<path>.json" or "<path>.bytes". A path with no such file loads
+// engine's JsonUtility writes it (an asset it references is named by its Resources path), a
+// Material from "<path>.json" naming its shader ({"shader": "<name>"}, the plainest material), and
+// a TextAsset from "<path>.txt", "<path>.json" or "<path>.bytes". A path with no such file loads
 // nothing, as in the engine.
 using System;
 using System.Collections.Generic;
@@ -35,7 +36,7 @@ namespace UnityEngine
 
         private static Object Read(string path, Type type)
         {
-            var extensions = typeof(ScriptableObject).IsAssignableFrom(type) ? new[] { ".json" } : type == typeof(TextAsset) ? new[] { ".txt", ".json", ".bytes" } : new string[0];
+            var extensions = typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(Material) ? new[] { ".json" } : type == typeof(TextAsset) ? new[] { ".txt", ".json", ".bytes" } : new string[0];
             var file = extensions.Select(e => Path.Combine(Root, path + e)).FirstOrDefault(File.Exists);
             if (file == null)
             {
@@ -44,6 +45,10 @@ namespace UnityEngine
             if (type == typeof(TextAsset))
             {
                 return new TextAsset(File.ReadAllBytes(file));
+            }
+            if (type == typeof(Material))
+            {
+                return new Material(Shader.Find((string)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file))["shader"]));
             }
             var asset = ScriptableObject.CreateInstance(type);
             JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
