@@ -156,7 +156,7 @@ namespace MibeNo.Host
             return gameManager;
         }
 
-        private RythmContext BuildRhythmContext(GameObject go, LatencySettings latencySettings)
+        internal static RythmContext BuildRhythmContext(GameObject go, LatencySettings latencySettings)
         {
             var context = go.AddComponent<RythmContext>();
             var timeContext = go.AddComponent<TimeContext>();

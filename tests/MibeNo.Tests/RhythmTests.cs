@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using MibeNo.Host;
 using UnityEngine;
 using Xunit;
 
@@ -7,8 +8,8 @@ namespace MibeNo.Tests
 {
     /// <summary>
     /// Base of the tests that need the rhythm: the scene's SmoothDSP and RythmContext with its queues,
-    /// triggering, beat actions, beat system and events generator, wired as the main scene wires
-    /// them (host/SceneBuilder), and the errors the game logs meanwhile.
+    /// triggering, beat actions, beat system, events generator and music, built by the host's scene
+    /// builder, and the errors the game logs meanwhile.
     /// </summary>
     public abstract class RhythmSceneTest : EngineTest
     {
@@ -35,16 +36,12 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
-        /// A root object, inactive until its serialized fields are set; or a child of one.
+        /// A root object, inactive until its serialized fields are set.
         /// </summary>
-        protected static GameObject Inactive(string name, Transform parent = null)
+        protected static GameObject Inactive(string name)
         {
             var go = new GameObject(name);
-            if (parent == null)
-            {
-                go.SetActive(false);
-            }
-            go.transform.SetParent(parent, false);
+            go.SetActive(false);
             return go;
         }
 
@@ -57,31 +54,7 @@ namespace MibeNo.Tests
             smoothDsp.AddComponent<SmoothDSP>();
 
             GameObject go = Inactive("RythmContext");
-            var context = go.AddComponent<RythmContext>();
-            var timeContext = go.AddComponent<TimeContext>();
-            var beatSystem = go.AddComponent<BeatSystem>();
-            var queue = Inactive("TimedEventsQueue", go.transform).AddComponent<TimedEventsQueue>();
-            var halfBeatQueue = Inactive("HalfBeatTimedEventsQueue", go.transform).AddComponent<TimedEventsQueue>();
-            Set(queue, "timeContextProvider", new ValueProvider<TimeContext> { Result = context });
-            Set(halfBeatQueue, "timeContextProvider", new ValueProvider<TimeContext> { Result = context });
-            var triggering = go.AddComponent<TimedEventsTriggering>();
-            Set(triggering, "timedEventsQueue", queue);
-            var beatActions = go.AddComponent<BeatActionsManager>();
-            Set(beatActions, "timedEventsTriggering", triggering);
-            Set(beatActions, "timedEventsQueue", queue);
-            var generator = go.AddComponent<SongBeatEventsGenerator>();
-            Set(generator, "beatSystem", beatSystem);
-            Set(generator, "timedEventsQueue", queue);
-            Set(generator, "halfBeatTimedEventsQueue", halfBeatQueue);
-            Set(generator, "rhythmContext", context);
-            Set(context, "TimeContext", timeContext);
-            Set(context, "BeatSystem", beatSystem);
-            Set(context, "BeatActionsManager", beatActions);
-            Set(context, "TimedEventsTriggering", triggering);
-            Set(context, "TimedEventsQueue", queue);
-            Set(context, "HalfBeatTimedEventsQueue", halfBeatQueue);
-            Set(context, "EventsGenerator", generator);
-            Set(context, "LatencySettings", ScriptableObject.CreateInstance<LatencySettings>());
+            RythmContext context = SceneBuilder.BuildRhythmContext(go, ScriptableObject.CreateInstance<LatencySettings>());
 
             smoothDsp.SetActive(true);
             go.SetActive(true);
