@@ -13,8 +13,8 @@ public class ParryAction : CharacterActionBase, IInterruptableAction
 
     private CharacterActionBehaviour characterAction;
 
-    // The parry component is shared with the sweep parry, so a parry counts as this action's only
-    // while it is the last one performed and was started from here.
+    // The parry component is shared by the parry and the sweep parry, so a parry counts as this
+    // action's only while it is the last one performed and was started from here.
     private bool performing;
     private bool parryStarted;
 
@@ -25,6 +25,11 @@ public class ParryAction : CharacterActionBase, IInterruptableAction
         parry.OnPerform += OnParryPerformed;
     }
 
+    /// <summary>
+    /// The block the parry is made with.
+    /// </summary>
+    protected virtual BlockType BlockType => BlockType.Light;
+
     private void OnDestroy()
     {
         if (parry != null)
@@ -33,12 +38,17 @@ public class ParryAction : CharacterActionBase, IInterruptableAction
         }
     }
 
+    public bool CanPerform()
+    {
+        return characterAction.CanPerform();
+    }
+
     public void Perform(Vector2 direction)
     {
         characterAction.Perform(() =>
         {
             performing = true;
-            parry.Perform(direction);
+            parry.Perform(direction, BlockType);
             performing = false;
         });
     }
