@@ -175,6 +175,20 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
 
+        // The world-space box around a box of this transform's space (its eight corners moved into
+        // the world), as colliders and renderers report their bounds.
+        internal Bounds TransformBounds(Bounds local)
+        {
+            var world = new Bounds(TransformPoint(local.center), Vector3.zero);
+            foreach (var x in new[] { -1f, 1f })
+            foreach (var y in new[] { -1f, 1f })
+            foreach (var z in new[] { -1f, 1f })
+            {
+                world.Encapsulate(TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3(x, y, z))));
+            }
+            return world;
+        }
+
         public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;

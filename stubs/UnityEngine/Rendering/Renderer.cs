@@ -76,21 +76,7 @@ namespace UnityEngine
             set => localBoundsValue = value;
         }
 
-        public Bounds bounds
-        {
-            get
-            {
-                var local = localBounds;
-                var world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-                foreach (var x in new[] { -1f, 1f })
-                foreach (var y in new[] { -1f, 1f })
-                foreach (var z in new[] { -1f, 1f })
-                {
-                    world.Encapsulate(transform.TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3(x, y, z))));
-                }
-                return world;
-            }
-        }
+        public Bounds bounds => transform.TransformBounds(localBounds);
     }
 
     public class MeshRenderer : Renderer
