@@ -5,7 +5,6 @@ using MibeNo.Dialogues;
 using MibeNo.MovementSystems;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.InputSystem;
 using UnityEngine.Localization;
 using Xunit;
 
@@ -141,21 +140,13 @@ namespace MibeNo.Tests
             Collider collider = Get<Collider>(LivePlayer.GetComponent<PlayerEnvironmentInteractions>(), "interactionsCollider");
             Trigger(area, "OnTriggerEnter", collider);
             EngineLoop.RunFrame(1f / 60f);
-            Press("<Keyboard>/f");
+            Press("<Keyboard>/f", 1f / 60f);
             Trigger(area, "OnTriggerExit", collider);
         }
 
         private static void Trigger(Collider area, string message, Collider other) =>
             typeof(PhysicsCallbacks).GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(area.GetComponent<PhysicsCallbacks>(), new object[] { other });
-
-        private static void Press(string control)
-        {
-            InputSystem.FeedInput(control, 1f);
-            EngineLoop.RunFrame(1f / 60f);
-            InputSystem.FeedInput(control, 0f);
-            EngineLoop.RunFrame(1f / 60f);
-        }
 
         private LevelFlowTimelinePlayer StartLevel()
         {
@@ -188,7 +179,7 @@ namespace MibeNo.Tests
             RunFor(2f);
             Assert.Equal("welcome", Get<TMPro.TextMeshProUGUI>(Get<SpeechBubbleUI>(GameplayManager.GetInstance().GameplayUI.DialogueUI, "speechBubble"), "text").text);
             Assert.True(levelsPlayer.CanRestartCurrentLevel());
-            Press("<Keyboard>/space");
+            Press("<Keyboard>/space", 1f / 60f);
             RunFor(0.5f);
             Assert.True(flow.Completed);
             Assert.False(levelsPlayer.CanRestartCurrentLevel());

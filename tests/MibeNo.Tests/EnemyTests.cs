@@ -7,7 +7,6 @@ using LevelFlow;
 using MibeNo.Host;
 using MibeNo.MovementSystems;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using Xunit;
 
 namespace MibeNo.Tests
@@ -22,7 +21,6 @@ namespace MibeNo.Tests
     /// </summary>
     public abstract class FightTest : EngineTest
     {
-        protected readonly List<string> Errors = new List<string>();
         protected readonly List<TimeWindowManager.WindowResult> Closes = new List<TimeWindowManager.WindowResult>();
         protected readonly GameManager Game;
         protected readonly DefaultLevel Level;
@@ -34,7 +32,6 @@ namespace MibeNo.Tests
 
         protected FightTest()
         {
-            Application.logMessageReceived += OnLog;
             EngineLoop.Boot(typeof(GameManager).Assembly);
             scene = new SceneBuilder();
             Game = scene.Build();
@@ -43,20 +40,6 @@ namespace MibeNo.Tests
             Prefabs = holder.transform;
             Level = UnityEngine.Object.FindObjectsOfType<DefaultLevel>(true).Single(x => x.name == "Level 1");
             Set(Get<Player>(Game, "player").GetComponent<CharacterMovementNew>(), "gravityForce", 0f);
-        }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception)
-            {
-                Errors.Add(condition + "\n" + stackTrace);
-            }
         }
 
         // ---- the level ----
@@ -100,14 +83,6 @@ namespace MibeNo.Tests
         }
 
         protected void PlayFight(params LevelConfig.EnemiesGroup[] groups) => PlayFight(groups, null);
-
-        private static void Press(string control)
-        {
-            InputSystem.FeedInput(control, 1f);
-            EngineLoop.RunFrame(1f / 60f);
-            InputSystem.FeedInput(control, 0f);
-            RunFor(0.2f);
-        }
 
         /// <summary>
         /// Plays frames until the condition holds; a game that no longer gets there fails the test.

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using MibeNo.Host;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 // The engine stand-in is one world for the whole process, so the tests run one at a time.
@@ -16,6 +18,11 @@ namespace MibeNo.Tests
     public abstract class EngineTest : IDisposable
     {
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "MibeNo.Tests", Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// The errors and exceptions the game logged during the test, with their stack traces.
+        /// </summary>
+        protected readonly List<string> Errors = new List<string>();
 
         protected const int Frequency = 44100;
         protected const int Channels = 2;
@@ -67,6 +74,7 @@ namespace MibeNo.Tests
         protected EngineTest()
         {
             Environment.SetEnvironmentVariable("MIBENO_PERSISTENT_DATA_PATH", DataPath);
+            Application.logMessageReceived += OnLog;
             EngineLoop.Reset();
             // The game's smoothed audio clock is a static that only moves forward; a new start of
             // the player begins it at zero.
@@ -75,11 +83,31 @@ namespace MibeNo.Tests
 
         public virtual void Dispose()
         {
+            Application.logMessageReceived -= OnLog;
             EngineLoop.Reset();
             if (Directory.Exists(DataPath))
             {
                 Directory.Delete(DataPath, true);
             }
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type != LogType.Log && type != LogType.Warning)
+            {
+                Errors.Add(condition + "\n" + stackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Presses a control for one frame, as a player taps a key, then lets the given time pass.
+        /// </summary>
+        protected static void Press(string control, float after = 0.2f)
+        {
+            InputSystem.FeedInput(control, 1f);
+            EngineLoop.RunFrame(1f / 60f);
+            InputSystem.FeedInput(control, 0f);
+            RunFor(after);
         }
 
         /// <summary>

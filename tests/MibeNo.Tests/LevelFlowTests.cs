@@ -6,7 +6,6 @@ using LevelFlow;
 using MibeNo.Dialogues;
 using MibeNo.MovementSystems;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.Localization;
 using Xunit;
 
@@ -115,14 +114,6 @@ namespace MibeNo.Tests
             return Now - start;
         }
 
-        private static void Press(string control)
-        {
-            InputSystem.FeedInput(control, 1f);
-            EngineLoop.RunFrame(1f / 60f);
-            InputSystem.FeedInput(control, 0f);
-            EngineLoop.RunFrame(1f / 60f);
-        }
-
         private static GameplayManager Gameplay => GameplayManager.GetInstance();
         private static HeldSegment StartedHeld() => UnityEngine.Object.FindObjectsOfType<HeldSegment>(true).Single(x => x.Context != null);
 
@@ -147,13 +138,13 @@ namespace MibeNo.Tests
             // The dialogue shows its line and ends when the player moves past it.
             RunFor(2f);
             Assert.Equal("hello", Get<TMPro.TextMeshProUGUI>(Get<SpeechBubbleUI>(Gameplay.GameplayUI.DialogueUI, "speechBubble"), "text").text);
-            Press("<Keyboard>/space");
+            Press("<Keyboard>/space", 1f / 60f);
             RunUntilSegment(3);
 
             // The tutorial popup holds the player until its OK is pressed.
             RunFor(1f);
             Assert.False(player.ActionsController.Active);
-            Press("<Keyboard>/enter");
+            Press("<Keyboard>/enter", 1f / 60f);
             RunUntilSegment(4);
 
             // The transition covers, holds its message and uncovers, with the player held still.

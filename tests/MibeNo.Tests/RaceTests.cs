@@ -29,29 +29,18 @@ namespace MibeNo.Tests
         private const RaceRowLaneConfig J = RaceRowLaneConfig.Jump;
         private const RaceRowLaneConfig E = RaceRowLaneConfig.Enemy;
 
-        private readonly List<string> errors = new List<string>();
         private readonly RaceWatcher watcher;
         private SceneBuilder scene;
 
         public RaceTests()
         {
-            Application.logMessageReceived += OnLog;
             watcher = ScriptableObject.CreateInstance<RaceWatcher>();
         }
 
         public override void Dispose()
         {
-            Application.logMessageReceived -= OnLog;
             GlobalSettings.GodMode = false;
             base.Dispose();
-        }
-
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception)
-            {
-                errors.Add(condition);
-            }
         }
 
         /// <summary>
@@ -101,7 +90,7 @@ namespace MibeNo.Tests
             // While the main menu fades out, its audio visualiser reads the song the racing level
             // scheduled ahead (NotifyChapterStartSoon) before its first bar, where the game's
             // SegmentsPlayer throws; that is the menu's, so errors count from the level's start.
-            game.OnGameplayStarted += errors.Clear;
+            game.OnGameplayStarted += Errors.Clear;
             game.StartMainScenario(level);
             while (watcher.ObstaclesStart == 0)
             {
@@ -347,7 +336,7 @@ namespace MibeNo.Tests
             Assert.Equal(Rider.MaxHealth, Rider.CurrentHealth);
             RunFor(2f);
             Assert.True(scene.MainMenuShown);
-            Assert.Empty(errors);
+            Assert.Empty(Errors);
         }
 
         /// <summary>
@@ -384,7 +373,7 @@ namespace MibeNo.Tests
             // A shot at an enemy on its side takes it down.
             bool shotEnemy = key.StartsWith("<Mouse>") && correct && (left == E || right == E);
             Assert.Equal(shotEnemy, Object.FindObjectOfType<EnemyObstacle>()?.WasShot == true);
-            Assert.Empty(errors);
+            Assert.Empty(Errors);
         }
 
         /// <summary>
@@ -402,7 +391,7 @@ namespace MibeNo.Tests
             PressAt(RowTime(1) - 0.05, "<Keyboard>/d");
 
             Assert.Equal(laneAfter, Rider.TargetLane);
-            Assert.Empty(errors);
+            Assert.Empty(Errors);
         }
 
         /// <summary>
@@ -420,7 +409,7 @@ namespace MibeNo.Tests
             Assert.Equal(0, Rider.TargetLane);
             PressAt(RowTime(1) - 0.2, "<Keyboard>/d");
             Assert.Equal(2, Rider.TargetLane);
-            Assert.Empty(errors);
+            Assert.Empty(Errors);
         }
 
         /// <summary>
@@ -447,7 +436,7 @@ namespace MibeNo.Tests
             }
             Assert.True(road.Last().transform.localPosition.z >= watcher.Race.GetComponentInChildren<RaceWorld>().SpawnDistance);
             Assert.Equal(new[] { true, true, true, true }, Object.FindObjectsOfType<RegularObstacle>().Select(x => x.name.StartsWith("Obstacle 1")));
-            Assert.Empty(errors);
+            Assert.Empty(Errors);
         }
     }
 }

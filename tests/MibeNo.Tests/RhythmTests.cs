@@ -14,27 +14,6 @@ namespace MibeNo.Tests
     public abstract class RhythmSceneTest : EngineTest
     {
         protected const float Frame = 1f / 60f;
-        protected readonly List<string> Errors = new List<string>();
-
-        protected RhythmSceneTest()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
-        public override void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            base.Dispose();
-        }
-
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception)
-            {
-                Errors.Add(condition);
-            }
-        }
-
         /// <summary>
         /// A root object, inactive until its serialized fields are set.
         /// </summary>

@@ -6,7 +6,6 @@ using SettingsScreenSystem;
 using SongConfigurationUIElements;
 using TMPro;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -19,11 +18,8 @@ namespace MibeNo.Tests
     /// </summary>
     public class SongConfigurationTests : EngineTest
     {
-        private readonly List<string> errors = new List<string>();
-
         public SongConfigurationTests()
         {
-            Application.logMessageReceived += OnLog;
             EngineLoop.Boot(typeof(GameManager).Assembly);
             new SceneBuilder().Build();
             RunFor(1f);
@@ -31,17 +27,8 @@ namespace MibeNo.Tests
 
         public override void Dispose()
         {
-            Application.logMessageReceived -= OnLog;
             Environment.SetEnvironmentVariable("MIBENO_FILE_DIALOG_PATH", null);
             base.Dispose();
-        }
-
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type == LogType.Error || type == LogType.Exception)
-            {
-                errors.Add(condition + "\n" + stackTrace);
-            }
         }
 
         /// <summary>
@@ -55,17 +42,9 @@ namespace MibeNo.Tests
             RunFor(5f);
             foreach (string control in new[] { "downArrow", "downArrow", "enter", "enter", "c", "downArrow", "enter" })
             {
-                Press("<Keyboard>/" + control);
+                Press("<Keyboard>/" + control, 0.5f);
             }
             return UnityEngine.Object.FindObjectOfType<ConfigurationSection>();
-        }
-
-        private static void Press(string control)
-        {
-            InputSystem.FeedInput(control, 1f);
-            EngineLoop.RunFrame(1f / 60f);
-            InputSystem.FeedInput(control, 0f);
-            RunFor(0.5f);
         }
 
         /// <summary>
@@ -89,16 +68,16 @@ namespace MibeNo.Tests
 
             // A typed tempo, applied (X), then the music selection left (Escape).
             Type(Get<TMP_InputField>(section, "bpmInputField"), "130");
-            Press("<Keyboard>/x");
+            Press("<Keyboard>/x", 0.5f);
             Assert.False(Get<bool?>(screen, "shown"));
-            Press("<Keyboard>/escape");
+            Press("<Keyboard>/escape", 0.5f);
 
             ValvaZa.CustomSongs.CustomSongData song = GameManager.Instance.CustomSongsManager.Songs.Single();
             Assert.Equal(("clicks.wav", 130f), (song.Name, song.BPM));
             // The trim end of the 10 s song is refitted to whole beats of the applied tempo.
             Assert.Equal(21f, song.TrimEnd * 130f / 60f, 2);
             Assert.Contains("clicks.wav", PlayerPrefs.GetString("RegisteredCustomSongs"));
-            Assert.Empty(errors);
+            Assert.Empty(Errors);
         }
 
         [Theory]

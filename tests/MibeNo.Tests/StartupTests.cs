@@ -4,7 +4,6 @@ using System.Linq;
 using MibeNo.Host;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using Xunit;
 
 namespace MibeNo.Tests
@@ -15,28 +14,17 @@ namespace MibeNo.Tests
     /// </summary>
     public class StartupTests : EngineTest
     {
-        private readonly List<string> errors = new List<string>();
         private bool quit;
 
         public StartupTests()
         {
-            Application.logMessageReceived += OnLog;
             Application.quitting += OnQuit;
         }
 
         public override void Dispose()
         {
-            Application.logMessageReceived -= OnLog;
             Application.quitting -= OnQuit;
             base.Dispose();
-        }
-
-        private void OnLog(string condition, string stackTrace, LogType type)
-        {
-            if (type != LogType.Log && type != LogType.Warning)
-            {
-                errors.Add(condition);
-            }
         }
 
         private void OnQuit() => quit = true;
@@ -50,21 +38,13 @@ namespace MibeNo.Tests
             return scene;
         }
 
-        private static void Press(string control)
-        {
-            InputSystem.FeedInput(control, 1f);
-            EngineLoop.RunFrame(1f / 60f);
-            InputSystem.FeedInput(control, 0f);
-            RunFor(0.2f);
-        }
-
         [Fact]
         public void GameStartsToTheMainMenuWithoutErrors()
         {
             var scene = Start();
 
             Assert.True(scene.MainMenuShown);
-            Assert.Empty(errors);
+            Assert.Empty(Errors);
             Assert.False(quit);
         }
 
@@ -84,7 +64,7 @@ namespace MibeNo.Tests
             Press("<Keyboard>/enter");
 
             Assert.True(quit);
-            Assert.Empty(errors);
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -146,7 +126,7 @@ namespace MibeNo.Tests
             RunFor(1f);
             Assert.True((bool?)Screen("profileSelectScreen", "isOpen"));
 
-            Assert.Empty(errors);
+            Assert.Empty(Errors);
             Assert.False(quit);
         }
     }
