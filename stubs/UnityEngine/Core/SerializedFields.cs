@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine's serializer: which fields it keeps, the default values it gives a
-// new component or asset (empty arrays, lists and strings, new [Serializable] objects), and the
-// copies Instantiate makes, with references inside a cloned hierarchy pointed at the copies.
+// new component or asset (empty arrays, lists and strings, new [Serializable] objects, also inside
+// the [Serializable] objects the fields already hold), and the copies Instantiate makes, with
+// references inside a cloned hierarchy pointed at the copies and those default values wherever the
+// original held null, as the engine's deserialisation gives them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -83,10 +85,14 @@ namespace UnityEngine
                         field.SetValue(target, value);
                     }
                 }
-                else if (type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.IsSerializable && HasReferenceFields(type))
+                else if (!(value is Object) && !(value is string) && !(value is IEnumerable) && !type.IsPrimitive && !type.IsEnum
+                         && value.GetType().IsSerializable && HasReferenceFields(value.GetType()))
                 {
                     Initialize(value, depth + 1);
-                    field.SetValue(target, value);
+                    if (type.IsValueType)
+                    {
+                        field.SetValue(target, value);
+                    }
                 }
             }
         }
@@ -128,32 +134,37 @@ namespace UnityEngine
         {
             foreach (var field in Of(source.GetType()))
             {
-                field.SetValue(target, CopyValue(field.GetValue(source), remap, 0));
+                // A [SerializeReference] field keeps its null.
+                var declared = IsReference(field) ? null : field.FieldType;
+                field.SetValue(target, CopyValue(field.GetValue(source), declared, remap, 0));
             }
         }
 
-        private static object CopyValue(object value, Func<Object, Object> remap, int depth)
+        // A null of a declared type becomes the value the engine's deserialisation gives it.
+        private static object CopyValue(object value, Type declared, Func<Object, Object> remap, int depth)
         {
             switch (value)
             {
                 case null:
-                    return null;
+                    return declared == null ? null : DefaultFor(declared, depth);
                 case Object unityObject:
                     return remap(unityObject);
                 case string _:
                     return value;
                 case Array array:
-                    var arrayCopy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
+                    var elementType = array.GetType().GetElementType();
+                    var arrayCopy = Array.CreateInstance(elementType, array.Length);
                     for (var i = 0; i < array.Length; i++)
                     {
-                        arrayCopy.SetValue(CopyValue(array.GetValue(i), remap, depth + 1), i);
+                        arrayCopy.SetValue(CopyValue(array.GetValue(i), declared == null ? null : elementType, remap, depth + 1), i);
                     }
                     return arrayCopy;
                 case IList list when list.GetType().IsGenericType && list.GetType().GetGenericTypeDefinition() == typeof(List<>):
+                    var itemType = list.GetType().GetGenericArguments()[0];
                     var listCopy = (IList)Activator.CreateInstance(list.GetType());
                     foreach (var item in list)
                     {
-                        listCopy.Add(CopyValue(item, remap, depth + 1));
+                        listCopy.Add(CopyValue(item, declared == null ? null : itemType, remap, depth + 1));
                     }
                     return listCopy;
             }
