@@ -1490,13 +1490,14 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// A text filled from a localized string: the scene wires the event's update to the text.
+        /// A text filled from a localized string: the scene wires the event's update to the text
+        /// with a persistent listener, which a copy of the text keeps.
         /// </summary>
         private static TextMeshProUGUI LocalizedText(Transform parent, string name)
         {
             GameObject go = Child(parent, name, true);
             var text = go.AddComponent<TextMeshProUGUI>();
-            go.AddComponent<LocalizeStringEvent>().OnUpdateString.AddListener(value => text.text = value);
+            go.AddComponent<LocalizeStringEvent>().OnUpdateString.AddPersistentListener(text.SetText);
             return text;
         }
 
