@@ -2,9 +2,10 @@
 // While enabled it follows the controls its bindings name (through the asset's binding mask and the
 // binding overrides): the most actuated bound control drives its value, and it raises started,
 // performed and canceled by its type (see InputActionType) or by the interaction on the driving
-// binding. Nothing happens until input is fed (InputSystem.FeedInput). Callbacks run when the input
-// is fed; the polling methods (WasPressedThisFrame, ...) count it for the frame it arrives in: the
-// current frame when fed during a frame, else the next one.
+// binding. Nothing happens until input is fed (InputSystem.FeedInput). Callbacks run when fed input
+// is applied, at the start of a frame; the polling methods (WasPressedThisFrame, ...) count it for
+// that frame. A change of the bindings, their overrides or the binding mask re-resolves the bindings
+// and fires nothing: the controls they now name drive the action from their next change on.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -145,10 +146,6 @@ namespace UnityEngine.InputSystem
                 interaction = null;
             }
             bindingInteractions.Clear();
-            if (enabled)
-            {
-                Evaluate(null);
-            }
         }
 
         internal bool IsBindingActive(InputBinding binding)

@@ -1,10 +1,12 @@
 // Stand-in for UnityEngine.InputSystem.InputSystem (Input System package): the devices, the registered
 // interactions and the one way input gets in. There is no hardware: no device exists until input is
-// fed to it with FeedInput, which is for the host and the tests only. Feeding a control of a layout
-// ("<Gamepad>/buttonSouth", "<Keyboard>/space", "<Mouse>/position") brings in a device of that
-// layout the first time, sets the control's value, makes the device current, tells InputUser about
-// unpaired-device use and onAnyButtonPress about a button going down, and then updates every enabled
-// action bound to the changed controls, whose callbacks run before FeedInput returns.
+// fed to it with FeedInput, which is for the host and the tests only. Fed input waits for the start
+// of the next frame, where the engine's input update runs inside the player loop, before Update.
+// There, feeding a control of a layout ("<Gamepad>/buttonSouth", "<Keyboard>/space",
+// "<Mouse>/position") brings in a device of that layout the first time, sets the control's value,
+// makes the device current, tells InputUser about unpaired-device use and onAnyButtonPress about a
+// button going down, and then updates every enabled action bound to the changed controls, whose
+// callbacks run then.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,6 +32,7 @@ namespace UnityEngine.InputSystem
         private static readonly List<InputAction> timedActions = new List<InputAction>();
         private static readonly Dictionary<string, Type> interactionTypes = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
         private static readonly ButtonPressObservable anyButtonPress = new ButtonPressObservable();
+        private static readonly List<(string controlPath, object value)> fedInput = new List<(string, object)>();
 
         static InputSystem()
         {
@@ -56,10 +59,11 @@ namespace UnityEngine.InputSystem
         }
 
         // For the host and the tests: sets a button, key or axis ("<Keyboard>/space" = 1, 0 to
-        // release) or, with the Vector2 overload, a stick, d-pad or pointer position.
-        public static void FeedInput(string controlPath, float value) => Feed(controlPath, value);
+        // release) or, with the Vector2 overload, a stick, d-pad or pointer position, at the start
+        // of the next frame.
+        public static void FeedInput(string controlPath, float value) => fedInput.Add((controlPath, value));
 
-        public static void FeedInput(string controlPath, Vector2 value) => Feed(controlPath, value);
+        public static void FeedInput(string controlPath, Vector2 value) => fedInput.Add((controlPath, value));
 
         // The frame that input arriving now belongs to: the current one during a frame, else the next.
         internal static int EventFrame => EngineLoop.InFrame ? Time.frameCount : Time.frameCount + 1;
@@ -302,6 +306,13 @@ namespace UnityEngine.InputSystem
                     }
                 }
 
+                var fed = fedInput.ToArray();
+                fedInput.Clear();
+                foreach (var (controlPath, value) in fed)
+                {
+                    Feed(controlPath, value);
+                }
+
                 var now = Time.realtimeSinceStartupAsDouble;
                 foreach (var action in timedActions.ToArray())
                 {
@@ -331,6 +342,7 @@ namespace UnityEngine.InputSystem
             }
             enabledActions.Clear();
             timedActions.Clear();
+            fedInput.Clear();
             deviceList.Clear();
             Gamepad.current = null;
             Keyboard.current = null;

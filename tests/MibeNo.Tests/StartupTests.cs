@@ -68,6 +68,24 @@ namespace MibeNo.Tests
         }
 
         [Fact]
+        public void AGamepadPressThatSwitchesToTheGamepadOpensTheDifficultiesWithOneSelectedAndNextStartsTheGame()
+        {
+            Start();
+
+            // New game is hovered with a key; the first gamepad press moves the game onto the
+            // gamepad scheme and clicks it, and on a gamepad Normal starts selected.
+            Press("<Keyboard>/downArrow");
+            Press("<XInputController>/buttonSouth", 1f);
+            var items = Get<DifficultyLevelItemButtonsController>(Object.FindObjectOfType<DifficultySelectScreen>(), "itemsController");
+            Assert.Equal(items.Buttons[1], items.SelectedButton);
+
+            Press("<XInputController>/buttonSouth", 1f);
+            Assert.Equal(DifficultyLevel.Normal, GlobalSettings.DifficultyLevel);
+            Assert.NotNull(GameplayManager.GetInstance());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void ANewGamePlaysTheChapterThroughToTheGameCompletedMainMenu()
         {
             var scene = Start();
