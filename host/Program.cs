@@ -2,9 +2,11 @@
 // data folder somewhere, boots the game assembly ([RuntimeInitializeOnLoadMethod]), builds the main
 // scene's root objects in code (SceneBuilder) and runs the frame loop on simulated time.
 //
-// Usage: MibeNo.Host [--seconds N] [--quiet] [--press <seconds>:<controlPath>]...
+// Usage: MibeNo.Host [--seconds N] [--quiet] [--development] [--press <seconds>:<controlPath>]...
 //   --seconds N   simulated seconds to run (default 10); the run also ends on Application.Quit()
 //   --quiet       show only warnings and errors from the game
+//   --development run as a development build (Debug.isDebugBuild): the game's debug screens and
+//                 debug keys work
 //   --press T:P   at simulated second T, press the control P (e.g. 4:<Keyboard>/enter) for one frame,
 //                 through the Input System stand-in; repeat to press several in turn
 using System;
@@ -36,12 +38,15 @@ namespace MibeNo.Host
                     case "--quiet":
                         quiet = true;
                         break;
+                    case "--development":
+                        EngineLoop.DevelopmentBuild = true;
+                        break;
                     case "--press" when i + 1 < args.Length && TryParsePress(args[i + 1], out var press):
                         presses.Add(press);
                         i++;
                         break;
                     default:
-                        Console.Error.WriteLine("usage: MibeNo.Host [--seconds N] [--quiet] [--press <seconds>:<controlPath>]...");
+                        Console.Error.WriteLine("usage: MibeNo.Host [--seconds N] [--quiet] [--development] [--press <seconds>:<controlPath>]...");
                         return 2;
                 }
             }

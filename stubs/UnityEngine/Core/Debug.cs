@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Debug (Unity engine): log messages go to the console and to
-// Application.logMessageReceived, as in the player.
+// Application.logMessageReceived, as in the player. isDebugBuild is false, as in a release player,
+// unless the host runs a development build (EngineLoop.DevelopmentBuild).
 using System;
 
 namespace UnityEngine
@@ -14,7 +15,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
+        public static bool isDebugBuild => EngineLoop.DevelopmentBuild;
 
         public static void Log(object message) => Write(LogType.Log, message);
 

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's player loop. RunFrame is the one public entry, for the host and
 // the tests: it advances the clocks and calls Start, FixedUpdate, Update, the coroutines,
 // LateUpdate and the end-of-frame work in the engine's order, then carries out pending destroys.
+// DevelopmentBuild, set by the host (and the tests) only, makes the player a development build.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,6 +37,9 @@ namespace UnityEngine
                 }
             }
         }
+
+        // Whether the player is a development build (Debug.isDebugBuild); false, as in a release player.
+        public static bool DevelopmentBuild { get; set; }
 
         public static void RunFrame(float deltaTime)
         {
