@@ -24,6 +24,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using ValvaZa.CustomSongs;
+using ValvaZa.DiscoSamurai.Keychains.UnlockConditions;
 using ValvaZa.Tips;
 
 namespace MibeNo.Host
@@ -78,6 +79,10 @@ namespace MibeNo.Host
             Root("GamepadVibrations").AddComponent<GamepadVibrationsController>();
             BuildTransitions();
             GameManager gameManager = BuildGameManager(rhythmContext, latencySettings, volumes);
+            if (Debug.isDebugBuild)
+            {
+                BuildDebugUI();
+            }
 
             foreach (GameObject root in roots.Where(x => !inactiveRoots.Contains(x)))
             {
@@ -119,12 +124,15 @@ namespace MibeNo.Host
             var introController = introCanvas.AddComponent<IntroController>();
             Set(introController, "photosensitivityWarningEntryAnim", Animated(Child(introCanvas.transform, "Photosensitivity warning", true)));
 
-            // The calibration room has its own rhythm context and a player model; the game
-            // switches the room off in GameManager.Start until calibration opens it.
+            // The calibration room has its own rhythm context, with latency settings of its own that
+            // calibration copies the user's into (so Discard leaves the user's as they were), and
+            // a player made as the gameplay player is; the game switches the room off in
+            // GameManager.Start until calibration opens it.
             GameObject room = Root("RhythmCalibrationRoom");
             var calibrationRoom = room.AddComponent<RhythmCalibrationRoom>();
-            Set(calibrationRoom, "rhythmContext", BuildRhythmContext(Child(room.transform, "RythmContext"), latencySettings));
-            Set(calibrationRoom, "player", Child(room.transform, "Player").AddComponent<Player>());
+            RythmContext roomContext = BuildRhythmContext(Child(room.transform, "RythmContext"), Asset<LatencySettings>("Calibration room latency settings"));
+            Set(calibrationRoom, "rhythmContext", roomContext);
+            Set(calibrationRoom, "player", BuildPlayer(roomContext, room.transform));
 
             Set(gameManager, "mainMenu", mainMenu = BuildMainMenu(rhythmContext, latencySettings, volumes));
             Set(gameManager, "player", BuildPlayer(rhythmContext));
@@ -148,12 +156,35 @@ namespace MibeNo.Host
             CommonScenarioUtility levels = BuildLevels(levelsManager, backgroundController, out Chapter chapter);
             Set(gameManager, "commonScenarioUtility", levels);
             Set(gameManager, "mainChaptersParent", chapter.transform.parent);
+            Set(tipsDefinitions, "tipsDefinitions", Tips(chapter.transform.parent.GetComponentsInChildren<Level>(true)));
             // No streets chapter and no test chapter: the code takes neither (racing levels check
             // the streets chapter for null; the test chapter is only kept out of the chapter lists
             // and played by a debug key of the legacy input, which is never pressed here).
             Set(gameManager, "gameSaveSystem", saveSystems.AddComponent<GameSaveSystem>());
             Set(gameManager, "settingsSaveSystem", settingsSaveSystem);
             return gameManager;
+        }
+
+        /// <summary>
+        /// The debug screens a development build holds, opened in turn with F3 during gameplay:
+        /// the levels of each chapter, one button a level to jump to it, and the god mode and
+        /// infinite flow switches.
+        /// </summary>
+        private void BuildDebugUI()
+        {
+            GameObject canvas = Canvas("Debug UI");
+            canvas.AddComponent<DebugUIManager>();
+            var levels = Child(canvas.transform, "Levels debug", true).AddComponent<LevelsDebug>();
+            var section = Item<LevelsDebugChapterSection>(levels.transform, "Chapter");
+            var levelButton = Child(section.transform, "Level button", true).AddComponent<UnityEngine.UI.Button>();
+            Child(levelButton.transform, "Label", true).AddComponent<TextMeshProUGUI>();
+            Set(section, "levelButtonsPool", Pool(levelButton));
+            Set(levels, "chapterSectionsPool", Pool(section));
+            Leaves(levels);
+            var basic = Child(canvas.transform, "Gameplay basic debug", true).AddComponent<GameplayBasicDebug>();
+            Set(basic, "godModeToggle", Child(basic.transform, "God mode", true).AddComponent<Toggle>());
+            Set(basic, "infiniteFlowToggle", Child(basic.transform, "Infinite flow", true).AddComponent<Toggle>());
+            Leaves(basic);
         }
 
         internal static RythmContext BuildRhythmContext(GameObject go, LatencySettings latencySettings)
@@ -251,7 +282,8 @@ namespace MibeNo.Host
         /// <summary>
         /// The main camera, with its Cinemachine brain (a linear default blend, no custom blends)
         /// and post-processing volume, the gameplay backgrounds drawn under it (the racing levels'
-        /// skyline), and the camera of the screen-space UI.
+        /// skyline) that its controller hides while the calibration room shows, and the camera of
+        /// the screen-space UI.
         /// </summary>
         private BackgroundController BuildCameras()
         {
@@ -264,6 +296,7 @@ namespace MibeNo.Host
             brain.m_CustomBlends.m_CustomBlends = new Cinemachine.CinemachineBlenderSettings.CustomBlend[0];
             go.AddComponent<UnityEngine.Rendering.Volume>().profile.Add<UnityEngine.Rendering.Universal.Vignette>();
             go.AddComponent<PostProcessingController>();
+            var cameraController = go.AddComponent<MainCameraController>();
             GameObject uiCamera = Root("UICamera");
             uiCamera.tag = "UICamera";
             uiCamera.AddComponent<Camera>();
@@ -276,13 +309,16 @@ namespace MibeNo.Host
             Set(fog, "material", new Material((Shader)null));
             Set(skyline, "fogController", fog);
             ((SerializableDictionaryLib.SerializableDictionary<ParalaxBackgroundDefinition, ParalaxBackground>)Get(backgrounds, "paralaxBackgrounds")).Add(Asset<ParalaxBackgroundDefinition>("Skyline"), skyline);
+            Set(cameraController, "backgrounds", backgrounds.gameObject);
             return backgrounds;
         }
 
         /// <summary>
-        /// The levels of the game: one chapter of two default levels (finishing the first unlocks
-        /// the second), with the scenario utility the levels find above them (its popups and
-        /// tutorial popups), and the level transitions and lights that levels are placed and lit with.
+        /// The levels of the game: five chapters of sixteen default levels in all (finishing one
+        /// unlocks the next; the game config opens the second and third keychain slots with the
+        /// third and fifth chapter), with the scenario utility the levels find above them (its
+        /// popups and tutorial popups), and the level transitions and lights that levels are placed
+        /// and lit with. Each level's challenge unlocks one of the game's sixteen keychains.
         /// </summary>
         private CommonScenarioUtility BuildLevels(LevelsManager levelsManager, BackgroundController backgroundController, out Chapter chapter)
         {
@@ -309,14 +345,68 @@ namespace MibeNo.Host
             var electricFloorManager = Child(prefabs, "Electric floor manager").AddComponent<ElectricFloorManager>();
             Leaves(electricFloorManager);
             Set(levelsManager, "electricFloorManagerPrefab", electricFloorManager);
+            // Its countdown plays one sound for each of the last three beats.
+            Set(electricFloorManager, "electricExplosionSounds", new[] { silence, silence, silence });
 
             Transform chapters = Child(go.transform, "Chapters").transform;
-            chapter = Child(chapters, "Chapter 1").AddComponent<Chapter>();
-            Set(chapter, "song", Song("Chapter 1 song", 120f));
-            Set(chapter, "devName", "Chapter 1");
-            DefaultLevel(chapter.transform, "Level 1");
-            DefaultLevel(chapter.transform, "Level 2");
+            Type[] keychains =
+            {
+                typeof(ExtraDashKeychain), typeof(FlowOnStartKeychain), typeof(ExtraFlowGainKeychain), typeof(FlowOnDamageKeychain),
+                typeof(LongerStunKeychain), typeof(KickExtraRangeKeychain), typeof(KickMarkCritKeychain), typeof(ThrowBetterCritKeychain),
+                typeof(HeavyAttackExtraRangeKeychain), typeof(HeavyAttackFlowOnKillKeychain), typeof(HeavyAttackExtraBalanceDmgKeychain),
+                typeof(EnemiesExtraDropKeychain), typeof(LowHealthDmgBoostKeychain), typeof(ComboStreakBoostFlowKeychain),
+                typeof(BulletParryBalanceDamageKeychain), typeof(PistolExtraDamageKeychain)
+            };
+            Set(gameConfig, "Keychains", new Keychain[keychains.Length]);
+            int[] levelsPerChapter = { 2, 3, 3, 4, 4 };
+            int index = 0;
+            chapter = null;
+            for (int i = 0; i < levelsPerChapter.Length; i++)
+            {
+                var next = Child(chapters, $"Chapter {i + 1}").AddComponent<Chapter>();
+                Set(next, "song", Song($"Chapter {i + 1} song", 120f));
+                Set(next, "devName", $"Chapter {i + 1}");
+                Set(next, "localizedName", new UnityEngine.Localization.LocalizedString("Chapters", $"chapter_{i + 1}"));
+                Set(next, "chapterSlideTint", Color.white);
+                chapter ??= next;
+                for (int j = 0; j < levelsPerChapter[i]; j++, index++)
+                {
+                    DefaultLevel level = DefaultLevel(next.transform, $"Level {index + 1}");
+                    var keychain = (Keychain)ScriptableObject.CreateInstance(keychains[index]);
+                    keychain.name = keychains[index].Name;
+                    Set(keychain, "id", keychains[index].Name);
+                    Set(keychain, "localizedName", new UnityEngine.Localization.LocalizedString("Keychains", keychains[index].Name + "_name"));
+                    Set(Get(keychain, "descriptionLString"), "localizedString", new UnityEngine.Localization.LocalizedString("Keychains", keychains[index].Name + "_description"));
+                    gameConfig.Keychains[index] = keychain;
+                    Set(level, "keychainToUnlock", keychain);
+                    // The challenges take the game's condition types in turn, from the one a level
+                    // without a fight meets (not getting hit) on.
+                    Set(Get(level, "keychainUnlockCondition"), "unlockConditionType",
+                        (KeychainUnlockConditionType)((index + (int)KeychainUnlockConditionType.DontGetHit) % Enum.GetValues(typeof(KeychainUnlockConditionType)).Length));
+                }
+            }
             return utility;
+        }
+
+        /// <summary>
+        /// The tips the death screen picks from, each shown from a level of the game on.
+        /// </summary>
+        private static List<TipDefinition> Tips(Level[] levels)
+        {
+            var tips = new List<TipDefinition>();
+            foreach ((string key, int from) in new[] { ("tip_beat", 0), ("tip_parry", 0), ("tip_keychains", 2), ("tip_powers", 5) })
+            {
+                var condition = new TipCondition();
+                Set(condition, "conditionTypeName", nameof(TipMinimumLevelCondition));
+                var minimumLevel = new TipMinimumLevelCondition();
+                Set(minimumLevel, "minimumLevel", levels[from]);
+                Set(condition, "minimumLevelCondition", minimumLevel);
+                var tip = new TipDefinition();
+                Set(tip, "localizedString", new UnityEngine.Localization.LocalizedString("Tips", key));
+                Set(tip, "conditions", new List<TipCondition> { condition });
+                tips.Add(tip);
+            }
+            return tips;
         }
 
         /// <summary>
@@ -357,9 +447,9 @@ namespace MibeNo.Host
         /// (each on an object of its own), the effects and the model switch, with blank models and
         /// effects for the art.
         /// </summary>
-        private Player BuildPlayer(RythmContext rhythmContext)
+        private Player BuildPlayer(RythmContext rhythmContext, Transform parent = null)
         {
-            GameObject go = Root("Player", active: false);
+            GameObject go = parent == null ? Root("Player", active: false) : Child(parent, "Player");
             go.tag = "Player";
             var player = go.AddComponent<Player>();
             foreach (Type part in new[]
@@ -573,9 +663,19 @@ namespace MibeNo.Host
             BuildInputHints(ui);
             BuildBossUI(ui);
             Set(ui, "fadeCutUI", Item<MibeNo.FadeCutUI>(go.transform, "Fade cut", "text"));
+            var musicChanged = Item<MusicChangedUI>(go.transform, "Music changed");
+            Set(musicChanged, "entryAnimation", Animated(musicChanged.gameObject));
+            Set(ui, "musicChangedUI", musicChanged);
+            // The slide between chapters: the ending and the starting chapter's cards over their
+            // backgrounds.
+            var chapterSlide = Item<ChapterSlideUI>(go.transform, "Chapter slide");
+            Set(chapterSlide, "entryAnimation", Animated(chapterSlide.gameObject));
+            Set(chapterSlide, "chapterEndContent", Item<ChapterSlideContent>(chapterSlide.transform, "Ending chapter", "chapterNameText"));
+            Set(chapterSlide, "chapterStartContent", Item<ChapterSlideContent>(chapterSlide.transform, "Starting chapter", "chapterNameText"));
+            Set(ui, "chapterSlideUI", chapterSlide);
             Set(ui, "tutorialPopupManager", GameplayPopupManager(go.transform, "Tutorial popups"));
             Set(ui, "demoFinishedPopupManager", GameplayPopupManager(go.transform, "Demo finished popups"));
-            Set(ui, "gameplayMenu", BuildGameplayMenu(go.transform, volumes, keychains));
+            Set(ui, "gameplayMenu", BuildGameplayMenu(go.transform, volumes));
             Set(ui, "deathMenu", BuildDeathMenu(go.transform));
             // The full-screen and warning indicator rects, and the rest of the plain parts.
             Leaves(ui);
@@ -678,10 +778,11 @@ namespace MibeNo.Host
         private GameplayKeychainsUI BuildKeychainsUI(GameplayUI ui)
         {
             Transform hud = ui.transform;
-            var keychains = Item<GameplayKeychainsUI>(hud, "Keychains");
-            Set(keychains, "keychainItemsPool", Pool(Item<GameplayUIKeychainItem>(keychains.transform, "Keychain")));
-            Set(keychains, "entryAnimation", Animated(keychains.gameObject));
+            GameplayKeychainsUI keychains = KeychainsList(hud);
             Set(ui, "keychainsUI", keychains);
+            var unlocked = Item<GameplayKeychainUnlockUI>(hud, "Keychain unlocked", "keychainName");
+            Set(unlocked, "entryAnimation", Animated(unlocked.gameObject));
+            Set(ui, "keychainUnlockUI", unlocked);
             var challengeAvailable = Item<GameplayChallengeAvailableUI>(hud, "Challenge available", "challengeTextGui");
             Set(challengeAvailable, "entryAnimation", Animated(challengeAvailable.gameObject));
             Set(challengeAvailable, "keychainIcon", Item<LevelItemKeychainIcon>(challengeAvailable.transform, "Keychain icon"));
@@ -690,6 +791,17 @@ namespace MibeNo.Host
             Set(challengeFailed, "entryAnimation", Animated(challengeFailed.gameObject));
             Set(challengeFailed, "textInputActionsProcessor", challengeFailed.gameObject.AddComponent<TextInputActionsProcessor>());
             Set(ui, "challengeFailedUI", challengeFailed);
+            return keychains;
+        }
+
+        /// <summary>
+        /// The keychains worn, each with its name and description.
+        /// </summary>
+        private GameplayKeychainsUI KeychainsList(Transform parent)
+        {
+            var keychains = Item<GameplayKeychainsUI>(parent, "Keychains");
+            Set(keychains, "keychainItemsPool", Pool(Item<GameplayUIKeychainItem>(keychains.transform, "Keychain", "keychainName", "keychainDescription")));
+            Set(keychains, "entryAnimation", Animated(keychains.gameObject));
             return keychains;
         }
 
@@ -718,6 +830,14 @@ namespace MibeNo.Host
                 Set(edgePulse, corners, new[] { Child(edgePulse.transform, corners + " 1", true).AddComponent<Image>(), Child(edgePulse.transform, corners + " 2", true).AddComponent<Image>() });
             }
             Set(controller, "edgePulse", edgePulse);
+            // The objectives' and tutorials' toasts, each a copy of a hidden template.
+            var toasts = Child(hud, "Toasts", true).AddComponent<ToastController>();
+            var toast = Item<Toast>(toasts.transform, "Toast");
+            Set(toast, "entryAnimation", Animated(toast.gameObject));
+            Set(toast, "textInputActionsProcessor", toast.gameObject.AddComponent<TextInputActionsProcessor>());
+            Set(toasts, "toastTemplate", toast);
+            Set(controller, "toastController", toasts);
+            Set(ui, "toastController", toasts);
             Set(ui, "gameplayUIController", controller);
         }
 
@@ -757,7 +877,7 @@ namespace MibeNo.Host
         /// The pause menu: the pause screen over the settings, calibration and keychains screens
         /// the main menu has too.
         /// </summary>
-        private GameplayMenu BuildGameplayMenu(Transform hud, VolumeControl[] volumes, GameplayKeychainsUI keychains)
+        private GameplayMenu BuildGameplayMenu(Transform hud, VolumeControl[] volumes)
         {
             GameObject go = Child(hud, "Gameplay menu", true);
             var menu = go.AddComponent<GameplayMenu>();
@@ -781,8 +901,8 @@ namespace MibeNo.Host
             Set(pauseScreen, "changeKeychainsBtnSlot", buttons.transform.Find("changeKeychains slot").gameObject);
             Set(pauseScreen, "popupManager", popupManager);
             Set(pauseScreen, "commonPopupsCreator", commonPopupsCreator);
-            Set(pauseScreen, "gameplayKeychainsUI", keychains);
-            var challenge = Item<PauseScreenChallengeUI>(pause.transform, "Challenge");
+            Set(pauseScreen, "gameplayKeychainsUI", KeychainsList(pause.transform));
+            var challenge = Item<PauseScreenChallengeUI>(pause.transform, "Challenge", "conditionText");
             Set(challenge, "keychainIcon", Item<LevelItemKeychainIcon>(challenge.transform, "Keychain icon"));
             Set(pauseScreen, "challengeUI", challenge);
             Set(menu, "pauseScreen", pauseScreen);
@@ -984,6 +1104,31 @@ namespace MibeNo.Host
             Set(screen, "flashingIntensitySetting", Slider(accessibility, "Flashing intensity", highlight));
             Set(screen, "enablePlayerFlashingSetting", Toggle(accessibility, "Enable player flashing", highlight));
 
+            // The controls: a row for each of the player's actions but the move stick and keys,
+            // which rebinds it to the next key pressed, or, while Steam runs with a gamepad, the
+            // button to Steam's controller setup.
+            Transform controls = Page("Controls");
+            var controlsContent = controls.gameObject.AddComponent<ControlsSettingsContent>();
+            GameObject mappings = Child(controls, "Mappings", true);
+            var inputMaster = new InputMaster();
+            foreach (InputAction action in inputMaster.Where(x => x.ToString().StartsWith("Player/") && x != inputMaster.Player.Move))
+            {
+                var row = Child(mappings.transform, action.name, true).AddComponent<RebindActionUI>();
+                LocalizedText(row.transform, "Label").GetComponent<LocalizeStringEvent>().StringReference = new UnityEngine.Localization.LocalizedString("Controls", action.name);
+                Set(row, "actionName", action.ToString());
+                Set(row, "button", Button(row.transform, "Binding"));
+                Leaves(row);
+            }
+            GameObject steam = Child(controls, "Steam input", true);
+            var steamInput = steam.AddComponent<SteamInputHelper>();
+            Set(steamInput, "button", Button(steam.transform, "Steam input"));
+            Set(steamInput, "settingsContent", controls.GetComponent<SettingsContent>());
+            Leaves(steamInput);
+            Set(controlsContent, "settingsContent", controls.GetComponent<SettingsContent>());
+            Set(controlsContent, "steamInputBtnSection", steam);
+            Set(controlsContent, "mappingsContent", mappings);
+            Set(controlsContent, "navigation", controls.GetComponent<SettingsNavigation>());
+
             Set(screen, "hintsPanelController", Hints(go.transform));
             foreach (string name in new[] { "back", "apply", "restoreDefaults", "calibrate" })
             {
@@ -1098,6 +1243,8 @@ namespace MibeNo.Host
             oldPopup.gameObject.SetActive(false);
             Set(music, "songConfigurationPopup", oldPopup);
             Set(music, "songConfigurationScreen", BuildSongConfigurationScreen(go.transform, popupManager));
+            Set(music, "errorLString", new UnityEngine.Localization.LocalizedString("UI", "Error"));
+            Set(music, "tooShortClipMessageLString", new UnityEngine.Localization.LocalizedString("UI", "Song_too_short"));
             Set(music, "commonPopupsCreator", commonPopupsCreator);
             Set(music, "popupManager", popupManager);
             return music;
@@ -1279,7 +1426,10 @@ namespace MibeNo.Host
             Set(keychainItem, "inputIcon", InputIcon(keychainItem.transform));
             Set(itemsGrid, "itemsPool", Pool(keychainItem));
             Set(itemsGrid, "itemsController", grid.AddComponent<KeychainItemsController>());
-            Set(itemsGrid, "navigation", grid.AddComponent<KeychainItemsNavigation>());
+            // The grid's rows run left to right; up and down move between rows.
+            var gridNavigation = grid.AddComponent<KeychainItemsNavigation>();
+            Set(gridNavigation, "axis", NavigationAxis.Horizontal);
+            Set(itemsGrid, "navigation", gridNavigation);
             Set(itemsGrid, "gridLayout", grid.AddComponent<GridLayoutGroup>());
             Set(screen, "keychainItemsGrid", itemsGrid);
             Set(screen, "keychainDescription", Item<KeychainDescription>(go.transform, "Description", "title", "description"));

@@ -220,6 +220,11 @@ public class InputMaster : IInputActionCollection
         set => asset.bindingMask = value;
     }
 
+    public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
+    {
+        return asset.FindAction(actionNameOrId, throwIfNotFound);
+    }
+
     public IEnumerator<InputAction> GetEnumerator()
     {
         return asset.GetEnumerator();

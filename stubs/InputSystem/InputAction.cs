@@ -54,7 +54,7 @@ namespace UnityEngine.InputSystem
 
         internal InputActionMap actionMap { get; set; }
 
-        internal bool enabled { get; private set; }
+        public bool enabled { get; private set; }
 
         internal InputActionPhase interactionPhase { get; private set; } = InputActionPhase.Disabled;
 

@@ -76,6 +76,20 @@ namespace UnityEngine.InputSystem
             return map;
         }
 
+        // The action named "Map/Action", or by its name alone in any map; null when there is none.
+        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
+        {
+            var slash = actionNameOrId.IndexOf('/');
+            var action = slash < 0
+                ? maps.Select(m => m.FindAction(actionNameOrId)).FirstOrDefault(a => a != null)
+                : FindActionMap(actionNameOrId.Substring(0, slash))?.FindAction(actionNameOrId.Substring(slash + 1));
+            if (action == null && throwIfNotFound)
+            {
+                throw new ArgumentException($"No action '{actionNameOrId}' in asset '{name}'.", nameof(actionNameOrId));
+            }
+            return action;
+        }
+
         // Whether any binding names a control of this device's layout.
         public bool IsUsableWithDevice(InputDevice device)
         {

@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.InputSystem.InputActionRebindingExtensions (Input System package): binding
 // lookups and binding overrides. Overrides are saved as JSON
 // {"bindings":[{"action":"Map/Action","id":"<binding id>","path":"<override path>","interactions":"..."}]}
-// and loaded back onto the bindings with those ids.
+// and loaded back onto the bindings with those ids. An interactive rebinding, once started, waits for
+// the next button pressed on any device (InputSystem.onAnyButtonPress) and puts that control's path
+// ("<Keyboard>/k") on the binding as its override path.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +31,11 @@ namespace UnityEngine.InputSystem
                 }
             }
             return null;
+        }
+
+        public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex)
+        {
+            return new RebindingOperation(action, bindingIndex);
         }
 
         public static string SaveBindingOverridesAsJson(this IInputActionCollection actions)
@@ -101,6 +108,75 @@ namespace UnityEngine.InputSystem
             foreach (var action in allActions)
             {
                 action.OnBindingsChanged();
+            }
+        }
+
+        // Waits, once started, for the next button pressed, then overrides the binding with it and
+        // calls OnComplete; Cancel stops the wait and calls OnCancel.
+        public sealed class RebindingOperation : IDisposable, IObserver<InputControl>
+        {
+            private readonly InputAction action;
+            private readonly int bindingIndex;
+            private Action<RebindingOperation> onComplete;
+            private Action<RebindingOperation> onCancel;
+            private IDisposable subscription;
+
+            internal RebindingOperation(InputAction action, int bindingIndex)
+            {
+                this.action = action;
+                this.bindingIndex = bindingIndex;
+            }
+
+            public RebindingOperation OnComplete(Action<RebindingOperation> callback)
+            {
+                onComplete = callback;
+                return this;
+            }
+
+            public RebindingOperation OnCancel(Action<RebindingOperation> callback)
+            {
+                onCancel = callback;
+                return this;
+            }
+
+            public RebindingOperation Start()
+            {
+                subscription ??= InputSystem.onAnyButtonPress.Subscribe(this);
+                return this;
+            }
+
+            public void Cancel()
+            {
+                if (subscription == null)
+                {
+                    return;
+                }
+                Dispose();
+                onCancel?.Invoke(this);
+            }
+
+            public void Dispose()
+            {
+                subscription?.Dispose();
+                subscription = null;
+            }
+
+            void IObserver<InputControl>.OnNext(InputControl control)
+            {
+                Dispose();
+                var binding = action.BindingList[bindingIndex];
+                binding.overridePath = $"<{control.device.GetType().Name}>/{control.relativePath}";
+                action.BindingList[bindingIndex] = binding;
+                action.OnBindingsChanged();
+                onComplete?.Invoke(this);
+            }
+
+            void IObserver<InputControl>.OnCompleted()
+            {
+            }
+
+            void IObserver<InputControl>.OnError(Exception error)
+            {
             }
         }
     }
