@@ -314,11 +314,12 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The levels of the game: five chapters of sixteen default levels in all (finishing one
+        /// The levels of the game: five chapters of seventeen default levels in all (finishing one
         /// unlocks the next; the game config opens the second and third keychain slots with the
         /// third and fifth chapter), with the scenario utility the levels find above them (its
         /// popups and tutorial popups), and the level transitions and lights that levels are placed
-        /// and lit with. Each level's challenge unlocks one of the game's sixteen keychains.
+        /// and lit with. The challenge of each level but the first unlocks one of the game's
+        /// sixteen keychains.
         /// </summary>
         private CommonScenarioUtility BuildLevels(LevelsManager levelsManager, BackgroundController backgroundController, out Chapter chapter)
         {
@@ -358,8 +359,10 @@ namespace MibeNo.Host
                 typeof(BulletParryBalanceDamageKeychain), typeof(PistolExtraDamageKeychain)
             };
             Set(gameConfig, "Keychains", new Keychain[keychains.Length]);
-            int[] levelsPerChapter = { 2, 3, 3, 4, 4 };
-            int index = 0;
+            // The first level holds no keychain: the keychains (and their tutorial) come with the
+            // second.
+            int[] levelsPerChapter = { 3, 3, 3, 4, 4 };
+            int index = -1;
             chapter = null;
             for (int i = 0; i < levelsPerChapter.Length; i++)
             {
@@ -371,7 +374,11 @@ namespace MibeNo.Host
                 chapter ??= next;
                 for (int j = 0; j < levelsPerChapter[i]; j++, index++)
                 {
-                    DefaultLevel level = DefaultLevel(next.transform, $"Level {index + 1}");
+                    DefaultLevel level = DefaultLevel(next.transform, $"Level {index + 2}");
+                    if (index < 0)
+                    {
+                        continue;
+                    }
                     var keychain = (Keychain)ScriptableObject.CreateInstance(keychains[index]);
                     keychain.name = keychains[index].Name;
                     Set(keychain, "id", keychains[index].Name);

@@ -29,8 +29,8 @@ namespace MibeNo.Tests
 
         /// <summary>
         /// A kitchen (with the spawn point and a closed exit to the hall) and a hall (with the exit
-        /// back and the level exit); the level opens the kitchen's exit when it starts and greets
-        /// the player in its flow.
+        /// back and the level exit); the level opens the kitchen's exit when it starts, makes it
+        /// the objective and greets the player in its flow.
         /// </summary>
         private void BuildLevel()
         {
@@ -66,8 +66,13 @@ namespace MibeNo.Tests
             Set(open, "objectType", CustomEventAction.ObjectType.RoomExit);
             Set(open, "targetObject", toHall);
             Set(open, "method", nameof(RoomExit.Activate));
+            var objective = new CustomEventAction();
+            Set(objective, "objectType", CustomEventAction.ObjectType.RoomExit);
+            Set(objective, "targetObject", toHall);
+            Set(objective, "method", nameof(RoomExit.SetAsObjective));
+            Set(objective, "localizedStringParameter", new LocalizedString("Objectives", "go_to_the_hall"));
             var onStart = new LevelCustomEvent();
-            Set(onStart, "actions", new System.Collections.Generic.List<CustomEventAction> { open });
+            Set(onStart, "actions", new System.Collections.Generic.List<CustomEventAction> { open, objective });
             Set(casual, "onLevelStart", onStart);
             var timeline = new LevelFlowTimeline();
             Set(timeline, "segments", new System.Collections.Generic.List<LevelFlowSegmentContainer>());
@@ -196,6 +201,20 @@ namespace MibeNo.Tests
             // The level exit ends the level on the beat after it is used.
             Interact(liveHall.GetComponentInChildren<LevelExit>().GetComponent<Collider>());
             RunUntil(() => casual.Completed, 3f);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void TheObjectiveShowsItsToastUntilThePlayerGoesThroughItsExit()
+        {
+            StartLevel();
+            RunFor(2f);
+            Press("<Keyboard>/space", 1f / 60f);
+            var toasts = Get<System.Collections.Generic.List<Toast>>(GameplayManager.GetInstance().GameplayUI.ToastController, "toasts");
+
+            Assert.Equal("go_to_the_hall", Get<TMPro.TextMeshProUGUI>(Assert.Single(toasts), "text").text);
+            Interact(Live(toHall).GetComponent<Collider>());
+            Assert.Empty(toasts);
             Assert.Empty(Errors);
         }
 

@@ -71,30 +71,13 @@ namespace MibeNo.Tests
                 Child(points, "Spawn point").transform.localPosition = position;
             }
 
-            // New game, the first difficulty, Next.
             RunFor(6f);
-            Press("<Keyboard>/downArrow");
-            Press("<Keyboard>/enter");
-            RunFor(1f);
-            Press("<Keyboard>/rightArrow");
-            Press("<Keyboard>/enter");
+            StartNewGame();
             RunUntil(() => (Combat = UnityEngine.Object.FindObjectOfType<CombatManager>()) != null);
             Combat.GetComponent<TimeWindowManager>().OnWindowClosedWArgs += Closes.Add;
         }
 
         protected void PlayFight(params LevelConfig.EnemiesGroup[] groups) => PlayFight(groups, null);
-
-        /// <summary>
-        /// Plays frames until the condition holds; a game that no longer gets there fails the test.
-        /// </summary>
-        protected static void RunUntil(Func<bool> condition, float seconds = 20f)
-        {
-            for (float time = 0; !condition(); time += 1f / 60f)
-            {
-                Assert.True(time < seconds, "The game did not get there in time.");
-                EngineLoop.RunFrame(1f / 60f);
-            }
-        }
 
         /// <summary>
         /// Plays on until the given number of beat windows more have closed.

@@ -122,6 +122,42 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
+        /// From the main menu of a fresh profile: New game, the first difficulty (picked with the
+        /// arrows) and Next.
+        /// </summary>
+        protected static void StartNewGame()
+        {
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/enter");
+            RunFor(1f);
+            Press("<Keyboard>/rightArrow");
+            Press("<Keyboard>/enter");
+        }
+
+        /// <summary>
+        /// In a new game, the second level, the first with a keychain challenge, opens with the
+        /// keychains tutorial: its OK closes it.
+        /// </summary>
+        protected static void CloseTheKeychainsTutorial()
+        {
+            RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 2");
+            RunFor(3f);
+            Press("<Keyboard>/enter");
+        }
+
+        /// <summary>
+        /// Plays frames until the condition holds; a game that no longer gets there fails the test.
+        /// </summary>
+        protected static void RunUntil(Func<bool> condition, float seconds = 20f)
+        {
+            for (float time = 0; !condition(); time += 1f / 60f)
+            {
+                Assert.True(time < seconds, "The game did not get there in time.");
+                EngineLoop.RunFrame(1f / 60f);
+            }
+        }
+
+        /// <summary>
         /// Sets a field the engine's scene loading would set (a private [SerializeField] one), as the
         /// host's scene builder does.
         /// </summary>

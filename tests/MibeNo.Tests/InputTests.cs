@@ -1,3 +1,4 @@
+using System.Linq;
 using InputActionsSystem;
 using InputActionsSystem.UnitySteamHybrid;
 using UnityEngine;
@@ -106,6 +107,48 @@ namespace MibeNo.Tests
             Assert.Equal(0, performed);
             Tap("<Keyboard>/j");
             Assert.Equal(1, performed);
+        }
+
+        /// <summary>
+        /// The Controls page of the main menu's settings, in the host's scene: the Dash row,
+        /// clicked, takes the next key pressed; the game saves it, and the next start loads it.
+        /// </summary>
+        [Fact]
+        public void TheControlsPageRebindsDashToTheNextKeyPressedWhichDashesAfterARestart()
+        {
+            StartGame();
+            // Settings, four below New game; its fourth tab (E moves on) is Controls, Dash first.
+            for (int i = 0; i < 4; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            Press("<Keyboard>/enter", 1f);
+            for (int i = 0; i < 3; i++)
+            {
+                Press("<Keyboard>/e");
+            }
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/enter");
+            Press("<Keyboard>/k");
+            RebindActionUI row = Object.FindObjectsOfType<RebindActionUI>().Single(x => x.name == "Dash");
+            Assert.Equal("K", Get<TMPro.TextMeshProUGUI>(row, "bindingText").text);
+            Assert.Empty(Errors);
+
+            EngineLoop.Reset();
+            StartGame();
+            int performed = 0;
+            InputManager.GetInstance().ActionsHandler.InGame_Dash.Performed += _ => performed++;
+            Tap("<Keyboard>/space");
+            Assert.Equal(0, performed);
+            Tap("<Keyboard>/k");
+            Assert.Equal(1, performed);
+        }
+
+        private static void StartGame()
+        {
+            EngineLoop.Boot(typeof(GameManager).Assembly);
+            new MibeNo.Host.SceneBuilder().Build();
+            RunFor(6f);
         }
 
         [Fact]

@@ -87,6 +87,45 @@ namespace MibeNo.Tests
             Assert.Equal(met, keychain.Unlocked);
         }
 
+        /// <summary>
+        /// A new game in the host's scene: the second level's challenge (not getting hit) unlocks
+        /// its keychain; in the third level the pause menu's Change keychains opens the keychains
+        /// screen, where that keychain, left of the level's own, is equipped with Select.
+        /// </summary>
+        [Fact]
+        public void AKeychainAChallengeUnlockedIsEquippedFromThePauseMenuAndShownOnTheHudAndPauseScreen()
+        {
+            EngineLoop.Boot(typeof(GameManager).Assembly);
+            GameManager game = new MibeNo.Host.SceneBuilder().Build();
+            RunFor(6f);
+            StartNewGame();
+            CloseTheKeychainsTutorial();
+            RunUntil(() => game.LevelsPlayer.CurrentLevel?.name == "Level 3");
+            Keychain keychain = game.GameConfig.Keychains[0];
+            GameplayUI ui = GameplayManager.GetInstance().GameplayUI;
+            Assert.True(keychain.Unlocked);
+            Assert.Equal("ExtraDashKeychain_name", Name(ui.KeychainUnlockUI, "keychainName"));
+
+            Press("<Keyboard>/escape", 1f);
+            for (int i = 0; i < 3; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            Press("<Keyboard>/enter", 1f);
+            Press("<Keyboard>/leftArrow");
+            Press("<Keyboard>/enter");
+
+            Assert.Equal(new[] { keychain }, GameplayManager.GetInstance().CurrentKeychains);
+            foreach (GameplayKeychainsUI list in new[] { Get<GameplayKeychainsUI>(ui, "keychainsUI"), Get<GameplayKeychainsUI>(Get<PauseScreen>(ui.GameplayMenu, "pauseScreen"), "gameplayKeychainsUI") })
+            {
+                Assert.Equal("ExtraDashKeychain_name", Name(Assert.Single(list.GetComponentsInChildren<GameplayUIKeychainItem>()), "keychainName"));
+            }
+            Assert.Empty(Errors);
+        }
+
+        private static string Name(Component item, string text) =>
+            Get<TMPro.TextMeshProUGUI>(item, text).GetComponent<UnityEngine.Localization.Components.LocalizeStringEvent>().StringReference.GetLocalizedString();
+
         [Fact]
         public void EquippedPerkChangesThePlayerUntilItIsTakenOff()
         {

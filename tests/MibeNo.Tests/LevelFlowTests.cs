@@ -188,6 +188,29 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
         }
 
+        /// <summary>
+        /// The first chapter's levels played through: the chapter slide covers the change of
+        /// chapter, and the second chapter's first level starts to its chapter's song.
+        /// </summary>
+        [Fact]
+        public void FinishingAChapterSlidesIntoTheNextChapterWhichStartsToItsSong()
+        {
+            PlayLevel();
+            CloseTheKeychainsTutorial();
+            ChapterSlideUI slide = Gameplay.GameplayUI.ChapterSlideUI;
+            RunUntil(() => Get<bool?>(slide, "shown") == true);
+            Chapter second = Game.Chapters[1];
+            Assert.Same(Game.Chapters[0], Get<Chapter>(slide, "endChapter"));
+            Assert.Same(second, Get<Chapter>(slide, "startChapter"));
+
+            RunUntil(() => Game.LevelsPlayer.CurrentLevel?.Chapter == second);
+            Assert.False(Get<bool?>(slide, "shown"));
+            Assert.Equal("chapter_2", Get<TMPro.TextMeshProUGUI>(Get<ChapterSlideContent>(slide, "chapterStartContent"), "chapterNameText")
+                .GetComponent<UnityEngine.Localization.Components.LocalizeStringEvent>().StringReference.GetLocalizedString());
+            Assert.Equal(second.Song.name, Game.RhythmContext.MusicController.SegmentedSongPlayer.CurrentSong.name);
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void WithTutorialsOffATutorialSegmentEndsAtOnce()
         {

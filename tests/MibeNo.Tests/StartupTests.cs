@@ -68,7 +68,7 @@ namespace MibeNo.Tests
         }
 
         [Fact]
-        public void ANewGamePlaysTheChapterThroughToTheGameCompletedMainMenu()
+        public void ANewGamePlaysTheChaptersThroughToTheGameCompletedMainMenu()
         {
             var scene = Start();
             GameManager game = GameManager.Instance;
@@ -79,29 +79,26 @@ namespace MibeNo.Tests
                 game.RhythmContext.MusicController.SegmentedSongPlayer.CurrentAudioSource.isPlaying, game.RhythmContext.BeatSystem.CurrentBeat));
             game.OnLevelUnlocked += unlocked.Add;
 
-            // New game, then the first difficulty (picked with the arrows) and Next.
-            Press("<Keyboard>/downArrow");
-            Press("<Keyboard>/enter");
-            RunFor(1f);
-            Press("<Keyboard>/rightArrow");
-            Press("<Keyboard>/enter");
-            RunFor(8f);
+            StartNewGame();
+            CloseTheKeychainsTutorial();
+            RunFor(75f);
 
-            // Each level ends by its own flow, on the beat of the chapter's song: completing the
-            // first unlocks the second, and completing the last beats the game.
-            Level[] levels = game.Chapters.Single().GetLevels();
-            Assert.Equal(2, levels.Length);
+            // Each level ends by its own flow, on the beat of its chapter's song: completing one
+            // unlocks the next, through the five chapters, and completing the last beats the game.
+            Level[] levels = game.Chapters.SelectMany(x => x.GetLevels()).ToArray();
+            Assert.Equal(5, game.Chapters.Count);
+            Assert.Equal(17, levels.Length);
             Assert.All(levels, level => Assert.True(level.Completed));
             Assert.Equal(levels.Skip(1), unlocked);
             var firstCompletions = completions.Where(x => x.firstTime).ToList();
             Assert.Equal(levels, firstCompletions.Select(x => x.level));
-            Assert.All(completions, x => Assert.Equal(game.Chapters.Single().Song.name, x.song));
+            Assert.All(completions, x => Assert.Equal(x.level.Chapter.Song.name, x.song));
             Assert.All(completions, x => Assert.True(x.playing));
             Assert.True(firstCompletions[0].beat > 0 && firstCompletions[1].beat > firstCompletions[0].beat);
 
             JToken save = JObject.Parse(File.ReadAllText(Path.Combine(DataPath, "Saves", "save_slot_1.json")))["content"];
-            Assert.Equal(2, (int)save["unlocked levels"]);
-            Assert.Equal(2, (int)save["completed levels"]);
+            Assert.Equal(17, (int)save["unlocked levels"]);
+            Assert.Equal(17, (int)save["completed levels"]);
             Assert.True((bool)save["beaten game"]);
 
             // Back in the main menu the credits roll; closing them shows the game completed popup.
@@ -113,7 +110,7 @@ namespace MibeNo.Tests
             RunFor(1f);
 
             // The hover is still on New game: Play, two below it past Level select, lists the
-            // chapter; Change profile, below Play, lists the profiles.
+            // chapters; Change profile, below Play, lists the profiles.
             Press("<Keyboard>/downArrow");
             Press("<Keyboard>/downArrow");
             Press("<Keyboard>/enter");

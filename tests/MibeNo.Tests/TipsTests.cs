@@ -50,6 +50,17 @@ namespace MibeNo.Tests
         }
 
         [Fact]
+        public void TheHostsSceneHasATipForTheDeathScreenOnEveryLevel()
+        {
+            EngineLoop.Boot(typeof(GameManager).Assembly);
+            GameManager game = new MibeNo.Host.SceneBuilder().Build();
+            RunFor(6f);
+            var provider = Get<TipsProvider>(game, "tipsProvider");
+
+            Assert.All(game.Chapters.SelectMany(x => x.GetLevels()), level => Assert.NotNull(provider.Fetch(level)));
+        }
+
+        [Fact]
         public void PicksOnlyTipsWhoseConditionsHoldWeightedByOnePlusImportance()
         {
             TipDefinition plain = Tip(0);
