@@ -132,7 +132,22 @@ namespace MibeNo.Host
             var calibrationRoom = room.AddComponent<RhythmCalibrationRoom>();
             RythmContext roomContext = BuildRhythmContext(Child(room.transform, "RythmContext"), Asset<LatencySettings>("Calibration room latency settings"));
             Set(calibrationRoom, "rhythmContext", roomContext);
-            Set(calibrationRoom, "player", BuildPlayer(roomContext, room.transform));
+            Player roomPlayer = BuildPlayer(roomContext, room.transform);
+            Set(calibrationRoom, "player", roomPlayer);
+            // The room's player times its swings by the room's own beat windows, with no enemies.
+            GameObject combat = Child(room.transform, "Combat");
+            var windows = combat.AddComponent<TimeWindowManager>();
+            var combatManager = combat.AddComponent<CombatManager>();
+            combat.AddComponent<EnemyAISystems.EnemiesDirector>();
+            Set(windows, "rythmContext", roomContext);
+            Set(windows, "playerActions", roomPlayer.GetComponent<PlayerActions>());
+            Set(windows, "gameConfig", gameConfig);
+            Set(combat.GetComponent<EnemyAISystems.EnemiesDirector>(), "gameConfig", gameConfig);
+            Set(combatManager, "Player", roomPlayer.gameObject);
+            Parts(combat);
+            Set(roomContext, "TimeWindowManager", windows);
+            Set(roomPlayer.ExternalDependencies, "combatManager", combatManager);
+            Set(roomPlayer.ExternalDependencies, "timeWindowManager", windows);
 
             Set(gameManager, "mainMenu", mainMenu = BuildMainMenu(rhythmContext, latencySettings, volumes));
             Set(gameManager, "player", BuildPlayer(rhythmContext));
@@ -649,9 +664,10 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The gameplay UI template: the HUD over the level, the dialogue and popups, the input
-        /// hints, the fade cut, the boss fight's UI, the pause and death menus. Each direct child
-        /// becomes a canvas of its own when the UI wakes.
+        /// The gameplay UI template: the HUD over the level, the dialogue, toasts and popups, the
+        /// input hints, the fade cut, the chapter slide, the music-changed notice, the boss fight's
+        /// UI, the pause and death menus. Each direct child becomes a canvas of its own when the UI
+        /// wakes.
         /// </summary>
         private GameplayUI BuildGameplayUITemplate(VolumeControl[] volumes, RythmContext rhythmContext)
         {
@@ -780,7 +796,8 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The keychains worn in the level and the level's challenge prompts.
+        /// The keychains worn in the level, the notice of a keychain unlocked and the level's
+        /// challenge prompts.
         /// </summary>
         private GameplayKeychainsUI BuildKeychainsUI(GameplayUI ui)
         {
@@ -881,8 +898,8 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The pause menu: the pause screen over the settings, calibration and keychains screens
-        /// the main menu has too.
+        /// The pause menu: the pause screen (with the keychains worn and the level's challenge) over
+        /// the settings, calibration and keychains screens the main menu has too.
         /// </summary>
         private GameplayMenu BuildGameplayMenu(Transform hud, VolumeControl[] volumes)
         {

@@ -117,6 +117,40 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
+        /// The main menu's settings in the host's scene: Calibrate opens the calibration room,
+        /// whose own latency settings the arrows change, and Discard (Back) leaves the player's as
+        /// they were. The Calibrate button has no key of its own yet, so it is clicked.
+        /// </summary>
+        [Fact]
+        public void CalibrationRunsInItsOwnRoomAndDiscardKeepsThePlayersOffset()
+        {
+            EngineLoop.Boot(typeof(GameManager).Assembly);
+            GameManager game = new MibeNo.Host.SceneBuilder().Build();
+            RunFor(6f);
+            for (int i = 0; i < 4; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            Press("<Keyboard>/enter", 1f);
+            SettingsScreen settings = Get<SettingsScreen>(Object.FindObjectOfType<MainMenu>(), "settingsScreen");
+            Get<FloatingButton>(settings, "calibrateBtn").NotifyClicked();
+            RunFor(1f);
+            LatencySettings players = game.RhythmContext.LatencySettings;
+            LatencySettings room = game.RhythmCalibrationRoom.RhythmContext.LatencySettings;
+            GameObject backgrounds = Object.FindObjectOfType<GameplayBackgrounds.BackgroundController>(true).gameObject;
+            Assert.True(game.RhythmCalibrationRoom.gameObject.activeInHierarchy);
+            Assert.False(backgrounds.activeSelf);
+
+            Press("<Keyboard>/rightArrow");
+            Assert.NotEqual(players.TimedEventsOffset, room.TimedEventsOffset);
+            Press("<Keyboard>/escape", 1f);
+            Assert.Equal(0f, players.TimedEventsOffset);
+            Assert.False(game.RhythmCalibrationRoom.gameObject.activeInHierarchy);
+            Assert.True(backgrounds.activeSelf);
+            Assert.Empty(Errors);
+        }
+
+        /// <summary>
         /// A settings volume row (VolumeSetting over its SliderSetting and AudioSlider) on a
         /// mixer whose volume the save system set to 0.5 at start, bound as SettingsScreen does.
         /// </summary>
