@@ -107,7 +107,12 @@ public class MenuAudioVisualiser : MonoBehaviour
     private void UpdateAudioColumns()
     {
         //retrieving data about bands
-        rythmContext.MusicController.SegmentedSongPlayer.CurrentAudioSource.GetSpectrumData(samples, 0, FFTWindow.Blackman);
+        AudioSource audioSource = rythmContext.MusicController.SegmentedSongPlayer.CurrentAudioSource;
+        if (audioSource == null)
+        {
+            return;
+        }
+        audioSource.GetSpectrumData(samples, 0, FFTWindow.Blackman);
 
         for (int i = 0; i < bandsDividers.Length - 1; i++)
         {

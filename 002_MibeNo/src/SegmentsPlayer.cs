@@ -21,11 +21,10 @@ public class SegmentsPlayer
     {
         get
         {
-            if (track != null)
+            // Between bars GetCurrentBar returns null, and there is no current source.
+            if (track?.GetCurrentBar() is Track.Bar bar)
             {
-                // Throws if the current bar has no scheduled segment; GetCurrentBar returns null
-                // between bars, which the dictionary indexer does not accept.
-                return segments[track.GetCurrentBar()].AssignedAudioSource;
+                return segments[bar].AssignedAudioSource;
             }
             return null;
         }

@@ -67,6 +67,34 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
         }
 
+        /// <summary>
+        /// After a first start in which a new game played the chapter through, Continue (the first
+        /// item) on the next start goes into the last unlocked level while the title's spectrum
+        /// still reads the music, between the bars of the menu song.
+        /// </summary>
+        [Fact]
+        public void ContinueGoesIntoTheLastUnlockedLevelWithoutErrors()
+        {
+            Start();
+            foreach (string control in new[] { "downArrow", "enter", "rightArrow", "enter" })
+            {
+                Press("<Keyboard>/" + control, 0.5f);
+            }
+            RunFor(8f);
+            // Quitting tears the world down in no set order; only the next start is looked at.
+            EngineLoop.Reset();
+            Errors.Clear();
+
+            Start();
+            var played = new List<Level>();
+            GameManager.Instance.OnLevelCompleted += result => played.Add(result.Level);
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/enter", 4f);
+
+            Assert.Equal(GameManager.Instance.Chapters.Single().GetLevels().Skip(1), played.Distinct());
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void ANewGamePlaysTheChapterThroughToTheGameCompletedMainMenu()
         {
