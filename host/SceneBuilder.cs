@@ -718,6 +718,13 @@ namespace MibeNo.Host
                 Set(edgePulse, corners, new[] { Child(edgePulse.transform, corners + " 1", true).AddComponent<Image>(), Child(edgePulse.transform, corners + " 2", true).AddComponent<Image>() });
             }
             Set(controller, "edgePulse", edgePulse);
+            // Objectives are shown as toasts, copies of a hidden template.
+            var toasts = Child(hud, "Toasts", true).AddComponent<ToastController>();
+            var toast = Item<Toast>(toasts.transform, "Toast");
+            Set(toast, "entryAnimation", Animated(toast.gameObject));
+            Set(toast, "textInputActionsProcessor", toast.gameObject.AddComponent<TextInputActionsProcessor>());
+            Set(toasts, "toastTemplate", toast);
+            Set(controller, "toastController", toasts);
             Set(ui, "gameplayUIController", controller);
         }
 

@@ -162,7 +162,9 @@ public class LevelExit : MonoBehaviour, IInteractable
     
     private void RequestExit()
     {
-      // Does nothing when no parent level can be exited; a level ignores repeated requests itself.
+      OnExitRequested?.Invoke();
+      // The level is left only when a parent level can be exited; a level ignores repeated
+      // requests itself.
       IExitableLevel exitableLevel = GetComponentInParent<IExitableLevel>();
       if (exitableLevel != null) {
         // Without a set direction, the exit's forward axis is the way out.

@@ -29,8 +29,8 @@ namespace MibeNo.Tests
 
         /// <summary>
         /// A kitchen (with the spawn point and a closed exit to the hall) and a hall (with the exit
-        /// back and the level exit); the level opens the kitchen's exit when it starts and greets
-        /// the player in its flow.
+        /// back and the level exit); the level opens the kitchen's exit and sets the level exit as
+        /// its objective when it starts, and greets the player in its flow.
         /// </summary>
         private void BuildLevel()
         {
@@ -66,8 +66,13 @@ namespace MibeNo.Tests
             Set(open, "objectType", CustomEventAction.ObjectType.RoomExit);
             Set(open, "targetObject", toHall);
             Set(open, "method", nameof(RoomExit.Activate));
+            var objective = new CustomEventAction();
+            Set(objective, "objectType", CustomEventAction.ObjectType.LevelExit);
+            Set(objective, "targetObject", exit);
+            Set(objective, "method", nameof(LevelExit.SetAsObjective));
+            Set(objective, "localizedStringParameter", new LocalizedString("Objectives", "leave"));
             var onStart = new LevelCustomEvent();
-            Set(onStart, "actions", new System.Collections.Generic.List<CustomEventAction> { open });
+            Set(onStart, "actions", new System.Collections.Generic.List<CustomEventAction> { open, objective });
             Set(casual, "onLevelStart", onStart);
             var timeline = new LevelFlowTimeline();
             Set(timeline, "segments", new System.Collections.Generic.List<LevelFlowSegmentContainer>());
@@ -193,8 +198,11 @@ namespace MibeNo.Tests
             Assert.Equal(100, liveHall.VCam.Priority);
             Assert.False(liveKitchen.gameObject.activeSelf);
 
-            // The level exit ends the level on the beat after it is used.
+            // The level exit, the objective set at the start, ends the level on the beat after it
+            // is used.
+            Objective leave = Get<Objective>(GameplayManager.GetInstance().ObjectiveManager, "currentObjective");
             Interact(liveHall.GetComponentInChildren<LevelExit>().GetComponent<Collider>());
+            Assert.True(leave.Completed);
             RunUntil(() => casual.Completed, 3f);
             Assert.Empty(Errors);
         }
