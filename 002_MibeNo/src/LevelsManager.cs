@@ -145,7 +145,12 @@ public class LevelsManager : MonoBehaviour
             LevelsThumbnailsManager thumbnailsManager = GameManager.Instance.LevelsThumbnailsManager;
             foreach (Level level in levels)
             {
+                // Configuring collects the template's active parts, so the template is active
+                // meanwhile, as for its navmesh, and its own state is restored afterwards.
+                bool wasActive = level.gameObject.activeSelf;
+                level.gameObject.SetActive(true);
                 level.Configure(levelsManager, levelsManager.levelsPlayer, levelsManager.levelTransitions, levelsManager.lightController, context);
+                level.gameObject.SetActive(wasActive);
                 if (level.Thumbnail == null)
                 {
                     level.Thumbnail = thumbnailsManager.TryGetGeneratedThumbnail(level);

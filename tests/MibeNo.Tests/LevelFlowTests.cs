@@ -188,6 +188,36 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
         }
 
+        /// <summary>
+        /// An electric tile of the level, live on every beat, with the parts its prefab holds: the
+        /// electrocution area and navigation volume, and the wires with their ambient and active
+        /// particles.
+        /// </summary>
+        [Fact]
+        public void TheLevelsElectricFloorTakesItsTilesAndSwitchesThemOnWithTheBeat()
+        {
+            GameObject tile = Child(Level.transform, "Electric floor", typeof(BoxCollider), typeof(Unity.AI.Navigation.NavMeshModifierVolume),
+                typeof(ElectricFloorBeheaviour), typeof(ElectricFloor), typeof(ElectricFloorWires), typeof(MeshRenderer));
+            tile.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("ProPixelizer/SRP/PixelizedWithOutline"));
+            var wires = tile.GetComponent<ElectricFloorWires>();
+            Set(wires, "wiresMeshRenderers", new[] { tile.GetComponent<MeshRenderer>() });
+            foreach (string particles in new[] { "floorAmbientElectricParticles", "floorActiveElectricParticles" })
+            {
+                Set(wires, particles, Child(tile.transform, particles, typeof(ParticleSystem), typeof(CustomUpdateParticles)).GetComponent<ParticleSystem>());
+            }
+            Set(Get<ParticleSystem>(wires, "floorActiveElectricParticles").GetComponent<CustomUpdateParticles>(), "playOnAwake", false);
+            Set(tile.GetComponent<ElectricFloor>(), "Duration", 1);
+            Wire(tile);
+
+            PlayLevel();
+            RunFor(2f);
+
+            GameObject level = Gameplay.LevelInstance;
+            Assert.Single(Get<System.Collections.IEnumerable>(level.GetComponentInChildren<ElectricFloorManager>(), "idToGroupMap").Cast<object>());
+            Assert.True(Get<bool>(Get<ParticleSystem>(level.GetComponentInChildren<ElectricFloorWires>(), "floorActiveElectricParticles").GetComponent<CustomUpdateParticles>(), "play"));
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void WithTutorialsOffATutorialSegmentEndsAtOnce()
         {
