@@ -41,6 +41,11 @@ public class TimeContext : MonoBehaviour
         realtimeAnchor = Time.unscaledTimeAsDouble;
     }
 
+    private void OnEnable()
+    {
+        TimeAtFrameStart = Evaluate(Time.unscaledTimeAsDouble);
+    }
+
     private void Update()
     {
         double previous = TimeAtFrameStart;

@@ -96,6 +96,24 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
+        /// As the calibration room's context: awake with the scene, switched off at start, and on
+        /// again when calibration opens and starts its song in that frame.
+        /// </summary>
+        [Fact]
+        public void AContextSwitchedOnLaterPlacesItsSongsBeatsFromTheCurrentTime()
+        {
+            RythmContext rhythm = BuildRhythmContext();
+            rhythm.gameObject.SetActive(false);
+            RunFor(10f);
+
+            rhythm.gameObject.SetActive(true);
+            rhythm.NotifySongStarted(120f, 0.25f, SmoothDSP.ValueOnFrameStart);
+            EngineLoop.RunFrame(Frame);
+
+            Assert.InRange(rhythm.TimedEventsQueue.NextEvent.TimeRange.TargetTime - rhythm.TimeContext.TimeAtFrameStart, 0, 0.25);
+        }
+
+        /// <summary>
         /// The song's window is 0.1 s before and 0.075 s after the beat; after the player lost
         /// health TimeWindowManager passes the recovery window (0.15 s each side by default).
         /// </summary>
