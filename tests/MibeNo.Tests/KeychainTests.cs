@@ -1,15 +1,18 @@
 using System;
+using System.Linq;
 using MibeNo.MovementSystems;
 using UnityEngine;
 using ValvaZa.DiscoSamurai.Keychains.UnlockConditions;
 using Xunit;
 using static ChallengeHandler.CheckStatus;
+using Object = UnityEngine.Object;
 
 namespace MibeNo.Tests
 {
     /// <summary>
     /// Keychain challenges (a level's unlock condition, checked by the ChallengeHandler on the
-    /// level's stats) and a perk equipped through GameplayManager.SetKeychains.
+    /// level's stats), the keychains screen before a level, and a perk equipped through
+    /// GameplayManager.SetKeychains.
     /// </summary>
     public class KeychainTests : ProfileWorldTest
     {
@@ -45,6 +48,37 @@ namespace MibeNo.Tests
             Assert.True(keychain.Unlocked);
             Assert.Equal(ChallengeNotAvailable, handler.CheckChallenge(level, cleanRun).Status);
             Assert.Equal(1, unlocks);
+        }
+
+        /// <summary>
+        /// The keychains screen that the level select opens before a level once the first level
+        /// holds a keychain (here one already won), as the host's scene plays it.
+        /// </summary>
+        [Fact]
+        public void OnTheKeychainsScreenEnterEquipsTheHoveredKeychainAndSpaceStartsTheLevel()
+        {
+            EngineLoop.Boot(typeof(GameManager).Assembly);
+            GameManager game = new MibeNo.Host.SceneBuilder().Build();
+            Keychain keychain = BuildConfig("dash").Keychains[0];
+            Set(game.GameConfig, "Keychains", new[] { keychain });
+            // The one chapter opens every keychain slot.
+            Set(game.GameConfig, "SlotsUnlockChapters", new[] { 1, 1, 1 });
+            Set(Object.FindObjectsOfType<DefaultLevel>(true).Single(x => x.name == "Level 1"), "keychainToUnlock", keychain);
+            RunFor(6f);
+            keychain.Unlock();
+
+            // Play, the chapter, the first level, then the first keychain hovered.
+            foreach (string control in new[] { "downArrow", "downArrow", "enter", "enter", "enter", "rightArrow" })
+            {
+                Press("<Keyboard>/" + control, 0.5f);
+            }
+            Press("<Keyboard>/enter", 1f);
+            Assert.Equal(keychain, Object.FindObjectOfType<KeychainsSlots>().Slots[0].Keychain);
+            Assert.Null(Object.FindObjectOfType<GameplayManager>());
+
+            Press("<Keyboard>/space", 2f);
+            Assert.NotNull(Object.FindObjectOfType<GameplayManager>());
+            Assert.Equal(new[] { keychain }, Profile.PlaythroughData.SelectedKeychains);
         }
 
         [Theory]

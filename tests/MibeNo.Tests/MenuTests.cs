@@ -172,8 +172,8 @@ namespace MibeNo.Tests
 
             row.ShowState(IButton.State.Hovered);
             InputTests.Tap("<Keyboard>/rightArrow");
-            // One 0.1 step, plus the arrows' stick-like drift for the one frame the key was held.
-            Assert.InRange(slider.value, 0.6f, 0.62f);
+            // One 0.1 step: the arrows step the row and do not also move it as a stick does.
+            Assert.Equal(0.6f, slider.value, 3);
 
             row.ShowState(IButton.State.NotHovered);
             float hovered = slider.value;

@@ -80,6 +80,22 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
         }
 
+        [Fact]
+        public void TheTrimmingScreensEndHandleMovesWhileItsKeyIsHeld()
+        {
+            Section();
+            Press("<Keyboard>/c", 0.5f);
+            var trimming = UnityEngine.Object.FindObjectOfType<SongTrimmingScreen>();
+            float end = Get<float>(trimming, "trimEnd");
+
+            // Comma, the handle's left key, held for a second.
+            UnityEngine.InputSystem.InputSystem.FeedInput("<Keyboard>/comma", 1f);
+            RunFor(1f);
+            UnityEngine.InputSystem.InputSystem.FeedInput("<Keyboard>/comma", 0f);
+
+            Assert.InRange(Get<float>(trimming, "trimEnd"), 7f, end - 1f);
+        }
+
         [Theory]
         [InlineData("bpmInputField", "128.5", 128.5f, 0.25f, "128.50")]
         [InlineData("bpmInputField", "250", 200f, 0.25f, "200.00")]
