@@ -37,6 +37,8 @@ public abstract class ButtonsNavigation<T> : MonoBehaviour where T : class, IBut
 
     private T hoveredButton;
     private bool pressed;
+    private bool selectPressed;
+    private bool pauseChanged;
 
     private bool navigationEnabled = true;
     private bool paused;
@@ -79,6 +81,24 @@ public abstract class ButtonsNavigation<T> : MonoBehaviour where T : class, IBut
         {
             HookPointerEvents();
         }
+    }
+
+    /// <summary>
+    /// A Select is acted on once every handler of its press has run, and not at all when the
+    /// press paused or resumed the navigation (a drop-down list it opened or closed takes it).
+    /// </summary>
+    private void Update()
+    {
+        if (selectPressed && !pauseChanged && InputAllowed && hoveredButton != null)
+        {
+            Click(hoveredButton);
+        }
+    }
+
+    private void LateUpdate()
+    {
+        selectPressed = false;
+        pauseChanged = false;
     }
 
     private void OnDestroy()
@@ -182,6 +202,12 @@ public abstract class ButtonsNavigation<T> : MonoBehaviour where T : class, IBut
 
         if (hoveredButton != null || pressed)
         {
+            // ShowStates leaves out hidden buttons, but a hovered one has been set up and must
+            // drop the hover (a hidden settings row would keep its input).
+            if (hoveredButton != null && !IsInActiveHierarchy(hoveredButton))
+            {
+                hoveredButton.ShowState(IButton.State.Regular);
+            }
             hoveredButton = null;
             pressed = false;
             ShowStates();
@@ -195,11 +221,13 @@ public abstract class ButtonsNavigation<T> : MonoBehaviour where T : class, IBut
     {
         paused = true;
         pressed = false;
+        pauseChanged = true;
     }
 
     public void Unpause()
     {
         paused = false;
+        pauseChanged = true;
 
         if (navigationEnabled)
         {
@@ -341,12 +369,7 @@ public abstract class ButtonsNavigation<T> : MonoBehaviour where T : class, IBut
 
     private void Select_Performed(ButtonInputContext ctx)
     {
-        if (!InputAllowed || hoveredButton == null)
-        {
-            return;
-        }
-
-        Click(hoveredButton);
+        selectPressed = InputAllowed;
     }
 
     private void Navigate(Step step)

@@ -173,6 +173,7 @@ public class SettingsScreen : MonoBehaviour, IScreen
         restoreDefaultsBtn.OnClicked += RestoreDefaults;
         restoreDefaultsBtn.SetInputIcon(Actions.UI_Action1);
         calibrateBtn.OnClicked += OpenCalibration;
+        calibrateBtn.SetInputIcon(Actions.UI_Help);
 
         hintsPanelController.CreateHint(Actions.UI_PreviousTab, previousTabLString);
         hintsPanelController.CreateHint(Actions.UI_NextTab, nextTabLString);
@@ -315,6 +316,7 @@ public class SettingsScreen : MonoBehaviour, IScreen
         inputsDispatcher.SubscribeToInputPerformed(this, Actions.UI_NextTab, NextTab_Performed);
         inputsDispatcher.SubscribeToInputPerformed(this, Actions.UI_Action1, Action1_Performed);
         inputsDispatcher.SubscribeToInputPerformed(this, Actions.UI_Action2, Action2_Performed);
+        inputsDispatcher.SubscribeToInputPerformed(this, Actions.UI_Help, Help_Performed);
     }
 
     private void UnsubscribeInputs()
@@ -329,6 +331,7 @@ public class SettingsScreen : MonoBehaviour, IScreen
         inputsDispatcher.UnsubscribeFromInputPerformed(this, Actions.UI_NextTab, NextTab_Performed);
         inputsDispatcher.UnsubscribeFromInputPerformed(this, Actions.UI_Action1, Action1_Performed);
         inputsDispatcher.UnsubscribeFromInputPerformed(this, Actions.UI_Action2, Action2_Performed);
+        inputsDispatcher.UnsubscribeFromInputPerformed(this, Actions.UI_Help, Help_Performed);
     }
 
     private void Back_Performed(ButtonInputContext ctx)
@@ -382,6 +385,14 @@ public class SettingsScreen : MonoBehaviour, IScreen
         if (shown == true)
         {
             applyBtn.NotifyClicked();
+        }
+    }
+
+    private void Help_Performed(ButtonInputContext ctx)
+    {
+        if (shown == true)
+        {
+            calibrateBtn.NotifyClicked();
         }
     }
 

@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using MibeNo.Audio;
+using MibeNo.Host;
 using MibeNo.UI.Animations;
 using SettingsScreenSystem;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -179,6 +181,85 @@ namespace MibeNo.Tests
             float hovered = slider.value;
             InputTests.Tap("<Keyboard>/leftArrow");
             Assert.Equal(hovered, slider.value);
+        }
+
+        /// <summary>
+        /// The game as the host starts it, with Settings picked on the title (below New game, Play
+        /// and Change profile); it opens on its first page, Audio.
+        /// </summary>
+        private static SettingsScreen OpenSettings()
+        {
+            EngineLoop.Boot(typeof(GameManager).Assembly);
+            new SceneBuilder().Build();
+            RunFor(6f);
+            for (int i = 0; i < 4; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            Press("<Keyboard>/enter", 1f);
+            return Object.FindObjectOfType<SettingsScreen>();
+        }
+
+        [Fact]
+        public void ARowLeftOnAnotherPageTakesNoArrowsAndOneEnterOpensOrClosesADropDown()
+        {
+            SettingsScreen screen = OpenSettings();
+            Slider volume = Get<Slider>(Get<SliderSetting>(Get<VolumeSetting>(screen, "masterVolumeSetting"), "sliderSetting"), "slider");
+            float level = volume.value;
+            TMP_Dropdown resolutions = Get<TMP_Dropdown>(Get<ResolutionDropdownSetting>(screen, "resolutionSetting"), "dropdown");
+
+            // The master volume row is hovered, then the Display page shown (E), where the arrow
+            // lands on the first row, Language, and leaves the volume alone.
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/e");
+            Press("<Keyboard>/rightArrow");
+            Assert.Equal(level, volume.value);
+
+            // On the first opening of Settings and on a later one, Enter on the resolution opens its
+            // list, and the Enter that confirms a choice closes it.
+            for (int opening = 1; opening <= 2; opening++)
+            {
+                Press("<Keyboard>/downArrow");
+                Press("<Keyboard>/enter");
+                Assert.True(resolutions.IsExpanded);
+                Press("<Keyboard>/downArrow");
+                Press("<Keyboard>/enter");
+                Assert.False(resolutions.IsExpanded);
+                Assert.Equal(opening, resolutions.value);
+
+                Press("<Keyboard>/escape", 1f);
+                Press("<Keyboard>/enter", 1f);
+                Press("<Keyboard>/e");
+                Press("<Keyboard>/rightArrow");
+            }
+        }
+
+        [Fact]
+        public void TheCalibrateButtonsKeyOpensTheCalibrationOverTheSettings()
+        {
+            SettingsScreen screen = OpenSettings();
+
+            Press("<Keyboard>/f1");
+
+            // The calibration screen is opened with the settings' screen manager, over them.
+            Assert.Same(Get<object>(screen, "screenManager"), Get<object>(Object.FindObjectOfType<SimpleCalibrationScreen>(true), "screenManager"));
+        }
+
+        [Fact]
+        public void TheDisplayPagesTogglesAreReachedAndSwitchedByKeys()
+        {
+            OpenSettings();
+            int vSync = QualitySettings.vSyncCount;
+
+            // VSync is the fourth row of the Display page (E), below the three drop-downs.
+            Press("<Keyboard>/e");
+            for (int i = 0; i < 4; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            Press("<Keyboard>/enter");
+
+            Assert.Equal(vSync > 0 ? 0 : 1, QualitySettings.vSyncCount);
         }
     }
 }

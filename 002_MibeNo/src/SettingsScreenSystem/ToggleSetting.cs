@@ -8,7 +8,7 @@ namespace SettingsScreenSystem
     /// <summary>
     /// Setting on/off setting based on a ui toggle element.
     /// </summary>
-    public class ToggleSetting : MonoBehaviour, ISetting
+    public class ToggleSetting : MonoBehaviour, ISetting, IButton
     {
         [SerializeField]
         private Toggle toggle;
