@@ -30,7 +30,8 @@ namespace MibeNo.Tests
         /// <summary>
         /// A kitchen (with the spawn point and a closed exit to the hall) and a hall (with the exit
         /// back and the level exit); the level opens the kitchen's exit when it starts, makes it
-        /// the objective and greets the player in its flow.
+        /// the objective and greets the player in its flow; going through it makes the level exit
+        /// the objective.
         /// </summary>
         private void BuildLevel()
         {
@@ -71,6 +72,12 @@ namespace MibeNo.Tests
             Set(objective, "targetObject", toHall);
             Set(objective, "method", nameof(RoomExit.SetAsObjective));
             Set(objective, "localizedStringParameter", new LocalizedString("Objectives", "go_to_the_hall"));
+            var leave = new CustomEventAction();
+            Set(leave, "objectType", CustomEventAction.ObjectType.LevelExit);
+            Set(leave, "targetObject", exit);
+            Set(leave, "method", nameof(LevelExit.SetAsObjective));
+            Set(leave, "localizedStringParameter", new LocalizedString("Objectives", "leave"));
+            Set(Get<LevelCustomEvent>(toHall, "onExitPerformed"), "actions", new System.Collections.Generic.List<CustomEventAction> { leave });
             var onStart = new LevelCustomEvent();
             Set(onStart, "actions", new System.Collections.Generic.List<CustomEventAction> { open, objective });
             Set(casual, "onLevelStart", onStart);
@@ -198,14 +205,17 @@ namespace MibeNo.Tests
             Assert.Equal(100, liveHall.VCam.Priority);
             Assert.False(liveKitchen.gameObject.activeSelf);
 
-            // The level exit ends the level on the beat after it is used.
+            // The level exit, the objective set at the start, ends the level on the beat after it
+            // is used.
+            Objective leave = Get<Objective>(GameplayManager.GetInstance().ObjectiveManager, "currentObjective");
             Interact(liveHall.GetComponentInChildren<LevelExit>().GetComponent<Collider>());
+            Assert.True(leave.Completed);
             RunUntil(() => casual.Completed, 3f);
             Assert.Empty(Errors);
         }
 
         [Fact]
-        public void TheObjectiveShowsItsToastUntilThePlayerGoesThroughItsExit()
+        public void AnObjectiveShowsItsToastUntilThePlayerGoesThroughItsExit()
         {
             StartLevel();
             RunFor(2f);
@@ -213,8 +223,10 @@ namespace MibeNo.Tests
             var toasts = Get<System.Collections.Generic.List<Toast>>(GameplayManager.GetInstance().GameplayUI.ToastController, "toasts");
 
             Assert.Equal("go_to_the_hall", Get<TMPro.TextMeshProUGUI>(Assert.Single(toasts), "text").text);
+            // Going through the exit completes the objective; the next one, the level exit, takes
+            // its place.
             Interact(Live(toHall).GetComponent<Collider>());
-            Assert.Empty(toasts);
+            Assert.Equal("leave", Get<TMPro.TextMeshProUGUI>(Assert.Single(toasts), "text").text);
             Assert.Empty(Errors);
         }
 

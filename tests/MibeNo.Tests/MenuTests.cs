@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using MibeNo.Audio;
+using MibeNo.Host;
 using MibeNo.UI.Animations;
 using SettingsScreenSystem;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -119,28 +121,21 @@ namespace MibeNo.Tests
         /// <summary>
         /// The main menu's settings in the host's scene: Calibrate opens the calibration room,
         /// whose own latency settings the arrows change, and Discard (Back) leaves the player's as
-        /// they were. The Calibrate button has no key of its own yet, so it is clicked.
+        /// they were. The Calibrate button is pressed with its key (F1).
         /// </summary>
         [Fact]
         public void CalibrationRunsInItsOwnRoomAndDiscardKeepsThePlayersOffset()
         {
-            EngineLoop.Boot(typeof(GameManager).Assembly);
-            GameManager game = new MibeNo.Host.SceneBuilder().Build();
-            RunFor(6f);
-            for (int i = 0; i < 4; i++)
-            {
-                Press("<Keyboard>/downArrow");
-            }
-            Press("<Keyboard>/enter", 1f);
-            SettingsScreen settings = Get<SettingsScreen>(Object.FindObjectOfType<MainMenu>(), "settingsScreen");
-            Get<FloatingButton>(settings, "calibrateBtn").NotifyClicked();
-            RunFor(1f);
+            OpenSettings();
+            Press("<Keyboard>/f1", 1f);
+            GameManager game = GameManager.Instance;
             LatencySettings players = game.RhythmContext.LatencySettings;
             LatencySettings room = game.RhythmCalibrationRoom.RhythmContext.LatencySettings;
             GameObject backgrounds = Object.FindObjectOfType<GameplayBackgrounds.BackgroundController>(true).gameObject;
             Assert.True(game.RhythmCalibrationRoom.gameObject.activeInHierarchy);
             Assert.False(backgrounds.activeSelf);
 
+            Press("<Keyboard>/downArrow");
             Press("<Keyboard>/rightArrow");
             Assert.NotEqual(players.TimedEventsOffset, room.TimedEventsOffset);
             Press("<Keyboard>/escape", 1f);
@@ -206,13 +201,81 @@ namespace MibeNo.Tests
 
             row.ShowState(IButton.State.Hovered);
             InputTests.Tap("<Keyboard>/rightArrow");
-            // One 0.1 step, plus the arrows' stick-like drift for the one frame the key was held.
-            Assert.InRange(slider.value, 0.6f, 0.62f);
+            // One 0.1 step: the arrows step the row and do not also move it as a stick does.
+            Assert.Equal(0.6f, slider.value, 3);
 
             row.ShowState(IButton.State.NotHovered);
             float hovered = slider.value;
             InputTests.Tap("<Keyboard>/leftArrow");
             Assert.Equal(hovered, slider.value);
+        }
+
+        /// <summary>
+        /// The game as the host starts it, with Settings picked on the title (below New game, Play
+        /// and Change profile); it opens on its first page, Audio.
+        /// </summary>
+        private static SettingsScreen OpenSettings()
+        {
+            EngineLoop.Boot(typeof(GameManager).Assembly);
+            new SceneBuilder().Build();
+            RunFor(6f);
+            for (int i = 0; i < 4; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            Press("<Keyboard>/enter", 1f);
+            return Object.FindObjectOfType<SettingsScreen>();
+        }
+
+        [Fact]
+        public void ARowLeftOnAnotherPageTakesNoArrowsAndOneEnterOpensOrClosesADropDown()
+        {
+            SettingsScreen screen = OpenSettings();
+            Slider volume = Get<Slider>(Get<SliderSetting>(Get<VolumeSetting>(screen, "masterVolumeSetting"), "sliderSetting"), "slider");
+            float level = volume.value;
+            TMP_Dropdown resolutions = Get<TMP_Dropdown>(Get<ResolutionDropdownSetting>(screen, "resolutionSetting"), "dropdown");
+
+            // The master volume row is hovered, then the Display page shown (E), where the arrow
+            // lands on the first row, Language, and leaves the volume alone.
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/e");
+            Press("<Keyboard>/rightArrow");
+            Assert.Equal(level, volume.value);
+
+            // On the first opening of Settings and on a later one, Enter on the resolution opens its
+            // list, and the Enter that confirms a choice closes it.
+            for (int opening = 1; opening <= 2; opening++)
+            {
+                Press("<Keyboard>/downArrow");
+                Press("<Keyboard>/enter");
+                Assert.True(resolutions.IsExpanded);
+                Press("<Keyboard>/downArrow");
+                Press("<Keyboard>/enter");
+                Assert.False(resolutions.IsExpanded);
+                Assert.Equal(opening, resolutions.value);
+
+                Press("<Keyboard>/escape", 1f);
+                Press("<Keyboard>/enter", 1f);
+                Press("<Keyboard>/e");
+                Press("<Keyboard>/rightArrow");
+            }
+        }
+
+        [Fact]
+        public void TheDisplayPagesTogglesAreReachedAndSwitchedByKeys()
+        {
+            OpenSettings();
+            int vSync = QualitySettings.vSyncCount;
+
+            // VSync is the fourth row of the Display page (E), below the three drop-downs.
+            Press("<Keyboard>/e");
+            for (int i = 0; i < 4; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            Press("<Keyboard>/enter");
+
+            Assert.Equal(vSync > 0 ? 0 : 1, QualitySettings.vSyncCount);
         }
     }
 }

@@ -67,6 +67,31 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
         }
 
+        /// <summary>
+        /// After a first start in which a new game played its first level, Continue (the first
+        /// item) on the next start goes, through the keychains screen, into the last unlocked level
+        /// while the title's spectrum still reads the music, between the bars of the menu song.
+        /// </summary>
+        [Fact]
+        public void ContinueGoesIntoTheLastUnlockedLevelWithoutErrors()
+        {
+            Start();
+            StartNewGame();
+            RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 2");
+            // Quitting tears the world down in no set order; only the next start is looked at.
+            EngineLoop.Reset();
+            Errors.Clear();
+
+            Start();
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/enter", 1f);
+            // The keychains screen comes first, now that the keychains are open; Space starts.
+            Press("<Keyboard>/space");
+
+            RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 2");
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void AGamepadPressThatSwitchesToTheGamepadOpensTheDifficultiesWithOneSelectedAndNextStartsTheGame()
         {
