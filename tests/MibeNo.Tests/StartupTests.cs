@@ -169,5 +169,40 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
             Assert.False(quit);
         }
+    
+        /// <summary>
+        /// A development build (the host's --development) holds the debug UI: during gameplay F3
+        /// shows the levels screen, whose buttons jump to a level, then the basic screen.
+        /// </summary>
+        [Fact]
+        public void InADevelopmentBuildF3ShowsTheDebugScreensInTurnDuringGameplay()
+        {
+            EngineLoop.DevelopmentBuild = true;
+            try
+            {
+                Start();
+                StartNewGame();
+                RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 1");
+                var levelsDebug = Object.FindObjectOfType<LevelsDebug>();
+                GameObject levels = Get<GameObject>(levelsDebug, "content");
+                GameObject basic = Get<GameObject>(Object.FindObjectOfType<GameplayBasicDebug>(), "content");
+
+                Press("<Keyboard>/f3");
+                Assert.True(levels.activeSelf);
+                // The first chapter's third button.
+                levelsDebug.GetComponentsInChildren<UnityEngine.UI.Button>()[2].onClick.Invoke();
+                RunFor(1f);
+                Assert.Equal("Level 3", GameManager.Instance.LevelsPlayer.CurrentLevel?.name);
+
+                Press("<Keyboard>/f3");
+                Assert.False(levels.activeSelf);
+                Assert.True(basic.activeSelf);
+                Assert.Empty(Errors);
+            }
+            finally
+            {
+                EngineLoop.DevelopmentBuild = false;
+            }
+        }
     }
 }
