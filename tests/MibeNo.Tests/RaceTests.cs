@@ -17,8 +17,7 @@ namespace MibeNo.Tests
     /// holds them), started as the level select starts a level. The chapter's song is 120 BPM with
     /// a six-beat intro, so the level's rows follow the obstacles' start with no intro padding, and
     /// row j is met six beats (the race's spawn lead) plus j beats after the obstacles start.
-    /// Collisions are not tested: the race takes hits from physics sweeps and overlaps, which the
-    /// physics stand-in answers with no hit, so health is never lost here.
+    /// The rider is hit where the moving world's sweeps and overlaps meet its road collider.
     /// </summary>
     public class RaceTests : EngineTest
     {
@@ -295,7 +294,7 @@ namespace MibeNo.Tests
         [Fact]
         public void ARaceRunsOnTheSongMovesTheRiderOnTheBeatAndIsWonAfterItsLastRow()
         {
-            var rows = new[] { Row(C, O, O), Row(O, O, C), Row(O, C, O) };
+            var rows = new[] { Row(C, O, O), Row(O, C, C), Row(O, C, O) };
             RacingLevel level = StartRace(rows);
             var completed = new List<Level>();
             GameManager.Instance.OnLevelCompleted += result => completed.Add(result.Level);
@@ -314,7 +313,7 @@ namespace MibeNo.Tests
                 .OrderBy(x => x.Key)
                 .Select(x => x.Select(o => Mathf.RoundToInt(o.transform.localPosition.x / 2f) + 1).OrderBy(lane => lane))
                 .ToList();
-            Assert.Equal(new[] { new[] { 1, 2 }, new[] { 0, 1 }, new[] { 0, 2 } }, obstacles.Select(x => x.ToArray()));
+            Assert.Equal(new[] { new[] { 1, 2 }, new[] { 0 }, new[] { 0, 2 } }, obstacles.Select(x => x.ToArray()));
 
             // Left, right and middle on the rows' beats take the rider to the clear lanes.
             var lanes = new List<(int lane, float x)>();
@@ -373,6 +372,19 @@ namespace MibeNo.Tests
             // A shot at an enemy on its side takes it down.
             bool shotEnemy = key.StartsWith("<Mouse>") && correct && (left == E || right == E);
             Assert.Equal(shotEnemy, Object.FindObjectOfType<EnemyObstacle>()?.WasShot == true);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ARiderLeftInAnObstaclesLaneIsHitUntilTheRaceIsLost()
+        {
+            StartRace(new[] { Row(C, O, C), Row(C, C, C) });
+
+            RunUntil(RowTime(1));
+
+            Assert.Equal(0, Rider.CurrentHealth);
+            // Lost on the obstacle, long before the race would be won after its last row.
+            Assert.InRange(watcher.End.Value, RowTime(0) - 0.1, RowTime(0) + 0.5);
             Assert.Empty(Errors);
         }
 

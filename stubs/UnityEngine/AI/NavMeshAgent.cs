@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.AI.NavMeshAgent (Unity engine): keeps its settings; with no navmesh
-// it is never on one and finds no path. Warp moves the transform.
+// Stand-in for UnityEngine.AI.NavMeshAgent (Unity engine): keeps its settings; as the navigation
+// mesh is one floor everywhere (see NavMesh), an enabled agent of an active object is always on it,
+// and Warp moves the transform there.
 namespace UnityEngine.AI
 {
     public sealed class NavMeshAgent : Behaviour
@@ -28,12 +29,12 @@ namespace UnityEngine.AI
             set => updateUpAxisValue = value;
         }
 
-        public bool isOnNavMesh => false;
+        public bool isOnNavMesh => isActiveAndEnabled;
 
         public bool Warp(Vector3 newPosition)
         {
             transform.position = newPosition;
-            return false;
+            return true;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.AI.NavMeshPath and NavMeshPathStatus (Unity engine): a path's corners
-// and status; with no navmesh a path stays empty and invalid.
+// and status, as NavMesh.CalculatePath sets them; a new path is empty and invalid.
 namespace UnityEngine.AI
 {
     public enum NavMeshPathStatus
@@ -20,6 +20,11 @@ namespace UnityEngine.AI
         public void ClearCorners()
         {
             cornersValue = new Vector3[0];
+        }
+
+        internal void SetCorners(Vector3[] corners)
+        {
+            cornersValue = corners;
         }
     }
 }

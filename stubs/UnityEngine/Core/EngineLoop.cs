@@ -56,6 +56,7 @@ namespace UnityEngine
                 {
                     Time.BeginFixedStep();
                     ForEachStarted(b => b.CallFixedUpdate());
+                    Physics.SendContactMessages();
                     Coroutines.ResumeAfterFixedUpdate();
                     Time.EndFixedStep();
                 }

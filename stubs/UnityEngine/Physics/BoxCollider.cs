@@ -22,15 +22,9 @@ namespace UnityEngine
 
         internal override Bounds LocalBounds => new Bounds(center, size);
 
-        public override Vector3 ClosestPoint(Vector3 position)
+        internal override PhysicsShape ShapeAt(Vector3 position, Quaternion rotation)
         {
-            var local = transform.InverseTransformPoint(position);
-            var half = size * 0.5f;
-            var clamped = new Vector3(
-                Mathf.Clamp(local.x, center.x - half.x, center.x + half.x),
-                Mathf.Clamp(local.y, center.y - half.y, center.y + half.y),
-                Mathf.Clamp(local.z, center.z - half.z, center.z + half.z));
-            return transform.TransformPoint(clamped);
+            return PhysicsShape.Box(PointAt(center, position, rotation), Vector3.Scale(size * 0.5f, Scale), rotation);
         }
     }
 }

@@ -46,20 +46,23 @@ namespace UnityEngine
             }
         }
 
-        public override Vector3 ClosestPoint(Vector3 position)
+        // The radius scales with the larger of the two axes across the capsule, the height with
+        // the axis along it, as the engine scales capsule colliders.
+        internal override PhysicsShape ShapeAt(Vector3 position, Quaternion rotation)
         {
+            var scale = Scale;
+            var radiusScale = 0f;
+            for (var i = 0; i < 3; i++)
+            {
+                radiusScale = i != direction ? Mathf.Max(radiusScale, scale[i]) : radiusScale;
+            }
+            var worldRadius = radius * radiusScale;
+            var halfSegment = Mathf.Max(height * scale[direction] * 0.5f - worldRadius, 0f);
             var axis = Vector3.zero;
             axis[direction] = 1f;
-            var halfSegment = Mathf.Max(0f, height * 0.5f - radius);
-            var a = transform.TransformPoint(center - axis * halfSegment);
-            var b = transform.TransformPoint(center + axis * halfSegment);
-            var scale = transform.lossyScale;
-            var worldRadius = radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z)));
-            var ab = b - a;
-            var t = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector3.Dot(position - a, ab) / ab.sqrMagnitude) : 0f;
-            var onSegment = a + ab * t;
-            var offset = position - onSegment;
-            return offset.magnitude <= worldRadius ? position : onSegment + offset.normalized * worldRadius;
+            var middle = PointAt(center, position, rotation);
+            var along = rotation * axis * halfSegment;
+            return PhysicsShape.Segment(middle - along, middle + along, worldRadius);
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Collision (Unity engine): what OnCollisionEnter/Stay hand over. With no
-// physics simulated the engine never raises these, so it only carries plain values.
+// Stand-in for UnityEngine.Collision (Unity engine): what OnCollisionEnter/Stay hand over: the other
+// collider and the bodies' relative velocity. With no solver, the impulse stays zero.
 namespace UnityEngine
 {
     public class Collision

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a component holding its body settings. Its
 // position and rotation are the transform's; MovePosition/MoveRotation move the transform and
-// AddForce changes the velocity by force over mass. Nothing is simulated over time.
-using System;
+// AddForce changes the velocity by force over mass; SweepTestAll sweeps its colliders through the
+// scene's colliders. Nothing is simulated over time.
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -96,10 +97,15 @@ namespace UnityEngine
             }
         }
 
-        // No other colliders exist, so a sweep meets nothing.
+        // Each enabled collider of the body swept along the direction, against the other colliders
+        // of every layer that it doesn't already overlap and isn't ignored with, nearest first.
         public RaycastHit[] SweepTestAll(Vector3 direction, float maxDistance = Mathf.Infinity, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return Array.Empty<RaycastHit>();
+            var own = Collider.Live().Where(x => x.attachedRigidbody == this).ToList();
+            var others = Physics.Candidates(Physics.AllLayers, queryTriggerInteraction).Where(x => x.attachedRigidbody != this).ToList();
+            return own.SelectMany(collider => Physics.Cast(collider.WorldShape, direction, maxDistance, others.Where(x => !Physics.Ignored(collider, x)), false))
+                .OrderBy(x => x.distance)
+                .ToArray();
         }
     }
 }

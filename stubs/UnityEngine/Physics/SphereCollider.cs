@@ -22,13 +22,10 @@ namespace UnityEngine
 
         internal override Bounds LocalBounds => new Bounds(center, Vector3.one * (radius * 2f));
 
-        public override Vector3 ClosestPoint(Vector3 position)
+        internal override PhysicsShape ShapeAt(Vector3 position, Quaternion rotation)
         {
-            var scale = transform.lossyScale;
-            var worldRadius = radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z)));
-            var worldCenter = transform.TransformPoint(center);
-            var offset = position - worldCenter;
-            return offset.magnitude <= worldRadius ? position : worldCenter + offset.normalized * worldRadius;
+            var scale = Scale;
+            return PhysicsShape.Point(PointAt(center, position, rotation), radius * Mathf.Max(scale.x, Mathf.Max(scale.y, scale.z)));
         }
     }
 }
