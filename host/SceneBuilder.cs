@@ -320,8 +320,8 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The smallest default level: an arena with its camera, camera focus and player spawn
-        /// point, a level config with no combat groups, and a level flow of one level event whose
+        /// The smallest default level: an arena with its floor, camera, camera focus and player
+        /// spawn point, a level config with no combat groups, and a level flow of one level event whose
         /// action ends the level. The level object is the inactive template that each play of the
         /// level copies.
         /// </summary>
@@ -338,7 +338,13 @@ namespace MibeNo.Host
             ((LevelFlow.LevelFlowTimeline)Get(level, "timeline")).AddSegment(levelEnd);
 
             GameObject arenaObject = Child(go.transform, "Arena");
-            arenaObject.AddComponent<Rigidbody>();
+            arenaObject.AddComponent<Rigidbody>().isKinematic = true;
+            // The arena's floor, its top at the arena's height.
+            GameObject floor = Child(arenaObject.transform, "Floor");
+            floor.layer = GroundLayer;
+            var floorCollider = floor.AddComponent<BoxCollider>();
+            floorCollider.center = Vector3.down * 0.5f;
+            floorCollider.size = new Vector3(40f, 1f, 40f);
             var arena = arenaObject.AddComponent<Arena>();
             var spawner = arenaObject.AddComponent<EnemiesGroupsSpawner>();
             Set(spawner, "spawnPointsParent", Child(arenaObject.transform, "Spawn points").transform);
@@ -375,13 +381,24 @@ namespace MibeNo.Host
                 typeof(SweepParryAction), typeof(LightAttackComboAttack), typeof(LightAttackComboAttackAction), typeof(PlayerHeavyAttack),
                 typeof(ChanneledAttackAction), typeof(KickPowerAttackAction), typeof(ShootPowerAttackAction), typeof(ThrowAction),
                 typeof(PowerAttackAction), typeof(ClashAction), typeof(GrabClashAction), typeof(QteGetReadyAction), typeof(PostureBreakAction),
-                typeof(PlayerDeathAction)
+                typeof(PlayerDeathAction), typeof(PlayerEntityBehaviour), typeof(Stagger), typeof(FlowConfigLoader)
             })
             {
                 go.AddComponent(part);
             }
 
-            Set(go.GetComponent<AnimatorStatesConfiguration>(), "animatorControllerData", Asset<AnimatorControllerData>("Player animator data"));
+            // The body stands on the ground from the object's position up, on the player's layer;
+            // its movement, dashes and target detection meet the ground and find the enemies.
+            go.layer = PlayerLayer;
+            go.GetComponent<CapsuleCollider>().center = Vector3.up;
+            foreach (Component part in new Component[] { go.GetComponent<MibeNo.MovementSystems.CharacterMovementNew>(), go.GetComponent<InstantDash>(), go.GetComponent<Dash>() })
+            {
+                Set(part, "groundLayer", Mask(GroundLayer));
+            }
+            Set(go.GetComponent<FlowConfigLoader>(), "gameConfig", gameConfig);
+            // The animator data baked from the player's controller: the states timed to the beat.
+            Set(go.GetComponent<AnimatorStatesConfiguration>(), "animatorControllerData",
+                AnimatorData("parry_to_left", "parry_to_right", "stagger_pose_1", "stagger_pose_2", "stagger_pose_3", "stagger_pose_4"));
             var dependencies = go.GetComponent<PlayerExternalDependencies>();
             Set(dependencies, "rythmContext", rhythmContext);
             Set(dependencies, "timeContext", rhythmContext.TimeContext);
@@ -392,6 +409,9 @@ namespace MibeNo.Host
             Set(targetDetection, "TargetDetectionCollider", detection.AddComponent<CapsuleCollider>());
             Set(targetDetection, "UserCollider", go.GetComponent<CapsuleCollider>());
             Set(targetDetection, "User", go.transform);
+            Set(targetDetection, "TargetsLayer", Mask(EnemiesLayer));
+            Set(targetDetection, "GroundLayer", Mask(GroundLayer));
+            detection.GetComponent<CapsuleCollider>().isTrigger = true;
 
             // The model placeholders: the combat and casual models the model switch toggles, the
             // body and hair the effects tint, the shadow, and the heavy attack's charge indicators.
@@ -405,10 +425,19 @@ namespace MibeNo.Host
                 Set(animator.gameObject.AddComponent<AnimatorStatesConfiguration>(), "animatorControllerData", modelData);
                 Set(model, field, animator);
             }
-            var dash = go.GetComponent<InstantDash>();
-            Set(dash, "dashParticlesPrefab", Child(prefabs, "Dash particles"));
-            Set(dash, "user", go.transform);
-            Set(dash, "spriteModel", go.transform.Find("Virtual model"));
+            var instantDash = go.GetComponent<InstantDash>();
+            GameObject dashParticles = Child(prefabs, "Dash particles");
+            dashParticles.AddComponent<ParticleSystem>();
+            Set(instantDash, "dashParticlesPrefab", dashParticles);
+            Set(instantDash, "user", go.transform);
+            Set(instantDash, "spriteModel", go.transform.Find("Virtual model"));
+            Set(go.GetComponent<Dash>(), "dashParticlesPrefab", dashParticles);
+            Set(go.GetComponent<Dash>(), "user", go.transform);
+            GameObject blockParticles = Child(go.transform, "Block particles");
+            blockParticles.AddComponent<ParticleSystem>();
+            Set(go.GetComponent<ParrySuccess>(), "blockParticles", blockParticles.AddComponent<CustomUpdateParticles>().GetComponent<ParticleSystem>());
+            Set(go.GetComponent<ParrySuccess>(), "cameraBlockShakeEvent", Asset<global::Utility.Events.Vector2Event>("Camera block shake event"));
+            Set(go.GetComponent<PlayerEntityBehaviour>(), "bloodParticles", Child(go.transform, "Blood particles").AddComponent<ParticleSystem>());
             PlayerEffects(go.GetComponent<PlayerFX>());
             var heavyAttack = go.GetComponent<PlayerHeavyAttack>();
             Set(heavyAttack, "chargeParticles", Child(go.transform, "Charge particles").AddComponent<ParticleSystem>());
@@ -435,6 +464,14 @@ namespace MibeNo.Host
         /// and beat indicators on the ground, the spawn, despawn and miss particles, the sword's
         /// glint and the slash.
         /// </summary>
+        /// <summary>
+        /// The scene's physics layers (the project's layer settings are not part of this source):
+        /// the levels' ground, the player and the enemies.
+        /// </summary>
+        internal const int GroundLayer = 8, PlayerLayer = 9, EnemiesLayer = 10;
+
+        internal static LayerMask Mask(int layer) => 1 << layer;
+
         private void PlayerEffects(PlayerFX fx)
         {
             Transform player = fx.transform;
@@ -525,6 +562,9 @@ namespace MibeNo.Host
             Set(go.GetComponent<EnemyExternalDependencies>(), "timeContext", rhythmContext.TimeContext);
             Set(go.GetComponent<TimeWindowManager>(), "gameConfig", gameConfig);
             Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "gameConfig", gameConfig);
+            Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "groundLayer", Mask(GroundLayer));
+            Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "enemiesLayer", Mask(EnemiesLayer));
+            Set(go.GetComponent<TimeWindowManager>(), "groundLayer", Mask(GroundLayer));
             Set(go.GetComponent<DialogueManager>(), "dialogueTriggerEvent", Asset<DialogueTriggerEvent>("Dialogue trigger event"));
             Set(go.GetComponent<FightManager>(), "spawnEnemiesEvent", levelsManager.SpawnEnemiesEvent);
             Set(go.GetComponent<OrderedBeatEvents>(), "arenaSpawnEvent", levelsManager.SpawnEnemiesEvent);
@@ -532,7 +572,7 @@ namespace MibeNo.Host
             GameObject obstruction = Child(go.transform, "Obstruction detection");
             obstruction.AddComponent<Rigidbody>();
             obstruction.AddComponent<CapsuleCollider>();
-            obstruction.AddComponent<MibeNo.MovementSystems.CharacterMovementNew>();
+            Set(obstruction.AddComponent<MibeNo.MovementSystems.CharacterMovementNew>(), "groundLayer", Mask(GroundLayer));
             var duel = Child(go.transform, "Duel camera").AddComponent<DuelCamera>();
             Child(duel.transform, "Virtual camera").AddComponent<Cinemachine.CinemachineVirtualCamera>();
             Set(duel, "vCamFollowTarget", Child(duel.transform, "Follow target").transform);

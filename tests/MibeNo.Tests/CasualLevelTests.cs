@@ -2,9 +2,11 @@ using System.Linq;
 using Cinemachine;
 using LevelFlow;
 using MibeNo.Dialogues;
+using MibeNo.Host;
 using MibeNo.MovementSystems;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.InputSystem;
 using UnityEngine.Localization;
 using Xunit;
 
@@ -15,8 +17,8 @@ namespace MibeNo.Tests
     /// holding a casual level of two rooms, built as a casual level prefab holds them (the level's
     /// instance template and rooms controller, each room's camera and camera focus, the player's
     /// spawn point, exits between the rooms and the level exit), started as the level select
-    /// starts a level. The player walks into an exit's trigger area, as the physics engine reports
-    /// it, and presses interact.
+    /// starts a level. The player stands on the rooms' floors, walks into an exit's trigger area
+    /// and presses interact.
     /// </summary>
     public class CasualLevelTests : FightTest
     {
@@ -54,8 +56,7 @@ namespace MibeNo.Tests
             RoomExit toKitchen = Exit(hall.transform, "To the kitchen", new Vector3(-4, 0, 0));
             Set(toHall, "targetExit", toKitchen);
             Set(toKitchen, "targetExit", toHall);
-            GameObject levelExit = Child(hall.transform, "Level exit", typeof(BoxCollider));
-            levelExit.transform.localPosition = new Vector3(4, 0, 0);
+            GameObject levelExit = TriggerArea(hall.transform, "Level exit", Vector3.zero);
             var exit = levelExit.AddComponent<LevelExit>();
             Set(exit, "triggerArea", levelExit.GetComponent<BoxCollider>());
             Set(exit, "exitFloorMark", FloorMark(levelExit.transform));
@@ -86,6 +87,10 @@ namespace MibeNo.Tests
             GameObject go = Child(level, name);
             go.transform.localPosition = position;
             var room = go.AddComponent<CasualLevelRoom>();
+            GameObject floor = Child(go.transform, "Floor", typeof(BoxCollider));
+            floor.layer = SceneBuilder.GroundLayer;
+            floor.GetComponent<BoxCollider>().center = Vector3.down * 0.5f;
+            floor.GetComponent<BoxCollider>().size = new Vector3(12, 1, 8);
             Set(room, "vCam", Child(go.transform, "Camera").AddComponent<CinemachineVirtualCamera>());
             Set(room, "cameraFollow", Set(Child(go.transform, "Camera focus").AddComponent<ArenaCameraFocusPoint>(), "arenaCenter", go.transform));
             foreach (string unityEvent in new[] { "configureDefaults", "configureWhenDay", "configureWhenDawnDusk", "configureWhenNight" })
@@ -97,8 +102,7 @@ namespace MibeNo.Tests
 
         private static RoomExit Exit(Transform room, string name, Vector3 position)
         {
-            GameObject go = Child(room, name, typeof(BoxCollider));
-            go.transform.localPosition = position;
+            GameObject go = TriggerArea(room, name, position);
             var exit = go.AddComponent<RoomExit>();
             Set(exit, "triggerArea", go.GetComponent<BoxCollider>());
             Set(exit, "floorMark", FloorMark(go.transform));
@@ -107,6 +111,20 @@ namespace MibeNo.Tests
                 Set(exit, levelEvent, new LevelCustomEvent());
             }
             return exit;
+        }
+
+        /// <summary>
+        /// An exit's trigger area across the room.
+        /// </summary>
+        private static GameObject TriggerArea(Transform room, string name, Vector3 position)
+        {
+            GameObject go = Child(room, name, typeof(BoxCollider));
+            go.transform.localPosition = position;
+            var area = go.GetComponent<BoxCollider>();
+            area.isTrigger = true;
+            area.center = Vector3.up;
+            area.size = new Vector3(1, 2, 8);
+            return go;
         }
 
         private static ExitFloorMark FloorMark(Transform exit)
@@ -131,22 +149,18 @@ namespace MibeNo.Tests
                 .Single(x => x.name == part.name);
 
         /// <summary>
-        /// The player walks into the area, as the physics engine reports the player's interaction
-        /// collider entering its trigger, presses interact and, if that moved the player away,
-        /// has left the area when physics next looks.
+        /// The player walks east (W and D held: up and right on the screen) until the area it
+        /// walked into is the one it can use, and presses interact.
         /// </summary>
-        private static void Interact(Collider area)
+        private static void Interact(Component area)
         {
-            Collider collider = Get<Collider>(LivePlayer.GetComponent<PlayerEnvironmentInteractions>(), "interactionsCollider");
-            Trigger(area, "OnTriggerEnter", collider);
-            EngineLoop.RunFrame(1f / 60f);
+            InputSystem.FeedInput("<Keyboard>/w", 1f);
+            InputSystem.FeedInput("<Keyboard>/d", 1f);
+            RunUntil(() => LivePlayer.GetComponent<PlayerEnvironmentInteractions>().CurrentInteractable == area.GetComponent<IInteractable>(), 5f);
+            InputSystem.FeedInput("<Keyboard>/w", 0f);
+            InputSystem.FeedInput("<Keyboard>/d", 0f);
             Press("<Keyboard>/f", 1f / 60f);
-            Trigger(area, "OnTriggerExit", collider);
         }
-
-        private static void Trigger(Collider area, string message, Collider other) =>
-            typeof(PhysicsCallbacks).GetMethod(message, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(area.GetComponent<PhysicsCallbacks>(), new object[] { other });
 
         private LevelFlowTimelinePlayer StartLevel()
         {
@@ -184,17 +198,18 @@ namespace MibeNo.Tests
             Assert.True(flow.Completed);
             Assert.False(levelsPlayer.CanRestartCurrentLevel());
 
-            // Through the exit the player comes out at the hall's exit back, and the camera and
-            // the shown room follow.
-            Interact(liveToHall.GetComponent<Collider>());
+            // Through the exit the player comes out at the hall's exit back (still slowing from
+            // the walk), standing on the hall's floor; the camera and the shown room follow.
+            Interact(liveToHall);
             RunFor(0.5f);
-            Assert.Equal(Live(Get<RoomExit>(toHall, "targetExit")).transform.position, LivePlayer.transform.position);
+            Assert.InRange(Vector3.Distance(Live(Get<RoomExit>(toHall, "targetExit")).transform.position, LivePlayer.transform.position), 0f, 0.2f);
+            Assert.Equal(0f, LivePlayer.transform.position.y, 2);
             Assert.True(liveHall.VCam.isActiveAndEnabled);
             Assert.Equal(100, liveHall.VCam.Priority);
             Assert.False(liveKitchen.gameObject.activeSelf);
 
             // The level exit ends the level on the beat after it is used.
-            Interact(liveHall.GetComponentInChildren<LevelExit>().GetComponent<Collider>());
+            Interact(liveHall.GetComponentInChildren<LevelExit>());
             RunUntil(() => casual.Completed, 3f);
             Assert.Empty(Errors);
         }

@@ -15,9 +15,8 @@ namespace MibeNo.Tests
     /// A fight as the game plays it: the host's scene (host/SceneBuilder) with the first level given
     /// a combat segment, its combat groups and spawn points, a new game started from the main menu,
     /// and the level's flow starting the fight; the enemies come from enemy definitions over an enemy
-    /// prefab that carries the parts the enemy code uses. The physics stand-in has no floor and
-    /// finds no one, so the characters stand without gravity and an enemy's dash hits nobody;
-    /// navigation finds no path, so enemies stay where they spawn.
+    /// prefab that carries the parts the enemy code uses. The characters stand on the arena's
+    /// floor, find each other by their layers and walk the straight paths of the flat navigation.
     /// </summary>
     public abstract class FightTest : EngineTest
     {
@@ -39,7 +38,6 @@ namespace MibeNo.Tests
             holder.SetActive(false);
             Prefabs = holder.transform;
             Level = UnityEngine.Object.FindObjectsOfType<DefaultLevel>(true).Single(x => x.name == "Level 1");
-            Set(Get<Player>(Game, "player").GetComponent<CharacterMovementNew>(), "gravityForce", 0f);
         }
 
         // ---- the level ----
@@ -173,7 +171,13 @@ namespace MibeNo.Tests
                 typeof(Stagger), typeof(UniversalSimpleAction), typeof(DespawnDeath), typeof(DeathAction), typeof(HologramDeath), typeof(InstantDash),
                 typeof(EnemyAttackResponder), typeof(EnemyShield), typeof(ActionTimeState), typeof(AdaptiveMovementAction),
                 typeof(CharacterControllerKnockbackable), typeof(FeetParticlesController));
-            Set(go.GetComponent<CharacterMovementNew>(), "gravityForce", 0f);
+            // The body on the enemies' layer, standing from the object's position up; it meets the
+            // ground and its attacks find the player.
+            go.layer = SceneBuilder.EnemiesLayer;
+            go.GetComponent<CapsuleCollider>().center = Vector3.up;
+            Set(go.GetComponent<CharacterMovementNew>(), "groundLayer", SceneBuilder.Mask(SceneBuilder.GroundLayer));
+            Set(go.GetComponent<InstantDash>(), "groundLayer", SceneBuilder.Mask(SceneBuilder.GroundLayer));
+            Set(go.GetComponent<EnemyAI>(), "enemiesLayer", SceneBuilder.Mask(SceneBuilder.EnemiesLayer));
 
             GameObject hit = Child(Child(go.transform, "Light attack", typeof(EnemyLightAttackAction)).transform, "Hit",
                 typeof(AttackHit), typeof(ActionTimeState), typeof(AttackLifeCycleComponents), typeof(EnemyAttackComponents),
@@ -187,13 +191,16 @@ namespace MibeNo.Tests
             Set(detection.GetComponent<ReachableTargetDetection>(), "TargetDetectionCollider", detection.GetComponent<CapsuleCollider>());
             Set(detection.GetComponent<ReachableTargetDetection>(), "UserCollider", go.GetComponent<CapsuleCollider>());
             Set(detection.GetComponent<ReachableTargetDetection>(), "User", go.transform);
+            Set(detection.GetComponent<ReachableTargetDetection>(), "TargetsLayer", SceneBuilder.Mask(SceneBuilder.PlayerLayer));
+            Set(detection.GetComponent<ReachableTargetDetection>(), "GroundLayer", SceneBuilder.Mask(SceneBuilder.GroundLayer));
+            detection.GetComponent<CapsuleCollider>().isTrigger = true;
             var dash = go.GetComponent<InstantDash>();
             Set(dash, "dashParticlesPrefab", Child(Prefabs, "Dash particles"));
             Set(dash, "user", go.transform);
             Set(dash, "spriteModel", modelParent);
             GameObject particles = Child(go.transform, "Particles", typeof(ParticleSystem), typeof(CustomUpdateParticles), typeof(FadeOutParticles));
             particles.GetComponent<ParticleSystemRenderer>().sharedMaterial = new Material((Shader)null);
-            Child(go.transform, "Push away", typeof(SphereCollider), typeof(PushAway), typeof(PushAwayCharacters));
+            Child(go.transform, "Push away", typeof(SphereCollider), typeof(PushAway), typeof(PushAwayCharacters)).GetComponent<SphereCollider>().isTrigger = true;
             GameObject colliders = Child(go.transform, "Colliders", typeof(PhysicsCallbacks));
             Set(go.GetComponent<DeathAction>(), "colliders", colliders);
             Set(go.GetComponent<DespawnDeath>(), "colliders", colliders);

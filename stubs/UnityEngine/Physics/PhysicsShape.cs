@@ -95,7 +95,8 @@ namespace UnityEngine
             return offset.magnitude <= Radius ? position : core + offset.normalized * Radius;
         }
 
-        internal bool Overlaps(PhysicsShape other) => Distance(other, out _, out _) <= 0f;
+        // Shapes that only touch don't overlap.
+        internal bool Overlaps(PhysicsShape other) => Distance(other, out _, out _) < 0f;
 
         // The gap between the surfaces (negative: how deep they overlap), the normal pointing from
         // the other shape to this one, and the other shape's nearest point.
