@@ -262,7 +262,9 @@ namespace MibeNo.Host
             brain.m_DefaultBlend.m_CustomCurve = AnimationCurve.Linear(0, 0, 1, 1);
             brain.m_CustomBlends = Asset<Cinemachine.CinemachineBlenderSettings>("Camera blends");
             brain.m_CustomBlends.m_CustomBlends = new Cinemachine.CinemachineBlenderSettings.CustomBlend[0];
-            go.AddComponent<UnityEngine.Rendering.Volume>().profile.Add<UnityEngine.Rendering.Universal.Vignette>();
+            var volume = go.AddComponent<UnityEngine.Rendering.Volume>();
+            volume.profile.Add<UnityEngine.Rendering.Universal.Vignette>();
+            volume.profile.Add<UnityEngine.Rendering.Universal.ChromaticAberration>();
             go.AddComponent<PostProcessingController>();
             GameObject uiCamera = Root("UICamera");
             uiCamera.tag = "UICamera";
@@ -396,9 +398,7 @@ namespace MibeNo.Host
                 Set(part, "groundLayer", Mask(GroundLayer));
             }
             Set(go.GetComponent<FlowConfigLoader>(), "gameConfig", gameConfig);
-            // The animator data baked from the player's controller: the states timed to the beat.
-            Set(go.GetComponent<AnimatorStatesConfiguration>(), "animatorControllerData",
-                AnimatorData("parry_to_left", "parry_to_right", "stagger_pose_1", "stagger_pose_2", "stagger_pose_3", "stagger_pose_4"));
+            Set(go.GetComponent<AnimatorStatesConfiguration>(), "animatorControllerData", Asset<AnimatorControllerData>("Player animator data"));
             var dependencies = go.GetComponent<PlayerExternalDependencies>();
             Set(dependencies, "rythmContext", rhythmContext);
             Set(dependencies, "timeContext", rhythmContext.TimeContext);
@@ -412,13 +412,15 @@ namespace MibeNo.Host
             Set(targetDetection, "TargetsLayer", Mask(EnemiesLayer));
             Set(targetDetection, "GroundLayer", Mask(GroundLayer));
             detection.GetComponent<CapsuleCollider>().isTrigger = true;
+            detection.GetComponent<CapsuleCollider>().radius = DetectionReach;
 
             // The model placeholders: the combat and casual models the model switch toggles, the
             // body and hair the effects tint, the shadow, and the heavy attack's charge indicators.
             // The models' animator data is baked from their controller: the states timed to the beat
-            // (the QTE's get-ready pose and the light attack's strikes).
+            // (the QTE's get-ready pose, the light attack's strikes, the parry and the stagger).
             var model = go.GetComponent<PlayerModelController>();
-            AnimatorControllerData modelData = AnimatorData("qte_get_ready", "attack_combo_1", "attack_combo_2", "attack_combo_3", "attack_combo_4");
+            AnimatorControllerData modelData = AnimatorData("qte_get_ready", "attack_combo_1", "attack_combo_2", "attack_combo_3", "attack_combo_4",
+                "parry_to_left", "parry_to_right", "stagger_pose_1", "stagger_pose_2", "stagger_pose_3", "stagger_pose_4");
             foreach ((string field, string name) in new[] { ("virtualModel", "Virtual model"), ("casualModel", "Casual model") })
             {
                 var animator = Child(go.transform, name).AddComponent<Animator>();
@@ -433,6 +435,7 @@ namespace MibeNo.Host
             Set(instantDash, "spriteModel", go.transform.Find("Virtual model"));
             Set(go.GetComponent<Dash>(), "dashParticlesPrefab", dashParticles);
             Set(go.GetComponent<Dash>(), "user", go.transform);
+            Set(go.GetComponent<PlayerDash>(), "cameraShakeEvent", Asset<global::Utility.Events.Vector2Event>("Camera dash shake event"));
             GameObject blockParticles = Child(go.transform, "Block particles");
             blockParticles.AddComponent<ParticleSystem>();
             Set(go.GetComponent<ParrySuccess>(), "blockParticles", blockParticles.AddComponent<CustomUpdateParticles>().GetComponent<ParticleSystem>());
@@ -471,6 +474,11 @@ namespace MibeNo.Host
         internal const int GroundLayer = 8, PlayerLayer = 9, EnemiesLayer = 10;
 
         internal static LayerMask Mask(int layer) => 1 << layer;
+
+        /// <summary>
+        /// How far the characters' attacks reach for a target: their target detection's radius.
+        /// </summary>
+        internal const float DetectionReach = 4f;
 
         private void PlayerEffects(PlayerFX fx)
         {
@@ -539,8 +547,8 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The gameplay logic template: the managers of one play session on one object, the
-        /// movement the enemies' director checks paths with, the duel camera, and the prefabs of
+        /// The gameplay logic template: the managers of one play session on one object (with the
+        /// posture break's effects), the movement the enemies' director checks paths with, the duel camera, and the prefabs of
         /// the boss fight (with its QTE) and of the grenade.
         /// </summary>
         private GameplayLogic BuildGameplayLogicTemplate(RythmContext rhythmContext, LevelsManager levelsManager)
@@ -552,7 +560,7 @@ namespace MibeNo.Host
                 typeof(GameplayManager), typeof(CombatManager), typeof(TimeWindowManager), typeof(EnemyExternalDependencies), typeof(EnemySpawner),
                 typeof(DialogueManager), typeof(Unity.AI.Navigation.NavMeshSurface), typeof(ClashManager), typeof(GameplayMusicDirector),
                 typeof(GameplayEventsTracker), typeof(ObjectiveManager), typeof(EnemyAISystems.EnemiesDirector), typeof(FightManager),
-                typeof(OrderedBeatEvents)
+                typeof(OrderedBeatEvents), typeof(PostureBreakEffects)
             })
             {
                 go.AddComponent(part);
@@ -565,6 +573,7 @@ namespace MibeNo.Host
             Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "groundLayer", Mask(GroundLayer));
             Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "enemiesLayer", Mask(EnemiesLayer));
             Set(go.GetComponent<TimeWindowManager>(), "groundLayer", Mask(GroundLayer));
+            Set(go.GetComponent<PostureBreakEffects>(), "postureBreakLowPassMixerGroup", mixer.FindMatchingGroups("Master")[0]);
             Set(go.GetComponent<DialogueManager>(), "dialogueTriggerEvent", Asset<DialogueTriggerEvent>("Dialogue trigger event"));
             Set(go.GetComponent<FightManager>(), "spawnEnemiesEvent", levelsManager.SpawnEnemiesEvent);
             Set(go.GetComponent<OrderedBeatEvents>(), "arenaSpawnEvent", levelsManager.SpawnEnemiesEvent);

@@ -4,7 +4,6 @@ using EnemySequencesSystem;
 using LevelFlow;
 using MibeNo.MovementSystems;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using ValvaZa.DiscoSamurai.BossFights;
 using Xunit;
 
@@ -112,13 +111,9 @@ namespace MibeNo.Tests
             double firstHalfBeat = Closes[^1].TimedEvent.TimeRange.TargetTime + 2 * HalfBeat;
             for (int i = 0; i < strikes.Length; i++)
             {
-                double strikeTime = firstHalfBeat + (10 + 2 * i) * HalfBeat;
-                RunUntil(() => Game.RhythmContext.TimeContext.TimeAtFrameStart + 1f / 60f >= strikeTime);
                 if (strikes[i])
                 {
-                    InputSystem.FeedInput("<Mouse>/leftButton", 1f);
-                    EngineLoop.RunFrame(1f / 60f);
-                    InputSystem.FeedInput("<Mouse>/leftButton", 0f);
+                    PressAt(firstHalfBeat + (10 + 2 * i) * HalfBeat, "<Mouse>/leftButton");
                 }
             }
             RunUntil(() => !qte.InProgress);
@@ -129,6 +124,8 @@ namespace MibeNo.Tests
         {
             var light = Action<LightAttackSequenceActionDefinition>();
             var wait = Action<WaitSequenceActionDefinition>();
+            // The game's god mode keeps the player alive through the boss's attacks.
+            GlobalSettings.GodMode = true;
             PlayBossFight(Phase(Summon(new EnemyDefinition[] { Enemy(wait), Enemy(wait) }, light, wait, wait), light));
             RunBeats(8);
 
@@ -145,11 +142,13 @@ namespace MibeNo.Tests
             Assert.True(Boss.AI.ParticipateInCombat);
 
             // The group brain takes the boss back and prepares it; its actions now come from the
-            // song, which maps an attack to every beat.
-            RunBeats(3);
-            int songAttacks = Closes.Count;
-            RunBeats(5);
-            Assert.All(Closes.Skip(songAttacks), x => Assert.Contains(x.EnemyAttackResults, a => a.Attacker == Boss.gameObject));
+            // song, which maps an attack to every beat. The player dashes on each beat, so the
+            // hits never come in a row to break its posture (which would hold the enemies back).
+            for (int beat = 0; beat < 8; beat++)
+            {
+                PressOnBeat("<Keyboard>/space");
+            }
+            Assert.All(Closes.TakeLast(5), x => Assert.Contains(x.EnemyAttackResults, a => a.Attacker == Boss.gameObject));
             Assert.Empty(Errors);
         }
 

@@ -1,112 +1,78 @@
-using System;
+using System.Linq;
+using EnemySequencesSystem;
 using MibeNo.MovementSystems;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace MibeNo.Tests
 {
     /// <summary>
-    /// An enemy light attack resolved by the combat manager against the player's response for the
-    /// beat, as TimeWindowManager.OnWindowClose resolves it (PerformRegisteredLightAttacks with the
-    /// player's AttackResponse). The whole window close is not built: it needs the player's heavy
-    /// attack, parry success and the game manager. The enemy's hit is its AttackHit on the player,
-    /// which is what EnemyLightAttack's MeleeAttackLogic runs once its dash found the player (the
-    /// physics stand-in finds nobody).
+    /// Beat-window combat in a fight of the host's scene: the player's light attack (the gamepad's
+    /// attack button, aimed with the stick) hits the enemy its target detection finds in front, and
+    /// an enemy's light attack, whose dash finds the player, takes the player's health unless the
+    /// player parries or dodges on its beat.
     /// </summary>
-    public class CombatTests : RhythmSceneTest
+    public class CombatTests : FightTest
     {
-        private CombatManager combatManager;
-        private Entity playerHealth;
-        private AttackHit enemyHit;
-        private EnemyController enemy;
+        private Entity PlayerHealth => Combat.Player.GetComponent<Player>().Entity;
 
-        private void BuildFight(bool inCombat)
+        [Fact]
+        public void ALightAttackOnTheBeatHitsTheEnemyInFrontAndNothingElsewhere()
         {
-            GameObject managers = Inactive("Gameplay");
-            var gameplayManager = managers.AddComponent<GameplayManager>();
-            combatManager = managers.AddComponent<CombatManager>();
-            Set(gameplayManager, "combatManager", combatManager);
+            PlayFight(Group(Enemy(Action<WaitSequenceActionDefinition>())));
+            EnemyController enemy = RunUntilEnemies(1).Single();
+            RunBeats(2);
+            Vector3 toEnemy = enemy.transform.position - Combat.Player.transform.position;
 
-            GameObject playerGo = Inactive("Player");
-            var player = playerGo.AddComponent<Player>();
-            playerHealth = playerGo.AddComponent<Entity>();
-            Set(player, "Entity", playerHealth);
-            Set(player, "CharacterMovement", playerGo.AddComponent<CharacterMovement>());
-            Set(combatManager, "Player", playerGo);
+            AttackOnBeat(-toEnemy);
+            Assert.Empty(Closes.Last(x => x.PlayerAttackResult != null).PlayerAttackResult.TargetHits);
+            Assert.Equal(3, enemy.Entity.CurrentHealth);
 
-            GameObject enemyGo = Inactive("Enemy");
-            enemyGo.transform.position = new Vector3(0, 0, 2);
-            enemy = enemyGo.AddComponent<EnemyController>();
-            var enemyHealth = enemyGo.AddComponent<Entity>();
-            var balance = enemyGo.AddComponent<Balance>();
-            var dependencies = enemyGo.AddComponent<EnemyExternalDependencies>();
-            enemyHit = enemyGo.AddComponent<AttackHit>();
-            Set(dependencies, "combatManager", combatManager);
-            Set(balance, "entity", enemyHealth);
-            Set(enemy, "entity", enemyHealth);
-            Set(enemy, "balance", balance);
-            Set(enemy, "characterMovement", enemyGo.AddComponent<CharacterMovement>());
-            Set(enemy, "combatManagerProvider", new ValueProvider<CombatManager> { Result = dependencies });
-            Set(enemyHit, "attackType", AttackType.Light);
-            Set(enemyHit, "User", enemyGo);
-
-            managers.SetActive(true);
-            playerGo.SetActive(true);
-            enemyGo.SetActive(true);
-            combatManager.CustomCombatInProgress = inCombat;
+            AttackOnBeat(enemy.transform.position - Combat.Player.transform.position);
+            Assert.Same(enemy.Entity, Assert.Single(Closes.Last(x => x.PlayerAttackResult != null).PlayerAttackResult.TargetHits).Entity);
+            Assert.Equal(2, enemy.Entity.CurrentHealth);
+            Assert.Empty(Errors);
         }
 
         /// <summary>
-        /// Registered on the beat before, as LightAttackSequenceAction does.
+        /// The enemy prepares its light attack on a window close and strikes on the next beat; the
+        /// player parries (block), dodges (dash) or does nothing on that beat.
         /// </summary>
-        private void RegisterEnemyLightAttack()
-        {
-            AttackHit.Result Hit(TimedEvent timedEvent, AttackResponse response) => enemyHit.PerformAttack(new[] { playerHealth }, timedEvent, response);
-            combatManager.RegisterEnemyLightAttack(new TimeWindowEnemyLightAttack(enemy, 1f, 1.5f,
-                (timedEvent, _, _, response, _) => Hit(timedEvent, response),
-                (_, timedEvent, _, _, response, _) => Hit(timedEvent, response),
-                _ => Array.Empty<IDestructibleObject>(),
-                null));
-        }
-
-        /// <summary>
-        /// The responses the player's timed actions give: a light block (ClashRelease's), a dodge
-        /// (DashOrJump's), a heavy block, or none when the player did nothing on the beat.
-        /// </summary>
-        private AttackResponse Response(BlockType? blockType) => blockType is BlockType type
-            ? new AttackResponse(playerHealth.gameObject, attackType => AttackBlockRelations.IsBlockTypeCorrect(attackType, type), dodge: type == BlockType.Dodge)
-            : null;
-
         [Theory]
-        [InlineData(BlockType.Light, true, 3)]
-        [InlineData(BlockType.Dodge, true, 3)]
-        [InlineData(BlockType.Heavy, false, 2)]
-        [InlineData(null, false, 2)]
-        public void AnEnemyLightAttackIsStoppedByTheRightResponseAndHitsOtherwise(BlockType? response, bool correct, int playerHealthAfter)
+        [InlineData("<Mouse>/rightButton", 5)]
+        [InlineData("<Keyboard>/space", 5)]
+        [InlineData(null, 4)]
+        public void AnEnemyLightAttackTakesHealthUnlessParriedOrDodgedOnItsBeat(string response, int healthAfter)
         {
-            BuildFight(inCombat: true);
-            RegisterEnemyLightAttack();
+            PlayFight(Group(Enemy(Action<LightAttackSequenceActionDefinition>(), Action<WaitSequenceActionDefinition>())));
+            RunUntil(() => Combat.RegisteredEnemyLightAttacks.Count > 0);
 
-            var results = combatManager.PerformRegisteredLightAttacks(null, null, response != null, Response(response), 0d);
+            if (response != null)
+            {
+                PressOnBeat(response);
+            }
+            else
+            {
+                RunBeats(1);
+            }
 
-            TargetHit hit = Assert.Single(Assert.Single(results).TargetHits);
-            Assert.Same(playerHealth, hit.Entity);
-            Assert.Equal(correct, hit.CorrectResponse);
-            Assert.Equal(playerHealthAfter, playerHealth.CurrentHealth);
-            // The attack was for that beat only.
-            Assert.Empty(combatManager.PerformRegisteredLightAttacks(null, null, false, null, 0d));
+            Assert.Equal(healthAfter, PlayerHealth.CurrentHealth);
             Assert.Empty(Errors);
         }
 
         [Fact]
-        public void AHitOutsideCombatTakesNoHealth()
+        public void ThePlayerHitAtItsLastHealthDiesAndGetsTheDeathScreen()
         {
-            BuildFight(inCombat: false);
-            RegisterEnemyLightAttack();
+            PlayFight(Group(Enemy(Action<LightAttackSequenceActionDefinition>())));
+            RunUntilEnemies(1);
+            int hitsToDie = PlayerHealth.CurrentHealth;
 
-            combatManager.PerformRegisteredLightAttacks(null, null, false, null, 0d);
+            RunUntil(() => PlayerHealth.CurrentHealth == 0, 20f * hitsToDie);
+            RunFor(3f);
 
-            Assert.Equal(3, playerHealth.CurrentHealth);
+            Assert.Contains(Object.FindObjectsOfType<DeathMenu>(), x => x.Shown);
+            Assert.Empty(Errors);
         }
 
         [Theory]

@@ -7,6 +7,7 @@ using LevelFlow;
 using MibeNo.Host;
 using MibeNo.MovementSystems;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace MibeNo.Tests
@@ -38,6 +39,12 @@ namespace MibeNo.Tests
             holder.SetActive(false);
             Prefabs = holder.transform;
             Level = UnityEngine.Object.FindObjectsOfType<DefaultLevel>(true).Single(x => x.name == "Level 1");
+        }
+
+        public override void Dispose()
+        {
+            GlobalSettings.GodMode = false;
+            base.Dispose();
         }
 
         // ---- the level ----
@@ -95,6 +102,27 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
+        /// Presses a control for the frame that starts at the given time of the song.
+        /// </summary>
+        protected void PressAt(double time, string control)
+        {
+            RunUntil(() => Game.RhythmContext.TimeContext.TimeAtFrameStart + 1f / 60f >= time);
+            InputSystem.FeedInput(control, 1f);
+            EngineLoop.RunFrame(1f / 60f);
+            InputSystem.FeedInput(control, 0f);
+        }
+
+        /// <summary>
+        /// Presses a control on the next beat and plays until that beat's window has closed.
+        /// </summary>
+        protected void PressOnBeat(string control)
+        {
+            TimedEvent beat = Game.RhythmContext.TimedEventsQueue.NextEvent;
+            PressAt(beat.TimeRange.TargetTime, control);
+            RunUntil(() => Closes.Any(x => x.TimedEvent == beat), 2f);
+        }
+
+        /// <summary>
         /// Plays on until the given number of beat windows more have closed.
         /// </summary>
         protected void RunBeats(int beats)
@@ -122,9 +150,30 @@ namespace MibeNo.Tests
             Get<MusicMode>(Get<object>(Get<object>(Game.RhythmContext.MusicController.SegmentedSongPlayer, "currentPlayer"), "mainTrackPlayer"), "musicMode");
 
         /// <summary>
-        /// The player's hits, as a hit with that damage deals them.
+        /// The player's light attack on the next beat (the gamepad's attack button), the stick aimed
+        /// along a direction on the ground (the stick is turned 45 degrees to the camera).
         /// </summary>
-        protected static void Hit(EnemyController enemy, int damage) => enemy.Entity.DealDamage(damage);
+        protected void AttackOnBeat(Vector3 direction)
+        {
+            Vector2 flat = new Vector2(direction.x, direction.z).normalized;
+            InputSystem.FeedInput("<Gamepad>/leftStick", (Vector2)(Quaternion.Euler(0, 0, 45) * flat));
+            PressOnBeat("<Gamepad>/buttonWest");
+            InputSystem.FeedInput("<Gamepad>/leftStick", Vector2.zero);
+        }
+
+        /// <summary>
+        /// The player strikes the enemy with light attacks on the beats until it has lost that much
+        /// health.
+        /// </summary>
+        protected void Hit(EnemyController enemy, int damage)
+        {
+            int health = enemy.Entity.CurrentHealth - damage;
+            for (int strikes = 0; enemy.Entity.CurrentHealth > health; strikes++)
+            {
+                Assert.True(strikes < 2 * damage + 4, "The player's attacks did not get the enemy.");
+                AttackOnBeat(enemy.transform.position - Combat.Player.transform.position);
+            }
+        }
 
         // ---- enemies ----
 
@@ -194,6 +243,7 @@ namespace MibeNo.Tests
             Set(detection.GetComponent<ReachableTargetDetection>(), "TargetsLayer", SceneBuilder.Mask(SceneBuilder.PlayerLayer));
             Set(detection.GetComponent<ReachableTargetDetection>(), "GroundLayer", SceneBuilder.Mask(SceneBuilder.GroundLayer));
             detection.GetComponent<CapsuleCollider>().isTrigger = true;
+            detection.GetComponent<CapsuleCollider>().radius = SceneBuilder.DetectionReach;
             var dash = go.GetComponent<InstantDash>();
             Set(dash, "dashParticlesPrefab", Child(Prefabs, "Dash particles"));
             Set(dash, "user", go.transform);
@@ -319,9 +369,8 @@ namespace MibeNo.Tests
             {
                 Hit(enemy, 3);
             }
-            RunBeats(4);
+            RunUntil(() => Level.Completed, 2f);
             Assert.False(Combat.CombatInProgress);
-            Assert.True(Level.Completed);
             Assert.Empty(Errors);
         }
 
@@ -414,6 +463,8 @@ namespace MibeNo.Tests
             var light = Action<LightAttackSequenceActionDefinition>();
             RegularEnemyDefinition joining = Enemy(light);
             Set(joining, "allowAttacksWhenOthersFight", true);
+            // The game's god mode keeps the player alive through the attacks.
+            GlobalSettings.GodMode = true;
             PlayFight(Group(Enemy(light), Enemy(light), joining));
             IReadOnlyList<EnemyController> enemies = RunUntilEnemies(3);
             RunBeats(30);
