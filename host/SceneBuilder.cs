@@ -580,7 +580,7 @@ namespace MibeNo.Host
             Set(go.GetComponent<OrderedBeatEvents>(), "levelTransitionEvent", Asset<global::Utility.Events.VoidEvent>("Level transition event"));
             GameObject obstruction = Child(go.transform, "Obstruction detection");
             obstruction.AddComponent<Rigidbody>();
-            obstruction.AddComponent<CapsuleCollider>();
+            obstruction.AddComponent<CapsuleCollider>().center = Vector3.up;
             Set(obstruction.AddComponent<MibeNo.MovementSystems.CharacterMovementNew>(), "groundLayer", Mask(GroundLayer));
             var duel = Child(go.transform, "Duel camera").AddComponent<DuelCamera>();
             Child(duel.transform, "Virtual camera").AddComponent<Cinemachine.CinemachineVirtualCamera>();

@@ -141,14 +141,10 @@ namespace MibeNo.Tests
             Assert.False(Boss.CombatToolkit.Barrier.Active);
             Assert.True(Boss.AI.ParticipateInCombat);
 
-            // The group brain takes the boss back and prepares it; its actions now come from the
-            // song, which maps an attack to every beat. The player dashes on each beat, so the
-            // hits never come in a row to break its posture (which would hold the enemies back).
-            for (int beat = 0; beat < 8; beat++)
-            {
-                PressOnBeat("<Keyboard>/space");
-            }
-            Assert.All(Closes.TakeLast(5), x => Assert.Contains(x.EnemyAttackResults, a => a.Attacker == Boss.gameObject));
+            // The group brain takes the boss back; its actions now come from the song, which maps
+            // an attack to every beat, so it strikes on beats in a row.
+            bool Struck(TimeWindowManager.WindowResult close) => close.EnemyAttackResults.Any(a => a.Attacker == Boss.gameObject);
+            RunUntil(() => Struck(Closes[^1]) && Struck(Closes[^2]), 8f);
             Assert.Empty(Errors);
         }
 

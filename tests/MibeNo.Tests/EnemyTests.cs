@@ -227,6 +227,7 @@ namespace MibeNo.Tests
             Set(go.GetComponent<CharacterMovementNew>(), "groundLayer", SceneBuilder.Mask(SceneBuilder.GroundLayer));
             Set(go.GetComponent<InstantDash>(), "groundLayer", SceneBuilder.Mask(SceneBuilder.GroundLayer));
             Set(go.GetComponent<EnemyAI>(), "enemiesLayer", SceneBuilder.Mask(SceneBuilder.EnemiesLayer));
+            Set(go.GetComponent<MovementController>(), "moveSpeed", 4f);
 
             GameObject hit = Child(Child(go.transform, "Light attack", typeof(EnemyLightAttackAction)).transform, "Hit",
                 typeof(AttackHit), typeof(ActionTimeState), typeof(AttackLifeCycleComponents), typeof(EnemyAttackComponents),
@@ -477,20 +478,35 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
-        /// Navigation finds no path here, so the enemies stay where they spawned.
+        /// The enemy walks the straight path of the flat navigation to its place beside the player;
+        /// only near the player is it picked to attack, and its attack's dash finds the player.
         /// </summary>
+        [Fact]
+        public void AnEnemyPlacedAwayWalksToThePlayerAndAttacks()
+        {
+            PlayFight(new[] { Group(Enemy(Action<LightAttackSequenceActionDefinition>())) }, new[] { new Vector3(0, 0, 12) });
+            EnemyController enemy = RunUntilEnemies(1).Single();
+            Entity player = Combat.Player.GetComponent<Player>().Entity;
+            int health = player.CurrentHealth;
+
+            RunUntil(() => player.CurrentHealth < health, 10f);
+
+            Assert.InRange(Vector3.Distance(enemy.transform.position, Combat.Player.transform.position), 0f, 2f);
+            Assert.Single(AttackBeats(enemy));
+            Assert.Empty(Errors);
+        }
+
         [Theory]
-        [InlineData(4f, true, true)]
-        [InlineData(5f, true, false)]
-        [InlineData(4f, false, false)]
-        public void OnlyAnEnemyNearThePlayerWithAnAttackInItsSequenceIsPicked(float distance, bool attackInSequence, bool attacks)
+        [InlineData(true)]
+        [InlineData(false)]
+        public void OnlyAnEnemyWithAnAttackInItsSequenceIsPicked(bool attackInSequence)
         {
             PlayFight(new[] { Group(attackInSequence ? Enemy(Action<LightAttackSequenceActionDefinition>()) : Enemy(new EnemyActionDefinition[] { null })) },
-                new[] { new Vector3(0, 0, distance) });
+                new[] { new Vector3(0, 0, 4) });
             EnemyController enemy = RunUntilEnemies(1).Single();
             RunBeats(8);
 
-            Assert.Equal(attacks, AttackBeats(enemy).Count > 0);
+            Assert.Equal(attackInSequence, AttackBeats(enemy).Count > 0);
             Assert.Empty(Errors);
         }
 
