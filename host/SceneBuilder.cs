@@ -409,7 +409,7 @@ namespace MibeNo.Host
             Set(targetDetection, "TargetDetectionCollider", detection.AddComponent<CapsuleCollider>());
             Set(targetDetection, "UserCollider", go.GetComponent<CapsuleCollider>());
             Set(targetDetection, "User", go.transform);
-            Set(targetDetection, "TargetsLayer", Mask(EnemiesLayer));
+            Set(targetDetection, "TargetsLayer", Mask(EnemiesLayer, InteractiveEnvironmentLayer));
             Set(targetDetection, "GroundLayer", Mask(GroundLayer));
             detection.GetComponent<CapsuleCollider>().isTrigger = true;
             detection.GetComponent<CapsuleCollider>().radius = DetectionReach;
@@ -453,7 +453,9 @@ namespace MibeNo.Host
             Set(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", Containers(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", lightAttack));
             PlayerAttack<PlayerHeavyAttackHit>(go, "Heavy attack");
             PlayerAttack<PlayerKickAttack>(go, "Kick");
-            PlayerAttack<PlayerShootAttack>(go, "Shoot");
+            var shoot = PlayerAttack<PlayerShootAttack>(go, "Shoot");
+            Set(shoot, "groundLayer", Mask(GroundLayer));
+            Set(shoot, "attackLayer", Mask(EnemiesLayer, InteractiveEnvironmentLayer));
 
             Parts(go);
             var actions = go.GetComponent<CharacterActions>();
@@ -469,11 +471,12 @@ namespace MibeNo.Host
         /// </summary>
         /// <summary>
         /// The scene's physics layers (the project's layer settings are not part of this source):
-        /// the levels' ground, the player and the enemies.
+        /// the levels' ground, the player, the enemies and the interactive environment (what the
+        /// player's attacks and shots can strike besides enemies, as explosives).
         /// </summary>
-        internal const int GroundLayer = 8, PlayerLayer = 9, EnemiesLayer = 10;
+        internal const int GroundLayer = 8, PlayerLayer = 9, EnemiesLayer = 10, InteractiveEnvironmentLayer = 11;
 
-        internal static LayerMask Mask(int layer) => 1 << layer;
+        internal static LayerMask Mask(params int[] layers) => layers.Aggregate(0, (mask, layer) => mask | 1 << layer);
 
         /// <summary>
         /// How far the characters' attacks reach for a target: their target detection's radius.

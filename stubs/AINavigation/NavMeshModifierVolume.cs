@@ -1,5 +1,6 @@
 // Stand-in for Unity.AI.Navigation.NavMeshModifierVolume (AI Navigation package): a box that marks
-// a navmesh area at bake time; it holds its box and area.
+// a navmesh area at bake time; it holds its box and area, which the flat floor of the navigation
+// stand-in (UnityEngine.AI.NavMesh) leaves out.
 using UnityEngine;
 
 namespace Unity.AI.Navigation

@@ -1,5 +1,6 @@
 // Stand-in for Unity.AI.Navigation.NavMeshSurface (AI Navigation package): keeps its bake settings
-// and navmesh data; building and updating are accepted and bake nothing.
+// and navmesh data; building and updating are accepted and bake nothing, as the navigation
+// stand-in (UnityEngine.AI.NavMesh) is one flat floor everywhere.
 using UnityEngine;
 using UnityEngine.AI;
 

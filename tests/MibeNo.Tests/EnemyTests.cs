@@ -163,11 +163,11 @@ namespace MibeNo.Tests
 
         /// <summary>
         /// The player strikes the enemy with light attacks on the beats until it has lost that much
-        /// health.
+        /// health (strikes at it may hit another enemy in front).
         /// </summary>
         protected void Hit(EnemyController enemy, int damage)
         {
-            int health = enemy.Entity.CurrentHealth - damage;
+            int health = Mathf.Max(0, enemy.Entity.CurrentHealth - damage);
             for (int strikes = 0; enemy.Entity.CurrentHealth > health; strikes++)
             {
                 Assert.True(strikes < 2 * damage + 4, "The player's attacks did not get the enemy.");
@@ -217,7 +217,7 @@ namespace MibeNo.Tests
                 typeof(Entity), typeof(Balance), typeof(EnemyExternalDependencies), typeof(EnemyController), typeof(EnemyEntityBehaviour),
                 typeof(EnemySequenceController), typeof(EnemyConfigLoader), typeof(EnemyAI), typeof(EnemyUI), typeof(EnemyFX), typeof(Stun),
                 typeof(MibeNo.CharacterActionsSystem.CharacterActions), typeof(CharacterActionsContext), typeof(CombatToolkit), typeof(Vulnerability),
-                typeof(Stagger), typeof(UniversalSimpleAction), typeof(DespawnDeath), typeof(DeathAction), typeof(HologramDeath), typeof(InstantDash),
+                typeof(Stagger), typeof(UniversalSimpleAction), typeof(DespawnDeath), typeof(DeathAction), typeof(RanOverBehaviour), typeof(HologramDeath), typeof(InstantDash),
                 typeof(EnemyAttackResponder), typeof(EnemyShield), typeof(ActionTimeState), typeof(AdaptiveMovementAction),
                 typeof(CharacterControllerKnockbackable), typeof(FeetParticlesController));
             // The body on the enemies' layer, standing from the object's position up; it meets the

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.AI.NavMeshObstacle (Unity engine): holds its shape and carving
-// settings; there is no navmesh to carve.
+// settings; the flat floor of the navigation stand-in (see NavMesh) is not carved.
 namespace UnityEngine.AI
 {
     public sealed class NavMeshObstacle : Behaviour
