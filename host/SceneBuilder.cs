@@ -361,9 +361,10 @@ namespace MibeNo.Host
         /// <summary>
         /// The player character template, hidden in the scene and tagged as the player that trigger
         /// areas look for; gameplay spawns a copy of it. It carries the parts the game's player is
-        /// made of: health, flow, movement, the actions with their beat-timed wrappers, the attacks
-        /// (each on an object of its own), the effects and the model switch, with blank models and
-        /// effects for the art.
+        /// made of: health with its damage and death reactions, flow with its config loader,
+        /// movement, the actions with their beat-timed wrappers (the stagger, the parry, the dashes),
+        /// the attacks (each on an object of its own), the effects and the model switch, with blank
+        /// models and effects for the art.
         /// </summary>
         private Player BuildPlayer(RythmContext rhythmContext)
         {
