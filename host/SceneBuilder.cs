@@ -309,7 +309,9 @@ namespace MibeNo.Host
             brain.m_DefaultBlend.m_CustomCurve = AnimationCurve.Linear(0, 0, 1, 1);
             brain.m_CustomBlends = Asset<Cinemachine.CinemachineBlenderSettings>("Camera blends");
             brain.m_CustomBlends.m_CustomBlends = new Cinemachine.CinemachineBlenderSettings.CustomBlend[0];
-            go.AddComponent<UnityEngine.Rendering.Volume>().profile.Add<UnityEngine.Rendering.Universal.Vignette>();
+            var volume = go.AddComponent<UnityEngine.Rendering.Volume>();
+            volume.profile.Add<UnityEngine.Rendering.Universal.Vignette>();
+            volume.profile.Add<UnityEngine.Rendering.Universal.ChromaticAberration>();
             go.AddComponent<PostProcessingController>();
             var cameraController = go.AddComponent<MainCameraController>();
             GameObject uiCamera = Root("UICamera");
@@ -432,8 +434,8 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The smallest default level: an arena with its camera, camera focus and player spawn
-        /// point, a level config with no combat groups, and a level flow of one level event whose
+        /// The smallest default level: an arena with its floor, camera, camera focus and player
+        /// spawn point, a level config with no combat groups, and a level flow of one level event whose
         /// action ends the level. The level object is the inactive template that each play of the
         /// level copies.
         /// </summary>
@@ -450,7 +452,13 @@ namespace MibeNo.Host
             ((LevelFlow.LevelFlowTimeline)Get(level, "timeline")).AddSegment(levelEnd);
 
             GameObject arenaObject = Child(go.transform, "Arena");
-            arenaObject.AddComponent<Rigidbody>();
+            arenaObject.AddComponent<Rigidbody>().isKinematic = true;
+            // The arena's floor, its top at the arena's height.
+            GameObject floor = Child(arenaObject.transform, "Floor");
+            floor.layer = GroundLayer;
+            var floorCollider = floor.AddComponent<BoxCollider>();
+            floorCollider.center = Vector3.down * 0.5f;
+            floorCollider.size = new Vector3(40f, 1f, 40f);
             var arena = arenaObject.AddComponent<Arena>();
             var spawner = arenaObject.AddComponent<EnemiesGroupsSpawner>();
             Set(spawner, "spawnPointsParent", Child(arenaObject.transform, "Spawn points").transform);
@@ -465,9 +473,10 @@ namespace MibeNo.Host
         /// <summary>
         /// The player character template, hidden in the scene and tagged as the player that trigger
         /// areas look for; gameplay spawns a copy of it. It carries the parts the game's player is
-        /// made of: health, flow, movement, the actions with their beat-timed wrappers, the attacks
-        /// (each on an object of its own), the effects and the model switch, with blank models and
-        /// effects for the art.
+        /// made of: health with its damage and death reactions, flow with its config loader,
+        /// movement, the actions with their beat-timed wrappers (the stagger, the parry, the dashes),
+        /// the attacks (each on an object of its own), the effects and the model switch, with blank
+        /// models and effects for the art.
         /// </summary>
         private Player BuildPlayer(RythmContext rhythmContext, Transform parent = null)
         {
@@ -487,12 +496,21 @@ namespace MibeNo.Host
                 typeof(SweepParryAction), typeof(LightAttackComboAttack), typeof(LightAttackComboAttackAction), typeof(PlayerHeavyAttack),
                 typeof(ChanneledAttackAction), typeof(KickPowerAttackAction), typeof(ShootPowerAttackAction), typeof(ThrowAction),
                 typeof(PowerAttackAction), typeof(ClashAction), typeof(GrabClashAction), typeof(QteGetReadyAction), typeof(PostureBreakAction),
-                typeof(PlayerDeathAction)
+                typeof(PlayerDeathAction), typeof(PlayerEntityBehaviour), typeof(Stagger), typeof(FlowConfigLoader)
             })
             {
                 go.AddComponent(part);
             }
 
+            // The body stands on the ground from the object's position up, on the player's layer;
+            // its movement, dashes and target detection meet the ground and find the enemies.
+            go.layer = PlayerLayer;
+            go.GetComponent<CapsuleCollider>().center = Vector3.up;
+            foreach (Component part in new Component[] { go.GetComponent<MibeNo.MovementSystems.CharacterMovementNew>(), go.GetComponent<InstantDash>(), go.GetComponent<Dash>() })
+            {
+                Set(part, "groundLayer", Mask(GroundLayer));
+            }
+            Set(go.GetComponent<FlowConfigLoader>(), "gameConfig", gameConfig);
             Set(go.GetComponent<AnimatorStatesConfiguration>(), "animatorControllerData", Asset<AnimatorControllerData>("Player animator data"));
             var dependencies = go.GetComponent<PlayerExternalDependencies>();
             Set(dependencies, "rythmContext", rhythmContext);
@@ -504,23 +522,38 @@ namespace MibeNo.Host
             Set(targetDetection, "TargetDetectionCollider", detection.AddComponent<CapsuleCollider>());
             Set(targetDetection, "UserCollider", go.GetComponent<CapsuleCollider>());
             Set(targetDetection, "User", go.transform);
+            Set(targetDetection, "TargetsLayer", Mask(EnemiesLayer, InteractiveEnvironmentLayer));
+            Set(targetDetection, "GroundLayer", Mask(GroundLayer));
+            detection.GetComponent<CapsuleCollider>().isTrigger = true;
+            detection.GetComponent<CapsuleCollider>().radius = DetectionReach;
 
             // The model placeholders: the combat and casual models the model switch toggles, the
             // body and hair the effects tint, the shadow, and the heavy attack's charge indicators.
             // The models' animator data is baked from their controller: the states timed to the beat
-            // (the QTE's get-ready pose and the light attack's strikes).
+            // (the QTE's get-ready pose, the light attack's strikes, the parry and the stagger).
             var model = go.GetComponent<PlayerModelController>();
-            AnimatorControllerData modelData = AnimatorData("qte_get_ready", "attack_combo_1", "attack_combo_2", "attack_combo_3", "attack_combo_4");
+            AnimatorControllerData modelData = AnimatorData("qte_get_ready", "attack_combo_1", "attack_combo_2", "attack_combo_3", "attack_combo_4",
+                "parry_to_left", "parry_to_right", "stagger_pose_1", "stagger_pose_2", "stagger_pose_3", "stagger_pose_4");
             foreach ((string field, string name) in new[] { ("virtualModel", "Virtual model"), ("casualModel", "Casual model") })
             {
                 var animator = Child(go.transform, name).AddComponent<Animator>();
                 Set(animator.gameObject.AddComponent<AnimatorStatesConfiguration>(), "animatorControllerData", modelData);
                 Set(model, field, animator);
             }
-            var dash = go.GetComponent<InstantDash>();
-            Set(dash, "dashParticlesPrefab", Child(prefabs, "Dash particles"));
-            Set(dash, "user", go.transform);
-            Set(dash, "spriteModel", go.transform.Find("Virtual model"));
+            var instantDash = go.GetComponent<InstantDash>();
+            GameObject dashParticles = Child(prefabs, "Dash particles");
+            dashParticles.AddComponent<ParticleSystem>();
+            Set(instantDash, "dashParticlesPrefab", dashParticles);
+            Set(instantDash, "user", go.transform);
+            Set(instantDash, "spriteModel", go.transform.Find("Virtual model"));
+            Set(go.GetComponent<Dash>(), "dashParticlesPrefab", dashParticles);
+            Set(go.GetComponent<Dash>(), "user", go.transform);
+            Set(go.GetComponent<PlayerDash>(), "cameraShakeEvent", Asset<global::Utility.Events.Vector2Event>("Camera dash shake event"));
+            GameObject blockParticles = Child(go.transform, "Block particles");
+            blockParticles.AddComponent<ParticleSystem>();
+            Set(go.GetComponent<ParrySuccess>(), "blockParticles", blockParticles.AddComponent<CustomUpdateParticles>().GetComponent<ParticleSystem>());
+            Set(go.GetComponent<ParrySuccess>(), "cameraBlockShakeEvent", Asset<global::Utility.Events.Vector2Event>("Camera block shake event"));
+            Set(go.GetComponent<PlayerEntityBehaviour>(), "bloodParticles", Child(go.transform, "Blood particles").AddComponent<ParticleSystem>());
             PlayerEffects(go.GetComponent<PlayerFX>());
             var heavyAttack = go.GetComponent<PlayerHeavyAttack>();
             Set(heavyAttack, "chargeParticles", Child(go.transform, "Charge particles").AddComponent<ParticleSystem>());
@@ -533,7 +566,9 @@ namespace MibeNo.Host
             Set(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", Containers(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", lightAttack));
             PlayerAttack<PlayerHeavyAttackHit>(go, "Heavy attack");
             PlayerAttack<PlayerKickAttack>(go, "Kick");
-            PlayerAttack<PlayerShootAttack>(go, "Shoot");
+            var shoot = PlayerAttack<PlayerShootAttack>(go, "Shoot");
+            Set(shoot, "groundLayer", Mask(GroundLayer));
+            Set(shoot, "attackLayer", Mask(EnemiesLayer, InteractiveEnvironmentLayer));
 
             Parts(go);
             var actions = go.GetComponent<CharacterActions>();
@@ -547,6 +582,20 @@ namespace MibeNo.Host
         /// and beat indicators on the ground, the spawn, despawn and miss particles, the sword's
         /// glint and the slash.
         /// </summary>
+        /// <summary>
+        /// The scene's physics layers (the project's layer settings are not part of this source):
+        /// the levels' ground, the player, the enemies and the interactive environment (what the
+        /// player's attacks and shots can strike besides enemies, as explosives).
+        /// </summary>
+        internal const int GroundLayer = 8, PlayerLayer = 9, EnemiesLayer = 10, InteractiveEnvironmentLayer = 11;
+
+        internal static LayerMask Mask(params int[] layers) => layers.Aggregate(0, (mask, layer) => mask | 1 << layer);
+
+        /// <summary>
+        /// How far the characters' attacks reach for a target: their target detection's radius.
+        /// </summary>
+        internal const float DetectionReach = 4f;
+
         private void PlayerEffects(PlayerFX fx)
         {
             Transform player = fx.transform;
@@ -614,8 +663,8 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The gameplay logic template: the managers of one play session on one object, the
-        /// movement the enemies' director checks paths with, the duel camera, and the prefabs of
+        /// The gameplay logic template: the managers of one play session on one object (with the
+        /// posture break's effects), the movement the enemies' director checks paths with, the duel camera, and the prefabs of
         /// the boss fight (with its QTE) and of the grenade.
         /// </summary>
         private GameplayLogic BuildGameplayLogicTemplate(RythmContext rhythmContext, LevelsManager levelsManager)
@@ -627,7 +676,7 @@ namespace MibeNo.Host
                 typeof(GameplayManager), typeof(CombatManager), typeof(TimeWindowManager), typeof(EnemyExternalDependencies), typeof(EnemySpawner),
                 typeof(DialogueManager), typeof(Unity.AI.Navigation.NavMeshSurface), typeof(ClashManager), typeof(GameplayMusicDirector),
                 typeof(GameplayEventsTracker), typeof(ObjectiveManager), typeof(EnemyAISystems.EnemiesDirector), typeof(FightManager),
-                typeof(OrderedBeatEvents)
+                typeof(OrderedBeatEvents), typeof(PostureBreakEffects)
             })
             {
                 go.AddComponent(part);
@@ -637,14 +686,18 @@ namespace MibeNo.Host
             Set(go.GetComponent<EnemyExternalDependencies>(), "timeContext", rhythmContext.TimeContext);
             Set(go.GetComponent<TimeWindowManager>(), "gameConfig", gameConfig);
             Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "gameConfig", gameConfig);
+            Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "groundLayer", Mask(GroundLayer));
+            Set(go.GetComponent<EnemyAISystems.EnemiesDirector>(), "enemiesLayer", Mask(EnemiesLayer));
+            Set(go.GetComponent<TimeWindowManager>(), "groundLayer", Mask(GroundLayer));
+            Set(go.GetComponent<PostureBreakEffects>(), "postureBreakLowPassMixerGroup", mixer.FindMatchingGroups("Master")[0]);
             Set(go.GetComponent<DialogueManager>(), "dialogueTriggerEvent", Asset<DialogueTriggerEvent>("Dialogue trigger event"));
             Set(go.GetComponent<FightManager>(), "spawnEnemiesEvent", levelsManager.SpawnEnemiesEvent);
             Set(go.GetComponent<OrderedBeatEvents>(), "arenaSpawnEvent", levelsManager.SpawnEnemiesEvent);
             Set(go.GetComponent<OrderedBeatEvents>(), "levelTransitionEvent", Asset<global::Utility.Events.VoidEvent>("Level transition event"));
             GameObject obstruction = Child(go.transform, "Obstruction detection");
             obstruction.AddComponent<Rigidbody>();
-            obstruction.AddComponent<CapsuleCollider>();
-            obstruction.AddComponent<MibeNo.MovementSystems.CharacterMovementNew>();
+            obstruction.AddComponent<CapsuleCollider>().center = Vector3.up;
+            Set(obstruction.AddComponent<MibeNo.MovementSystems.CharacterMovementNew>(), "groundLayer", Mask(GroundLayer));
             var duel = Child(go.transform, "Duel camera").AddComponent<DuelCamera>();
             Child(duel.transform, "Virtual camera").AddComponent<Cinemachine.CinemachineVirtualCamera>();
             Set(duel, "vCamFollowTarget", Child(duel.transform, "Follow target").transform);

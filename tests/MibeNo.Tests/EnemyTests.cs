@@ -7,6 +7,7 @@ using LevelFlow;
 using MibeNo.Host;
 using MibeNo.MovementSystems;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace MibeNo.Tests
@@ -15,9 +16,8 @@ namespace MibeNo.Tests
     /// A fight as the game plays it: the host's scene (host/SceneBuilder) with the first level given
     /// a combat segment, its combat groups and spawn points, a new game started from the main menu,
     /// and the level's flow starting the fight; the enemies come from enemy definitions over an enemy
-    /// prefab that carries the parts the enemy code uses. The physics stand-in has no floor and
-    /// finds no one, so the characters stand without gravity and an enemy's dash hits nobody;
-    /// navigation finds no path, so enemies stay where they spawn.
+    /// prefab that carries the parts the enemy code uses. The characters stand on the arena's
+    /// floor, find each other by their layers and walk the straight paths of the flat navigation.
     /// </summary>
     public abstract class FightTest : EngineTest
     {
@@ -39,7 +39,12 @@ namespace MibeNo.Tests
             holder.SetActive(false);
             Prefabs = holder.transform;
             Level = UnityEngine.Object.FindObjectsOfType<DefaultLevel>(true).Single(x => x.name == "Level 1");
-            Set(Get<Player>(Game, "player").GetComponent<CharacterMovementNew>(), "gravityForce", 0f);
+        }
+
+        public override void Dispose()
+        {
+            GlobalSettings.GodMode = false;
+            base.Dispose();
         }
 
         // ---- the level ----
@@ -80,6 +85,27 @@ namespace MibeNo.Tests
         protected void PlayFight(params LevelConfig.EnemiesGroup[] groups) => PlayFight(groups, null);
 
         /// <summary>
+        /// Presses a control for the frame that starts at the given time of the song.
+        /// </summary>
+        protected void PressAt(double time, string control)
+        {
+            RunUntil(() => Game.RhythmContext.TimeContext.TimeAtFrameStart + 1f / 60f >= time);
+            InputSystem.FeedInput(control, 1f);
+            EngineLoop.RunFrame(1f / 60f);
+            InputSystem.FeedInput(control, 0f);
+        }
+
+        /// <summary>
+        /// Presses a control on the next beat and plays until that beat's window has closed.
+        /// </summary>
+        protected void PressOnBeat(string control)
+        {
+            TimedEvent beat = Game.RhythmContext.TimedEventsQueue.NextEvent;
+            PressAt(beat.TimeRange.TargetTime, control);
+            RunUntil(() => Closes.Any(x => x.TimedEvent == beat), 2f);
+        }
+
+        /// <summary>
         /// Plays on until the given number of beat windows more have closed.
         /// </summary>
         protected void RunBeats(int beats)
@@ -107,9 +133,30 @@ namespace MibeNo.Tests
             Get<MusicMode>(Get<object>(Get<object>(Game.RhythmContext.MusicController.SegmentedSongPlayer, "currentPlayer"), "mainTrackPlayer"), "musicMode");
 
         /// <summary>
-        /// The player's hits, as a hit with that damage deals them.
+        /// The player's light attack on the next beat (the gamepad's attack button), the stick aimed
+        /// along a direction on the ground (the stick is turned 45 degrees to the camera).
         /// </summary>
-        protected static void Hit(EnemyController enemy, int damage) => enemy.Entity.DealDamage(damage);
+        protected void AttackOnBeat(Vector3 direction)
+        {
+            Vector2 flat = new Vector2(direction.x, direction.z).normalized;
+            InputSystem.FeedInput("<Gamepad>/leftStick", (Vector2)(Quaternion.Euler(0, 0, 45) * flat));
+            PressOnBeat("<Gamepad>/buttonWest");
+            InputSystem.FeedInput("<Gamepad>/leftStick", Vector2.zero);
+        }
+
+        /// <summary>
+        /// The player strikes the enemy with light attacks on the beats until it has lost that much
+        /// health (strikes at it may hit another enemy in front).
+        /// </summary>
+        protected void Hit(EnemyController enemy, int damage)
+        {
+            int health = Mathf.Max(0, enemy.Entity.CurrentHealth - damage);
+            for (int strikes = 0; enemy.Entity.CurrentHealth > health; strikes++)
+            {
+                Assert.True(strikes < 2 * damage + 4, "The player's attacks did not get the enemy.");
+                AttackOnBeat(enemy.transform.position - Combat.Player.transform.position);
+            }
+        }
 
         // ---- enemies ----
 
@@ -153,10 +200,17 @@ namespace MibeNo.Tests
                 typeof(Entity), typeof(Balance), typeof(EnemyExternalDependencies), typeof(EnemyController), typeof(EnemyEntityBehaviour),
                 typeof(EnemySequenceController), typeof(EnemyConfigLoader), typeof(EnemyAI), typeof(EnemyUI), typeof(EnemyFX), typeof(Stun),
                 typeof(MibeNo.CharacterActionsSystem.CharacterActions), typeof(CharacterActionsContext), typeof(CombatToolkit), typeof(Vulnerability),
-                typeof(Stagger), typeof(UniversalSimpleAction), typeof(DespawnDeath), typeof(DeathAction), typeof(HologramDeath), typeof(InstantDash),
+                typeof(Stagger), typeof(UniversalSimpleAction), typeof(DespawnDeath), typeof(DeathAction), typeof(RanOverBehaviour), typeof(HologramDeath), typeof(InstantDash),
                 typeof(EnemyAttackResponder), typeof(EnemyShield), typeof(ActionTimeState), typeof(AdaptiveMovementAction),
                 typeof(CharacterControllerKnockbackable), typeof(FeetParticlesController));
-            Set(go.GetComponent<CharacterMovementNew>(), "gravityForce", 0f);
+            // The body on the enemies' layer, standing from the object's position up; it meets the
+            // ground and its attacks find the player.
+            go.layer = SceneBuilder.EnemiesLayer;
+            go.GetComponent<CapsuleCollider>().center = Vector3.up;
+            Set(go.GetComponent<CharacterMovementNew>(), "groundLayer", SceneBuilder.Mask(SceneBuilder.GroundLayer));
+            Set(go.GetComponent<InstantDash>(), "groundLayer", SceneBuilder.Mask(SceneBuilder.GroundLayer));
+            Set(go.GetComponent<EnemyAI>(), "enemiesLayer", SceneBuilder.Mask(SceneBuilder.EnemiesLayer));
+            Set(go.GetComponent<MovementController>(), "moveSpeed", 4f);
 
             GameObject hit = Child(Child(go.transform, "Light attack", typeof(EnemyLightAttackAction)).transform, "Hit",
                 typeof(AttackHit), typeof(ActionTimeState), typeof(AttackLifeCycleComponents), typeof(EnemyAttackComponents),
@@ -170,13 +224,17 @@ namespace MibeNo.Tests
             Set(detection.GetComponent<ReachableTargetDetection>(), "TargetDetectionCollider", detection.GetComponent<CapsuleCollider>());
             Set(detection.GetComponent<ReachableTargetDetection>(), "UserCollider", go.GetComponent<CapsuleCollider>());
             Set(detection.GetComponent<ReachableTargetDetection>(), "User", go.transform);
+            Set(detection.GetComponent<ReachableTargetDetection>(), "TargetsLayer", SceneBuilder.Mask(SceneBuilder.PlayerLayer));
+            Set(detection.GetComponent<ReachableTargetDetection>(), "GroundLayer", SceneBuilder.Mask(SceneBuilder.GroundLayer));
+            detection.GetComponent<CapsuleCollider>().isTrigger = true;
+            detection.GetComponent<CapsuleCollider>().radius = SceneBuilder.DetectionReach;
             var dash = go.GetComponent<InstantDash>();
             Set(dash, "dashParticlesPrefab", Child(Prefabs, "Dash particles"));
             Set(dash, "user", go.transform);
             Set(dash, "spriteModel", modelParent);
             GameObject particles = Child(go.transform, "Particles", typeof(ParticleSystem), typeof(CustomUpdateParticles), typeof(FadeOutParticles));
             particles.GetComponent<ParticleSystemRenderer>().sharedMaterial = new Material((Shader)null);
-            Child(go.transform, "Push away", typeof(SphereCollider), typeof(PushAway), typeof(PushAwayCharacters));
+            Child(go.transform, "Push away", typeof(SphereCollider), typeof(PushAway), typeof(PushAwayCharacters)).GetComponent<SphereCollider>().isTrigger = true;
             GameObject colliders = Child(go.transform, "Colliders", typeof(PhysicsCallbacks));
             Set(go.GetComponent<DeathAction>(), "colliders", colliders);
             Set(go.GetComponent<DespawnDeath>(), "colliders", colliders);
@@ -295,9 +353,8 @@ namespace MibeNo.Tests
             {
                 Hit(enemy, 3);
             }
-            RunBeats(4);
+            RunUntil(() => Level.Completed, 2f);
             Assert.False(Combat.CombatInProgress);
-            Assert.True(Level.Completed);
             Assert.Empty(Errors);
         }
 
@@ -390,6 +447,8 @@ namespace MibeNo.Tests
             var light = Action<LightAttackSequenceActionDefinition>();
             RegularEnemyDefinition joining = Enemy(light);
             Set(joining, "allowAttacksWhenOthersFight", true);
+            // The game's god mode keeps the player alive through the attacks.
+            GlobalSettings.GodMode = true;
             PlayFight(Group(Enemy(light), Enemy(light), joining));
             IReadOnlyList<EnemyController> enemies = RunUntilEnemies(3);
             RunBeats(30);
@@ -402,20 +461,35 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
-        /// Navigation finds no path here, so the enemies stay where they spawned.
+        /// The enemy walks the straight path of the flat navigation to its place beside the player;
+        /// only near the player is it picked to attack, and its attack's dash finds the player.
         /// </summary>
+        [Fact]
+        public void AnEnemyPlacedAwayWalksToThePlayerAndAttacks()
+        {
+            PlayFight(new[] { Group(Enemy(Action<LightAttackSequenceActionDefinition>())) }, new[] { new Vector3(0, 0, 12) });
+            EnemyController enemy = RunUntilEnemies(1).Single();
+            Entity player = Combat.Player.GetComponent<Player>().Entity;
+            int health = player.CurrentHealth;
+
+            RunUntil(() => player.CurrentHealth < health, 10f);
+
+            Assert.InRange(Vector3.Distance(enemy.transform.position, Combat.Player.transform.position), 0f, 2f);
+            Assert.Single(AttackBeats(enemy));
+            Assert.Empty(Errors);
+        }
+
         [Theory]
-        [InlineData(4f, true, true)]
-        [InlineData(5f, true, false)]
-        [InlineData(4f, false, false)]
-        public void OnlyAnEnemyNearThePlayerWithAnAttackInItsSequenceIsPicked(float distance, bool attackInSequence, bool attacks)
+        [InlineData(true)]
+        [InlineData(false)]
+        public void OnlyAnEnemyWithAnAttackInItsSequenceIsPicked(bool attackInSequence)
         {
             PlayFight(new[] { Group(attackInSequence ? Enemy(Action<LightAttackSequenceActionDefinition>()) : Enemy(new EnemyActionDefinition[] { null })) },
-                new[] { new Vector3(0, 0, distance) });
+                new[] { new Vector3(0, 0, 4) });
             EnemyController enemy = RunUntilEnemies(1).Single();
             RunBeats(8);
 
-            Assert.Equal(attacks, AttackBeats(enemy).Count > 0);
+            Assert.Equal(attackInSequence, AttackBeats(enemy).Count > 0);
             Assert.Empty(Errors);
         }
 

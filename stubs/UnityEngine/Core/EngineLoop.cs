@@ -60,6 +60,7 @@ namespace UnityEngine
                 {
                     Time.BeginFixedStep();
                     ForEachStarted(b => b.CallFixedUpdate());
+                    Physics.SendContactMessages();
                     Coroutines.ResumeAfterFixedUpdate();
                     Time.EndFixedStep();
                 }
