@@ -11,7 +11,7 @@ namespace MibeNo.Tests
     /// Beat-window combat in a fight of the host's scene: the player's light attack (the gamepad's
     /// attack button, aimed with the stick) hits the enemy its target detection finds in front, and
     /// an enemy's light attack, whose dash finds the player, takes the player's health unless the
-    /// player parries or dodges on its beat.
+    /// player parries or dodges on its beat (a death in a fight is in FightRestartTests).
     /// </summary>
     public class CombatTests : FightTest
     {
@@ -58,20 +58,6 @@ namespace MibeNo.Tests
             }
 
             Assert.Equal(healthAfter, PlayerHealth.CurrentHealth);
-            Assert.Empty(Errors);
-        }
-
-        [Fact]
-        public void ThePlayerHitAtItsLastHealthDiesAndGetsTheDeathScreen()
-        {
-            PlayFight(Group(Enemy(Action<LightAttackSequenceActionDefinition>())));
-            RunUntilEnemies(1);
-            int hitsToDie = PlayerHealth.CurrentHealth;
-
-            RunUntil(() => PlayerHealth.CurrentHealth == 0, 20f * hitsToDie);
-            RunFor(3f);
-
-            Assert.Contains(Object.FindObjectsOfType<DeathMenu>(), x => x.Shown);
             Assert.Empty(Errors);
         }
 

@@ -1,18 +1,15 @@
-using System.Collections.Generic;
 using System.Linq;
 using EnemySequencesSystem;
 using MibeNo.MovementSystems;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Localization;
-using ValvaZa.Tips;
 using Xunit;
 
 namespace MibeNo.Tests
 {
     /// <summary>
-    /// A fight restarted with the keys, back to its checkpoint: from the death screen, which shows a
-    /// tip, and from the pause menu.
+    /// A fight lost or restarted with the keys, back to its checkpoint: from the death screen, which
+    /// shows a tip, and from the pause menu.
     /// </summary>
     public class FightRestartTests : FightTest
     {
@@ -34,22 +31,23 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
         }
 
+        /// <summary>
+        /// The enemy's light attacks take the player's health, which the player doesn't answer; at
+        /// none left the death screen shows one of the scene's tips for the first level.
+        /// </summary>
         [Fact]
         public void AfterADeathTheDeathScreenShowsATipAndItsRestartStartsTheFightAgain()
         {
-            // The scene's one tip, given as TipsTests gives them.
-            var tip = new TipDefinition();
-            Set(tip, "localizedString", new LocalizedString("Tips", "Parry the red attacks"));
-            Set(tip, "conditions", new List<TipCondition>());
-            Set(Object.FindObjectOfType<TipsDefinitions>(), "tipsDefinitions", new List<TipDefinition> { tip });
-            PlayUntilTheEnemyIsIn();
+            PlayFight(Group(Enemy(Action<LightAttackSequenceActionDefinition>())));
+            first = RunUntilEnemies(1).Single();
+            Entity player = Combat.Player.GetComponent<Player>().Entity;
+            RunUntil(() => player.CurrentHealth == 0, 20f * player.CurrentHealth);
 
-            // The player's entity tells of its death; the death screen lets keys in after half a second.
-            Combat.Player.GetComponent<Player>().Entity.OnDied();
+            // The death screen lets keys in after half a second.
             RunFor(1f);
             DeathMenu deathMenu = GameplayManager.GetInstance().GameplayUI.DeathMenu;
             Assert.True(deathMenu.Shown);
-            Assert.Equal("Parry the red attacks", Get<TextMeshProUGUI>(Get<DeathScreen>(deathMenu, "deathScreen"), "tipText").text);
+            Assert.Contains(Get<TextMeshProUGUI>(Get<DeathScreen>(deathMenu, "deathScreen"), "tipText").text, new[] { "tip_beat", "tip_parry" });
 
             // Restart is the first button.
             Press("<Keyboard>/downArrow");

@@ -13,9 +13,6 @@ namespace MibeNo.Tests
     /// </summary>
     public class InputTests : EngineTest
     {
-        private const string DashOverrides =
-            "{\"bindings\":[{\"action\":\"Player/Dash\",\"id\":\"ccd3968f-ea35-5926-b9ac-695721fd8a49\",\"path\":\"<Keyboard>/j\",\"interactions\":\"\"}]}";
-
         /// <summary>
         /// The scene's input objects, wired as the scene wires them, started for one frame, then
         /// what GameManager does: the saved rebinds loaded (Start) and Unity input chosen because
@@ -90,25 +87,6 @@ namespace MibeNo.Tests
             Assert.Equal(1, performed);
         }
 
-        [Fact]
-        public void SavedRebindDrivesTheActionAfterARestartAndTheOldKeyNoLonger()
-        {
-            // The player rebinds Dash to J; quitting saves the game data as GameManager.SaveGameData does.
-            InputManager first = StartGameInput();
-            first.InputMaster.LoadBindingOverridesFromJson(DashOverrides);
-            PlayerPrefs.SetString("bindings_overrides", first.InputMaster.SaveBindingOverridesAsJson());
-            PlayerPrefs.Save();
-
-            EngineLoop.Reset();
-            int performed = 0;
-            StartGameInput().ActionsHandler.InGame_Dash.Performed += _ => performed++;
-
-            Tap("<Keyboard>/space");
-            Assert.Equal(0, performed);
-            Tap("<Keyboard>/j");
-            Assert.Equal(1, performed);
-        }
-
         /// <summary>
         /// The Controls page of the main menu's settings, in the host's scene: the Dash row,
         /// clicked, takes the next key pressed; the game saves it, and the next start loads it.
@@ -129,9 +107,9 @@ namespace MibeNo.Tests
             }
             Press("<Keyboard>/downArrow");
             Press("<Keyboard>/enter");
-            Press("<Keyboard>/k");
+            Press("<Keyboard>/v");
             RebindActionUI row = Object.FindObjectsOfType<RebindActionUI>().Single(x => x.name == "Dash");
-            Assert.Equal("K", Get<TMPro.TextMeshProUGUI>(row, "bindingText").text);
+            Assert.Equal("V", Get<TMPro.TextMeshProUGUI>(row, "bindingText").text);
             Assert.Empty(Errors);
 
             EngineLoop.Reset();
@@ -140,7 +118,7 @@ namespace MibeNo.Tests
             InputManager.GetInstance().ActionsHandler.InGame_Dash.Performed += _ => performed++;
             Tap("<Keyboard>/space");
             Assert.Equal(0, performed);
-            Tap("<Keyboard>/k");
+            Tap("<Keyboard>/v");
             Assert.Equal(1, performed);
         }
 
