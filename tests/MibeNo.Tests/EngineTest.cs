@@ -122,6 +122,33 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
+        /// The game as the host starts it: its scene built and played to the main menu.
+        /// </summary>
+        private protected static SceneBuilder StartHost()
+        {
+            EngineLoop.Boot(typeof(GameManager).Assembly);
+            var scene = new SceneBuilder();
+            scene.Build();
+            RunFor(6f);
+            return scene;
+        }
+
+        /// <summary>
+        /// The game as the host starts it, with Settings picked on the title (below New game, Play
+        /// and Change profile); it opens on its first page, Audio.
+        /// </summary>
+        protected static SettingsScreen OpenSettings()
+        {
+            StartHost();
+            for (int i = 0; i < 4; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            Press("<Keyboard>/enter", 1f);
+            return UnityEngine.Object.FindObjectOfType<SettingsScreen>();
+        }
+
+        /// <summary>
         /// From the main menu of a fresh profile: New game, the first difficulty (picked with the
         /// arrows) and Next.
         /// </summary>

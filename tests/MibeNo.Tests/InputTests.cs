@@ -94,13 +94,8 @@ namespace MibeNo.Tests
         [Fact]
         public void TheControlsPageRebindsDashToTheNextKeyPressedWhichDashesAfterARestart()
         {
-            StartGame();
-            // Settings, four below New game; its fourth tab (E moves on) is Controls, Dash first.
-            for (int i = 0; i < 4; i++)
-            {
-                Press("<Keyboard>/downArrow");
-            }
-            Press("<Keyboard>/enter", 1f);
+            // Settings' fourth tab (E moves on) is Controls, Dash first.
+            OpenSettings();
             for (int i = 0; i < 3; i++)
             {
                 Press("<Keyboard>/e");
@@ -113,20 +108,13 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
 
             EngineLoop.Reset();
-            StartGame();
+            StartHost();
             int performed = 0;
             InputManager.GetInstance().ActionsHandler.InGame_Dash.Performed += _ => performed++;
             Tap("<Keyboard>/space");
             Assert.Equal(0, performed);
             Tap("<Keyboard>/v");
             Assert.Equal(1, performed);
-        }
-
-        private static void StartGame()
-        {
-            EngineLoop.Boot(typeof(GameManager).Assembly);
-            new MibeNo.Host.SceneBuilder().Build();
-            RunFor(6f);
         }
 
         [Fact]

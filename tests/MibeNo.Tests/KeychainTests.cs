@@ -130,9 +130,8 @@ namespace MibeNo.Tests
         [Fact]
         public void AKeychainAChallengeUnlockedIsEquippedFromThePauseMenuAndShownOnTheHudAndPauseScreen()
         {
-            EngineLoop.Boot(typeof(GameManager).Assembly);
-            GameManager game = new MibeNo.Host.SceneBuilder().Build();
-            RunFor(6f);
+            StartHost();
+            GameManager game = GameManager.Instance;
             StartNewGame();
             CloseTheKeychainsTutorial();
             RunUntil(() => game.LevelsPlayer.CurrentLevel?.name == "Level 3");

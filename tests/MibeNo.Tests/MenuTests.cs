@@ -210,23 +210,6 @@ namespace MibeNo.Tests
             Assert.Equal(hovered, slider.value);
         }
 
-        /// <summary>
-        /// The game as the host starts it, with Settings picked on the title (below New game, Play
-        /// and Change profile); it opens on its first page, Audio.
-        /// </summary>
-        private static SettingsScreen OpenSettings()
-        {
-            EngineLoop.Boot(typeof(GameManager).Assembly);
-            new SceneBuilder().Build();
-            RunFor(6f);
-            for (int i = 0; i < 4; i++)
-            {
-                Press("<Keyboard>/downArrow");
-            }
-            Press("<Keyboard>/enter", 1f);
-            return Object.FindObjectOfType<SettingsScreen>();
-        }
-
         [Fact]
         public void ARowLeftOnAnotherPageTakesNoArrowsAndOneEnterOpensOrClosesADropDown()
         {

@@ -29,19 +29,10 @@ namespace MibeNo.Tests
 
         private void OnQuit() => quit = true;
 
-        private SceneBuilder Start()
-        {
-            EngineLoop.Boot(typeof(GameManager).Assembly);
-            var scene = new SceneBuilder();
-            scene.Build();
-            RunFor(6f);
-            return scene;
-        }
-
         [Fact]
         public void GameStartsToTheMainMenuWithoutErrors()
         {
-            var scene = Start();
+            var scene = StartHost();
 
             Assert.True(scene.MainMenuShown);
             Assert.Empty(Errors);
@@ -51,7 +42,7 @@ namespace MibeNo.Tests
         [Fact]
         public void ExitInTheMainMenuQuitsTheGame()
         {
-            Start();
+            StartHost();
 
             // Exit is the sixth item, below New game, Play, Change profile, Settings and Credits;
             // it asks for confirmation.
@@ -75,14 +66,14 @@ namespace MibeNo.Tests
         [Fact]
         public void ContinueGoesIntoTheLastUnlockedLevelWithoutErrors()
         {
-            Start();
+            StartHost();
             StartNewGame();
             RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 2");
             // Quitting tears the world down in no set order; only the next start is looked at.
             EngineLoop.Reset();
             Errors.Clear();
 
-            Start();
+            StartHost();
             Press("<Keyboard>/downArrow");
             Press("<Keyboard>/enter", 1f);
             // The keychains screen comes first, now that the keychains are open; Space starts.
@@ -95,7 +86,7 @@ namespace MibeNo.Tests
         [Fact]
         public void AGamepadPressThatSwitchesToTheGamepadOpensTheDifficultiesWithOneSelectedAndNextStartsTheGame()
         {
-            Start();
+            StartHost();
 
             // New game is hovered with a key; the first gamepad press moves the game onto the
             // gamepad scheme and clicks it, and on a gamepad Normal starts selected.
@@ -113,7 +104,7 @@ namespace MibeNo.Tests
         [Fact]
         public void ANewGamePlaysTheChaptersThroughToTheGameCompletedMainMenu()
         {
-            var scene = Start();
+            var scene = StartHost();
             GameManager game = GameManager.Instance;
             var completions = new List<(Level level, bool firstTime, string song, bool playing, int beat)>();
             var unlocked = new List<Level>();
@@ -180,7 +171,7 @@ namespace MibeNo.Tests
             EngineLoop.DevelopmentBuild = true;
             try
             {
-                Start();
+                StartHost();
                 StartNewGame();
                 RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 1");
                 var levelsDebug = Object.FindObjectOfType<LevelsDebug>();

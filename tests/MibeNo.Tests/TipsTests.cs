@@ -52,9 +52,8 @@ namespace MibeNo.Tests
         [Fact]
         public void TheHostsSceneHasATipForTheDeathScreenOnEveryLevel()
         {
-            EngineLoop.Boot(typeof(GameManager).Assembly);
-            GameManager game = new MibeNo.Host.SceneBuilder().Build();
-            RunFor(6f);
+            StartHost();
+            GameManager game = GameManager.Instance;
             var provider = Get<TipsProvider>(game, "tipsProvider");
 
             Assert.All(game.Chapters.SelectMany(x => x.GetLevels()), level => Assert.NotNull(provider.Fetch(level)));
