@@ -65,6 +65,9 @@ public class BeatPlayer
             {
                 DOVirtual.DelayedCall(beatAction.Delay, () =>
                 {
+                    // A cancel after the beat also drops the actions the beat scheduled.
+                    if (!playing)
+                        return;
                     beatAction.Action?.Invoke();
                     if (lastBeat)
                     {

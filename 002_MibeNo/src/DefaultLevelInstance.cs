@@ -6,7 +6,7 @@ using MibeNo.MovementSystems;
 
 /// <summary>
 /// Lifetime: SetValues/Setup, PerformTransition, optional RequestExit, then Destroy, which also
-/// deactivates hazards and drops the camera and spawner registrations.
+/// deactivates hazards, drops the camera and spawner registrations and stops the exit sequence.
 /// </summary>
 public class DefaultLevelInstance : MonoBehaviour, IExitableLevel
 {
@@ -189,6 +189,7 @@ public class DefaultLevelInstance : MonoBehaviour, IExitableLevel
         if (levelTransitionsLevel != null) {
             levelTransitions.RemoveLevel(levelTransitionsLevel);
         }
+        timelinePlayer?.Stop();
         Destroy(gameObject);
     }
 

@@ -83,6 +83,32 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
         }
 
+        /// <summary>
+        /// The second level's flow ends once its tutorial is closed; the pause menu's Exit to menu
+        /// (the sixth item), confirmed, leaves the level while its exit sequence waits for a beat,
+        /// and the title's beats that follow run nothing of the level.
+        /// </summary>
+        [Fact]
+        public void ExitingToTheMenuWhileTheLevelIsEndingLeavesNothingOfTheLevelRunning()
+        {
+            var scene = StartHost();
+            StartNewGame();
+            RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 2");
+            RunFor(3f);
+            Press("<Keyboard>/enter", 0f);
+            RunUntil(() => Get<bool>(Object.FindObjectOfType<DefaultLevelInstance>(), "exitAlreadyRequested"));
+            Press("<Keyboard>/escape", 1f);
+            for (int i = 0; i < 5; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            Press("<Keyboard>/enter");
+            Press("<Keyboard>/enter", 3f);
+
+            Assert.True(scene.MainMenuShown);
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void AGamepadPressThatSwitchesToTheGamepadOpensTheDifficultiesWithOneSelectedAndNextStartsTheGame()
         {
