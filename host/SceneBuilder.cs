@@ -52,6 +52,8 @@ namespace MibeNo.Host
         {
             // Prefabs live under an inactive holder, so they never wake; Instantiate copies them.
             prefabs = Root("[Prefabs]", active: false).transform;
+            // The layer settings name the layer that destructible objects move themselves onto.
+            LayerMask.SetLayerName(InteractiveEnvironmentLayer, "InteractiveEnvironment");
             silence = Asset<SoundEffect>("Silence");
             mixer = Asset<AudioMixer>("Mixer");
             gameConfig = Asset<GameConfig>("GameConfig");
@@ -496,7 +498,7 @@ namespace MibeNo.Host
                 typeof(SweepParryAction), typeof(LightAttackComboAttack), typeof(LightAttackComboAttackAction), typeof(PlayerHeavyAttack),
                 typeof(ChanneledAttackAction), typeof(KickPowerAttackAction), typeof(ShootPowerAttackAction), typeof(ThrowAction),
                 typeof(PowerAttackAction), typeof(ClashAction), typeof(GrabClashAction), typeof(QteGetReadyAction), typeof(PostureBreakAction),
-                typeof(PlayerDeathAction), typeof(PlayerEntityBehaviour), typeof(Stagger), typeof(FlowConfigLoader)
+                typeof(PlayerDeathAction), typeof(RanOverBehaviour), typeof(PlayerEntityBehaviour), typeof(Stagger), typeof(FlowConfigLoader)
             })
             {
                 go.AddComponent(part);
@@ -553,6 +555,7 @@ namespace MibeNo.Host
             blockParticles.AddComponent<ParticleSystem>();
             Set(go.GetComponent<ParrySuccess>(), "blockParticles", blockParticles.AddComponent<CustomUpdateParticles>().GetComponent<ParticleSystem>());
             Set(go.GetComponent<ParrySuccess>(), "cameraBlockShakeEvent", Asset<global::Utility.Events.Vector2Event>("Camera block shake event"));
+            Set(go.GetComponent<PlayerDeathAction>(), "ranOverDeathShake", Asset<global::Utility.Events.Vector2Event>("Camera ran over shake event"));
             Set(go.GetComponent<PlayerEntityBehaviour>(), "bloodParticles", Child(go.transform, "Blood particles").AddComponent<ParticleSystem>());
             PlayerEffects(go.GetComponent<PlayerFX>());
             var heavyAttack = go.GetComponent<PlayerHeavyAttack>();
@@ -563,6 +566,7 @@ namespace MibeNo.Host
 
             LightAttack lightAttack = PlayerAttack<LightAttack>(go, "Light attack");
             Set(lightAttack, "animationComponent", lightAttack.gameObject.AddComponent<AttackAnimationComponent>());
+            Set(lightAttack, "destructibleEnviroLayer", Mask(InteractiveEnvironmentLayer));
             Set(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", Containers(go.GetComponent<LightAttackComboAttack>(), "comboAttacksCtrs", lightAttack));
             PlayerAttack<PlayerHeavyAttackHit>(go, "Heavy attack");
             PlayerAttack<PlayerKickAttack>(go, "Kick");
@@ -585,7 +589,7 @@ namespace MibeNo.Host
         /// <summary>
         /// The scene's physics layers (the project's layer settings are not part of this source):
         /// the levels' ground, the player, the enemies and the interactive environment (what the
-        /// player's attacks and shots can strike besides enemies, as explosives).
+        /// player's attacks and shots can strike besides enemies, as explosives and crates).
         /// </summary>
         internal const int GroundLayer = 8, PlayerLayer = 9, EnemiesLayer = 10, InteractiveEnvironmentLayer = 11;
 
@@ -632,7 +636,7 @@ namespace MibeNo.Host
             go.AddComponent<ActionTimeState>();
             if (typeof(T) == typeof(LightAttack) || typeof(T) == typeof(PlayerHeavyAttackHit))
             {
-                go.AddComponent<DashAttackLogic>();
+                Set(go.AddComponent<DashAttackLogic>(), "destructibleEnviroLayer", Mask(InteractiveEnvironmentLayer));
             }
             else
             {
@@ -827,6 +831,7 @@ namespace MibeNo.Host
             flowSegment.FillImage.type = Image.Type.Filled;
             Set(flowBar, "segmentsPool", Pool(flowSegment));
             Set(flow, "amountBar", flowBar);
+            Set(flow, "noFlowParticlesPrefab", Child(prefabs, "No flow particles").AddComponent<ParticleSystem>());
             var beats = Child(lower.transform, "Beats", true).AddComponent<BarBeatVisualiser>();
             Set(beats, "beatSymbolPrefab", Child(beats.transform, "Beat symbol", true).AddComponent<Image>().rectTransform);
             Set(beats, "latencySymbolPrefab", Child(beats.transform, "Latency symbol", true).AddComponent<Image>().rectTransform);

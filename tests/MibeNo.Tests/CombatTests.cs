@@ -36,6 +36,45 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
+        /// A crate of the arena (a destructible object, its model blank) in front of the player
+        /// breaks under a light attack on the beat; the fight's enemy stands behind.
+        /// </summary>
+        [Fact]
+        public void ALightAttackOnTheBeatBreaksTheCrateInFront()
+        {
+            GameObject crate = Child(Level.GetComponentInChildren<Arena>(true).transform, "Crate", typeof(BoxCollider), typeof(MeshRenderer), typeof(DestructibleObject));
+            crate.transform.localPosition = new Vector3(0, 0.5f, 2);
+            Wire(crate);
+            PlayFight(new[] { Group(Enemy(Action<WaitSequenceActionDefinition>())) }, new[] { new Vector3(0, 0, -3) });
+            RunUntilEnemies(1);
+            Assert.NotNull(Object.FindObjectOfType<DestructibleObject>());
+
+            AttackOnBeat(Vector3.forward);
+
+            Assert.Null(Object.FindObjectOfType<DestructibleObject>());
+            Assert.Empty(Errors);
+        }
+
+        /// <summary>
+        /// With the shot unlocked and no flow for it, Q on the beat shows the shortage over the
+        /// player, and that beat's window and the next close as usual.
+        /// </summary>
+        [Fact]
+        public void AShotWithoutTheFlowForItShowsTheShortageAndTheBeatsGoOn()
+        {
+            Set(Get<LevelConfig>(Level, "levelConfig"), "unlockShootAttack", true);
+            PlayFight(Group(Enemy(Action<WaitSequenceActionDefinition>())));
+            RunUntilEnemies(1);
+            RunBeats(1);
+
+            PressOnBeat("<Keyboard>/q");
+            RunBeats(1);
+
+            Assert.Contains(Combat.Player.GetComponentsInChildren<ParticleSystem>(), x => x.name == "No flow particles(Clone)");
+            Assert.Empty(Errors);
+        }
+
+        /// <summary>
         /// The enemy prepares its light attack on a window close and strikes on the next beat; the
         /// player parries (block), dodges (dash) or does nothing on that beat.
         /// </summary>

@@ -155,6 +155,25 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
+        /// The player stands in the lane; the car runs over what health is left, and the death
+        /// screen follows the fall.
+        /// </summary>
+        [Fact]
+        public void ACarRunningOverThePlayerGivesTheDeathScreen()
+        {
+            VehicleLane(0);
+            PlayFight(new[] { Group(Enemy(5, Action<WaitSequenceActionDefinition>())) }, new[] { new Vector3(0, 0, 3) });
+            RunUntilEnemies(1);
+            Entity player = Combat.Player.GetComponent<Player>().Entity;
+
+            RunUntil(() => player.CurrentHealth == 0, 8f);
+            RunFor(2f);
+
+            Assert.True(GameplayManager.GetInstance().GameplayUI.DeathMenu.Shown);
+            Assert.Empty(Errors);
+        }
+
+        /// <summary>
         /// The level starts the player with full flow and the shot unlocked; the player shoots the
         /// barrel (the gamepad's shoot button, aimed with the stick) on the beat.
         /// </summary>

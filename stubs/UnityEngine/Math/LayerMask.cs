@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine.LayerMask (Unity engine): a layer bit mask and the built-in layer names.
+// Stand-in for UnityEngine.LayerMask (Unity engine): a layer bit mask and the layer names: the
+// built-in ones, and the project's own (8 to 31) that its layer settings name, given here by the
+// host's scene with SetLayerName.
 using System;
 
 namespace UnityEngine
@@ -6,10 +8,14 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        private static readonly string[] LayerNames =
+        private static readonly string[] LayerNames = new string[32];
+
+        static LayerMask()
         {
-            "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI"
-        };
+            new[] { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" }.CopyTo(LayerNames, 0);
+        }
+
+        public static void SetLayerName(int layer, string layerName) => LayerNames[layer] = layerName;
 
         public int value;
 
