@@ -168,13 +168,14 @@ namespace MibeNo.Host
             Set(gameManager, "tipsProvider", tipsProvider);
             Set(gameManager, "levelsManager", levelsManager);
             Set(gameManager, "levelsPlayer", levelsPlayer);
-            CommonScenarioUtility levels = BuildLevels(levelsManager, backgroundController, out Chapter chapter);
+            CommonScenarioUtility levels = BuildLevels(levelsManager, backgroundController, out Chapter chapter, out Chapter testChapter);
             Set(gameManager, "commonScenarioUtility", levels);
             Set(gameManager, "mainChaptersParent", chapter.transform.parent);
+            Set(gameManager, "testChapter", testChapter);
             Set(tipsDefinitions, "tipsDefinitions", Tips(chapter.transform.parent.GetComponentsInChildren<Level>(true)));
-            // No streets chapter and no test chapter: the code takes neither (racing levels check
-            // the streets chapter for null; the test chapter is only kept out of the chapter lists
-            // and played by a debug key of the legacy input, which is never pressed here).
+            // No streets chapter: the code takes none (racing levels check it for null). The test
+            // chapter is kept out of the chapter lists and started by a development build's T on
+            // the title.
             Set(gameManager, "gameSaveSystem", saveSystems.AddComponent<GameSaveSystem>());
             Set(gameManager, "settingsSaveSystem", settingsSaveSystem);
             return gameManager;
@@ -336,9 +337,9 @@ namespace MibeNo.Host
         /// third and fifth chapter), with the scenario utility the levels find above them (its
         /// popups and tutorial popups), and the level transitions and lights that levels are placed
         /// and lit with. The challenge of each level but the first unlocks one of the game's
-        /// sixteen keychains.
+        /// sixteen keychains. The test chapter has one level.
         /// </summary>
-        private CommonScenarioUtility BuildLevels(LevelsManager levelsManager, BackgroundController backgroundController, out Chapter chapter)
+        private CommonScenarioUtility BuildLevels(LevelsManager levelsManager, BackgroundController backgroundController, out Chapter chapter, out Chapter testChapter)
         {
             GameObject go = Root("Levels");
             var utility = go.AddComponent<CommonScenarioUtility>();
@@ -383,11 +384,7 @@ namespace MibeNo.Host
             chapter = null;
             for (int i = 0; i < levelsPerChapter.Length; i++)
             {
-                var next = Child(chapters, $"Chapter {i + 1}").AddComponent<Chapter>();
-                Set(next, "song", Song($"Chapter {i + 1} song", 120f));
-                Set(next, "devName", $"Chapter {i + 1}");
-                Set(next, "localizedName", new UnityEngine.Localization.LocalizedString("Chapters", $"chapter_{i + 1}"));
-                Set(next, "chapterSlideTint", Color.white);
+                Chapter next = Chapter(chapters, $"Chapter {i + 1}", $"chapter_{i + 1}");
                 chapter ??= next;
                 for (int j = 0; j < levelsPerChapter[i]; j++, index++)
                 {
@@ -409,7 +406,24 @@ namespace MibeNo.Host
                         (KeychainUnlockConditionType)((index + (int)KeychainUnlockConditionType.DontGetHit) % Enum.GetValues(typeof(KeychainUnlockConditionType)).Length));
                 }
             }
+            // The test chapter, after the main ones under the same parent, of which the game keeps
+            // it out: one level with no keychain.
+            testChapter = Chapter(chapters, "Test chapter", "chapter_test");
+            DefaultLevel(testChapter.transform, "Test level");
             return utility;
+        }
+
+        /// <summary>
+        /// A chapter with its song, its name and the key of its localized name.
+        /// </summary>
+        private Chapter Chapter(Transform chapters, string name, string key)
+        {
+            var chapter = Child(chapters, name).AddComponent<Chapter>();
+            Set(chapter, "song", Song($"{name} song", 120f));
+            Set(chapter, "devName", name);
+            Set(chapter, "localizedName", new UnityEngine.Localization.LocalizedString("Chapters", key));
+            Set(chapter, "chapterSlideTint", Color.white);
+            return chapter;
         }
 
         /// <summary>
@@ -463,7 +477,12 @@ namespace MibeNo.Host
             var spawner = arenaObject.AddComponent<EnemiesGroupsSpawner>();
             Set(spawner, "spawnPointsParent", Child(arenaObject.transform, "Spawn points").transform);
             Set(arena, "spawner", spawner);
-            Set(arena, "virtualCamera", Child(arenaObject.transform, "Virtual camera").AddComponent<Cinemachine.CinemachineVirtualCamera>());
+            // The arena's camera looks down on it at 45 degrees, turned 45 degrees as the game's
+            // movement expects of its angled top-down camera.
+            Transform virtualCamera = Child(arenaObject.transform, "Virtual camera").transform;
+            virtualCamera.localRotation = Quaternion.Euler(45f, 45f, 0f);
+            virtualCamera.localPosition = virtualCamera.localRotation * new Vector3(0f, 0f, -20f);
+            Set(arena, "virtualCamera", virtualCamera.gameObject.AddComponent<Cinemachine.CinemachineVirtualCamera>());
             Set(arena, "playerSpawnPoint", Child(arenaObject.transform, "Player spawn point").transform);
             Set(Child(arenaObject.transform, "Camera focus point").AddComponent<ArenaCameraFocusPoint>(), "arenaCenter", arenaObject.transform);
             Set(level, "levelTemplateArena", arena);

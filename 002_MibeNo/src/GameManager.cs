@@ -176,7 +176,7 @@ public class GameManager : MonoBehaviour
         // slot checks. All levels, including test levels, are still prepared.
         levelsManager.SetLevels(mainLevels);
 
-        var prepareLevelsOp = levelsManager.PrepareLevels(levelsInList);
+        var prepareLevelsOp = levelsManager.PrepareLevels(testChapter != null ? levelsInList.Concat(testChapter.GetLevels()) : levelsInList);
         prepareLevelsOp.OnCompleted += () => Log("Levels prepared");
         StartCoroutine(prepareLevelsOp.Perfrom());
 

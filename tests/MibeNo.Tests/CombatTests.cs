@@ -36,6 +36,28 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
+        /// On the keyboard and mouse, the light attack (a left click) strikes toward the point of the
+        /// ground under the mouse: at the enemy on the player's left, then, with the mouse moved, at
+        /// the one on the right.
+        /// </summary>
+        [Fact]
+        public void ALeftClickOnTheBeatHitsTheEnemyUnderTheMouse()
+        {
+            EnemyDefinition[] enemies = { Enemy(Action<WaitSequenceActionDefinition>()), Enemy(Action<WaitSequenceActionDefinition>()) };
+            PlayFight(new[] { Group(new LevelConfig.SpawnCondition(), enemies, new[] { 0, 1 }) }, new[] { new Vector3(-3, 0, 0), new Vector3(3, 0, 0) });
+            RunUntilEnemies(2);
+            RunBeats(2);
+
+            foreach (EnemyController enemy in Combat.RegisteredEnemies.OrderBy(x => Camera.main.WorldToScreenPoint(x.transform.position).x).ToList())
+            {
+                InputSystem.FeedInput("<Mouse>/position", (Vector2)Camera.main.WorldToScreenPoint(enemy.transform.position));
+                PressOnBeat("<Mouse>/leftButton");
+                Assert.Same(enemy.Entity, Assert.Single(Closes.Last(x => x.PlayerAttackResult != null).PlayerAttackResult.TargetHits).Entity);
+            }
+            Assert.Empty(Errors);
+        }
+
+        /// <summary>
         /// The enemy prepares its light attack on a window close and strikes on the next beat; the
         /// player parries (block), dodges (dash) or does nothing on that beat.
         /// </summary>

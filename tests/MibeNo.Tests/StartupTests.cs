@@ -195,5 +195,31 @@ namespace MibeNo.Tests
                 EngineLoop.DevelopmentBuild = false;
             }
         }
+
+        /// <summary>
+        /// T on the title starts the test chapter (whose one level, ending by its flow, then leads
+        /// back to the title) in a development build and does nothing in a release one.
+        /// </summary>
+        [Theory]
+        [InlineData(true, "Test level")]
+        [InlineData(false, null)]
+        public void TOnTheTitleStartsTheTestChapterInADevelopmentBuild(bool development, string level)
+        {
+            EngineLoop.DevelopmentBuild = development;
+            try
+            {
+                StartHost();
+                Level started = null;
+                GameManager.Instance.OnGameplayStarted += () => started = GameManager.Instance.LevelsPlayer.CurrentLevel;
+                Press("<Keyboard>/t", 3f);
+
+                Assert.Equal(level, started?.name);
+                Assert.Empty(Errors);
+            }
+            finally
+            {
+                EngineLoop.DevelopmentBuild = false;
+            }
+        }
     }
 }
