@@ -45,7 +45,7 @@ namespace MibeNo.Tests
             GameObject crate = Child(Level.GetComponentInChildren<Arena>(true).transform, "Crate", typeof(BoxCollider), typeof(MeshRenderer), typeof(DestructibleObject));
             crate.transform.localPosition = new Vector3(0, 0.5f, 2);
             Wire(crate);
-            PlayFight(new[] { Group(Enemy(Action<WaitSequenceActionDefinition>())) }, new[] { new Vector3(0, 0, -3) });
+            PlayFight(new[] { Group(StandingEnemy()) }, new[] { new Vector3(0, 0, -3) });
             RunUntilEnemies(1);
             Assert.NotNull(Object.FindObjectOfType<DestructibleObject>());
 
@@ -82,8 +82,8 @@ namespace MibeNo.Tests
         [Fact]
         public void ALeftClickOnTheBeatHitsTheEnemyUnderTheMouse()
         {
-            EnemyDefinition[] enemies = { Enemy(Action<WaitSequenceActionDefinition>()), Enemy(Action<WaitSequenceActionDefinition>()) };
-            PlayFight(new[] { Group(new LevelConfig.SpawnCondition(), enemies, new[] { 0, 1 }) }, new[] { new Vector3(-3, 0, 0), new Vector3(3, 0, 0) });
+            EnemyDefinition[] enemies = { StandingEnemy(), StandingEnemy() };
+            PlayFight(new[] { Group(new LevelConfig.SpawnCondition(), enemies, new[] { 0, 1 }) }, new[] { new Vector3(-2.5f, 0, 0), new Vector3(2.5f, 0, 0) });
             RunUntilEnemies(2);
             RunBeats(2);
 

@@ -176,6 +176,13 @@ namespace MibeNo.Tests
 
         protected RegularEnemyDefinition Enemy(params EnemyActionDefinition[] sequence) => Enemy(3, sequence);
 
+        /// <summary>
+        /// An enemy that waits where it spawned (its aggression stands still), so what it stands in
+        /// or beside stays as the test placed it.
+        /// </summary>
+        protected RegularEnemyDefinition StandingEnemy(int health = 3) =>
+            Set(Enemy(health, Action<WaitSequenceActionDefinition>()), "AggressionLevel", AggressionLevel.StandStill);
+
         protected static LevelConfig.EnemiesGroup Group(params EnemyDefinition[] enemies) => Group(new LevelConfig.SpawnCondition(), enemies, null);
 
         protected static LevelConfig.EnemiesGroup Group(LevelConfig.SpawnCondition condition, EnemyDefinition[] enemies, int[] spawnPoints)

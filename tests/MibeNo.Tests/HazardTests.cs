@@ -133,7 +133,7 @@ namespace MibeNo.Tests
         public void AnEnemyOnAnActiveElectricFloorTileIsShocked()
         {
             ElectricFloor(new Vector3(0, 0, 3));
-            PlayFight(new[] { Group(Enemy(5, Action<WaitSequenceActionDefinition>())) }, new[] { new Vector3(0, 0, 3) });
+            PlayFight(new[] { Group(StandingEnemy(5)) }, new[] { new Vector3(0, 0, 3) });
             EnemyController enemy = RunUntilEnemies(1).Single();
 
             RunBeats(4);
@@ -146,7 +146,7 @@ namespace MibeNo.Tests
         public void ACarCrossingItsLaneRunsOverTheEnemyStandingInIt()
         {
             VehicleLane(3);
-            PlayFight(new[] { Group(Enemy(5, Action<WaitSequenceActionDefinition>())) }, new[] { new Vector3(0, 0, 3) });
+            PlayFight(new[] { Group(StandingEnemy(5)) }, new[] { new Vector3(0, 0, 3) });
             EnemyController enemy = RunUntilEnemies(1).Single();
 
             RunUntil(() => enemy.Entity.CurrentHealth == 0, 8f);
@@ -162,7 +162,7 @@ namespace MibeNo.Tests
         public void ACarRunningOverThePlayerGivesTheDeathScreen()
         {
             VehicleLane(0);
-            PlayFight(new[] { Group(Enemy(5, Action<WaitSequenceActionDefinition>())) }, new[] { new Vector3(0, 0, 3) });
+            PlayFight(new[] { Group(StandingEnemy(5)) }, new[] { new Vector3(0, 0, 3) });
             RunUntilEnemies(1);
             Entity player = Combat.Player.GetComponent<Player>().Entity;
 
@@ -184,7 +184,7 @@ namespace MibeNo.Tests
             Set(config, "startWithMaxFlow", true);
             Set(config, "unlockShootAttack", true);
             Barrel(new Vector3(1.5f, 0, 3.5f), 2.5f);
-            PlayFight(new[] { Group(Enemy(5, Action<WaitSequenceActionDefinition>())) }, new[] { new Vector3(0, 0, 3) });
+            PlayFight(new[] { Group(StandingEnemy(5)) }, new[] { new Vector3(0, 0, 3) });
             EnemyController enemy = RunUntilEnemies(1).Single();
             Entity player = Combat.Player.GetComponent<Player>().Entity;
             int health = player.CurrentHealth;
