@@ -163,13 +163,13 @@ namespace MibeNo.Tests
 
         /// <summary>
         /// In a new game, the second level, the first with a keychain challenge, opens with the
-        /// keychains tutorial: its OK closes it.
+        /// keychains tutorial: its OK closes it, and the given time passes.
         /// </summary>
-        protected static void CloseTheKeychainsTutorial()
+        protected static void CloseTheKeychainsTutorial(float after = 0.2f)
         {
             RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 2");
             RunFor(3f);
-            Press("<Keyboard>/enter");
+            Press("<Keyboard>/enter", after);
         }
 
         /// <summary>

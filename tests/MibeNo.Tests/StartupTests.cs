@@ -93,9 +93,7 @@ namespace MibeNo.Tests
         {
             var scene = StartHost();
             StartNewGame();
-            RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 2");
-            RunFor(3f);
-            Press("<Keyboard>/enter", 0f);
+            CloseTheKeychainsTutorial(0f);
             RunUntil(() => Get<bool>(Object.FindObjectOfType<DefaultLevelInstance>(), "exitAlreadyRequested"));
             Press("<Keyboard>/escape", 1f);
             for (int i = 0; i < 5; i++)
