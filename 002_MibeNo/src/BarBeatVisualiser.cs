@@ -93,6 +93,12 @@ public class BarBeatVisualiser : MonoBehaviour
             Destroy(beatSymbolsPairs.First.Value.leftSymbol.gameObject);
             Destroy(beatSymbolsPairs.First.Value.rightSymbol.gameObject);
             beatSymbolsPairs.RemoveFirst();
+            // Refills after the last pair still shown; with none left no later event is queued,
+            // and a refill from the queue's head would bring back the event that just passed.
+            if (beatSymbolsPairs.Count > 0)
+            {
+                EnsureEnoughIndicators();
+            }
         }
     }
 
