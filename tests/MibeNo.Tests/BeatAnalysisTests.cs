@@ -51,6 +51,21 @@ namespace MibeNo.Tests
             return new BeatAnalyzer().Analyze(clip, null, -1, -1);
         }
 
+        /// <summary>
+        /// The STFT of a song (512-sample windows, 100-sample hop), whether it fits in one slice or
+        /// is cut into several.
+        /// </summary>
+        [Theory]
+        [InlineData(48510)]   // 1.1 s, shorter than one 51200-sample slice
+        [InlineData(882000)]  // 20 s, cut into slices
+        public void EveryWholeWindowOfTheSongGivesOneFrameWhateverItsLength(int samples)
+        {
+            // The bands the analysis of a newly added song uses.
+            var result = new ComplexDimensionCalculator().Calculate(new float[samples], Frequency, BeatAnalyzer.CreateDefaultConfig().FrequencyRanges, null);
+
+            Assert.Equal((samples - 512) / 100 + 1, result.CalculatedStationaritiesPerFreqRange[0].stationarities.Length);
+        }
+
         [Fact]
         public void DetectsTempoAndFollowsAHalfBeatShiftOfTheClicks()
         {

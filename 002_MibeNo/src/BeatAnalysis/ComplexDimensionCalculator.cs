@@ -107,7 +107,9 @@ namespace BeatAnalysis
 
             // Slice sizes are multiples of this: 512 * 100 = 51200 samples.
             int hopSamples = stftWindowSize * stftHopSize;
-            int sliceOverlap = stftWindowSize - stftHopSize; // needed for accuracy, so no analysis window is cut in half"
+            // Each slice after the first starts one hop after the previous slice's last whole
+            // window, so frames continue on one grid: 512 rounded up to 600, less 100, is 500.
+            int sliceOverlap = (stftWindowSize + stftHopSize - 1) / stftHopSize * stftHopSize - stftHopSize;
             // There are at most 12 slices. A 7,938,000-sample track gives 7,938,000 / 51200 = 155,
             // clamped to 12.
             int sliceAmount = Mathf.Clamp(monoData.Length / hopSamples, 1, 12);
@@ -119,7 +121,8 @@ namespace BeatAnalysis
             int sliceIdealSize = Mathf.RoundToInt((float)monoData.Length / sliceAmount);
             // Rounds down to a whole multiple: 7,938,000 / 12 = 661,500 becomes 614,400. Because
             // of this the loop can add more slices than sliceAmount; in this example it makes 13.
-            sliceIdealSize = sliceIdealSize / hopSamples * hopSamples;
+            // Audio shorter than one multiple would round to 0, so it is taken as one slice.
+            sliceIdealSize = sliceIdealSize >= hopSamples ? sliceIdealSize / hopSamples * hopSamples : monoData.Length;
             int iteratedSlicePosition = sliceIdealSize;
             int lastSliceSize = sliceIdealSize;
 
@@ -130,10 +133,10 @@ namespace BeatAnalysis
             // monoData.
             while (iteratedSlicePosition < monoData.Length)
             {
-                slicesStart.Add(iteratedSlicePosition);
-
                 // Decrease start by overlap
                 iteratedSlicePosition = iteratedSlicePosition - sliceOverlap;
+
+                slicesStart.Add(iteratedSlicePosition);
 
                 // Set the size to the standard lastSliceSize, but clamp it if it goes over the monoData array
                 int newEndpoint = iteratedSlicePosition + lastSliceSize;
@@ -173,8 +176,7 @@ namespace BeatAnalysis
 
                 // Each worker gets its own transform, so no instance is shared between threads.
                 NWaves.Transforms.OptimizedStft nwavesStftObject = new(512, 100, NWaves.Windows.WindowType.Hamming);
-                // The Min keeps the segment inside monoData, because a slice's recorded start plus
-                // its length can run past the end.
+                // The Min keeps the segment inside monoData.
                 var sliceStftResults = nwavesStftObject.Direct(new ArraySegment<float>(monoData, sliceStart, Mathf.Min(sliceLength, monoData.Length - sliceStart)), fftOutputUsedSamples);
 
                 stftResults[jobIndex] = sliceStftResults;
@@ -246,7 +248,7 @@ namespace BeatAnalysis
                     // first two frames use 0.
                     previousPrevTurningAngle = frameIndex >= 2 ? (previousTurningAngles[1] + (previousTurningAngles[1] - previousTurningAngles[0])) : 0;
 
-                    Vector2 v0 = new Vector2(1 * Mathf.Cos(currTurningAngle), currMagnitude * Mathf.Sin(currTurningAngle));
+                    Vector2 v0 = new Vector2(currMagnitude * Mathf.Cos(currTurningAngle), currMagnitude * Mathf.Sin(currTurningAngle));
                     Vector2 v1 = new Vector2(prevMagnitude * Mathf.Cos(previousPrevTurningAngle), prevMagnitude * Mathf.Sin(previousPrevTurningAngle));
 
                     // This is the frame's score: the further from the predicted point, the larger
