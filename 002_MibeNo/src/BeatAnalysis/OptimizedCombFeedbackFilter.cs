@@ -53,8 +53,13 @@ namespace BeatAnalysis
             var input = signal.Samples;
             var output = new float[input.Length];
 
-            // The copy makes the first m outputs equal the input, since they have no y[n - m].
-            Array.Copy(input, output, input.Length);
+            var b = _b[0];
+
+            // The scaling makes the first m outputs equal b0 times the input, since they have no y[n - m].
+            for (int i = 0; i < input.Length; i++)
+            {
+                output[i] = b * input[i];
+            }
 
             var a = _a[_delay];
 
@@ -68,7 +73,7 @@ namespace BeatAnalysis
                 int nMinus = index;
                 for (int i = 1; i < localIterations; i++)
                 {
-                    output[n] = input[n] - a * output[nMinus];
+                    output[n] = b * input[n] - a * output[nMinus];
 
                     n += _delay;
                     nMinus += _delay;
