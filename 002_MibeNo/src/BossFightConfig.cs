@@ -127,9 +127,9 @@ public class ClipActionsMapping
     {
         // One action slot per beat: a 10 s clip at 120 BPM lasts 10 / 0.5 = 20 beats, so 20 slots.
         var newActions = new EnemySequencesSystem.EnemyActionDefinition[Mathf.RoundToInt(clip.length/(60f/bpm))];
-        // Keeps existing actions in their slots; copying more than newActions holds throws, so a
-        // shorter clip with more stored actions fails here.
-        System.Array.Copy(actions, newActions, actions.Length);
+        // Keeps existing actions in their slots; actions beyond the new length are dropped when
+        // the clip is shorter.
+        System.Array.Copy(actions, newActions, Mathf.Min(actions.Length, newActions.Length));
         actions = newActions;
     }
 }
