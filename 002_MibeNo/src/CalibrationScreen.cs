@@ -89,9 +89,8 @@ public class CalibrationScreen : MonoBehaviour
     
     public void Open(Action<Result> onClosed = null)
     {
-        // Callbacks are added, never replaced, and nothing here removes them, so each Open call
-        // adds one more listener that fires on every later Close.
-        this.onClosed += onClosed;
+        // Each Open call replaces the callback, so only the latest opener is notified on Close.
+        this.onClosed = onClosed;
         
         shown = true;
         
