@@ -10,12 +10,17 @@ public class CameraShakeListener : MonoBehaviour
     [SerializeField] Vector2Event cameraShakeEvent;
 
     /// <summary>
-    /// Subscribed once and never unsubscribed here, so the event keeps a reference to this
-    /// listener.
+    /// Subscribed once and unsubscribed on destroy, so the event does not keep a reference to
+    /// this listener.
     /// </summary>
     void Start()
     {
         cameraShakeEvent.OnEventRaised += OnCameraShake;
+    }
+
+    void OnDestroy()
+    {
+        cameraShakeEvent.OnEventRaised -= OnCameraShake;
     }
 
     private void OnCameraShake(Vector2 shake)
