@@ -7,15 +7,20 @@ public class CanvasGroupInteractionState : UIBehaviour
 
     protected override void OnCanvasGroupChanged()
     {
-        // Reads the nearest parent CanvasGroup; with none, interaction counts as allowed.
-        var canvasGroup = GetComponentInParent<CanvasGroup>();
-        if (canvasGroup != null)
+        // Reads the parent CanvasGroups up to one that ignores its parents; with none, interaction
+        // counts as allowed.
+        var allowed = true;
+        for (var t = transform; t != null && allowed; t = t.parent)
         {
-            CanvasGroupInteractable = canvasGroup.interactable;
+            var ignoreParents = false;
+            foreach (var canvasGroup in t.GetComponents<CanvasGroup>())
+            {
+                allowed &= canvasGroup.interactable;
+                ignoreParents |= canvasGroup.ignoreParentGroups;
+            }
+            if (ignoreParents)
+                break;
         }
-        else
-        {
-            CanvasGroupInteractable = true;
-        }
+        CanvasGroupInteractable = allowed;
     }
 }

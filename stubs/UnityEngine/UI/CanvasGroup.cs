@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.CanvasGroup (Unity UI): alpha, interactable and blocksRaycasts, kept
-// as set. A change is passed on to the UI components at and below it
+// Stand-in for UnityEngine.CanvasGroup (Unity UI): alpha, interactable, blocksRaycasts and
+// ignoreParentGroups, kept as set. A change is passed on to the UI components at and below it
 // (UIBehaviour.OnCanvasGroupChanged), as in the engine.
 using UnityEngine.EventSystems;
 
@@ -10,6 +10,7 @@ namespace UnityEngine
         [SerializeField] private float m_Alpha = 1f;
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private bool m_BlocksRaycasts = true;
+        [SerializeField] private bool m_IgnoreParentGroups;
 
         public float alpha
         {
@@ -27,6 +28,12 @@ namespace UnityEngine
         {
             get => m_BlocksRaycasts;
             set => Change(ref m_BlocksRaycasts, value);
+        }
+
+        public bool ignoreParentGroups
+        {
+            get => m_IgnoreParentGroups;
+            set => Change(ref m_IgnoreParentGroups, value);
         }
 
         private void Change<T>(ref T field, T value)
