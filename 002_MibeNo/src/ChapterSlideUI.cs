@@ -46,8 +46,8 @@ public class ChapterSlideUI : MonoBehaviour
             if (shown == false) return;
             
             // End sequence relative to outroStartBeat: +0 cover the screen, +2 reveal the slide,
-            // +7 close when there is no next chapter, +8 slide to the next chapter and start its
-            // song.
+            // +7 cover the screen when there is no next chapter, +8 close the slide then, or else
+            // slide to the next chapter and start its song.
             if (currentState == State.ShowEndChapter) {
                 if (timedEvent.Beat == outroStartBeat)
                 {
@@ -92,6 +92,11 @@ public class ChapterSlideUI : MonoBehaviour
                         buildings.DOColor(startChapter.ChapterSlideTint, 1).SetEase(Ease.OutCubic);
                         currentState = State.ShowStartChapter;
                         GameplayManager.GetInstance().GameplayLogic.MusicDirector.StartSong(startChapter.GetLevels().First(), startChapter.Song);
+                    } else {
+                        Hide();
+                        ScreenTransitionsManager.GetInstance().TransitionIn();
+                        currentState = State.Hidden;
+                        onFinished?.Invoke();
                     }
                 }
             } else if (currentState == State.ShowStartChapter) {
