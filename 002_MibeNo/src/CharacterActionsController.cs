@@ -172,9 +172,11 @@ public class CharacterActionsController : MonoBehaviour
                     actionDirectionLightAttack = actionDirection.Value;
                 }    
 
-                // Light attacks are skipped while a charged heavy attack can be released, so one
-                // attack press does not fire both.
-                if (!PlayerInteractions.HeavyAttackRelease.CanPerform(actionDirection.Value))
+                // Light attacks are skipped while a charged heavy attack, a clash or a grab clash
+                // can be released, so one attack press does not fire both.
+                if (!PlayerInteractions.HeavyAttackRelease.CanPerform(actionDirection.Value) &&
+                    !PlayerInteractions.ClashRelease.CanPerform(false) &&
+                    !PlayerInteractions.GrabClashRelease.CanPerform(false))
                 {
                     if (PullInputWasPerformed(ActionsHandler.InGame_Attack) ||
                         delayedInputAttack.WasPerformedThisFrame())
