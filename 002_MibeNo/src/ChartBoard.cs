@@ -10,6 +10,8 @@ public class ChartBoard : MonoBehaviour
 {
     [SerializeField] private FieldPool<RawImage> chartImagesPool = null!;
 
+    private readonly Dictionary<RawImage, Texture2D> chartTextures = new Dictionary<RawImage, Texture2D>();
+
     public void DrawCharts(IEnumerable<IChart> charts)
     {
         // The pool is sized to the chart count first, so each chart at index i gets its own image
@@ -25,7 +27,10 @@ public class ChartBoard : MonoBehaviour
     private void DrawChart(RawImage rawImage, IChart chart)
     {
         // A new 1920x1080 texture is made on every draw and replaces the image's current texture.
+        if (chartTextures.TryGetValue(rawImage, out var oldTexture) && oldTexture != null)
+            Destroy(oldTexture);
         var texture2D = new Texture2D(1920, 1080);
+        chartTextures[rawImage] = texture2D;
         rawImage.texture = texture2D;
 
         // The chart's own options come first, and the draw-to-texture option is appended, so
