@@ -206,12 +206,12 @@ public partial class CombatManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the timed event is matched, so light attacks from every user on that event are removed
-    /// and the user argument is not used.
+    /// Both the user and the timed event are matched, so only this user's light attacks on that
+    /// event are removed.
     /// </summary>
     public void UnregisterHalfBeatLightAttack(GameObject user, TimedEvent timedEvent)
     {
-        registeredHalfBeatLightAttacks.RemoveAll(x => x.MainBeatTimedEvent == timedEvent);
+        registeredHalfBeatLightAttacks.RemoveAll(x => x.Owner.gameObject == user && x.MainBeatTimedEvent == timedEvent);
     }
 
     /// <summary>
