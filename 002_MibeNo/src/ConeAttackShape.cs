@@ -25,12 +25,14 @@ public class ConeAttackShape : AttackShape
 
         Collider[] colliders = PhysicsUtils.Overlap(collider, hitLayers, QueryTriggerInteraction.Ignore);
 
-        rb.rotation = prevRotation;
-
-        return colliders
+        Entity[] targets = colliders
             .Where(x => PositionInCone(x.transform.position))
             .Select(x => x.GetComponent<Entity>())
             .Where(EntityIsAlive).ToArray();
+
+        rb.rotation = prevRotation;
+
+        return targets;
     }
 
     private bool PositionInCone(Vector3 position)
