@@ -60,7 +60,7 @@ public class CustomAnimator : MonoBehaviour
         totalTimeToEvaluate += Time.unscaledDeltaTime;
 
         // Use higher resolution during transitions.
-        int fps = animator.IsInTransition(BaseLayerIndex) ? 18 : 60;
+        int fps = animator.IsInTransition(BaseLayerIndex) ? 60 : 18;
         var timeStep = 1f / fps;
 
         float timePassed = 0f;
