@@ -63,8 +63,8 @@ public class CustomUpdateParticles : MonoBehaviour
         }
 
         // A paused system never fires its stop action itself, so the configured action is
-        // reproduced here once time passes the duration.
-        if (particleSystem.time >= particleSystem.main.duration)
+        // reproduced here once time passes the duration and every particle has died.
+        if (particleSystem.time >= particleSystem.main.duration && !HasLiveParticles())
         {
             switch (particleSystem.main.stopAction)
             {
@@ -84,6 +84,16 @@ public class CustomUpdateParticles : MonoBehaviour
 
             play = false;
         }
+    }
+
+    private bool HasLiveParticles()
+    {
+        foreach (var system in particleSystem.GetComponentsInChildren<ParticleSystem>())
+        {
+            if (system.particleCount > 0)
+                return true;
+        }
+        return false;
     }
 
     private void OnValidate()

@@ -29,6 +29,9 @@ namespace UnityEngine
 
         public bool isPlaying => playing && !paused;
 
+        // No particles are simulated, so none is ever alive.
+        public int particleCount => 0;
+
         public float time
         {
             get => timeValue;
