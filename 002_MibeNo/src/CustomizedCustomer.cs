@@ -14,9 +14,9 @@ public class CustomizedCustomer : MonoBehaviour
         {
             if (customization.renderer != null)
             {
-                // Accessing .material instantiates a per-renderer material copy, so each customer
+                // Accessing .materials instantiates per-renderer material copies, so each customer
                 // is tinted independently.
-                var proPixelizerMaterial = new ProPixelizerMaterial(customization.renderer.material);
+                var proPixelizerMaterial = new ProPixelizerMaterial(customization.renderer.materials[customization.materialIndex]);
                 proPixelizerMaterial.SetColor(customization.color);
             }
         }
