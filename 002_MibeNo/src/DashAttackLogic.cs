@@ -144,7 +144,7 @@ public class DashAttackLogic : MonoBehaviour, IAttackShape, IAttackLifeCycleComp
         // is restored before returning.
         var rb = User.GetComponent<Rigidbody>();
         var previousRotation = rb.rotation;
-        rb.rotation = Quaternion.LookRotation(attackDirection);
+        rb.rotation = Quaternion.LookRotation(SpaceUtils.TopDown2DTo3D(attackDirection));
 
 
         var targetCollider = reachableTargetDetection.Detect(attackDirection, collider =>
