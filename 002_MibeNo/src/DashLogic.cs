@@ -35,6 +35,8 @@ public class DashLogic
             return;
         }
 
+        bool finished = false;
+
         // Without a character controller, only x and z follow the tween and the current height is
         // kept.
         dashTween = DOTween.To(() => Rigidbody.position, (newVal) =>
@@ -61,6 +63,8 @@ public class DashLogic
 
         void InterruptDash()
         {
+            if (finished) return;
+            finished = true;
             dashTween = null;
             PhysicsState.OnUnstoppableMovementRegistered -= InterruptDashOnContext;
             onFinished?.Invoke();
@@ -76,11 +80,12 @@ public class DashLogic
     public void PerformAlongPath(DashPath dashPath, float duration, Ease ease, Action onFinished)
     {
         float progress = 0f;
+        bool finished = false;
 
         dashTween = DOTween.To(() => progress, (newVal) =>
         {
-            // The position is taken from the previous step's progress, and progress is updated
-            // afterwards, so movement lags one tween update behind.
+            progress = newVal;
+            // The position is taken from the current progress, which is updated first.
             float currentDistance = dashPath.MaxDistance * progress;
             // Finds the segment whose distance range holds the current distance; e.g. entries at 0
             // and 4 with distance 1 give a point 25% along.
@@ -99,7 +104,6 @@ public class DashLogic
                 }
             }
 
-            progress = newVal;
         }, 1f, duration)
             .SetEase(ease)
             .OnKill(InterruptDash)
@@ -114,6 +118,8 @@ public class DashLogic
 
         void InterruptDash()
         {
+            if (finished) return;
+            finished = true;
             dashTween = null;
             PhysicsState.OnUnstoppableMovementRegistered -= InterruptDashOnContext;
             onFinished?.Invoke();

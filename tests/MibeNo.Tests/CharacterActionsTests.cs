@@ -130,6 +130,26 @@ namespace MibeNo.Tests
             Assert.Equal(new ICharacterAction[] { stagger }, interrupted);
         }
 
+        /// <summary>
+        /// A dash along its path (as Dash performs it, with DashLogic on the player's movement).
+        /// </summary>
+        [Fact]
+        public void ADashAlongAPathEndsAtThePathsEndAndFinishesOnce()
+        {
+            BuildPlayer(BuildRhythmContext(), staggerIsLowPriority: false);
+            GameObject go = actions.gameObject;
+            var movement = go.GetComponent<CharacterMovementNew>();
+            var dash = new DashLogic(movement, go.GetComponent<Rigidbody>(), go.GetComponent<PhysicsState>());
+            Vector3 end = movement.Position + new Vector3(0, 0, 3);
+            int finished = 0;
+
+            dash.PerformAlongPath(movement.CalculateDashPath(Vector3.forward, 3f), 0.2f, DG.Tweening.Ease.Linear, () => finished++);
+            RunFor(0.5f);
+
+            Assert.InRange(Vector3.Distance(end, movement.Position), 0f, 0.01f);
+            Assert.Equal(1, finished);
+        }
+
         [Fact]
         public void APauseOfTheTimeContextHoldsAnActionInProgress()
         {
