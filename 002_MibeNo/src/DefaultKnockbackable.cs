@@ -117,8 +117,13 @@ public class DefaultKnockbackable : MonoBehaviour, IKnockbackable
         // Moving
         var moveTween = transform.DOMove(destination, duration);
         // Completion calls onFinished, but a kill only resets state and does not call onFinished.
-        moveTween.OnComplete(() => FinishEffect()).OnKill(() =>
+        var finished = false;
+        moveTween.OnComplete(() => { finished = true; FinishEffect(); }).OnKill(() =>
         {
+            if (finished)
+            {
+                return;
+            }
             physicsState.UnRegisterUnstoppableMovement();
             InProgress = false;
         }).SetEase(Ease.Linear);
