@@ -24,6 +24,7 @@ public class DestructibleObject : MonoBehaviour, IDestructibleObject {
 
 	private MeshRenderer[] meshRenderers;
 	private MeshRenderer biggestMeshRenderer;
+	private bool isDestroyed;
 
 	public GameObject RootObject => gameObject;
 
@@ -50,6 +51,11 @@ public class DestructibleObject : MonoBehaviour, IDestructibleObject {
 
 	[Button(enabledMode: EButtonEnableMode.Playmode)]
 	public void Destruct() {
+		if (isDestroyed) {
+			return;
+		}
+		isDestroyed = true;
+
 		// Particles are spawned at the centre of the largest renderer, pointing upward.
 		foreach (var prefab in destroyParticlesPrefabs) {
 			var particles = Instantiate(prefab, biggestMeshRenderer.bounds.center, Quaternion.LookRotation(Vector3.up));
@@ -74,8 +80,8 @@ public class DestructibleObject : MonoBehaviour, IDestructibleObject {
 
 		destroySound.Play();
 
-		// Connected objects are destroyed recursively. Two objects that list each other would
-		// recurse without end, because Destroy is deferred.
+		// Connected objects are destroyed recursively. Because Destroy is deferred, a flag stops
+		// two objects that list each other from recursing without end.
 		foreach (var destructible in connectedDestructibles) {
 			if (destructible != null) {
 				destructible.Destruct();

@@ -37,14 +37,21 @@ namespace MibeNo.Tests
 
         /// <summary>
         /// A crate of the arena (a destructible object, its model blank) in front of the player
-        /// breaks under a light attack on the beat; the fight's enemy stands behind.
+        /// breaks under a light attack on the beat, and with it the crate aside that the two list
+        /// as connected to each other; the fight's enemy stands behind.
         /// </summary>
         [Fact]
-        public void ALightAttackOnTheBeatBreaksTheCrateInFront()
+        public void ALightAttackOnTheBeatBreaksTheCrateInFrontAndTheOneConnectedToIt()
         {
-            GameObject crate = Child(Level.GetComponentInChildren<Arena>(true).transform, "Crate", typeof(BoxCollider), typeof(MeshRenderer), typeof(DestructibleObject));
-            crate.transform.localPosition = new Vector3(0, 0.5f, 2);
-            Wire(crate);
+            Transform arena = Level.GetComponentInChildren<Arena>(true).transform;
+            DestructibleObject front = Child(arena, "Crate", typeof(BoxCollider), typeof(MeshRenderer), typeof(DestructibleObject)).GetComponent<DestructibleObject>();
+            DestructibleObject aside = Child(arena, "Crate aside", typeof(BoxCollider), typeof(MeshRenderer), typeof(DestructibleObject)).GetComponent<DestructibleObject>();
+            front.transform.localPosition = new Vector3(0, 0.5f, 2);
+            aside.transform.localPosition = new Vector3(4, 0.5f, 2);
+            Wire(front.gameObject);
+            Wire(aside.gameObject);
+            Set(front, "connectedDestructibles", new[] { aside });
+            Set(aside, "connectedDestructibles", new[] { front });
             PlayFight(new[] { Group(StandingEnemy()) }, new[] { new Vector3(0, 0, -3) });
             RunUntilEnemies(1);
             Assert.NotNull(Object.FindObjectOfType<DestructibleObject>());
