@@ -26,7 +26,7 @@ public static class DestructibleObstaclesUtils
 		var orelapSphereHits = Physics.OverlapSphere(point1, sphereRadius, groundLayer, QueryTriggerInteraction.Collide);
 
 		// Distinct removes colliders found by both queries. Two colliders that resolve to one
-		// destructible can still add it twice.
+		// destructible are still added only once below.
 		var hitColliders = rayCastHits
 			.Concat(orelapSphereHits)
 			.Distinct();
@@ -54,7 +54,8 @@ public static class DestructibleObstaclesUtils
 				{
 					if (!point2PlaneLimit || plane2.GetDistanceToPoint(destructibleObject.RootObject.transform.position) >= 0)
 					{
-						destructiblesToDestroy.Add(destructibleObject);
+						if (!destructiblesToDestroy.Contains(destructibleObject))
+							destructiblesToDestroy.Add(destructibleObject);
 					}
 				}
 			}
@@ -68,7 +69,8 @@ public static class DestructibleObstaclesUtils
 					{
 						if (!point2PlaneLimit || plane2.GetDistanceToPoint(destructibleObjectCollider.DestructibleObject.RootObject.transform.position) >= 0)
 						{
-							destructiblesToDestroy.Add(destructibleObjectCollider.DestructibleObject);
+							if (!destructiblesToDestroy.Contains(destructibleObjectCollider.DestructibleObject))
+								destructiblesToDestroy.Add(destructibleObjectCollider.DestructibleObject);
 						}
 					}
 				}
