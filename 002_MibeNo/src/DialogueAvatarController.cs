@@ -43,7 +43,11 @@ public class DialogueAvatarController : MonoBehaviour
     {
         if (currentAvatar != null)
         {
-            currentAvatar.Hide(true);
+            DialogueAvatarUI hiddenAvatar = currentAvatar;
+            hiddenAvatar.Hide(() =>
+            {
+                Destroy(hiddenAvatar.gameObject);
+            }, true);
             currentAvatar = null;
         }
     }

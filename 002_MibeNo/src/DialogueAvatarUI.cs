@@ -135,12 +135,24 @@ public class DialogueAvatarUI : MonoBehaviour
     }
 
     /// <summary>
-    /// onFinished is never invoked here, so the controller's destroy callback does not run.
+    /// onFinished is invoked once the hide animation has ended (on unscaled time), unless this
+    /// portrait was destroyed first.
     /// </summary>
     public void Hide(Action onFinished, bool strong)
     {
         shown = false;
 
         animationsContext.GoToState(strong ? strongHiddenAnimationState : weakHiddenAnimationState);
+
+        if (onFinished != null)
+        {
+            DOVirtual.DelayedCall(strong ? 0.5f : 0.25f, () =>
+            {
+                if (this != null)
+                {
+                    onFinished();
+                }
+            });
+        }
     }
 }
