@@ -166,7 +166,7 @@ public class DifficultySelectScreen : MonoBehaviour, IScreen
 
     private void UI_Select_Performed(ButtonInputContext obj)
     {
-        if (!inputsAllowed)
+        if (!inputsAllowed || popupClosedThisFrame)
         {
             return;
         }
