@@ -179,7 +179,7 @@ public class ElectricFloorManager : MonoBehaviour
                 ElectricFloorBase floor = floorData.Floor;
 
                 int step = GetStepFromBeat(floorData, timedEvent.Beat);
-                if (IsStepDamage(floorData, step))
+                if (active && IsStepDamage(floorData, step))
                 {
                     ElectricFloorBeheaviour.TriggerResult trigger = floor.Trigger();
                     hitEntities.AddRange(trigger.HitEnemiesEntities);
