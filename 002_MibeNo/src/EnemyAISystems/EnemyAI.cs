@@ -207,9 +207,13 @@ namespace EnemyAISystems
 
 			if (IsOnHazard())
 			{
-				// The return value is not checked; if no non-hazard point lies within 2.5 units,
-				// the hit position is used as it stands.
-				NavMesh.SamplePosition(owner.transform.position, out var hit, 2.5f, NavMesh.AllAreas & ~navMeshHazardsLayerMask);
+				// If no non-hazard point lies within 2.5 units, there is no escape target and the
+				// enemy stands still.
+				if (!NavMesh.SamplePosition(owner.transform.position, out var hit, 2.5f, NavMesh.AllAreas & ~navMeshHazardsLayerMask))
+				{
+					smoothedOutPath = new Vector3[] { };
+					return;
+				}
 				var directionToClosestNonHazardPoint = hit.position - transform.position;
 				// The target is pushed 0.15 units past the nearest non-hazard point, away from the
 				// enemy, so it lands inside the safe area and not on its edge.
