@@ -119,6 +119,12 @@ namespace EnemySequencesSystem
 						InterruptSequence(false);
 						return;
 					}
+					if (GetNextAction(updateStateParams.TimedEvent) == CurrentAction)
+					{
+						CurrentAction = null;
+						CurrentActionDefinition = null;
+						break;
+					}
 					LoadNextAction(updateStateParams.TimedEvent);
 				}
 				else if (updateResult.NextBeatCertainlyFinished)
