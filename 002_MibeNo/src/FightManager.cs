@@ -13,6 +13,7 @@ public class FightManager : MonoBehaviour
     private EnemiesGroupsSpawner spawner;
 
     private bool started;
+    private int fightId;
     private Action onFinished;
     private Action onCanceled;
 
@@ -41,7 +42,8 @@ public class FightManager : MonoBehaviour
         spawner.OnAllSpawnedEnemiesKilled += Finish;
         // Enemies spawn on the next raise of spawnEnemiesEvent, so they appear on a beat rather
         // than at the call.
-        OnNextBeat(spawnEnemiesEvent, () => { spawner.Activate(enemiesConfig); });
+        int beginId = ++fightId;
+        OnNextBeat(spawnEnemiesEvent, () => { if (started && beginId == fightId) spawner.Activate(enemiesConfig); });
         OnCombatStarted?.Invoke(enemiesConfig);
     }
 
