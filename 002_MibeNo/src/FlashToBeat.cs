@@ -31,6 +31,8 @@ public class FlashToBeat : MonoBehaviour
 
 	private Tween alphaTween;
 
+	private Action<BeatActionsManager.ScheduledAction> onTryScheduleAction;
+
 	private BeatActionsManager BeatActionsManager => ((IValueProvider<RythmContext>)(object)playerExternalDependencies).GetValue().BeatActionsManager;
 
 	private TimedEventsQueue TimedEventsQueue => ((IValueProvider<RythmContext>)(object)playerExternalDependencies).GetValue().TimedEventsQueue;
@@ -49,7 +51,7 @@ public class FlashToBeat : MonoBehaviour
 	private void Start()
 	{
 		BeatActionsManager beatActionsManager = BeatActionsManager;
-		beatActionsManager.OnTryScheduleAction = (Action<BeatActionsManager.ScheduledAction>)Delegate.Combine(beatActionsManager.OnTryScheduleAction, (Action<BeatActionsManager.ScheduledAction>)delegate(BeatActionsManager.ScheduledAction scheduledAction)
+		beatActionsManager.OnTryScheduleAction = (Action<BeatActionsManager.ScheduledAction>)Delegate.Combine(beatActionsManager.OnTryScheduleAction, onTryScheduleAction = (Action<BeatActionsManager.ScheduledAction>)delegate(BeatActionsManager.ScheduledAction scheduledAction)
 		{
 			flashCircle.gameObject.SetActive(true);
 			// Negated latency makes the flash at least the original scale when latency is
@@ -80,6 +82,8 @@ public class FlashToBeat : MonoBehaviour
 		// Removing a freshly built delegate still unsubscribes, because delegate equality compares
 		// target and method.
 		timedEventsQueue.OnEventAdded = (Action<TimedEvent>)Delegate.Remove(timedEventsQueue.OnEventAdded, new Action<TimedEvent>(OnNewEvent));
+		BeatActionsManager beatActionsManager = BeatActionsManager;
+		beatActionsManager.OnTryScheduleAction = (Action<BeatActionsManager.ScheduledAction>)Delegate.Remove(beatActionsManager.OnTryScheduleAction, onTryScheduleAction);
 	}
 
 	private void OnNewEvent(TimedEvent timedEvent)
