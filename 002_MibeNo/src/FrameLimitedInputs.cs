@@ -28,15 +28,16 @@ public class FrameLimitedInputs : MonoBehaviour
 
 	private void Update()
 	{
-		foreach (var (inputAction, list) in inputToActionsMap)
+		foreach (var (inputAction, list) in new List<KeyValuePair<InputActionsSystem.IButtonInputAction, List<Action>>>(inputToActionsMap))
 		{
 			// Only the oldest action fires on a press; the others wait for later presses.
 			if (inputAction.WasPressedThisFrame && list.Count > 0)
 			{
-				// The action runs before removal, so an action that changes this input's list
-				// shifts which entry RemoveAt(0) drops.
-				list[0].Invoke();
+				// The action is removed before it runs, so an action that changes this input's list
+				// cannot shift which entry RemoveAt(0) drops.
+				var action = list[0];
 				list.RemoveAt(0);
+				action.Invoke();
 			}
 		}
 	}
