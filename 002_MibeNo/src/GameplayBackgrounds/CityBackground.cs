@@ -49,6 +49,7 @@ namespace GameplayBackgrounds
 
 		public override void Show(BackgroundSwitchContext switchContext)
 		{
+			buildings.transform.DOKill();
 			ContentSetActive(true);
 			
 			// Zero direction means appear in place: fog and vignette snap with zero duration and
@@ -65,7 +66,7 @@ namespace GameplayBackgrounds
 				postProcessingController.ChangeVignette(0.4f, 0.08f, 0.5f);
 				// Starts the buildings 70 units along the direction, then eases them back in using
 				// the camera's default blend curve so it matches the camera cut.
-				buildings.transform.localPosition = originalBuildingsPos + CalculateBuildingsHiddenOffset(SpaceUtils.TopDown2DTo3D(switchContext.Direction));
+				buildings.transform.localPosition = originalBuildingsPos + CalculateBuildingsHiddenOffset(switchContext.Direction);
 				buildings.transform.DOLocalMove(originalBuildingsPos, 0.3f).SetEase(cinemachineBrain.m_DefaultBlend.BlendCurve);
 			}
 		}
@@ -77,6 +78,7 @@ namespace GameplayBackgrounds
 
 		public override void ShowInstant(BackgroundSwitchContext switchContext)
 		{
+			buildings.transform.DOKill();
 			ContentSetActive(true);
 
 			fogController.FadeInstant(1f);
