@@ -55,6 +55,7 @@ public class GameplayCanvasesInitializer : MonoBehaviour
                 CanvasScaler scaler = canvas.gameObject.AddComponent<CanvasScaler>();
                 scaler.uiScaleMode = canvasScalerTemplate.uiScaleMode;
                 scaler.scaleFactor = canvasScalerTemplate.scaleFactor;
+                scaler.referenceResolution = canvasScalerTemplate.referenceResolution;
                 scaler.screenMatchMode = canvasScalerTemplate.screenMatchMode;
                 scaler.matchWidthOrHeight = canvasScalerTemplate.matchWidthOrHeight;
             }
