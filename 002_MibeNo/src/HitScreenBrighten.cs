@@ -12,6 +12,7 @@ public class HitScreenBrighten : MonoBehaviour, IAttackHitResult
     private float duration = 0.1f;
 
     private ColorAdjustments colorAdjustments;
+    private Tween brightenTween;
 
     /// <summary>
     /// Needs a Volume on the main camera; adds ColorAdjustments if missing and forces postExposure
@@ -36,9 +37,14 @@ public class HitScreenBrighten : MonoBehaviour, IAttackHitResult
             return;
         }
 
+        if (brightenTween != null && brightenTween.IsActive())
+        {
+            brightenTween.Kill();
+        }
+
         float originalValue = colorAdjustments.postExposure.value;
         // Rises by power over half the duration, then returns, for a total of one full duration.
-        DOVirtual.Float(originalValue, originalValue + power, duration / 2f, val =>
+        brightenTween = DOVirtual.Float(originalValue, originalValue + power, duration / 2f, val =>
         {
             colorAdjustments.postExposure.value = val;
         }).SetLoops(2, LoopType.Yoyo).OnKill(() =>
