@@ -15,9 +15,9 @@ public interface IAttackBase : ITimedAction
     public bool IsResponseCorrect(AttackResponse attackResponse);
     public bool InRange(Entity target);
     /// <summary>
-    /// The direction argument is ignored by this default; the user's forward is used instead.
+    /// The direction argument is ignored by this default; the single-argument check is used instead.
     /// </summary>
-    public bool InRange(Entity target, Vector3 direction) => InRange(target, User.transform.forward);
+    public bool InRange(Entity target, Vector3 direction) => InRange(target);
 
     // should be only available from polymorphic logic instances, not from the container
     public bool IsRanged();
