@@ -169,7 +169,7 @@ namespace InputActionsSystem.UnitySteamHybrid
         public void Update(InputHandle_t[] controllers)
         {
             // Null until the first switch to hybrid.
-            if (steamButtonInputActions == null)
+            if (steamButtonInputActions == null || inputSystemType != InputSystemType.UnitySteamHybrid)
             {
                 return;
             }
@@ -187,7 +187,7 @@ namespace InputActionsSystem.UnitySteamHybrid
 
         public void LateUpdate()
         {
-            if (steamButtonInputActions == null)
+            if (steamButtonInputActions == null || inputSystemType != InputSystemType.UnitySteamHybrid)
             {
                 return;
             }
