@@ -44,17 +44,20 @@ public class InputsDispatcher
 
     public void SubscribeToInputPerformed(object ownerOfContextToUse, InputActionsSystem.IButtonInputAction inputAction, Action<InputActionsSystem.ButtonInputContext> actionToPerform)
     {
-        // Removing first keeps one wrapper per (action, callback) pair; without it the Add below
-        // would throw on a repeat subscription.
+        // Removing first keeps one wrapper per (action, callback) pair in this owner's context;
+        // the wrapper itself is shared by every owner that subscribes the same pair.
         UnsubscribeFromInputPerformed(ownerOfContextToUse, inputAction, actionToPerform);
 
         // The wrapper applies this button's restrictions before running the callback, so buttons
         // it blocks are refused for the rest of the frame.
-        mapActionToModifiedAction.Add((inputAction, actionToPerform), (InputActionsSystem.ButtonInputContext ctx) =>
+        if (!mapActionToModifiedAction.ContainsKey((inputAction, actionToPerform)))
         {
-            ApplyRestrictions(inputAction);
-            actionToPerform(ctx);
-        });
+            mapActionToModifiedAction.Add((inputAction, actionToPerform), (InputActionsSystem.ButtonInputContext ctx) =>
+            {
+                ApplyRestrictions(inputAction);
+                actionToPerform(ctx);
+            });
+        }
 
         GetOrCreateContextForOwner(ownerOfContextToUse).
             SubscribeToInputPerformed(inputAction, mapActionToModifiedAction[(inputAction, actionToPerform)]);
@@ -69,8 +72,12 @@ public class InputsDispatcher
             return;
         }
 
-        ownerMapToContext[ownerOfContextToUse].UnsubscribeFromInputPerformed(inputAction, mapActionToModifiedAction[(inputAction, actionToPerform)]);
-        mapActionToModifiedAction.Remove((inputAction, actionToPerform));
+        var modifiedAction = mapActionToModifiedAction[(inputAction, actionToPerform)];
+        ownerMapToContext[ownerOfContextToUse].UnsubscribeFromInputPerformed(inputAction, modifiedAction);
+        if (!ownerMapToContext.Values.Any(context => context.HasMappedAction(inputAction, modifiedAction)))
+        {
+            mapActionToModifiedAction.Remove((inputAction, actionToPerform));
+        }
     }
 
     /// <summary>
@@ -249,6 +256,11 @@ public class InputsDispatcher
             }
 
             dataMappedToInput[inputAction].MappedActions.Remove(actionToPerform);
+        }
+
+        public bool HasMappedAction(InputActionsSystem.IButtonInputAction inputAction, Action<InputActionsSystem.ButtonInputContext> actionToPerform)
+        {
+            return dataMappedToInput.ContainsKey(inputAction) && dataMappedToInput[inputAction].MappedActions.Contains(actionToPerform);
         }
 
         public bool PullInputWasPressedThisFrame(InputActionsSystem.IButtonInputAction inputAction)
