@@ -105,7 +105,7 @@ public class InstantDash : MonoBehaviour
             // The target is read every update, so the sprite follows if the body moves again
             // during the tween.
             spriteModel.transform.position = Vector3.Lerp(initialPos, rigidbody.transform.position, movementProgress);
-        }, 1f, durationOverride ?? dashDuration).SetEase(Ease.OutCubic).SetUpdate(UpdateType.Late);
+        }, 1f, durationOverride ?? dashDuration).SetEase(Ease.OutCubic).SetUpdate(UpdateType.Late, Time.timeScale == 0f);
 
         // Distance to the computed destination, not to where the body ends up.
         return new DashResult(Vector3.Distance(initialPos, destination));
