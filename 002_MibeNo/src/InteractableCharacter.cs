@@ -43,6 +43,8 @@ public class InteractableCharacter : InteractableEnvironment
         bool instantHide = !gameObject.activeSelf;
         visibilitySetExternally = true;
         gameObject.SetActive(true);
+        // Drops the hide token and refreshes the behaviour, as Show does after activating.
+        UnregisterDeactivator(hideAnimationDeactivator);
         if (instantHide)
         {
             // when we exit player state, we would often show characters that were hidden with hideAnimated (but due to deactivation they werent played).
