@@ -35,6 +35,7 @@ public class KeychainDescription : MonoBehaviour
 	
 	public void SetKeychain(Keychain keychain, bool locked)
 	{
+		this.keychain = keychain;
 		if (keychain != null)
 		{
 			title.GetComponent<LocalizeStringEvent>().StringReference = keychain.LocalizedName;
