@@ -38,7 +38,7 @@ public class KeychainSlotItem : MonoBehaviour
 	
 	private void Start()
 	{
-		if (Keychain == null)
+		if (Keychain == null && !locked)
 		{
 			// A slot left unset by Start is drawn as empty and unlocked.
 			SetKeychain(null);
