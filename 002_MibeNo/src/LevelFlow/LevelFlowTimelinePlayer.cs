@@ -123,9 +123,10 @@ namespace LevelFlow
             if (CurrentSegment != null)
             {
                 CurrentSegment.Cancel();
-                // Resetting to -1 makes InProgress false, but a pending readyForNextSegment flag
-                // is not cleared.
+                // Resetting to -1 makes InProgress false, and a pending readyForNextSegment flag
+                // is cleared.
                 segmentIndex = -1;
+                readyForNextSegment = false;
             }
 
             currentTimelinePlaythrough?.NotifyTimelineCanceled();
@@ -165,6 +166,10 @@ namespace LevelFlow
             var segment = timelineSegments[segmentIndex];
             segment.StartSegment(() =>
             {
+                if (CurrentSegment != segment)
+                {
+                    return;
+                }
                 readyForNextSegment = true;
                 // Recorded before listeners run, so the next segment's context includes this one.
                 playedSegments.Add(segment);
