@@ -19,15 +19,21 @@ public class LowHealthDmgBoostKeychain : Keychain
     public override void Apply(GameplayManager gameplayManager)
     {
         var entity = gameplayManager.Player.Entity;
-        // The bonus is only evaluated when health changes, so the state at the moment of Apply is
-        // not reflected until the next change.
         entity.OnHealthChange += UpdateDamageBonus;
+        // Evaluated now as well as on every health change, since changing keychains unapplies
+        // (clearing the bonus) and re-applies a keychain that stays equipped.
+        UpdateDamageBonus();
     }
 
     public override void Unapply(GameplayManager gameplayManager)
     {
         var entity = gameplayManager.Player.Entity;
         entity.OnHealthChange -= UpdateDamageBonus;
+
+        foreach (var lightAttack in gameplayManager.Player.LightAttackCombo.ComboAttacks)
+            lightAttack.ClearDamageOverride();
+
+        gameplayManager.Player.HeavyAttack.ClearDamageOverride();
     }
     
     private void UpdateDamageBonus()

@@ -158,6 +158,47 @@ namespace MibeNo.Tests
             Assert.Empty(Errors);
         }
 
+        /// <summary>
+        /// In the third level of a new game, with the player down to one health point, the pause
+        /// menu's Change keychains opens the keychains screen, where the low health keychain
+        /// (eleven right of the level's own) is equipped with Select and the choice confirmed with
+        /// Start; back on the pause menu, it is taken off the same way.
+        /// </summary>
+        [Fact]
+        public void TheLowHealthKeychainRaisesTheDamageOfALowPlayerWhileItIsEquipped()
+        {
+            StartHost();
+            StartNewGame();
+            CloseTheKeychainsTutorial();
+            RunUntil(() => GameManager.Instance.LevelsPlayer.CurrentLevel?.name == "Level 3");
+            GameManager.Instance.GameConfig.Keychains.OfType<LowHealthDmgBoostKeychain>().Single().Unlock();
+            Player player = GameplayManager.GetInstance().Player;
+            // Out of a fight no damage is taken, so the health is taken down directly.
+            player.Entity.Heal(1 - player.Entity.MaxHealth);
+            Press("<Keyboard>/escape", 1f);
+            for (int i = 0; i < 3; i++)
+            {
+                Press("<Keyboard>/downArrow");
+            }
+            void ToggleTheKeychain()
+            {
+                Press("<Keyboard>/enter", 1f);
+                for (int i = 0; i < 11; i++)
+                {
+                    Press("<Keyboard>/rightArrow");
+                }
+                Press("<Keyboard>/enter");
+                Press("<Keyboard>/space");
+            }
+
+            ToggleTheKeychain();
+            Assert.Equal(player.HeavyAttack.InitialDamage + 1, Get<AttackHit>(player.HeavyAttack.Attack, "attackHit").Damage);
+
+            ToggleTheKeychain();
+            Assert.Equal(player.HeavyAttack.InitialDamage, Get<AttackHit>(player.HeavyAttack.Attack, "attackHit").Damage);
+            Assert.Empty(Errors);
+        }
+
         private static string Name(Component item, string text) =>
             Get<TMPro.TextMeshProUGUI>(item, text).GetComponent<UnityEngine.Localization.Components.LocalizeStringEvent>().StringReference.GetLocalizedString();
 
