@@ -109,7 +109,7 @@ namespace MibeNo.Audio
                 // With more than one entry, the previous pick is excluded so the same pool entry
                 // is not chosen twice running.
                 SoundEffect randomSoundEffect = randomSoundEffectsPool.Length > 1 ? RandomUtility.RandomElement(randomSoundEffectsPool.Except(lastPlayedRandomSoundEffect)) : randomSoundEffectsPool[0];
-                randomSoundEffect.Play(volume, pitch, priority, audioMixerGroup, scheduledTime);
+                playDatas.Add(randomSoundEffect.Play(volume, pitch, priority, audioMixerGroup, scheduledTime));
                 lastPlayedRandomSoundEffect = randomSoundEffect;
             }
 
