@@ -40,6 +40,12 @@ namespace TMPro
 
         public void SetText(string sourceText) => text = sourceText;
 
+        public float alpha
+        {
+            get => color.a;
+            set => color = new Color(color.r, color.g, color.b, value);
+        }
+
         // A new colour rebuilds the characters' vertex colours, as a new text does.
         public override Color color
         {

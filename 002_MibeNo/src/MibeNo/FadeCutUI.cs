@@ -23,11 +23,13 @@ namespace MibeNo
         /// </summary>
         private bool? covered = null;
         private Tween currentSequence;
+        private float textAlpha;
 
         private void Awake()
         {
             // The overlay never blocks input, even while it is fully covered.
             canvasGroup.blocksRaycasts = false;
+            textAlpha = text.alpha;
         }
 
         private void Start()
@@ -59,6 +61,7 @@ namespace MibeNo
             // The text is cleared so the previous message does not show before the localization
             // update arrives.
             text.text = "";
+            text.alpha = textAlpha;
             text.GetComponent<LocalizeStringEvent>().StringReference = message;
 
             Sequence sequence = DOTween.Sequence();
