@@ -31,10 +31,10 @@ namespace MibeNo.MovementSystems
                 // Only one overlap is handled per call; callers needing full separation must call
                 // again.
                 Collider overlap = overlaps[0];
-                // The penetration test uses the collider's live transform, not the position
-                // argument, so the two should match when called.
+                // The penetration test uses the position argument with the collider's live
+                // rotation, matching the overlap query.
                 if (Physics.ComputePenetration(
-                    capsuleCollider, capsuleCollider.transform.position, capsuleCollider.transform.rotation,
+                    capsuleCollider, position, capsuleCollider.transform.rotation,
                     overlap, overlap.transform.position, overlap.transform.rotation,
                     out Vector3 direction, out float distance))
                 {
