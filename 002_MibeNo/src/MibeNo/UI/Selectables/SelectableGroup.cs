@@ -19,8 +19,8 @@ namespace MibeNo.UI.Selectables
         {
             foreach (SelectableElement selectable in selectables)
             {
-                // Subscriptions are made once in Awake, so elements added later through Add are
-                // unselected by others but never raise group selection themselves.
+                // Subscriptions for listed elements are made once in Awake; elements added later
+                // through Add subscribe there.
                 selectable.OnSelected += () => OnSelectableSelected(selectable);
             }
         }
@@ -50,6 +50,7 @@ namespace MibeNo.UI.Selectables
         public void Add(SelectableElement selectable)
         {
             selectables.Add(selectable);
+            selectable.OnSelected += () => OnSelectableSelected(selectable);
         }
 
         public void Remove(SelectableElement selectable)
