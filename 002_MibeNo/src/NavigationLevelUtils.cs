@@ -37,14 +37,16 @@ public static class NavigationLevelUtils
         else if (collider is SphereCollider sphereCollider)
         {
             volume.center = sphereCollider.center;
-            // Radius, not diameter, is used on X and Z; height is zero, leaving only proximitySize
-            // on Y.
-            volume.size = new Vector3(sphereCollider.radius, 0, sphereCollider.radius) + proximitySize;
+            // The diameter is used on every axis.
+            volume.size = Vector3.one * (sphereCollider.radius * 2) + proximitySize;
         }
         else if (collider is CapsuleCollider capsuleCollider)
         {
             volume.center = capsuleCollider.center;
-            volume.size = new Vector3(capsuleCollider.radius, 0, capsuleCollider.radius) + proximitySize;
+            var diameter = capsuleCollider.radius * 2;
+            var capsuleSize = Vector3.one * diameter;
+            capsuleSize[capsuleCollider.direction] = Mathf.Max(capsuleCollider.height, diameter);
+            volume.size = capsuleSize + proximitySize;
         }
     }
 }
