@@ -66,9 +66,9 @@ namespace NewtonsoftJsonUtility
                     return null;
                 }
             }
-            // Reached for single-component paths, and also when an intermediate object is missing,
-            // in which case the first component is looked up at the root.
-            return jObject[pathComponents.First()];
+            // Reached for single-component paths, where the component is looked up at the root,
+            // and also when an intermediate object is missing, in which case the path is absent.
+            return pathComponents.Length == 1 ? jObject[pathComponents.First()] : null;
         }
 
         /// <summary>
