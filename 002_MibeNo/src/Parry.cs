@@ -73,6 +73,7 @@ public class Parry : MonoBehaviour
         AttackResponse attackResponse = CreateAttackReponse(blockType);
         characterAnimations.Parry.Play();
 
+        if (progressTween.IsActive()) progressTween.Kill();
         InProgress = true;
         // Runs on unscaled time so the parry window lasts the same length when time is slowed.
         // Registering it lets pause changes reach it.
