@@ -210,7 +210,7 @@ public abstract class PlayerAttackBase : MonoBehaviour, IDirectionalAttack
                 var balance = target.GetComponent<Balance>();
                 // Balance drops on every parry; bosses take BossBalanceDamage, 1 unless a subclass
                 // overrides it, and others take the default amount.
-                if (balance != null && enemyController != null && !enemyController.CombatToolkit.Barrier.Active)
+                if (balance != null && enemyController != null && (targetShield == null || !targetShield.Active))
                 {
                     if (enemyController.AI.IsBoss)
                     {
