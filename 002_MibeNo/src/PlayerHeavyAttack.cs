@@ -168,6 +168,7 @@ public class PlayerHeavyAttack : MonoBehaviour
         {
             gameplayUI = FindObjectOfType<GameplayUI>();
         }
+        HideTimingSlider();
         timingSlider = gameplayUI.SpawnTimingSlider();
         timingSlider.Configure(false);
         timingSliderCoroutine = StartCoroutine(TimingSliderCoro());
