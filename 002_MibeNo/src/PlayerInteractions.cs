@@ -101,9 +101,9 @@ public class PlayerInteractions : MonoBehaviour
         });
 
         // Every interaction property not given its own off-beat handling above gets the default
-        // miss feedback; the excluded three would otherwise be handled twice.
+        // miss feedback; the excluded four would otherwise be handled twice.
         var interactions = ReflectionUtility.GetPropertiesImplementingInterface<IBeatInteraction>(this)
-            .Except(new IBeatInteraction[] { ClashRelease, GrabClashRelease, DashOrJump });
+            .Except(new IBeatInteraction[] { ClashRelease, GrabClashRelease, DashOrJump, HeavyAttackRelease });
 
         foreach (var interaction in interactions)
         {

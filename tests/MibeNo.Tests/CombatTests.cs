@@ -63,6 +63,35 @@ namespace MibeNo.Tests
         }
 
         /// <summary>
+        /// Left shift held from a beat charges the heavy attack (its timing slider, lines of two
+        /// points, shows over the player); let go halfway to the next beat, it is released off the
+        /// beat with no miss (the miss would end the flow streak).
+        /// </summary>
+        [Fact]
+        public void AHeavyAttackReleasedBetweenTheBeatsCountsNoMiss()
+        {
+            PlayFight(Group(Enemy(Action<WaitSequenceActionDefinition>())));
+            RunUntilEnemies(1);
+            RunBeats(1);
+            Player player = Combat.Player.GetComponent<Player>();
+            int misses = 0;
+            player.PlayerInteractions.OnOffBeatInteraction += _ => misses++;
+
+            TimedEvent beat = Game.RhythmContext.TimedEventsQueue.NextEvent;
+            RunUntil(() => Game.RhythmContext.TimeContext.TimeAtFrameStart + 1f / 60f >= beat.TimeRange.TargetTime);
+            InputSystem.FeedInput("<Keyboard>/leftShift", 1f);
+            RunUntil(() => player.HeavyAttack.Prepared, 2f);
+            double between = (beat.TimeRange.TargetTime + Game.RhythmContext.TimedEventsQueue.NextEvent.TimeRange.TargetTime) / 2;
+            RunUntil(() => Game.RhythmContext.TimeContext.TimeAtFrameStart >= between, 2f);
+            InputSystem.FeedInput("<Keyboard>/leftShift", 0f);
+            RunBeats(1);
+
+            Assert.False(player.HeavyAttack.Prepared);
+            Assert.Equal(0, misses);
+            Assert.Empty(Errors);
+        }
+
+        /// <summary>
         /// With the shot unlocked and no flow for it, Q on the beat shows the shortage over the
         /// player, and that beat's window and the next close as usual.
         /// </summary>
