@@ -76,8 +76,11 @@ public class RaceMovementTutorial : RaceTutorial
         {
             // The toast closes only once both a lane change and a jump have happened, in either
             // order.
-            if (changedLane && jumped)
+            if (changedLane && jumped && toast != null)
+            {
                 gameplayUI.GameplayUIController.CloseCurrentToast();
+                toast = null;
+            }
         }
     }
 }
