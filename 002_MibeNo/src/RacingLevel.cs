@@ -403,6 +403,13 @@ public class RacingLevel : Level
         raceManager.DestroyRace();
         localLoadLevelContext = null;
         
+        // A finished race has re-enabled it in Finish, and the next level, loaded before this one
+        // is unloaded, may have disabled it again.
+        if (!levelFinished)
+        {
+            GameManager.Instance.RhythmContext.TimeWindowManager.enabled = true;
+        }
+        
         if (delayedUnloadPreviousLevelTween.IsActive())
         {
             delayedUnloadPreviousLevelTween.Complete(true);
