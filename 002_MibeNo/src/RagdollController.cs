@@ -26,14 +26,18 @@ public class RagdollController : MonoBehaviour {
             // Cleared so the ragdoll starts at rest and does not keep leftover velocity.
             bone.velocity = Vector3.zero;
             bone.angularVelocity = Vector3.zero;
-            boneColliders[i].enabled = true;
+            if (boneColliders[i] != null) {
+                boneColliders[i].enabled = true;
+            }
         }
     }
     [Button(enabledMode:EButtonEnableMode.Always)]
     public void Disable() {
         for (int i = 0; i < bones.Length; i++) {
             bones[i].isKinematic = true;
-            boneColliders[i].enabled = false;
+            if (boneColliders[i] != null) {
+                boneColliders[i].enabled = false;
+            }
         }
     }
 
