@@ -119,8 +119,10 @@ public class RythmContext : MonoBehaviour, IValueProvider<RythmContext>, IValueP
 
         if (regenerateEvents)
         {
-            // Only the beat queue is cleared; the half-beat queue keeps its existing events.
+            // Both queues are cleared before Rebuild so the merged list reflects the emptied queues.
             TimedEventsQueue.Clear();
+            HalfBeatTimedEventsQueue.Clear();
+            HalfBeatBasedEventsQueue.Rebuild();
             EventsGenerator.PregenerateEvents();
         }
         else {

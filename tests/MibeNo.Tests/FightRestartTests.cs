@@ -56,6 +56,27 @@ namespace MibeNo.Tests
             AssertTheFightStartsAgain();
         }
 
+        /// <summary>
+        /// The death slows the music to a stop; the restart brings it back and lays out the coming
+        /// beats again, with their half-beats.
+        /// </summary>
+        [Fact]
+        public void AfterADeathAndItsRestartEachBeatHasOneHalfBeat()
+        {
+            PlayFight(Group(Enemy(Action<LightAttackSequenceActionDefinition>())));
+            RunUntilEnemies(1);
+            Entity player = Combat.Player.GetComponent<Player>().Entity;
+            RunUntil(() => player.CurrentHealth == 0, 20f * player.CurrentHealth);
+            RunFor(1f);
+
+            Press("<Keyboard>/downArrow");
+            Press("<Keyboard>/enter");
+
+            var halfBeats = Game.RhythmContext.HalfBeatTimedEventsQueue.TimedEvents.Select(x => x.Beat);
+            Assert.Equal(halfBeats.Distinct(), halfBeats);
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void RestartToTheCheckpointFromThePauseMenuStartsTheFightAgain()
         {
