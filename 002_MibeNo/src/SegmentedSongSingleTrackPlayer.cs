@@ -267,7 +267,7 @@ public class SegmentedSongSingleTrackPlayer : MonoBehaviour
             fadeTween.Kill();
         }
 
-        var sequence = DOTween.Sequence();
+        var sequence = DOTween.Sequence().SetUpdate(true);
         sequence.AppendInterval(fadeStartDelay);
         sequence.Append(DOTween.To(() => volumeScale, (newVal) => volumeScale = newVal, 0, fadeDuration).SetEase(Ease.InSine).SetUpdate(true));
         sequence.Play();
