@@ -53,25 +53,22 @@ namespace SettingsScreenSystem
             // displayed text is raised to min here.
             inputField.onSubmit.AddListener((text) =>
             {
-                int newNumber = int.Parse(text);
-
-                if (newNumber < minValue)
+                if (!int.TryParse(text, out int newNumber) || newNumber < minValue)
                     inputField.text = minValue.ToString();
             });
 
             // Text above max is left as typed and is clamped only when read.
             inputField.onDeselect.AddListener((text) =>
             {
-                int newNumber = int.Parse(text);
-
-                if (newNumber < minValue)
+                if (!int.TryParse(text, out int newNumber) || newNumber < minValue)
                     inputField.text = minValue.ToString();
             });
         }
 
         protected override int GetDataFromInputField(TMP_InputField inputField)
         {
-            int number = int.Parse(inputField.text);
+            if (!int.TryParse(inputField.text, out int number))
+                number = minValue;
             // Every value read from the field is clamped to the bound range.
             return Mathf.Clamp(number, minValue, maxValue);
         }
