@@ -167,10 +167,10 @@ namespace SettingsScreenSystem
                 OnChanged?.Invoke();
             });
 
-            float clampedValue = Mathf.Clamp(getDataValue(), minSliderValue, maxSliderValue);
+            float clampedValue = Mathf.Clamp(getDataValue() * displayDataScale, minSliderValue, maxSliderValue);
             // Sets the first display without notifying, so setup does not trigger Apply or
             // OnChanged.
-            SetSliderValue(clampedValue * displayDataScale, false);
+            SetSliderValue(clampedValue, false);
         }
 
         /// <summary>
@@ -178,8 +178,8 @@ namespace SettingsScreenSystem
         /// </summary>
         public void SetInputsDispatcher(InputsDispatcher inputsDispatcher, object inputsContextOwner)
         {
-            inputsDispatcher.UnsubscribeFromInputPerformed(inputsContextOwner, IncreaseInputAction, Increase_performed);
-            inputsDispatcher.UnsubscribeFromInputPerformed(inputsContextOwner, DecreaseInputAction, Decrease_performed);
+            this.inputsDispatcher?.UnsubscribeFromInputPerformed(this.inputsContextOwner, IncreaseInputAction, Increase_performed);
+            this.inputsDispatcher?.UnsubscribeFromInputPerformed(this.inputsContextOwner, DecreaseInputAction, Decrease_performed);
 
             this.inputsDispatcher = inputsDispatcher;
             this.inputsContextOwner = inputsContextOwner;
@@ -234,7 +234,7 @@ namespace SettingsScreenSystem
         /// </summary>
         public void SetAndApply(float value, bool notify = true)
         {
-            value = Mathf.Clamp(value, minSliderValue, maxSliderValue);
+            value = Mathf.Clamp(value * displayDataScale, minSliderValue, maxSliderValue) / displayDataScale;
             SetSliderValue(value * displayDataScale, false);
             setDataValue(value);
 
