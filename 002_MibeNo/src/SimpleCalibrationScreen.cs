@@ -45,6 +45,7 @@ public class SimpleCalibrationScreen : MonoBehaviour, IScreen
     /// already shown the screen.
     /// </summary>
     private bool? shown;
+    private bool started;
     private Action<Result> onClosed;
 
     private RhythmCalibrationRoom calibrationRoom;
@@ -65,6 +66,10 @@ public class SimpleCalibrationScreen : MonoBehaviour, IScreen
 
     private void Start()
     {
+        if (started)
+            return;
+        started = true;
+
         if (!shown.HasValue)
         {
             shown = false;
@@ -171,6 +176,11 @@ public class SimpleCalibrationScreen : MonoBehaviour, IScreen
     private void Open(LatencySettings currentSettings, Action<Result> onClosed)
     {
         this.onClosed = onClosed;
+
+        // An Open before Start runs Start's setup first, so the room, the sliders and the buttons
+        // are ready.
+        if (!started)
+            Start();
 
         calibrationRoom.Player.ModelController.SetVirtualModel();
         calibrationRoom.Player.FX.DisableDirectionIndicator();
