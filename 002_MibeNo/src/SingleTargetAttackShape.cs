@@ -12,7 +12,7 @@ public class SingleTargetAttackShape : ConeAttackShape, IAttackHitResult
         // The second OrderBy re-sorts the whole list, so health wins and the angle only breaks
         // ties because LINQ sorting is stable.
         return base.GetTargetsInRange(attackDirection)
-            .OrderBy(target => Vector3.Angle(transform.forward.OnlyXZ(0), target.transform.position.OnlyXZ(0)))
+            .OrderBy(target => Vector3.Angle(attackDirection.OnlyXZ(0), (target.transform.position - transform.position).OnlyXZ(0)))
             .OrderBy(x => x.CurrentHealth > 0 ? 0 : 1)
             .Take(1)
             .ToArray();
