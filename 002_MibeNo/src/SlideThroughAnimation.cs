@@ -112,6 +112,9 @@ public class SlideThroughAnimation : MonoBehaviour
         slideOut2anim.Stop();
         slideInAnim.Stop();
         fadeAnim.Stop();
+
+        if (interactionsTween.IsActive())
+            interactionsTween.Kill();
     }
 
     private void EnableInteractions()
