@@ -109,7 +109,7 @@ namespace SongConfigurationUIElements
 
         public void Play(float startNormalized)
         {
-            if (audioSourceClip == null) return;
+            if (audioSourceClip == null || fullClip == null) return;
 
             startNormalized = Mathf.Clamp01(startNormalized);
             float trimmed = Mathf.Clamp01(SongProgressToTrimmedProgress(startNormalized));
