@@ -89,7 +89,7 @@ namespace SongConfigurationUIElements
             // 0.91875.
             double cachedClipFrequency = clipFrequency / (float)sampleRate;
 
-            for(int resampleI = 0, length = data.Length / clipChannels; resampleI < length; resampleI++)
+            for(int resampleI = 0, length = data.Length / channels; resampleI < length; resampleI++)
             {
                 float currentPosition = (float)((resampleOffset + resampleI) * cachedClipFrequency);
 
@@ -100,12 +100,13 @@ namespace SongConfigurationUIElements
                 int positionLower = Mathf.FloorToInt(positionInRange);
                 int positionUpper = positionLower + 1;
 
-                for (int channel = 0; channel < clipChannels; channel++)
+                for (int channel = 0; channel < channels; channel++)
                 {
-                    int resampleDataIndex = resampleI * clipChannels + channel;
+                    int resampleDataIndex = resampleI * channels + channel;
 
-                    int clipDataIndexLower = positionLower * clipChannels + channel;
-                    int clipDataIndexUpper = positionUpper * clipChannels + channel;
+                    int clipChannel = Mathf.Min(channel, clipChannels - 1);
+                    int clipDataIndexLower = positionLower * clipChannels + clipChannel;
+                    int clipDataIndexUpper = positionUpper * clipChannels + clipChannel;
 
                     float value;
 
