@@ -17,7 +17,8 @@ namespace SongConfigurationUIElements
             var area = handlesMovableArea;
             // Overlay canvases need a null camera for the screen-to-local conversion.
             var camera = parentCanvas.renderMode is RenderMode.ScreenSpaceOverlay ? null : parentCanvas.worldCamera;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(area, mousePosition + handle.DragMouseHandleOffset, camera, out var localMousePosition);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(area, mousePosition, camera, out var localMousePosition);
+            localMousePosition += handle.DragMouseHandleOffset;
             // InverseLerp clamps, so a cursor left or right of the area yields 0 or 1.
             return Mathf.InverseLerp(area.rect.xMin, area.rect.xMax, localMousePosition.x);
         }
