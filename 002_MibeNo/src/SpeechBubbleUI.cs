@@ -81,7 +81,7 @@ public class SpeechBubbleUI : MonoBehaviour
         this.text.text = "";
         if (nameChangeTween.IsActive())
         {
-            nameChangeTween.Kill();
+            nameChangeTween.Kill(true);
         }
         // The name squashes to zero height, swaps, then grows back; this runs only when the
         // speaker changes.
