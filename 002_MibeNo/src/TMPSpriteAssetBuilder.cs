@@ -51,9 +51,9 @@ public class TMPSpriteAssetBuilder
     {
         var glyphsPerRow = GlyphsPerRow;
 
-        // Integer division rounds down, so for example 5 glyphs give 0 rows and a zero-height
+        // Integer division rounds up, so for example 5 glyphs give 1 row and a partly filled
         // texture.
-        var rowCount = glyphCount / GlyphsPerRow;
+        var rowCount = (glyphCount + GlyphsPerRow - 1) / GlyphsPerRow;
 
         var width = glyphsPerRow * GlyphSize;
         var height = rowCount * GlyphSize;
