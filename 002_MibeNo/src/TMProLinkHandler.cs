@@ -90,9 +90,9 @@ public class TMProLinkHandler : MonoBehaviour, IPointerClickHandler, IPointerMov
 
     private void ResetLinkColors()
     {
-        foreach (var linkInfo in textBox.textInfo.linkInfo)
+        for (int i = 0; i < textBox.textInfo.linkCount; i++)
         {
-            SetLinkColor(linkInfo, regularColor);
+            SetLinkColor(textBox.textInfo.linkInfo[i], regularColor);
         }
     }
 

@@ -8,7 +8,7 @@ namespace TMPro
     {
         internal int characterCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
-        internal int linkCount;
+        public int linkCount;
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
         public TMP_MeshInfo[] meshInfo = new TMP_MeshInfo[0];
     }
