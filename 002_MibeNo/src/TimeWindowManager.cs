@@ -207,7 +207,7 @@ public class TimeWindowManager : MonoBehaviour
             playerConsecutiveTakenHits++;
         }
 
-        if (CheckIfPostureBreak(Singleton<GameplayManager>.GetInstance().Player))
+        if (playerTakenHitClosestAttacker != null && CheckIfPostureBreak(Singleton<GameplayManager>.GetInstance().Player))
         {
             PerformPostureBreak(Singleton<GameplayManager>.GetInstance().Player, playerTakenHitClosestAttacker);
 
