@@ -104,9 +104,8 @@ public class TimedEventsQueueConsumer : MonoBehaviour
 
     private void Update()
     {
-        // Logic events gate the whole update: once they run out, pending audio events are no
-        // longer consumed either.
-        if (events.Count == 0)
+        // Nothing to consume once both the logic and the audio events have run out.
+        if (events.Count == 0 && audioEvents.Count == 0)
         {
             return;
         }
@@ -140,7 +139,7 @@ public class TimedEventsQueueConsumer : MonoBehaviour
 
     private void LateUpdate()
     {
-        if (events.Count == 0)
+        if (visualEvents.Count == 0)
         {
             return;
         }
