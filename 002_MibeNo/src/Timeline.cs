@@ -115,6 +115,7 @@ public class CustomFinishTimelineAction : ITimelinePlayerAction
 {
     private readonly Action action;
     private readonly ActionReference onFinished;
+    private Action subscribedHandler;
 
     public CustomFinishTimelineAction(Action action, ActionReference onFinished)
     {
@@ -123,19 +124,27 @@ public class CustomFinishTimelineAction : ITimelinePlayerAction
     }
 
     /// <summary>
-    /// Completion is only seen if the external event fires during the action call; a later firing
-    /// is missed because the subscription is removed right after.
+    /// Completion is seen when the external event fires, during or after the action call; the
+    /// subscription is removed once it fires.
     /// </summary>
     public void Play(Action onFinished)
     {
-        this.onFinished.Subscribe(onFinished);
+        Action handler = null;
+        handler = () =>
+        {
+            this.onFinished.Unsubscribe(handler);
+            if (subscribedHandler == handler) subscribedHandler = null;
+            onFinished?.Invoke();
+        };
+        subscribedHandler = handler;
+        this.onFinished.Subscribe(handler);
         action();
-        this.onFinished.Unsubscribe(onFinished);
     }
 
     public void Cancel()
     {
-        
+        if (subscribedHandler != null) this.onFinished.Unsubscribe(subscribedHandler);
+        subscribedHandler = null;
     }
 }
 
