@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 /// <summary>
 /// Wraps a typed event so only parameters passing the predicate invoke the subscriber.
@@ -15,16 +16,24 @@ public class TutorialActionReferenceMapper<T>
         this.subscribe = subscribe;
         this.unsubscribe = unsubscribe;
         this.isParameterConsidered = isParameterConsidered;
-        // One shared wrapper slot: unsubscribe removes the most recently created wrapper, so only
-        // one subscription at a time is undone correctly.
-        Action<T> tryPerformAction = null;
+        // Each subscribed action keeps its own wrapper, so unsubscribe removes the matching one.
+        var tryPerformActions = new Dictionary<Action<T>, Action<T>>();
         actionReferenceMapper = new ActionReferenceMapper<T>(
                 a => 
                 {
-                    tryPerformAction = param => { TryPerformAction(a, param); };
+                    Action<T> tryPerformAction = param => { TryPerformAction(a, param); };
+                    tryPerformActions[a] = tryPerformAction;
                     this.subscribe(tryPerformAction);
                 },
-                a => this.unsubscribe(tryPerformAction));
+                a =>
+                {
+                    Action<T> tryPerformAction;
+                    if (tryPerformActions.TryGetValue(a, out tryPerformAction))
+                    {
+                        tryPerformActions.Remove(a);
+                        this.unsubscribe(tryPerformAction);
+                    }
+                });
     }
 
     public ActionReference CreateActionReference()
