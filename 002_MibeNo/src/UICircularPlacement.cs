@@ -22,6 +22,15 @@ public class UICircularPlacement : MonoBehaviour
     public void UpdatePositions()
     {
         var nonHiddenChildrenCounter = 0;
+        var nonHiddenChildrenCount = 0;
+
+        for (var i = 0; i < transform.childCount; i++)
+        {
+            var child = transform.GetChild(i);
+
+            if (child.gameObject.activeSelf && child.GetComponent<RectTransform>() != null)
+                nonHiddenChildrenCount++;
+        }
 
         for (var i = 0; i < transform.childCount; i++)
         {
@@ -35,11 +44,10 @@ public class UICircularPlacement : MonoBehaviour
             if (rectTransform == null)
                 continue;
 
-            // The angle step divides by every child minus one, inactive ones included. Three of
-            // three active children land at 0, 180 and 360 degrees, so the first and last overlap.
-            // With one child the divisor is zero.
+            // The angle step divides by the number of active children, so they are spread evenly
+            // around the full circle.
             rectTransform.anchoredPosition =
-                Quaternion.AngleAxis((float)nonHiddenChildrenCounter / (transform.childCount - 1) * 360, Vector3.back) *
+                Quaternion.AngleAxis((float)nonHiddenChildrenCounter / nonHiddenChildrenCount * 360, Vector3.back) *
                 Vector3.up * radius;
 
             nonHiddenChildrenCounter++;
