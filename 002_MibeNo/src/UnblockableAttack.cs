@@ -40,6 +40,8 @@ public class UnblockableAttack : MonoBehaviour, IEnemyAttackComponent, IAttackLi
         enemyAI.DisableMovement();
         movementController.ForceStop();
         attackAreaIndicator.gameObject.SetActive(true);
+        indicatorTween?.Kill();
+        attackAreaIndicator.transform.localScale = originalAreaIndicatorScale;
         // From() starts the indicator at half size and grows it to full over 0.25 s.
         indicatorTween = attackAreaIndicator.transform
             .DOScale(originalAreaIndicatorScale * 0.5f, 0.25f)
