@@ -82,6 +82,14 @@ namespace ValvaZa.CustomSongs
             };
         }
 
+        private void OnDestroy()
+        {
+            if (song != null)
+            {
+                song.OnBpmChanged -= Song_OnBpmChanged;
+            }
+        }
+
         #endregion
 
         /// <summary>
