@@ -42,6 +42,7 @@ namespace ValvaZa.CustomSongs
         /// Open that runs before Start is not undone.
         /// </summary>
         private bool? shown = null;
+        private bool started;
         private float bpm;
         private float normalizedBeatOffset;
 
@@ -180,9 +181,11 @@ namespace ValvaZa.CustomSongs
 
             controlSlidersHint = hintsPanelController.CreateHint(InputManager.Instance.ActionsHandler.UI_Direction, controlSlidersLString);
             controlPlaybackHint = hintsPanelController.CreateHint(InputManager.Instance.ActionsHandler.UI_SecondaryDirection, controlPlaybackLString);
-            // Hints and navigation stay off until Open turns them on.
-            Array.ForEach(AllInputHints, hint => hint.gameObject.SetActive(false));
-            buttonsNavigation.Disable();
+            // Hints and navigation stay off until Open turns them on, unless Open has already run.
+            Array.ForEach(AllInputHints, hint => hint.gameObject.SetActive(shown == true));
+            if (shown != true)
+                buttonsNavigation.Disable();
+            started = true;
         }
 
         private void LateUpdate()
@@ -260,13 +263,17 @@ namespace ValvaZa.CustomSongs
             }
 
             // Must run after bpm and the offset are copied from the song, otherwise the sliders
-            // show the previous song's values.
-            bpmSliderSetting.DisplayCurrentData();
-            beatOffsetSliderSetting.DisplayCurrentData();
+            // show the previous song's values. Before Start the sliders are not initialized yet,
+            // and Start's Initialize shows these values.
+            if (started)
+            {
+                bpmSliderSetting.DisplayCurrentData();
+                beatOffsetSliderSetting.DisplayCurrentData();
+            }
             songName.text = song.Name;
             detectedBpmValue.text = string.Format("{0:0.00}   >> {1:0.00}", song.DetectedBpm, song.DetectedNormalizedOffset);
 
-            Array.ForEach(AllInputHints, hint => hint.gameObject.SetActive(true));
+            Array.ForEach(AllInputHints, hint => hint?.gameObject.SetActive(true));
             buttonsNavigation.Enable();
             entryAnimation.Show();
         }
@@ -288,7 +295,7 @@ namespace ValvaZa.CustomSongs
             shown = false;
             songVisualizer.Stop();
             entryAnimation.Hide();
-            Array.ForEach(AllInputHints, hint => hint.gameObject.SetActive(false));
+            Array.ForEach(AllInputHints, hint => hint?.gameObject.SetActive(false));
             buttonsNavigation.Disable();
 
             // Saves on every close, including a cancel or a failed open.
