@@ -41,7 +41,7 @@ namespace ValvaZa.DiscoSamurai.Keychains.UnlockConditions
             }
             GameManager.Instance.OnLevelCompleted += levelCompleteResult =>
             {
-                if (levelCompleteResult.Level == targetLevel && !levelCompleteResult.FirstTimeCompleted)
+                if (levelCompleteResult.Level == targetLevel && levelCompleteResult.FirstTimeCompleted)
                 {
                     keychain.NotifyUnlockConditionMet();
                 }
