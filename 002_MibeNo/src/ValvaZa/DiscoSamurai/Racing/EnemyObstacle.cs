@@ -107,9 +107,9 @@ namespace ValvaZa.DiscoSamurai.Racing
         public void SetLocalPosition(Vector3 localPosition)
         {
             transform.localPosition = localPosition;
-            // Converts the local position with the local-to-world matrix as a direction, so the
-            // parent's translation is not included.
-            rigidbody.position = transform.localToWorldMatrix.MultiplyVector(transform.localPosition);
+            // Uses the transform's resulting world position, so the parent's translation is
+            // included.
+            rigidbody.position = transform.position;
         }
 
         public void AddOnDespawnAction(Action action)
