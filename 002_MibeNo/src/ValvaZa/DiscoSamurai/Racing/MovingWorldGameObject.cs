@@ -24,8 +24,8 @@ namespace ValvaZa.DiscoSamurai.Racing
 
         public void Move(Vector3 movement)
         {
-            // Translate moves in the object's own space and runs no collision checks.
-            GameObject.transform.Translate(movement);
+            // Translate moves in world space and runs no collision checks.
+            GameObject.transform.Translate(movement, Space.World);
         }
 
         public void Despawn()
