@@ -323,6 +323,10 @@ namespace ValvaZa.DiscoSamurai.Racing
                 {
                     (MovingWorldCollisionObject worldCollisionObject, RegularObstacle obstacle) = raceWorld.SpawnJumpObstacle(distance - 0.7f, i);
                     timedEventsRegularObstacles.Add((timedEvent, obstacle));
+                    worldCollisionObject.AddOnDespawnAction(() =>
+                    {
+                        timedEventsRegularObstacles.Remove((timedEvent, obstacle));
+                    });
                     // A jump obstacle does not collide while the player is in the air on the road
                     // collider.
                     worldCollisionObject.SetIgnoreCollider(x => player.IsRoadCollider(x) && player.InAir);
