@@ -159,7 +159,7 @@ public class WaveformCloseup : MonoBehaviour
     {
         float segmentLength = segmentEndSongTime - segmentStartSongTime;
         float clampStart = trimStart < 0 ? 0 : trimStart;
-        float clampEnd = trimEnd < 0 ? audioClip.length : trimEnd;
+        float clampEnd = trimEnd < 0 ? (audioClip == null ? float.MaxValue : audioClip.length) : trimEnd;
         if (segmentStartSongTime < clampStart)
         {
             segmentStartSongTime = Mathf.Clamp(segmentStartSongTime, clampStart, clampEnd);
