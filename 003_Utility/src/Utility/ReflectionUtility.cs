@@ -117,13 +117,18 @@ namespace Utility
         static void FindAllFieldsRecursion(Dictionary<object, List<FieldInfo>> objectsFields, object obj,
             FieldInfo fieldInfo)
         {
-            // Class-typed values are walked field by field; only non-class values become
-            // dictionary keys, and equal values share one list.
-            if (obj.GetType().IsClass)
+            // Class-typed values are walked field by field; only non-class values and strings
+            // become dictionary keys, and equal values share one list.
+            if (obj == null)
+            {
+                return;
+            }
+
+            if (obj.GetType().IsClass && !(obj is string))
             {
                 foreach (var field in obj.GetType().GetFields())
                 {
-                    FindAllFieldsRecursion(objectsFields, field.GetValue(obj), fieldInfo);
+                    FindAllFieldsRecursion(objectsFields, field.GetValue(obj), field);
                 }
             }
             else
@@ -140,7 +145,10 @@ namespace Utility
         public static Dictionary<object, List<FieldInfo>> FindAllFields(Type type)
         {
             var dict = new Dictionary<object, List<FieldInfo>>();
-            FindAllFieldsRecursion(dict, type, null);
+            foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public))
+            {
+                FindAllFieldsRecursion(dict, field.GetValue(null), field);
+            }
 
             return dict;
         }
