@@ -262,7 +262,8 @@ namespace SongConfigurationUIElements
 
                 var area = (RectTransform)playbackArea.transform;
                 var camera = parentCanvas.renderMode is RenderMode.ScreenSpaceOverlay ? null : parentCanvas.worldCamera;
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(area, mousePosition + trimStartHandle.DragMouseHandleOffset, camera, out var localMousePosition);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(area, mousePosition, camera, out var localMousePosition);
+                localMousePosition += trimStartHandle.DragMouseHandleOffset;
                 var songProgression = Mathf.InverseLerp(area.rect.xMin, area.rect.xMax, localMousePosition.x);
                 SetTrimStartModified(songProgression);
             }
@@ -273,7 +274,8 @@ namespace SongConfigurationUIElements
                 
                 var area = (RectTransform)playbackArea.transform;
                 var camera = parentCanvas.renderMode is RenderMode.ScreenSpaceOverlay ? null : parentCanvas.worldCamera;
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(area, mousePosition + trimEndHandle.DragMouseHandleOffset, camera, out var localMousePosition);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(area, mousePosition, camera, out var localMousePosition);
+                localMousePosition += trimEndHandle.DragMouseHandleOffset;
                 var songProgression = Mathf.InverseLerp(area.rect.xMin, area.rect.xMax, localMousePosition.x);
                 SetTrimEndModified(songProgression);
             }
