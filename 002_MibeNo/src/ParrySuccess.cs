@@ -88,6 +88,7 @@ public class ParrySuccess : MonoBehaviour
 
         Singleton<GamepadVibrationsController>.GetInstance().Pulse(pulseInfo);
 
+        if (progressTween.IsActive()) progressTween.Kill();
         InProgress = CanInterrupt = true;
         // The no-op delayed call serves as a timer and is tracked so it follows game pause.
         progressTween = DOVirtual.DelayedCall(progressTime, () => { }).OnComplete(() =>
