@@ -175,7 +175,7 @@ public class AttackHit : MonoBehaviour, IValueProvider<AttackHit>
 
                         if (balance != null)
                         {
-                            if (enemyToolkit == null || !enemyToolkit.Barrier.Active)
+                            if (enemyToolkit == null || enemyToolkit.Barrier == null || !enemyToolkit.Barrier.Active)
                             {
                                 balance.ScheduleDecrease();
                             }
