@@ -72,8 +72,11 @@ public class RaceShootingTutorial : RaceTutorial
         {
             // The toast closes only once both a left and a right shot have happened, in either
             // order.
-            if (shotLeft && shotRight)
+            if (shotLeft && shotRight && toast != null)
+            {
                 gameplayUI.GameplayUIController.CloseCurrentToast();
+                toast = null;
+            }
         }
     }
 }
