@@ -29,6 +29,12 @@ public class SparringPartnerController : MonoBehaviour
         timeWindowManager.OnWindowClosedWArgs += OnWindowClosed;
     }
 
+    private void OnDestroy()
+    {
+        onBetweenBeatsEvent.OnEventRaised -= OnBetweenBeats;
+        timeWindowManager.OnWindowClosedWArgs -= OnWindowClosed;
+    }
+
     private void OnWindowClosed(TimeWindowManager.WindowResult result)
     {
         // While responding, a player hit on this entity marks a response to be made.
