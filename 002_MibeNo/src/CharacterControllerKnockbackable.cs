@@ -109,9 +109,11 @@ public class CharacterControllerKnockbackable : MonoBehaviour, IKnockbackable
         // Faces away from the destination, so the character looks toward where it is pushed from.
         characterDirection.FaceDirection(SpaceUtils.OnlyXZ(transform.position - destination).normalized);
 
+        var finished = false;
         Tween moveTween = null;
         moveTween = transform.DOMove(destination, duration).OnComplete(() =>
         {
+            finished = true;
             physicsState.UnRegisterUnstoppableMovement();
             feetParticlesController.UnregisterFeetParticlesActivator(this);
             InProgress = false;
@@ -121,6 +123,10 @@ public class CharacterControllerKnockbackable : MonoBehaviour, IKnockbackable
             onFinished?.Invoke();
         }).OnKill(() =>
         {
+            if (finished)
+            {
+                return;
+            }
             physicsState.UnRegisterUnstoppableMovement();
             feetParticlesController.UnregisterFeetParticlesActivator(this);
             InProgress = false;
