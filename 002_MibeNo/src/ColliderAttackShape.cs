@@ -42,7 +42,7 @@ public class ColliderAttackShape : AttackShape
         userRigidbody.rotation = oldRot;
         // Only colliders with an attached rigidbody count, and the DestructibleBehaviour is looked
         // up on that rigidbody.
-        return foundColliders.Where(x => x.attachedRigidbody != null).Select(x => x.attachedRigidbody.GetComponent<DestructibleBehaviour>()).Where(x=> x != null).ToArray();
+        return foundColliders.Where(x => x.attachedRigidbody != null).Select(x => x.attachedRigidbody.GetComponent<DestructibleBehaviour>()).Where(x=> x != null).Distinct().ToArray();
     }
 
     public bool CheckPoint(Vector3 position, Vector2 attackDirection)
