@@ -6,5 +6,8 @@ public class IBeatEventCtr : IUnifiedContainer<IBeatEvent> { }
 
 public interface IBeatEvent
 {
-    public System.Action OnBeat { get; set; }
+    /// <summary>
+    /// Use += to add a handler; plain assignment replaces any already set.
+    /// </summary>
+    System.Action OnBeat { get; set; }
 }

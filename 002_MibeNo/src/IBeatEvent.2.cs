@@ -1,7 +1,0 @@
-public interface IBeatEvent
-{
-    /// <summary>
-    /// Use += to add a handler; plain assignment replaces any already set.
-    /// </summary>
-    System.Action OnBeat { get; set; }
-}
