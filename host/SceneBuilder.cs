@@ -776,6 +776,16 @@ namespace MibeNo.Host
             Set(ui, "demoFinishedPopupManager", GameplayPopupManager(go.transform, "Demo finished popups"));
             Set(ui, "gameplayMenu", BuildGameplayMenu(go.transform, volumes));
             Set(ui, "deathMenu", BuildDeathMenu(go.transform));
+            // The heavy attack's timing slider, spawned over the player while it charges: its
+            // outlines and background are lines from the slider's start to its end.
+            var timingSlider = Item<TimingSlider>(prefabs, "Timing slider");
+            foreach (string line in new[] { "innerOutline", "outerOutline", "barBackground" })
+            {
+                var lineRenderer = Child(timingSlider.transform, line, true).AddComponent<UnityEngine.UI.Extensions.UILineRenderer>();
+                lineRenderer.Points = new Vector2[2];
+                Set(timingSlider, line, lineRenderer);
+            }
+            Set(ui, "timingSliderPrefab", timingSlider);
             // The full-screen and warning indicator rects, and the rest of the plain parts.
             Leaves(ui);
             return ui;
