@@ -11,8 +11,7 @@ namespace UnityEngine.Rendering
         {
             EngineLoop.FrameRendering += () =>
             {
-                var handlers = beginFrameRendering;
-                handlers?.Invoke(new ScriptableRenderContext(), Camera.allCameras);
+                beginFrameRendering?.Invoke(new ScriptableRenderContext(), Camera.allCameras);
             };
         }
 

@@ -229,8 +229,7 @@ namespace UnityEngine
         {
             if (source is ScriptableObject)
             {
-                var copy = ScriptableObject.CreateInstance(source.GetType(), source);
-                return copy;
+                return ScriptableObject.CreateInstance(source.GetType(), source);
             }
             return source.CloneAsset();
         }
