@@ -601,11 +601,6 @@ namespace MibeNo.Host
         }
 
         /// <summary>
-        /// The player's effects: the body and hair the beat flashes tint, the shadow, the direction
-        /// and beat indicators on the ground, the spawn, despawn and miss particles, the sword's
-        /// glint and the slash.
-        /// </summary>
-        /// <summary>
         /// The scene's physics layers (the project's layer settings are not part of this source):
         /// the levels' ground, the player, the enemies and the interactive environment (what the
         /// player's attacks and shots can strike besides enemies, as explosives and crates).
@@ -619,6 +614,11 @@ namespace MibeNo.Host
         /// </summary>
         internal const float DetectionReach = 4f;
 
+        /// <summary>
+        /// The player's effects: the body and hair the beat flashes tint, the shadow, the direction
+        /// and beat indicators on the ground, the spawn, despawn and miss particles, the sword's
+        /// glint and the slash.
+        /// </summary>
         private void PlayerEffects(PlayerFX fx)
         {
             Transform player = fx.transform;

@@ -1,5 +1,5 @@
-// Stand-in for the physics enums of the Unity engine (QueryTriggerInteraction, ForceMode,
-// RigidbodyInterpolation, RigidbodyConstraints).
+// Stand-in for the physics enums of the Unity engine (QueryTriggerInteraction, ForceMode and
+// RigidbodyInterpolation).
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a component holding its body settings. Its
-// position and rotation are the transform's; MovePosition/MoveRotation move the transform and
+// position and rotation are the transform's; MovePosition moves the transform and
 // AddForce changes the velocity by force over mass; SweepTestAll sweeps its colliders through the
 // scene's colliders. Nothing is simulated over time.
 using System.Linq;
