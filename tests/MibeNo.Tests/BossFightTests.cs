@@ -46,7 +46,7 @@ namespace MibeNo.Tests
         private static BossPhaseConfig Phase(BossFightEventContainer phaseEvent, EnemyActionDefinition songAction, int health = 3)
         {
             var song = ScriptableObject.CreateInstance<SegmentedSong>();
-            song.Init(120f, 0f, null, new[] { new SegmentedSong.Segment(AudioClip.Create("Boss song", 44100 * 4, 2, 44100, false), MusicIntensity.Medium) });
+            song.Init(120f, 0f, null, new[] { new SegmentedSong.Segment(AudioClip.Create("Boss song", Frequency * 4, 2, Frequency, false), MusicIntensity.Medium) });
             var phase = Set(Set(Set(Set(new BossPhaseConfig(), "MaxHealth", health), "MaxBalance", 3), "PhaseEvent", phaseEvent), "Song", song);
             Set(phase, "SongActionsMapping", Set(new SongActionsMapping(), "clipsMappings", new List<ClipActionsMapping>()));
             Set(phase, "Qte", Set(new BossQteSequence(), "HalfBeatBasedRhythm", new[] { true, false, true, false }));

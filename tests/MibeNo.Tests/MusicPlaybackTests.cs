@@ -74,7 +74,7 @@ namespace MibeNo.Tests
         {
             var song = ScriptableObject.CreateInstance<SegmentedSong>();
             song.Init(120, 0, null, intensities
-                .Select((intensity, i) => new SegmentedSong.Segment(AudioClip.Create($"segment {i}", (int)(SegmentSeconds * 44100), 1, 44100, false), intensity))
+                .Select((intensity, i) => new SegmentedSong.Segment(AudioClip.Create($"segment {i}", (int)(SegmentSeconds * Frequency), 1, Frequency, false), intensity))
                 .ToArray());
             song.PlayMode = playMode;
             return song;
@@ -153,7 +153,7 @@ namespace MibeNo.Tests
         private static SoundEffect NewSoundEffect(string name, params SoundEffect[] nested)
         {
             var soundEffect = ScriptableObject.CreateInstance<SoundEffect>();
-            Set(soundEffect, "possibleClips", new[] { AudioClip.Create(name, 44100, 1, 44100, false) });
+            Set(soundEffect, "possibleClips", new[] { AudioClip.Create(name, Frequency, 1, Frequency, false) });
             Set(soundEffect, "additionalSoundEffects", nested);
             return soundEffect;
         }

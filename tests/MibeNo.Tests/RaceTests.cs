@@ -102,7 +102,7 @@ namespace MibeNo.Tests
         {
             var song = ScriptableObject.CreateInstance<SegmentedSong>();
             song.name = "Race song";
-            AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(seconds * 44100), 2, 44100, false);
+            AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(seconds * Frequency), 2, Frequency, false);
             song.Init(120f, 0f, Clip("Intro", 3f), new[] { new SegmentedSong.Segment(Clip("Loop", 4f), MusicIntensity.Medium) });
             return song;
         }

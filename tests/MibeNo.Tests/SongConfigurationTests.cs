@@ -146,7 +146,7 @@ namespace MibeNo.Tests
         public void ThePreviewPlaysFromTheTrimStartAndLoopsTheTrimmedRange()
         {
             var source = new GameObject("Preview", typeof(AudioSource)).GetComponent<AudioSource>();
-            var clip = AudioClip.Create("Song", 10 * 44100, 2, 44100, false);
+            var clip = AudioClip.Create("Song", 10 * Frequency, 2, Frequency, false);
             var player = new SongConfigurationUIElements.SongPlayer(source);
             player.SetClip(clip, null, 0f);
             player.SetPlayRangeStart(2f);
