@@ -37,18 +37,18 @@ public class BeatBasedDuration : StateMachineBehaviour
         if (TimedEventsQueue == null || TimedEventsQueue.TimedEvents.Count < 2)
             return;
         
-        var daspDelayDurationForBetweenTimedEvents = (float)(
+        var timeToNextEvent = (float)(
             TimedEventsQueue.NextEvent.TimeRange.TargetTime +
             rhythmContext.LatencySettings.VisualOffsetRelativeToTimedEvents -
             rhythmContext.TimeContext.PreciseTime);
 
         // A 1 s clip with 0.2 overtime and 0.4 s to the event gives speed 2; a time to event of
         // zero or less gives an infinite or negative speed.
-        float animationSpeed = (durationInSeconds - overtime) / daspDelayDurationForBetweenTimedEvents;
+        float animationSpeed = (durationInSeconds - overtime) / timeToNextEvent;
         animator.GetComponent<AnimatorStatesConfiguration>().SetStateSpeed(stateInfo.shortNameHash, animationSpeed);
         
         if (log)
             Debug.Log(
-                $"BeatBasedAnimation/ Speed adjustment: {animationSpeed:0.000}, Target duration: {daspDelayDurationForBetweenTimedEvents}");
+                $"BeatBasedAnimation/ Speed adjustment: {animationSpeed:0.000}, Target duration: {timeToNextEvent}");
     }
 }

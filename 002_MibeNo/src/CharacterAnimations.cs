@@ -582,7 +582,7 @@ public class CharacterAnimations : MonoBehaviour {
         private readonly CustomAnimator customAnimator;
         private readonly RythmContext rhythmContext;
 
-        private readonly string state1;
+        private readonly string stateName;
         private readonly CustomAnimator.State state;
 
         private readonly Func<float> getAnimOffset;
@@ -604,7 +604,7 @@ public class CharacterAnimations : MonoBehaviour {
             this.customAnimator = customAnimator;
             this.rhythmContext = rhythmContext;
             this.timedEventsQueueConsumer = timedEventsQueueConsumer;
-            this.state1 = state;
+            this.stateName = state;
             this.state = new CustomAnimator.State(state);
 
             this.getAnimOffset = getAnimOffset;

@@ -567,13 +567,13 @@ public class DefaultLevel : Level
             });
 
         bool isSegmentCheckpointRestart = segmentCheckpointIndex >= 0;
-        LevelFlowSegmentContainer levelFlowSegmentContainerContainer = levelInstance.Timeline.Segments.ElementAtOrDefault(segmentCheckpointIndex);
+        LevelFlowSegmentContainer checkpointSegment = levelInstance.Timeline.Segments.ElementAtOrDefault(segmentCheckpointIndex);
         // A checkpoint spawnpoint is used only when restarting into a combat segment that defines
         // one; otherwise the arena's default spawn point is used. Index -1 makes
         // ElementAtOrDefault return null, which is safe here because the && short-circuits before
         // the container is touched.
-        Transform spawnpoint = isSegmentCheckpointRestart && levelFlowSegmentContainerContainer.SegmentType == LevelFlowSegmentType.CombatSegment && levelFlowSegmentContainerContainer.CombatSegment.CheckpointSpawnpoint != null
-                                ? levelFlowSegmentContainerContainer.CombatSegment.CheckpointSpawnpoint
+        Transform spawnpoint = isSegmentCheckpointRestart && checkpointSegment.SegmentType == LevelFlowSegmentType.CombatSegment && checkpointSegment.CombatSegment.CheckpointSpawnpoint != null
+                                ? checkpointSegment.CombatSegment.CheckpointSpawnpoint
                                 : levelInstance.Arena.PlayerSpawnPoint;
         
         Action[] transitionActions = levelInstance.CreateSpawnSequence(
@@ -588,14 +588,14 @@ public class DefaultLevel : Level
         if (isSegmentCheckpointRestart)
         {
             levelInstance.PutPlayerAtSpawnPoint(spawnpoint);
-            if (levelFlowSegmentContainerContainer.SegmentType == LevelFlowSegmentType.CombatSegment)
+            if (checkpointSegment.SegmentType == LevelFlowSegmentType.CombatSegment)
             {
                 levelInstance.EnvironmentInteractionsContext.DisableInteractions();
             }
             // This runs for any checkpoint segment type, not just combat ones, so the container's
             // CombatSegment must be non-null whenever a checkpoint index is passed in. Checkpoints
             // are only recorded for combat and boss segments.
-            levelFlowSegmentContainerContainer.CombatSegment.OnCheckpointLoaded.Perform(null, null);
+            checkpointSegment.CombatSegment.OnCheckpointLoaded.Perform(null, null);
         }
         
         timelinePlayer.AppendTimelineAction(new CallbackTimelineAction(() => gameplayManager.NotifyTimeToShowChallenge(this)));

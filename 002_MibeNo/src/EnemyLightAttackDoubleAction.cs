@@ -51,14 +51,14 @@ public class EnemyLightAttackDoubleAction : MonoBehaviour, IInterruptableAction,
 					(timedEvent, direction, playerPerformedInput, attackResponse,
 						time) => doubleAttackLogic.PerformHalfBeatAttack(mainAttackTimedEvent, halfBeatTimedEvent,
 						attackEndTimedEvent,
-						attackResponse, mainAttackResult, (a, b, c, e)
-							=> PerformHalfBeatAttackWithDash(a, direction, time, b, c,
-								e)),
+						attackResponse, mainAttackResult, (response, mainEvent, halfBeatEvent, mainResult)
+							=> PerformHalfBeatAttackWithDash(response, direction, time, mainEvent, halfBeatEvent,
+								mainResult)),
 					(target, timedEvent, direction, playerPerformedInput, attackResponse, time) =>
 						doubleAttackLogic.PerformHalfBeatAttack(
 							mainAttackTimedEvent, halfBeatTimedEvent, attackEndTimedEvent, attackResponse, mainAttackResult,
-							(a, g, h, i) => PerformHalfBeatAttack(target, a, direction, time,
-								g, h, i)), GetObstaclesToDestroy));
+							(response, mainEvent, halfBeatEvent, mainResult) => PerformHalfBeatAttack(target, response, direction, time,
+								mainEvent, halfBeatEvent, mainResult)), GetObstaclesToDestroy));
 		};
 	}
 
@@ -134,16 +134,16 @@ public class EnemyLightAttackDoubleAction : MonoBehaviour, IInterruptableAction,
 	private AttackHit.Result PerformHalfBeatAttackWithDash(AttackResponse attackResponse, Vector2 direction, double time, TimedEvent mainAttackTimedEvent, 
 		TimedEvent timedEvent, DoubleAttackResult mainAttackResult)
 	{
-		var (attackResponse1, dealDamage, useHitFX) = PerformHalfBeatAttackCommon(attackResponse, mainAttackTimedEvent, timedEvent, mainAttackResult);
-		return PerformBeatAttackWithDash(timedEvent, direction, attackResponse1, time, true, dealDamage, useHitFX);
+		var (resolvedResponse, dealDamage, useHitFX) = PerformHalfBeatAttackCommon(attackResponse, mainAttackTimedEvent, timedEvent, mainAttackResult);
+		return PerformBeatAttackWithDash(timedEvent, direction, resolvedResponse, time, true, dealDamage, useHitFX);
 	}
 	
 	public AttackHit.Result PerformHalfBeatAttack(Entity target, AttackResponse attackResponse, Vector2 direction, double time, 
 		TimedEvent mainAttackTimedEvent, TimedEvent timedEvent, DoubleAttackResult mainAttackResult)
 	{
 		var targets = target != null ? new[] {target} : Array.Empty<Entity>();
-		var (attackResponse1, dealDamage, useHitFX) = PerformHalfBeatAttackCommon(attackResponse, mainAttackTimedEvent, timedEvent, mainAttackResult);
-		return PerformBeatAttack(target, timedEvent, direction, attackResponse1, time, true, dealDamage, useHitFX);
+		var (resolvedResponse, dealDamage, useHitFX) = PerformHalfBeatAttackCommon(attackResponse, mainAttackTimedEvent, timedEvent, mainAttackResult);
+		return PerformBeatAttack(target, timedEvent, direction, resolvedResponse, time, true, dealDamage, useHitFX);
 	}
 	
 	private void PerformBeatAttackCommon(IReadOnlyList<Entity> targets, TimedEvent timedEvent, Vector2 direction, AttackResponse attackResponse, 

@@ -97,16 +97,16 @@ public class FlashToBeat : MonoBehaviour
 		{
 			// Seconds until the earliest pending event; this goes negative once the target time
 			// has passed.
-			double num = targetTimes.First.Value - TimeContext.PreciseTime;
-			timingCircle.transform.localScale = GetScaleFromTimeToEvent((float)num);
+			double timeToEvent = targetTimes.First.Value - TimeContext.PreciseTime;
+			timingCircle.transform.localScale = GetScaleFromTimeToEvent((float)timeToEvent);
 			Color color = timingCircleMat.GetColor();
 			// Alpha is 1 at the target time and 0 one beat before, e.g. at 120 BPM (0.5 s per
 			// beat) 0.25 s early gives 0.5; beyond one beat the value goes negative.
-			color.a = 1f - (float)num / ((IValueProvider<RythmContext>)(object)playerExternalDependencies).GetValue().BeatSystem.SecondsPerBeat;
+			color.a = 1f - (float)timeToEvent / ((IValueProvider<RythmContext>)(object)playerExternalDependencies).GetValue().BeatSystem.SecondsPerBeat;
 			timingCircleMat.SetColor(color);
 			// The head is dropped only after the frame that reaches its target, so the circle last
 			// draws at or just past full scale.
-			if (num <= 0.0)
+			if (timeToEvent <= 0.0)
 			{
 				targetTimes.RemoveFirst();
 			}

@@ -141,7 +141,7 @@ public class FloatingButton : UIBehaviour, IButton
 	{
 		// The previous state is kept so that the hover sound plays only on entering Hovered, not
 		// on every repeated Hovered call.
-		IButton.State? state2 = currentState;
+		IButton.State? previousState = currentState;
 		currentState = state;
 		switch (state)
 		{
@@ -152,7 +152,7 @@ public class FloatingButton : UIBehaviour, IButton
 		case IButton.State.Hovered:
 			buttonHover.ShowHovered();
 			image.overrideSprite = hoverSprite;
-			if ((UnityEngine.Object)(object)hoverSound != null && state2 != IButton.State.Hovered)
+			if ((UnityEngine.Object)(object)hoverSound != null && previousState != IButton.State.Hovered)
 			{
 				hoverSound.Play();
 			}

@@ -79,7 +79,7 @@ public class IntroController : MonoBehaviour
     {
         bool anyButtonPressed = false;
 
-        IDisposable wowButtonSubscribe = InputSystem.onAnyButtonPress.Subscribe(new SimpleObserver<InputControl>(
+        IDisposable anyButtonSubscription = InputSystem.onAnyButtonPress.Subscribe(new SimpleObserver<InputControl>(
             _ =>
             {
                 Debug.Log("Any button press");
@@ -96,7 +96,7 @@ public class IntroController : MonoBehaviour
             yield return null;
         }
 
-        wowButtonSubscribe.Dispose();
+        anyButtonSubscription.Dispose();
         Singleton<InputManager>.GetInstance().ActionsHandler.AnySteamActionPerformed -= anyButtonPress;
     }
 }

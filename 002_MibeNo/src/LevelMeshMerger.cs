@@ -23,8 +23,8 @@ public class LevelMeshMerger
         CreateMergedMesh(mergedMeshParent, meshFiltersWithShadows);
 
         // The non-shadow group's merged renderer has shadows turned off explicitly.
-        var gameObject = CreateMergedMesh(mergedMeshParent, meshFiltersWithNoShadows).GetComponent<MeshRenderer>();
-        gameObject.shadowCastingMode = ShadowCastingMode.Off;
+        var noShadowsRenderer = CreateMergedMesh(mergedMeshParent, meshFiltersWithNoShadows).GetComponent<MeshRenderer>();
+        noShadowsRenderer.shadowCastingMode = ShadowCastingMode.Off;
     }
     
     public MeshFilter CreateMergedMesh(Transform mergedMeshParent, IEnumerable<MeshFilter> meshFilters)
