@@ -109,16 +109,14 @@ public class ChapterSelectScreen : MonoBehaviour, IScreen
         {
             Chapter chapter = chapterItemsPool.Instances[i].Chapter;
             ChapterItem chapterItem = chapterItemsPool.Instances[i];
-            // This flag is true when the chapter is not unlocked, which is the reverse of what its
-            // name says; items receive it in that sense.
-            bool playable = !ChapterIsUnlocked(chapter);
+            bool locked = !ChapterIsUnlocked(chapter);
             if (i == chaptersLayout.SelectedIndex)
             {
-                chapterItem.SetSelected(playable);
+                chapterItem.SetSelected(locked);
             }
             else
             {
-                chapterItem.SetNotSelected(playable);
+                chapterItem.SetNotSelected(locked);
             }
         }
     }

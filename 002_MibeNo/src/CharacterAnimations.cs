@@ -633,15 +633,15 @@ public class CharacterAnimations : MonoBehaviour {
         private float GetAnimationBeatProgress(float animOffset = 0f, bool reverse = false) {
             var visualEventBeat = timedEventsQueueConsumer.GetNextVisualEventBeat();
             var timeToNextVisualEventBeat = timedEventsQueueConsumer.GetTimeToNextVisualEvent();
-            // Despite its name, this holds the fraction of the current beat that has already
+            // This holds the fraction of the current beat that has already
             // passed, 1 minus the remaining share. At 0 s remaining it is 1, and at a full beat
             // remaining it is 0.
-            var timeToNextVisualEvent = 1 - timeToNextVisualEventBeat / rhythmContext.BeatSystem.SecondsPerBeat;
+            var elapsedBeatFraction = 1 - timeToNextVisualEventBeat / rhythmContext.BeatSystem.SecondsPerBeat;
             // Worked example with beatsDuration 2, visualEventBeat 5, SecondsPerBeat 0.5 and 0.125
             // s until the next visual event. The fraction of the beat already elapsed is 1 - 0.125
             // / 0.5 = 0.75. Progress is then (5 % 2) / 2 + 0.75 / 2 = 0.5 + 0.375 = 0.875, which
             // means the loop sits seven eighths of the way through its two-beat cycle.
-            var progress = (visualEventBeat % beatsDuration) / (float) beatsDuration + timeToNextVisualEvent / beatsDuration;
+            var progress = (visualEventBeat % beatsDuration) / (float) beatsDuration + elapsedBeatFraction / beatsDuration;
             // The offset shifts the loop's phase, and the modulo wraps it back into [0, 1). For
             // example, 0.875 + 0.2 = 1.075 becomes 0.075. A negative offset larger than the
             // progress would leave a negative value, because % keeps the sign of the dividend.

@@ -32,13 +32,10 @@ public class DesktopUIElement : MonoBehaviour
     }
 
     /// <summary>
-    /// The parameter is true when no gamepad is active, despite its name; content shows exactly
-    /// when it is true.
+    /// Content shows exactly when active is true.
     /// </summary>
-    private void UpdateVisibility(bool gamepadActive)
+    private void UpdateVisibility(bool active)
     {
-        var active = gamepadActive;
-
         content.gameObject.SetActive(active);
         if (active)
         {

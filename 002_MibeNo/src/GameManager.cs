@@ -625,10 +625,8 @@ public class GameManager : MonoBehaviour
     {
         playerInstance = Instantiate(player, player.transform.parent);
         playerInstance.gameObject.SetActive(true);
-        // This value is the maximum health for the current difficulty, despite the variable's
-        // name.
-        var difficultyLevel = gameConfig.PlayerMaxHealth.GetValue(GlobalSettings.DifficultyLevel);
-        playerInstance.Entity.SetMaxHealth(difficultyLevel);
+        var maxHealth = gameConfig.PlayerMaxHealth.GetValue(GlobalSettings.DifficultyLevel);
+        playerInstance.Entity.SetMaxHealth(maxHealth);
 
         spawnedGameplayLogic = Instantiate(gameplayLogicPrefab);
         spawnedGameplayLogic.Initialize(playerInstance, rythmContext, levelsManager, levelsPlayer, subscribeToGameplayEvents);

@@ -31,7 +31,7 @@ public class GameplayEventsDebug : MonoBehaviour, DebugUIManager.IScreen
 
         debugText.IncreaseIndent();
 
-        foreach (PropertyInfo stat in gameplayEventsTracker.LevelStats.GetAllIntStatsFields())
+        foreach (PropertyInfo stat in gameplayEventsTracker.LevelStats.GetAllStatProperties())
         {
             string statValue = stat.GetValue(gameplayEventsTracker.LevelStats).ToString();
             debugText.AppendLine($"{stat.Name}: {statValue}", 0);

@@ -66,10 +66,9 @@ public class LevelStats
 	private Dictionary<Entity, EnemyData> enemyDatas = new Dictionary<Entity, EnemyData>();
 
 	/// <summary>
-	/// Returns every public instance property, so the BoolGameplayStat is included despite the
-	/// name.
+	/// Returns every public instance property.
 	/// </summary>
-	public IReadOnlyList<PropertyInfo> GetAllIntStatsFields()
+	public IReadOnlyList<PropertyInfo> GetAllStatProperties()
 	{
 		return typeof(LevelStats).GetProperties(BindingFlags.Instance | BindingFlags.Public);
 	}

@@ -152,12 +152,11 @@ namespace BeatAnalysis {
             
 			LogTime();
             
-			// A median over ±40 ms of the offset band; the result is a moving median despite the
-			// variable name.
-			float[] autoCorrelation = new SignalOperations().CalculateMovingMedian(stationarityOffset, MilisecondsToSamplesCount(40, stationarityBpmSamplesPerSec), MilisecondsToSamplesCount(40, stationarityBpmSamplesPerSec));
+			// A median over ±40 ms of the offset band.
+			float[] movingMedian = new SignalOperations().CalculateMovingMedian(stationarityOffset, MilisecondsToSamplesCount(40, stationarityBpmSamplesPerSec), MilisecondsToSamplesCount(40, stationarityBpmSamplesPerSec));
             
             
-			float[] medianCorrected = new SignalOperations().MedianCorrection(stationarityOffset, autoCorrelation);
+			float[] medianCorrected = new SignalOperations().MedianCorrection(stationarityOffset, movingMedian);
 
 			LogTime();
            

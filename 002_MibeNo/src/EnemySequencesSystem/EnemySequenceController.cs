@@ -222,9 +222,8 @@ namespace EnemySequencesSystem
 		private bool NextBeatCanAttack()
 		{
 			var stun = enemyController.GetComponentInChildren<Stun>();
-			// Named as attacking, but it is true while stunned and not yet recovering.
-			bool enemyIsAttacking = stun.IsInProgress() && !stun.Recovering;
-			return enemyController.Entity.CurrentHealth > 0 && !enemyIsAttacking;
+			bool enemyIsStunned = stun.IsInProgress() && !stun.Recovering;
+			return enemyController.Entity.CurrentHealth > 0 && !enemyIsStunned;
 		}
 
 		private EnemySequenceAction GetSongBasedSequenceAction(TimedEvent targetTimedEvent, out EnemyActionDefinition actionDefinition)
