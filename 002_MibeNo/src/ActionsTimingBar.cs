@@ -101,7 +101,7 @@ public class ActionsTimingBar : MonoBehaviour
 
         // Only the newest sample's magnitude is checked. The range only ever grows, and it is
         // capped at 150 ms.
-        var maxLatency = Mathf.Abs((float)lastTimings.Last().Latency * 1000f);
+        var maxLatency = Mathf.Abs(lastTimings.Last().Latency * 1000f);
         if (adjustY && maxLatency > graphYRange)
         {
             graphYRange = Mathf.Min(maxLatency, 150);
@@ -121,7 +121,7 @@ public class ActionsTimingBar : MonoBehaviour
         // at most 60 s.
         var x0 = lastTimings.First();
 
-        var latencyPoints = lastTimings.Select(x => new Vector2((float)(x.Time - x0.Time), (float)x.Latency * 1000)).ToArray();
+        var latencyPoints = lastTimings.Select(x => new Vector2((float)(x.Time - x0.Time), x.Latency * 1000)).ToArray();
 
         foreach (var point in latencyPoints)
         {

@@ -203,7 +203,7 @@ public class ClashEvent : MonoBehaviour
             timingSlider.SetProgress(Mathf.InverseLerp(
                 iterationStart,
                 iterationEnd,
-                (float)TimeContext.PreciseTime
+                TimeContext.PreciseTime
             ));
 
             timingSlider.SetTargetPosition(Mathf.InverseLerp(

@@ -38,8 +38,7 @@ public class DifficultyBasedField<T>
 		{
 			return normalDifficultyValue;
 		}
-		DifficultyLevel difficultyLevel2 = difficultyLevel;
-		return difficultyLevel2 switch
+		return difficultyLevel switch
 		{
 			DifficultyLevel.Easy => easyDifficultyValue, 
 			DifficultyLevel.Normal => normalDifficultyValue, 

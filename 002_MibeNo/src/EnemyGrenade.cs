@@ -48,7 +48,7 @@ public class EnemyGrenade : MonoBehaviour
             // Progress comes from the precise time, not frame steps, so landing matches the timed
             // event's target time. Example: start 10.0, target 11.0, now 10.25 gives 0.25.
             // InverseLerp clamps to 0..1, so late frames land at the end.
-            var curveTime = Mathf.InverseLerp((float)startTime, (float)targetTimedEvent.TimeRange.TargetTime, (float)timeContext.PreciseTime);
+            var curveTime = Mathf.InverseLerp((float)startTime, (float)targetTimedEvent.TimeRange.TargetTime, timeContext.PreciseTime);
             float yPosition = Mathf.LerpUnclamped(startPoint.y, endPoint.y + grenadeFloorOffset, (flightCurve.Evaluate(curveTime) - curveStartValue) / (curveEndValue - curveStartValue));
 
             var horizToTargetPos = Vector3.Lerp(startPoint, endPoint, curveTime);

@@ -48,7 +48,7 @@ public class EnemyShootAttackDoubleAction : MonoBehaviour, IInterruptableAction,
 				attackParams.Direction, attackResponse, attackParams.Time),
 			ProcessAttackResult,
 			(attackResponse, mainAttackTimedEvent, timedEvent, 
-				mainAttackResult) => PerformHalfBeatAttack(mainAttackTimedEvent, timedEvent, ((Vector3)transform.forward).TopDown3DTo2D(), attackResponse,
+				mainAttackResult) => PerformHalfBeatAttack(mainAttackTimedEvent, timedEvent, transform.forward.TopDown3DTo2D(), attackResponse,
 				RhythmContext.TimeContext.TimeAtFrameStart, mainAttackResult),
 			ProcessAttackResult,
 			AttackType);

@@ -33,11 +33,11 @@ public class FlashToBeat : MonoBehaviour
 
 	private Action<BeatActionsManager.ScheduledAction> onTryScheduleAction;
 
-	private BeatActionsManager BeatActionsManager => ((IValueProvider<RythmContext>)(object)playerExternalDependencies).GetValue().BeatActionsManager;
+	private BeatActionsManager BeatActionsManager => ((IValueProvider<RythmContext>)playerExternalDependencies).GetValue().BeatActionsManager;
 
-	private TimedEventsQueue TimedEventsQueue => ((IValueProvider<RythmContext>)(object)playerExternalDependencies).GetValue().TimedEventsQueue;
+	private TimedEventsQueue TimedEventsQueue => ((IValueProvider<RythmContext>)playerExternalDependencies).GetValue().TimedEventsQueue;
 
-	private TimeContext TimeContext => ((IValueProvider<RythmContext>)(object)playerExternalDependencies).GetValue().TimeContext;
+	private TimeContext TimeContext => ((IValueProvider<RythmContext>)playerExternalDependencies).GetValue().TimeContext;
 
 	private void Awake()
 	{
@@ -102,7 +102,7 @@ public class FlashToBeat : MonoBehaviour
 			Color color = timingCircleMat.GetColor();
 			// Alpha is 1 at the target time and 0 one beat before, e.g. at 120 BPM (0.5 s per
 			// beat) 0.25 s early gives 0.5; beyond one beat the value goes negative.
-			color.a = 1f - (float)timeToEvent / ((IValueProvider<RythmContext>)(object)playerExternalDependencies).GetValue().BeatSystem.SecondsPerBeat;
+			color.a = 1f - (float)timeToEvent / ((IValueProvider<RythmContext>)playerExternalDependencies).GetValue().BeatSystem.SecondsPerBeat;
 			timingCircleMat.SetColor(color);
 			// The head is dropped only after the frame that reaches its target, so the circle last
 			// draws at or just past full scale.

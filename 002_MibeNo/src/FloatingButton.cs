@@ -128,7 +128,7 @@ public class FloatingButton : UIBehaviour, IButton
 	{
 		if (Interactable)
 		{
-			if ((UnityEngine.Object)(object)clickSound != null)
+			if (clickSound != null)
 			{
 				clickSound.Play();
 			}
@@ -152,7 +152,7 @@ public class FloatingButton : UIBehaviour, IButton
 		case IButton.State.Hovered:
 			buttonHover.ShowHovered();
 			image.overrideSprite = hoverSprite;
-			if ((UnityEngine.Object)(object)hoverSound != null && previousState != IButton.State.Hovered)
+			if (hoverSound != null && previousState != IButton.State.Hovered)
 			{
 				hoverSound.Play();
 			}

@@ -36,7 +36,7 @@ public class LaneHazardTrainTrainBehaviour : LaneHazardVehicleBehaviourBase
     {
         trainNoiseSoundData = soundEffectsScheduler.Play(trainNoiseSound);
         // Ratio of 0.282 s to half a beat. For example, at 0.5 s per beat this gives 1.128.
-        crossingChimeSoundData = soundEffectsScheduler.Play(crossingChimeSound, 1, (float)0.282f/ (rhythmContext.BeatSystem.SecondsPerBeat / 2f));
+        crossingChimeSoundData = soundEffectsScheduler.Play(crossingChimeSound, 1, 0.282f/ (rhythmContext.BeatSystem.SecondsPerBeat / 2f));
         StartCoroutine(AudioControlCoro());
     }
 

@@ -126,7 +126,7 @@ public class LightAttack : PlayerAttackBase, IMeleeDestructionAttack, IDashAttac
         float checkRadius = 1.65f;
         // The sphere has a radius of 1.65 and is centred 1.3 units above the dash destination,
         // with trigger colliders included.
-        Collider[] overlapedObstacles = Physics.OverlapSphere((Vector3)GetAttackDestination(direction) + Vector3.up * 1.3f, checkRadius, destructibleEnviroLayer, QueryTriggerInteraction.Collide);
+        Collider[] overlapedObstacles = Physics.OverlapSphere(GetAttackDestination(direction) + Vector3.up * 1.3f, checkRadius, destructibleEnviroLayer, QueryTriggerInteraction.Collide);
         foreach (Collider overlapedObstacle in overlapedObstacles)
         {
             Vector3 toObstacle = overlapedObstacle.transform.position - user.transform.position;

@@ -34,7 +34,7 @@ namespace BeatAnalysis
 
             // This many FFT bins covers the highest range. With a 4000 Hz top at 44100 Hz: 4000 /
             // 44100 * 512 = 46.4, floored to 46, plus 1 gives 47 bins (0 to 46).
-            int stftReusableFftOutputdSamples = frequencyRanges.Max(r => Mathf.FloorToInt((float)r.Range.ConsideredFrequenciesMax / frequency * stftWindowSize) + 1);
+            int stftReusableFftOutputdSamples = frequencyRanges.Max(r => Mathf.FloorToInt(r.Range.ConsideredFrequenciesMax / frequency * stftWindowSize) + 1);
 
             List<(float[] magnitudes, float[] phases)> stftAllData = CalculateStft(monoData, stftWindowSize, stftHopSize, stftReusableFftOutputdSamples, toPerformWhileWorkers);
 
@@ -47,8 +47,8 @@ namespace BeatAnalysis
                 // Converts Hz to a bin index: 100 Hz at 44100 Hz gives 100 / 44100 * 512 = 1.16,
                 // so bin 1. The max bin is exclusive, so it stays below the FFT output size set
                 // above.
-                int rangeMinBinInclusive = Mathf.FloorToInt((float)frequencyRange.Range.ConsideredFrequenciesMin / frequency * stftWindowSize);
-                int rangeMaxBinExclusive = Mathf.FloorToInt((float)frequencyRange.Range.ConsideredFrequenciesMax / frequency * stftWindowSize);
+                int rangeMinBinInclusive = Mathf.FloorToInt(frequencyRange.Range.ConsideredFrequenciesMin / frequency * stftWindowSize);
+                int rangeMaxBinExclusive = Mathf.FloorToInt(frequencyRange.Range.ConsideredFrequenciesMax / frequency * stftWindowSize);
 
                 Func<int, float> getFrequencyContribution = null;
                 if (frequencyRange.Range.GetFrequencyContribution != null)
