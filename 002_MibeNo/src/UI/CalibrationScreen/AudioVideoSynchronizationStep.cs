@@ -132,30 +132,30 @@ namespace UI.CalibrationScreen
          // This places one divider for every 10 ms across the slider range. A multiple of 50 gets
          // a large divider. Example: a range of -100..100 gives 21 dividers, 5 of them large
          // (-100, -50, 0, 50, 100).
-         int num1 = Mathf.RoundToInt(slider.minValue);
-         int num2 = Mathf.RoundToInt(slider.maxValue);
-         int num3 = 0;
-         int num4 = 0;
-         for (int index = num1; index <= num2; index += 10)
+         int minOffset = Mathf.RoundToInt(slider.minValue);
+         int maxOffset = Mathf.RoundToInt(slider.maxValue);
+         int smallDividerCount = 0;
+         int largeDividerCount = 0;
+         for (int index = minOffset; index <= maxOffset; index += 10)
          {
             RectTransform rectTransform;
             if (index % 50 == 0)
             {
-               ++num4;
+               ++largeDividerCount;
                // PrepareInstances is given the running count, so the pool grows one divider at a
                // time and each divider is taken by its index.
-               largeDividersPool.PrepareInstances(num4);
-               rectTransform = largeDividersPool.Instances[num4 - 1];
+               largeDividersPool.PrepareInstances(largeDividerCount);
+               rectTransform = largeDividersPool.Instances[largeDividerCount - 1];
             }
             else
             {
-               ++num3;
-               smallDividersPool.PrepareInstances(num3);
-               rectTransform = smallDividersPool.Instances[num3 - 1];
+               ++smallDividerCount;
+               smallDividersPool.PrepareInstances(smallDividerCount);
+               rectTransform = smallDividersPool.Instances[smallDividerCount - 1];
             }
             // Anchor X is the fraction of the range, so the minimum sits at 0 and the maximum at
             // 1.
-            RectTransformUtils.SetAnchorsX(rectTransform, (float)(index - num1) / (float)(num2 - num1));
+            RectTransformUtils.SetAnchorsX(rectTransform, (float)(index - minOffset) / (float)(maxOffset - minOffset));
             RectTransformUtils.SetAnchoredPositionX(rectTransform, 0.0f);
          }
          // Clearing OnClicked first drops any handler left on this shared button by another step.

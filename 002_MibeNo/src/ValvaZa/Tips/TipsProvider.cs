@@ -42,33 +42,33 @@ namespace ValvaZa.Tips
 
       private TipDefinition GetTipToFetch(Level level)
       {
-         TipDefinition[] array1 = ((IEnumerable<TipDefinition>)this.tipsDefinitions.Tips).Where<TipDefinition>((Func<TipDefinition, bool>)(t => ((IEnumerable<TipCondition>)t.Conditions).All<TipCondition>((Func<TipCondition, bool>)(x => x.IsMet(level, this.levelsManager))))).ToArray<TipDefinition>();
-         if (array1.Length == 0)
+         TipDefinition[] eligibleTips = ((IEnumerable<TipDefinition>)this.tipsDefinitions.Tips).Where<TipDefinition>((Func<TipDefinition, bool>)(t => ((IEnumerable<TipCondition>)t.Conditions).All<TipCondition>((Func<TipCondition, bool>)(x => x.IsMet(level, this.levelsManager))))).ToArray<TipDefinition>();
+         if (eligibleTips.Length == 0)
             return (TipDefinition)null;
-         if (array1.Length == 1)
-            return array1[0];
-         TipDefinition[] array2 = ((IEnumerable<TipDefinition>)array1).Where<TipDefinition>((Func<TipDefinition, bool>)(t => !this.tipsHistory.Contains(t))).ToArray<TipDefinition>();
+         if (eligibleTips.Length == 1)
+            return eligibleTips[0];
+         TipDefinition[] tipsNotInHistory = ((IEnumerable<TipDefinition>)eligibleTips).Where<TipDefinition>((Func<TipDefinition, bool>)(t => !this.tipsHistory.Contains(t))).ToArray<TipDefinition>();
          // Tips not shown recently are picked first, each weighted at 1 plus its importance.
-         if (array2.Length != 0)
-            return RandomUtility.RandomElementWeighted<TipDefinition>((IReadOnlyList<TipDefinition>)array2, (Func<TipDefinition, float>)(t => 1f + (float)t.Importance));
+         if (tipsNotInHistory.Length != 0)
+            return RandomUtility.RandomElementWeighted<TipDefinition>((IReadOnlyList<TipDefinition>)tipsNotInHistory, (Func<TipDefinition, float>)(t => 1f + (float)t.Importance));
          // When every candidate is in the history, each is devalued by its latest position
          // squared. With 10 entries, the newest gets 0 and the one at position 3 gets (3/9)^2 ≈
          // 0.11.
          Dictionary<TipDefinition, float> tipsHistoryDevaluation = new Dictionary<TipDefinition, float>();
-         int num1 = -1;
-         foreach (TipDefinition tipsHistory in this.tipsHistory)
+         int historyPosition = -1;
+         foreach (TipDefinition historyTip in this.tipsHistory)
          {
-            ++num1;
-            if (tipsHistory != null && !tipsHistoryDevaluation.ContainsKey(tipsHistory))
+            ++historyPosition;
+            if (historyTip != null && !tipsHistoryDevaluation.ContainsKey(historyTip))
             {
                // With a single history entry this divides 0 by 0 and gives NaN.
-               float num2 = (float)num1 / ((float)this.tipsHistory.Count - 1f);
-               tipsHistoryDevaluation[tipsHistory] = num2 * num2;
+               float normalizedPosition = (float)historyPosition / ((float)this.tipsHistory.Count - 1f);
+               tipsHistoryDevaluation[historyTip] = normalizedPosition * normalizedPosition;
             }
          }
-         Dictionary<TipDefinition, float> tipsWeights = ((IEnumerable<TipDefinition>)array1).ToDictionary<TipDefinition, TipDefinition, float>((Func<TipDefinition, TipDefinition>)(t => t), (Func<TipDefinition, float>)(t => (1f + (float)t.Importance) * tipsHistoryDevaluation[t]));
+         Dictionary<TipDefinition, float> tipsWeights = ((IEnumerable<TipDefinition>)eligibleTips).ToDictionary<TipDefinition, TipDefinition, float>((Func<TipDefinition, TipDefinition>)(t => t), (Func<TipDefinition, float>)(t => (1f + (float)t.Importance) * tipsHistoryDevaluation[t]));
          // If the total weight is zero or less, no tip is returned.
-         return (double)((IEnumerable<float>)tipsWeights.Values).Sum() <= 0.0 ? (TipDefinition)null : RandomUtility.RandomElementWeighted<TipDefinition>((IReadOnlyList<TipDefinition>)array1, (Func<TipDefinition, float>)(t => tipsWeights[t]));
+         return (double)((IEnumerable<float>)tipsWeights.Values).Sum() <= 0.0 ? (TipDefinition)null : RandomUtility.RandomElementWeighted<TipDefinition>((IReadOnlyList<TipDefinition>)eligibleTips, (Func<TipDefinition, float>)(t => tipsWeights[t]));
       }
    }
 }
