@@ -69,8 +69,8 @@ public class PlayerEnvironmentInteractions : MonoBehaviour
         var itemsSortedByDistance = interactableItems
                                     .Where(item => Vector3.Angle(transform.forward, item.Position - transform.position) < 90f)
                                     .OrderBy(item => Vector3.Distance(item.Position, transform.position));
-        var areasSortedByDistance = interactableAreas.OrderBy(area => Vector3.Angle(transform.forward, area.Position - transform.position));
-        var result = itemsSortedByDistance.Concat(areasSortedByDistance).FirstOrDefault();
+        var areasSortedByAngle = interactableAreas.OrderBy(area => Vector3.Angle(transform.forward, area.Position - transform.position));
+        var result = itemsSortedByDistance.Concat(areasSortedByAngle).FirstOrDefault();
         // Early return keeps ShowInteractable from being re-sent every frame while the choice is
         // unchanged.
         if (CurrentInteractable == result)

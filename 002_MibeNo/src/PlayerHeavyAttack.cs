@@ -112,32 +112,32 @@ public class PlayerHeavyAttack : MonoBehaviour
     {
         targetIndicatorEnabled = Prepared;
         UpdateIndicators();
-        var targetInRange = false;
+        var showRangeIndicator = false;
         if (Prepared)
         {
-            var fixedX = characterActionsController.ActionDirection.TopDown2DTo3D();
+            var dashDirection = characterActionsController.ActionDirection.TopDown2DTo3D();
             // With no stick input the action direction is zero and LookRotation would get a zero
             // vector, so the current facing is used instead.
-            if (fixedX == Vector3.zero)
+            if (dashDirection == Vector3.zero)
             {
-                fixedX = characterDirection.Direction;
+                dashDirection = characterDirection.Direction;
             }
-            rangeIndicator.transform.position = user.transform.position + fixedX * dashAttackLogic.MaxDistance;
-            rangeIndicator.transform.rotation = Quaternion.LookRotation(fixedX);
-            var entityInRange = dashAttackLogic.GetTargetsInRange(fixedX).FirstOrDefault();
+            rangeIndicator.transform.position = user.transform.position + dashDirection * dashAttackLogic.MaxDistance;
+            rangeIndicator.transform.rotation = Quaternion.LookRotation(dashDirection);
+            var entityInRange = dashAttackLogic.GetTargetsInRange(dashDirection).FirstOrDefault();
             // No target in the dash line shows the range marker instead of the target marker; with
             // a target only the target marker shows.
             if (entityInRange == null)
             {
                 targetIndicatorEnabled = false;
-                targetInRange = true;
+                showRangeIndicator = true;
             }
             else
             {
                 targetIndicator.transform.position = entityInRange.transform.position;
             }
         }
-        rangeIndicatorEnabled = targetInRange;
+        rangeIndicatorEnabled = showRangeIndicator;
         UpdateIndicators();
     }
 
