@@ -46,7 +46,7 @@ public class RangedAreaAttackAction : MonoBehaviour,
             // before and 1 after.
             var progress = Mathf.InverseLerp((float)prepareTimedEvent.TimeRange.TargetTime,
                 (float)targetEvent.TimeRange.TargetTime + RhythmContext.LatencySettings.VisualOffsetRelativeToTimedEvents,
-                (float)RhythmContext.TimeContext.PreciseTime);
+                RhythmContext.TimeContext.PreciseTime);
             areaIndicatorFill.transform.localScale = new Vector3(progress, 1, 1);
         }
     }

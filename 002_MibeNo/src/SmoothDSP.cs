@@ -132,8 +132,8 @@ public class SmoothDSP : MonoBehaviour
         double RDenom = (count * sumOfXSq - (sumOfX * sumOfX)) * (count * sumOfYSq - (sumOfY * sumOfY));
         double sCo = sumCodeviates - ((sumOfX * sumOfY) / count);
 
-        double meanX = (double)sumOfX / count;
-        double meanY = (double)sumOfY / count;
+        double meanX = sumOfX / count;
+        double meanY = sumOfY / count;
         double dblR = RNumerator / Math.Sqrt(RDenom);
         rSquared = dblR * dblR;
         yIntercept = meanY - ((sCo / ssX) * meanX);

@@ -113,7 +113,7 @@ public class TimeWindowManager : MonoBehaviour
         // 10.23; a close at 10.2 gives 10.35 pushed back into range.
         double GetHalfBeatAutoPerformTime()
         {
-            double basicHalfBeatTime = (double)(currentTimedEvent.TimeRange.TargetTime + rythmContext.BeatSystem.SecondsPerBeat / 2f);
+            double basicHalfBeatTime = currentTimedEvent.TimeRange.TargetTime + rythmContext.BeatSystem.SecondsPerBeat / 2f;
             double dodgeWindowUpperBound = basicHalfBeatTime + 0.075f;
 
             return !currentTimedEventAutoHalfBeat ? dodgeWindowUpperBound : Mathf.Clamp((float)basicHalfBeatTime - 0.02f, (float)currentTimedEventCloseTime + 0.15f, (float)dodgeWindowUpperBound);

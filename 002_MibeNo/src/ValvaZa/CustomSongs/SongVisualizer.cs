@@ -114,7 +114,7 @@ namespace ValvaZa.CustomSongs
 			// length gives 0 on the beat and near 1 just before; alpha is 1 minus that.
 			float normalizedCooldown = Mathf.Repeat((float)((SmoothDSP.CalculateCurrentDSPTime() - BeatOffset ) 
 			- GameManager.Instance.RhythmContext.LatencySettings.VisualOffsetRelativeToTimedEvents - songDspStartTime), BeatDuration) / BeatDuration;
-			float flashIntensity = (float)(1f - normalizedCooldown);
+			float flashIntensity = 1f - normalizedCooldown;
 			flashOutline.color = flashOutline.color.WithA(flashIntensity);
 		}
 

@@ -558,7 +558,7 @@ namespace ValvaZa.DiscoSamurai.Racing
             obstaclesStartTime = (float)nextEvent.TimeRange.TargetTime;
             // World distance of the first obstacle beat, used as the origin for
             // CalculateDistanceFromTimedEvent.
-            obstaclesStartWorldDistance = (float)(obstaclesStartTime - raceStartTime) * speed;
+            obstaclesStartWorldDistance = (obstaclesStartTime - raceStartTime) * speed;
 
             // Converts the game-time start into DSP time and shifts by the song's beat offset so
             // the first beat lands on the obstacle start.
