@@ -159,7 +159,7 @@ namespace UI.CalibrationScreen
             RectTransformUtils.SetAnchoredPositionX(rectTransform, 0.0f);
          }
          // Clearing OnClicked first drops any handler left on this shared button by another step.
-         nextBtn.OnClicked = (Action)null;
+         nextBtn.OnClicked = null;
          nextBtn.OnClicked += (Action)(() =>
          {
             finished = true;

@@ -41,7 +41,7 @@ namespace UI.CalibrationScreen
       public void Show(float musicOffset, float visualOffset)
       {
          // Result is null until a button is clicked, so callers poll it to wait for the choice.
-         Result = (CalibrationResult)null;
+         Result = null;
          content.gameObject.SetActive(true);
          resultText.gameObject.SetActive(true);
          // Offsets arrive in seconds and are shown in whole milliseconds. For example, 0.0234 is
@@ -49,12 +49,12 @@ namespace UI.CalibrationScreen
          resultText.text = calibFinishedLString.GetLocalizedString() + "\n\n" + suggestedCorrectionsLString.GetLocalizedString() + ":\n" + musicOffsetLString.GetLocalizedString() + string.Format(": {0} ms\n", (object)Mathf.RoundToInt(musicOffset * 1000f)) + videoOffsetLString.GetLocalizedString() + string.Format(": {0} ms", (object)Mathf.RoundToInt(visualOffset * 1000f));
          acceptBtn.gameObject.SetActive(true);
          discardBtn.gameObject.SetActive(true);
-         acceptBtn.OnClicked = (Action)null;
+         acceptBtn.OnClicked = null;
          acceptBtn.OnClicked += (Action)(() =>
          {
             Result = new CalibrationResult(true);
          });
-         discardBtn.OnClicked = (Action)null;
+         discardBtn.OnClicked = null;
          discardBtn.OnClicked += (Action)(() =>
          {
             Result = new CalibrationResult(false);

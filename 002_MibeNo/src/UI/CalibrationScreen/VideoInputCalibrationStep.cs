@@ -65,7 +65,7 @@ namespace UI.CalibrationScreen
          if (shown)
             return;
          shown = true;
-         Result = (VideoInputCalibrationResult)null;
+         Result = null;
          calibrationCalculator = new CalibrationCalculator();
          content.gameObject.SetActive(true);
          flashingCircle.Clear();
@@ -82,7 +82,7 @@ namespace UI.CalibrationScreen
          });
          UpdateProgressText();
          titleText.GetComponent<LocalizeStringEvent>().StringReference = titleLString;
-         instructionText.GetComponent<LocalizeStringEvent>().StringReference = (LocalizedString)null;
+         instructionText.GetComponent<LocalizeStringEvent>().StringReference = null;
          instructionText.text = textInputActionsProcessor.Process(instructionLString.GetLocalizedString((object)new Dictionary<string, string>()
          {
             {
@@ -101,9 +101,9 @@ namespace UI.CalibrationScreen
             return;
          shown = false;
          content.gameObject.SetActive(false);
-         titleText.GetComponent<LocalizeStringEvent>().StringReference = (LocalizedString)null;
+         titleText.GetComponent<LocalizeStringEvent>().StringReference = null;
          titleText.text = "";
-         instructionText.GetComponent<LocalizeStringEvent>().StringReference = (LocalizedString)null;
+         instructionText.GetComponent<LocalizeStringEvent>().StringReference = null;
          instructionText.text = "";
          hintsPanelController.HideAll();
          rhythmContext.BeatSystem.OnBeat -= new System.Action(this.OnBeat);

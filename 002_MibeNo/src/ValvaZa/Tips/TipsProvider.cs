@@ -31,7 +31,7 @@ namespace ValvaZa.Tips
             // A failure anywhere in fetching is logged, and the result becomes null instead of
             // throwing.
             Debug.LogError((object)("Failed to fetch a tip: " + ex.Message));
-            tipToFetch = (TipDefinition)null;
+            tipToFetch = null;
          }
          // The null result is recorded too, so it takes up a history slot.
          this.tipsHistory.AddFirst(tipToFetch);
@@ -44,7 +44,7 @@ namespace ValvaZa.Tips
       {
          TipDefinition[] eligibleTips = ((IEnumerable<TipDefinition>)this.tipsDefinitions.Tips).Where<TipDefinition>((Func<TipDefinition, bool>)(t => ((IEnumerable<TipCondition>)t.Conditions).All<TipCondition>((Func<TipCondition, bool>)(x => x.IsMet(level, this.levelsManager))))).ToArray<TipDefinition>();
          if (eligibleTips.Length == 0)
-            return (TipDefinition)null;
+            return null;
          if (eligibleTips.Length == 1)
             return eligibleTips[0];
          TipDefinition[] tipsNotInHistory = ((IEnumerable<TipDefinition>)eligibleTips).Where<TipDefinition>((Func<TipDefinition, bool>)(t => !this.tipsHistory.Contains(t))).ToArray<TipDefinition>();
@@ -68,7 +68,7 @@ namespace ValvaZa.Tips
          }
          Dictionary<TipDefinition, float> tipsWeights = ((IEnumerable<TipDefinition>)eligibleTips).ToDictionary<TipDefinition, TipDefinition, float>((Func<TipDefinition, TipDefinition>)(t => t), (Func<TipDefinition, float>)(t => (1f + (float)t.Importance) * tipsHistoryDevaluation[t]));
          // If the total weight is zero or less, no tip is returned.
-         return (double)((IEnumerable<float>)tipsWeights.Values).Sum() <= 0.0 ? (TipDefinition)null : RandomUtility.RandomElementWeighted<TipDefinition>((IReadOnlyList<TipDefinition>)eligibleTips, (Func<TipDefinition, float>)(t => tipsWeights[t]));
+         return (double)((IEnumerable<float>)tipsWeights.Values).Sum() <= 0.0 ? null : RandomUtility.RandomElementWeighted<TipDefinition>((IReadOnlyList<TipDefinition>)eligibleTips, (Func<TipDefinition, float>)(t => tipsWeights[t]));
       }
    }
 }
