@@ -40,8 +40,7 @@ public class MenuButton : MonoBehaviour, IButton
 
     private void Awake()
     {
-        PointerEvents pointerEvents = targetImage.GetComponent<PointerEvents>();
-        PointerEvents = pointerEvents;
+        PointerEvents = targetImage.GetComponent<PointerEvents>();
 
         targetImageRectTransform = targetImage.GetComponent<RectTransform>();
         targetImageOriginalPosition = targetImage.GetComponent<RectTransform>().anchoredPosition;

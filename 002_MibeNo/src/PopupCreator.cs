@@ -275,8 +275,7 @@ public class PopupCreator : ScriptableObject
         public TemplateBasedPopup(PopupTemplate popupTemplate, InputsDispatcher inputsDispatcher, object inputsContextOwner)
         {
             this.popupTemplate = popupTemplate;
-            var buttons = popupTemplate.Buttons;
-            Buttons = buttons;
+            Buttons = popupTemplate.Buttons;
             this.inputsDispatcher = inputsDispatcher;
             this.inputsContextOwner = inputsContextOwner;
         }

@@ -151,8 +151,7 @@ namespace ValvaZa.CustomSongs
             // The analyzer's offset is relative to trimStart, so the trimmed time is added in
             // beats. At 120 BPM a beat lasts 0.5 s; an offset of 0.3 with a 1.25 s trim gives (0.3
             // + 2.5) % 1 = 0.8.
-            var detectedNormalizedOffset = (result.DetectedNormalizedOffset + (trimStart / beatLength)) % 1f;
-            DetectedNormalizedOffset = detectedNormalizedOffset;
+            DetectedNormalizedOffset = (result.DetectedNormalizedOffset + (trimStart / beatLength)) % 1f;
         }
 
         public AudioClip CreateBpmLimitedClip(out float[] audioData, out float bpm, out float normalizedOffset)
