@@ -118,9 +118,7 @@ namespace UI.CalibrationScreen
          calibrationCalculator.RegisterInputTime(currentDspTime);
          UpdateProgressText();
          flashingCircle.Flash();
-         // This count must stay equal to RequiredInputs and to the value shown by
-         // UpdateProgressText.
-         if (calibrationCalculator.InputTimes.Count < 20)
+         if (calibrationCalculator.InputTimes.Count < RequiredInputs)
             return;
          Result = new VideoInputCalibrationResult(calibrationCalculator.CalculateRequiredOffset().Offset);
       }
@@ -139,7 +137,7 @@ namespace UI.CalibrationScreen
 
       private void UpdateProgressText()
       {
-         this.progressText.text = string.Format("{0} / {1}", (object)calibrationCalculator.InputTimes.Count, (object)20);
+         this.progressText.text = string.Format("{0} / {1}", (object)calibrationCalculator.InputTimes.Count, (object)RequiredInputs);
       }
 
       private IEnumerator InputBlockCoro()

@@ -35,7 +35,7 @@ namespace ValvaZa.Tips
          }
          // The null result is recorded too, so it takes up a history slot.
          this.tipsHistory.AddFirst(tipToFetch);
-         if (this.tipsHistory.Count > 10)
+         if (this.tipsHistory.Count > HistoryLimit)
             this.tipsHistory.RemoveLast();
          return tipToFetch;
       }
