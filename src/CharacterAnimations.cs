@@ -633,9 +633,8 @@ public class CharacterAnimations : MonoBehaviour {
         private float GetAnimationBeatProgress(float animOffset = 0f, bool reverse = false) {
             var visualEventBeat = timedEventsQueueConsumer.GetNextVisualEventBeat();
             var timeToNextVisualEventBeat = timedEventsQueueConsumer.GetTimeToNextVisualEvent();
-            // This holds the fraction of the current beat that has already
-            // passed, 1 minus the remaining share. At 0 s remaining it is 1, and at a full beat
-            // remaining it is 0.
+            // This holds the fraction of the current beat that has already passed, 1 minus the
+            // remaining share. At 0 s remaining it is 1, and at a full beat remaining it is 0.
             var elapsedBeatFraction = 1 - timeToNextVisualEventBeat / rhythmContext.BeatSystem.SecondsPerBeat;
             // Worked example with beatsDuration 2, visualEventBeat 5, SecondsPerBeat 0.5 and 0.125
             // s until the next visual event. The fraction of the beat already elapsed is 1 - 0.125

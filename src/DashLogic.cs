@@ -103,7 +103,6 @@ public class DashLogic
                     break;
                 }
             }
-
         }, 1f, duration)
             .SetEase(ease)
             .OnKill(InterruptDash)

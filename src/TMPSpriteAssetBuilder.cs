@@ -51,8 +51,8 @@ public class TMPSpriteAssetBuilder
     {
         var glyphsPerRow = GlyphsPerRow;
 
-        // Integer division rounds up, so for example 5 glyphs give 1 row and a partly filled
-        // texture.
+        // Adding GlyphsPerRow - 1 before the integer division rounds the row count up, so for
+        // example 5 glyphs give 1 row and a partly filled texture.
         var rowCount = (glyphCount + GlyphsPerRow - 1) / GlyphsPerRow;
 
         var width = glyphsPerRow * GlyphSize;
