@@ -65,7 +65,8 @@ namespace EnemyAISystems
         {
             AllEnemies = enemies;
             this.player = player;
-            this.gameConfig = gameConfig;
+            // A missing config leaves the cooldowns and pauses at GameConfig's defaults.
+            this.gameConfig = gameConfig != null ? gameConfig : ScriptableObject.CreateInstance<GameConfig>();
             this.groundLayer = groundLayer;
             this.enemiesLayer = enemiesLayer;
             

@@ -322,9 +322,16 @@ namespace MibeNo.Tests
     /// </summary>
     public class EnemyTests : FightTest
     {
-        [Fact]
-        public void AnEnemyRunsItsSequenceOnTheBeatsAndStartsItOverAfterTheCooldown()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AnEnemyRunsItsSequenceOnTheBeatsAndStartsItOverAfterTheCooldown(bool directorHasGameConfig)
         {
+            if (!directorHasGameConfig)
+            {
+                // A director without a game config keeps GameConfig's defaults for the cooldowns.
+                Set(UnityEngine.Object.FindObjectsOfType<GameplayLogic>(true).Single().GetComponent<EnemyAISystems.EnemiesDirector>(), "gameConfig", null);
+            }
             PlayFight(Group(Enemy(Action<LightAttackSequenceActionDefinition>(), Action<WaitSequenceActionDefinition>(), Action<LightAttackSequenceActionDefinition>())));
             EnemyController enemy = RunUntilEnemies(1).Single();
             RunBeats(16);
