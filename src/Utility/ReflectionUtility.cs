@@ -107,9 +107,7 @@ namespace Utility
         
         public static IReadOnlyList<T> GetStaticPropertiesImplementingInterface<T>(Type type)
         {
-            // Passing only BindingFlags.Static, with neither Public nor NonPublic, matches no
-            // properties, so this returns an empty list.
-            return type.GetProperties(BindingFlags.Static).Where(x => x.PropertyType.GetInterfaces()
+            return type.GetProperties(BindingFlags.Static | BindingFlags.Public).Where(x => x.PropertyType.GetInterfaces()
                 .Any(i => i == typeof(T))).Select(x => x.GetValue(null)).Cast<T>()
                 .ToArray();
         }
