@@ -17,6 +17,12 @@ public class DialogueManager : MonoBehaviour
 
     private Coroutine dialogueCoroutine;
 
+    /// <summary>
+    /// Removes the running dialogue's skip handlers and runs its onFinished, for a dialogue whose
+    /// coroutine is stopped by the next one before it reaches its end.
+    /// </summary>
+    private Action finishStoppedDialogue;
+
     private Player player => Singleton<GameplayManager>.GetInstance().Player;
 
     private CharacterActionsController.InactivitySource playerInactivitySource = new("Dialogue manager");
@@ -54,11 +60,12 @@ public class DialogueManager : MonoBehaviour
             return;
         }
 
-        // Starting a new dialogue stops the old coroutine, so its skip handlers stay subscribed
-        // and its onFinished never runs.
+        // Starting a new dialogue stops the old coroutine, then finishes the old dialogue as its
+        // end would: its skip handlers are removed and its onFinished runs.
         if (dialogueCoroutine != null)
         {
             StopCoroutine(dialogueCoroutine);
+            finishStoppedDialogue();
         }
         player.ActionsController.RegisterInactivitySource(playerInactivitySource);
         // Unregistering is chained onto the caller's callback, so player actions come back only
@@ -72,6 +79,7 @@ public class DialogueManager : MonoBehaviour
         if (dialogueCoroutine != null)
         {
             StopCoroutine(dialogueCoroutine);
+            dialogueCoroutine = null;
         }
         // Hides the UI even when no dialogue is running.
         DialogueUI.Hide();
@@ -89,6 +97,12 @@ public class DialogueManager : MonoBehaviour
         // below poll each frame.
         DialogueUI.OnSkipLineRequested += onSkipLine;
         DialogueUI.OnSkipDialogueRequested += onSkipDialogue;
+        finishStoppedDialogue = () =>
+        {
+            DialogueUI.OnSkipLineRequested -= onSkipLine;
+            DialogueUI.OnSkipDialogueRequested -= onSkipDialogue;
+            onFinished?.Invoke();
+        };
 
         foreach (var dialogueLine in dialogue.Lines)
         {

@@ -116,6 +116,27 @@ namespace MibeNo.Tests
         }
 
         [Fact]
+        public void ADialogueStartedOverAnotherFinishesTheOtherAndTakesItsSkips()
+        {
+            DialogueManager manager = StartGameplay();
+            int firstFinished = 0;
+            int secondFinished = 0;
+            manager.ShowDialogue(MakeDialogue("hello", "bye"), () => firstFinished++);
+            RunFor(0.1f);
+
+            manager.ShowDialogue(MakeDialogue("again", "end"), () => secondFinished++);
+            RunFor(0.1f);
+            Assert.Equal(1, firstFinished);
+            Assert.False(playerActions.Active);
+
+            ui.SkipLine();
+            ui.SkipLine();
+            Assert.Equal(new[] { "hello", "again", "end" }, ui.Lines);
+            Assert.Equal((1, 1), (firstFinished, secondFinished));
+            Assert.True(playerActions.Active);
+        }
+
+        [Fact]
         public void RaisedTriggerEventPlaysTheDialogue()
         {
             StartGameplay();
