@@ -20,10 +20,11 @@ namespace CharacterCreation
             if (meshRenderer != null)
             {
                 // Mesh and materials are read before Destroy, because the renderer and filter
-                // cannot be used after they are removed.
+                // cannot be used after they are removed. The renderer is removed at once, because a
+                // GameObject holds one renderer and the skinned one could not be added beside it.
                 var materials = meshRenderer.materials;
                 var mesh = meshFilter != null ? meshFilter.sharedMesh : null;
-                Destroy(meshRenderer);
+                DestroyImmediate(meshRenderer);
                 Destroy(meshFilter);
 
                 skinnedMeshRenderer = gameObject.AddComponent<SkinnedMeshRenderer>();

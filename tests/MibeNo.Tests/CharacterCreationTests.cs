@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CharacterCreation;
+using DG.Tweening;
 using UnityEngine;
 using Xunit;
 
@@ -62,11 +63,18 @@ namespace MibeNo.Tests
             Set(hatPrefab, "localPosition", new Vector3(0, 0.2f, 0));
             Set(hatPrefab, "localRotation", new Vector3(0, 90, 0));
 
-            var jacket = Object.Instantiate(jacketPrefab);
-            var hat = Object.Instantiate(hatPrefab);
-            jacket.ApplyToModel(recorder);
-            hat.ApplyToModel(recorder);
-            jacket.BindToUI(recorder, jacketPrefab);
+            // The parts are made during a frame, as the game makes them, where a removal waits for
+            // the frame's end.
+            SkinnedMeshCharacterModule jacket = null;
+            MeshCharacterModule hat = null;
+            DOVirtual.DelayedCall(0f, () =>
+            {
+                jacket = Object.Instantiate(jacketPrefab);
+                hat = Object.Instantiate(hatPrefab);
+                jacket.ApplyToModel(recorder);
+                hat.ApplyToModel(recorder);
+                jacket.BindToUI(recorder, jacketPrefab);
+            });
             EngineLoop.RunFrame(1f / 60f);
 
             // The skinned part's mesh renderer is swapped for a skinned one with its mesh and

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.GameObject (Unity engine): components, activation with the engine's
-// Awake/OnEnable/OnDisable calls, tags, layers and messages.
+// Awake/OnEnable/OnDisable calls, one renderer at most, tags, layers and messages.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -139,6 +139,12 @@ namespace UnityEngine
                     ReplaceTransform((RectTransform)Component.Create(typeof(RectTransform), this));
                 }
                 return transformValue;
+            }
+            // A game object holds one renderer: a second one is refused, as the engine refuses it.
+            if (typeof(Renderer).IsAssignableFrom(componentType) && GetComponent(typeof(Renderer)) is Component renderer)
+            {
+                Debug.LogError($"{componentType.Name} is not added to {name}: it already holds the renderer {renderer.GetType().Name}.");
+                return null;
             }
             var component = Component.Create(componentType, this);
             components.Add(component);
