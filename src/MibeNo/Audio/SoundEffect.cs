@@ -46,14 +46,14 @@ namespace MibeNo.Audio
         private SoundEffect lastPlayedRandomSoundEffect;
 
         /// <summary>
-        /// Nested effects play first on the same source. This effect's own clip, volume, pitch and
-        /// group are applied last.
+        /// Nested effects play alongside, each as a one-shot of its own, since a source plays one clip
+        /// at a time. This effect's own clip, volume, pitch and group are applied to the source.
         /// </summary>
         public void Play(AudioSource audioSource)
         {
             foreach (SoundEffect soundEffect in additionalSoundEffects)
             {
-                soundEffect.Play(audioSource);
+                soundEffect.Play();
             }
 
             // With no clips of its own, only the nested effects play.
