@@ -3,15 +3,30 @@ using UnityEngine.UI;
 
 public class CutoutMaskImage : Image
 {
+    private Material cutoutSource;
+    private Material cutoutMaterial;
+
     public override Material materialForRendering
     {
         get
         {
-            // Creates a new material on every access, with the stencil test inverted so the image
-            // draws only outside the mask.
-            var material = new Material(base.materialForRendering);
-            material.SetInt("_StencilComp", (int) UnityEngine.Rendering.CompareFunction.NotEqual);
-            return material;
+            // Copies the base material only when it changes, with the stencil test inverted so the
+            // image draws only outside the mask; the copy it replaces is destroyed.
+            Material baseMaterial = base.materialForRendering;
+            if (cutoutSource != baseMaterial)
+            {
+                Destroy(cutoutMaterial);
+                cutoutSource = baseMaterial;
+                cutoutMaterial = new Material(baseMaterial);
+                cutoutMaterial.SetInt("_StencilComp", (int) UnityEngine.Rendering.CompareFunction.NotEqual);
+            }
+            return cutoutMaterial;
         }
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        Destroy(cutoutMaterial);
     }
 }

@@ -16,6 +16,10 @@ namespace UnityEngine.EventSystems
         {
         }
 
+        protected virtual void OnDestroy()
+        {
+        }
+
         public virtual bool IsActive() => isActiveAndEnabled;
 
         // Sent by a CanvasGroup on this object or above it when one of its settings changes.
