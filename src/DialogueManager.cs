@@ -69,7 +69,7 @@ public class DialogueManager : MonoBehaviour
         }
         player.ActionsController.RegisterInactivitySource(playerInactivitySource);
         // Unregistering is chained onto the caller's callback, so player actions come back only
-        // after the coroutine finishes normally.
+        // when the dialogue finishes, at its end or when the next one starts.
         onFinished += () => player.ActionsController.UnregisterInactivitySource(playerInactivitySource);
         dialogueCoroutine = StartCoroutine(ShowDialogueCoro(dialogue, onFinished));
     }
