@@ -18,10 +18,10 @@ public class DialogueManager : MonoBehaviour
     private Coroutine dialogueCoroutine;
 
     /// <summary>
-    /// Removes the running dialogue's skip handlers and runs its onFinished, for a dialogue whose
-    /// coroutine is stopped by the next one before it reaches its end.
+    /// Removes the running dialogue's skip handlers and runs its onFinished: at the dialogue's end,
+    /// or when the next one stops its coroutine first.
     /// </summary>
-    private Action finishStoppedDialogue;
+    private Action finishDialogue;
 
     private Player player => Singleton<GameplayManager>.GetInstance().Player;
 
@@ -65,7 +65,7 @@ public class DialogueManager : MonoBehaviour
         if (dialogueCoroutine != null)
         {
             StopCoroutine(dialogueCoroutine);
-            finishStoppedDialogue();
+            finishDialogue();
         }
         player.ActionsController.RegisterInactivitySource(playerInactivitySource);
         // Unregistering is chained onto the caller's callback, so player actions come back only
@@ -97,7 +97,7 @@ public class DialogueManager : MonoBehaviour
         // below poll each frame.
         DialogueUI.OnSkipLineRequested += onSkipLine;
         DialogueUI.OnSkipDialogueRequested += onSkipDialogue;
-        finishStoppedDialogue = () =>
+        finishDialogue = () =>
         {
             DialogueUI.OnSkipLineRequested -= onSkipLine;
             DialogueUI.OnSkipDialogueRequested -= onSkipDialogue;
@@ -126,10 +126,8 @@ public class DialogueManager : MonoBehaviour
         DialogueUI.Hide();
         dialogueCoroutine = null;
 
-        DialogueUI.OnSkipLineRequested -= onSkipLine;
-        DialogueUI.OnSkipDialogueRequested -= onSkipDialogue;
         // Handlers are removed before onFinished, so a dialogue started from the callback does not
         // receive this one's skip events.
-        onFinished?.Invoke();
+        finishDialogue();
     }
 }
