@@ -61,10 +61,12 @@ public class DialogueManager : MonoBehaviour
         }
 
         // Starting a new dialogue stops the old coroutine, then finishes the old dialogue as its
-        // end would: its skip handlers are removed and its onFinished runs.
-        if (dialogueCoroutine != null)
+        // end would: its skip handlers are removed and its onFinished runs. A dialogue that this
+        // onFinished starts, as a level flow's next segment does, is stopped and finished in turn.
+        while (dialogueCoroutine != null)
         {
             StopCoroutine(dialogueCoroutine);
+            dialogueCoroutine = null;
             finishDialogue();
         }
         player.ActionsController.RegisterInactivitySource(playerInactivitySource);

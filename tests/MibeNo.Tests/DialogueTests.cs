@@ -137,6 +137,33 @@ namespace MibeNo.Tests
         }
 
         [Fact]
+        public void ADialogueThatTheFinishOfAStoppedOneStartsIsStoppedInTurn()
+        {
+            DialogueManager manager = StartGameplay();
+            int firstFinished = 0;
+            int nextFinished = 0;
+            // As a level flow does, the first dialogue's end starts the next one; only once, so a
+            // second finish shows as a count and not as endless recursion.
+            manager.ShowDialogue(MakeDialogue("hello"), () =>
+            {
+                if (firstFinished++ == 0)
+                {
+                    manager.ShowDialogue(MakeDialogue("next"), () => nextFinished++);
+                }
+            });
+            RunFor(0.1f);
+
+            manager.ShowDialogue(MakeDialogue("again"));
+            RunFor(0.1f);
+            Assert.Equal((1, 1), (firstFinished, nextFinished));
+
+            ui.SkipLine();
+            Assert.Equal(new[] { "hello", "next", "again" }, ui.Lines);
+            Assert.True(ui.Hidden);
+            Assert.True(playerActions.Active);
+        }
+
+        [Fact]
         public void RaisedTriggerEventPlaysTheDialogue()
         {
             StartGameplay();
